@@ -1,0 +1,9 @@
+/*
+ * Information source value; a StringId with nothing added.
+ */
+namespace sydeLor.Model.Allergies
+{
+    public class InformationSource : StringId
+    {
+    }
+}

@@ -1,0 +1,29 @@
+/*
+ * Pairs a VAsthmaIEN with a classification string; the constructor sets both to empty strings, so
+ * neither is null unless a caller later assigns null.
+ */
+namespace sydeLor.Model
+{
+    public class AsthmaClassRecord
+    {
+        private string _vAsthmaIEN;
+        public string VAsthmaIEN
+        {
+            get { return _vAsthmaIEN; }
+            set { _vAsthmaIEN = value; }
+        }
+
+        private string _classification;
+        public string Classification
+        {
+            get { return _classification; }
+            set { _classification = value; }
+        }
+
+        public AsthmaClassRecord()
+        {
+            VAsthmaIEN = "";
+            Classification = "";
+        }
+    }
+}

@@ -1,0 +1,85 @@
+/*
+ * Holds one education entry: its topic, date, provider, selected and saved flags, and public Code
+ * and EDCVIEN fields. Most properties only store values. The mnemonic falls back to a short form
+ * of the topic when none is set, and the constructor fills the date from the session host.
+ */
+using System;
+using MSC.VC.Common;
+namespace sydeLor.Model
+{
+    public class EducationRecord
+    {
+        private string _ien;
+        private string _topic;
+        private DateTime _date;
+        private string _providerIen;
+        private string _providerName;
+        private string _edMneumonic = "";
+        private bool _isSelected;
+        private bool _isSaved;
+
+        public string Code;
+
+        public string EDCVIEN;
+
+        public string IEN
+        {
+            get { return _ien; }
+            set { _ien = value; }
+        }
+
+        public string Topic
+        {
+            get { return _topic; }
+            set { _topic = value; }
+        }
+
+        public DateTime Date
+        {
+            get { return _date; }
+            set { _date = value; }
+        }
+
+        public string ProviderIEN
+        {
+            get { return _providerIen; }
+            set { _providerIen = value; }
+        }
+
+        public string ProviderName
+        {
+            get { return _providerName; }
+            set { _providerName = value; }
+        }
+
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set { _isSelected = value; }
+        }
+
+        /// <summary>
+        /// An empty or null stored mnemonic yields Topic's first two characters plus "...", so
+        /// "Diabetes" gives "Di...". In that case a null Topic, or one shorter than two characters,
+        /// throws.
+        /// </summary>
+        public string EdMneumonic
+        {
+            // first two letters of topic
+            get { return string.IsNullOrEmpty(_edMneumonic) ? Topic.Substring(0, 2) + "..." : _edMneumonic; }
+            set { _edMneumonic = value; }
+        }
+
+        public bool IsSaved
+        {
+            get { return _isSaved; }
+            set { _isSaved = value; }
+        }
+
+        public EducationRecord()
+        {
+            Date = VCInit.VCSession().HostDateTime;
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace sydeLor.Model.Problems
+{
+    /// <summary>
+    /// Adds no members to ProblemUnitInfo. Only the type itself differs from its base.
+    /// </summary>
+    public class ProviderAllActiveUnitInfo : ProblemUnitInfo
+    {
+    }
+}

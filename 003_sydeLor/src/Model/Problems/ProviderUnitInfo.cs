@@ -1,0 +1,10 @@
+namespace sydeLor.Model.Problems
+{
+    /// <summary>
+    /// Adds no members to ProblemUnitInfo. Only the type itself differs from its base.
+    /// </summary>
+    public class ProviderUnitInfo : ProblemUnitInfo
+    {
+    }
+
+}

@@ -1,0 +1,22 @@
+/*
+ * Holds one readiness entry as an IEN and a term, both plain strings that stay null until set.
+ */
+namespace sydeLor.Model
+{
+    public class ReadinessRecord
+    {
+        private string _ien;
+        public string IEN
+        {
+            get { return _ien; }
+            set { _ien = value; }
+        }
+
+        private string _term;
+        public string Term
+        {
+            get { return _term; }
+            set { _term = value; }
+        }
+    }
+}

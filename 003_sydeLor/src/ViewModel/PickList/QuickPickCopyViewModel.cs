@@ -1,0 +1,29 @@
+/*
+ * Drives the copy dialog: the caller supplies PickLists, and the dialog sets FromPickList and
+ * ToPickList. Save is enabled only when both are set and passes FromPickList to CloseCallback,
+ * while Close sets IsClosing and passes null.
+ */
+using MSC.VC.Common.UI;
+using sydeLor.Model;
+using System;
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+
+namespace sydeLor.ViewModel.PickList
+{
+    internal class QuickPickCopyViewModel : ViewModelBase, ICloseCommandProvider, ISaveCommandProvider
+    {
+        public PickListRecord FromPickList;
+        public PickListRecord ToPickList;
+        public ObservableCollection<PickListRecord> PickLists;
+        public Action<PickListRecord> CloseCallback { get; set; }
+        public ICommand CloseCommand => GetCommand("CloseCommand", _ =>
+        {
+            IsClosing = true;
+            CloseCallback?.Invoke(null);
+        });
+        public bool IsClosing { get; private set; }
+        public ICommand SaveCommand => GetCommand("SaveCommand",
+            _ => CloseCallback(FromPickList), _ => ToPickList != null && FromPickList != null);
+      }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using sydeLor.Model.Problems;
+using sydeLor.Model.ActionCodes;
+
+namespace sydeLor.ViewModel.Problems
+{
+    #region Reconciled Problem
+
+    /// <summary>
+    /// Holds the reconciled problem records for a visit alongside the inherited problem state.
+    /// </summary>
+    public class ReconciledProblemViewModel : ProblemViewModel
+    {
+        private List<ReconciledProblemRecord> _reconciledProblems;
+
+        public List<ReconciledProblemRecord> ReconciledProblems { get => _reconciledProblems; set => _reconciledProblems = value; }
+
+
+    }
+    #endregion
+}

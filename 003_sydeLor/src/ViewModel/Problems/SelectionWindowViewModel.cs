@@ -1,0 +1,15 @@
+/*
+ * Holds an observable collection of ProblemUnitInfo, created empty in the constructor, for a
+ * selection window to fill.
+ */
+using sydeLor.Model.Problems;
+using System.Collections.ObjectModel;
+namespace sydeLor.ViewModel.Problems {
+    public class SelectionWindowViewModel {
+        public ObservableCollection<ProblemUnitInfo> FilterableOwners;
+
+        public SelectionWindowViewModel() {
+            FilterableOwners = new ObservableCollection<ProblemUnitInfo>();
+        }
+    }
+}

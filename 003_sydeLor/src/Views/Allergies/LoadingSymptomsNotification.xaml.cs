@@ -1,0 +1,45 @@
+/*
+ * Small window showing symptom loading progress. It follows the static
+ * AllergyRpcCalls.OnSignsAndSymptomsUpdated event, showing the loaded count until an update
+ * reports Done, then closes.
+ */
+using System.Windows;
+using sydeLor.Service;
+
+namespace sydeLor.Views.Allergies
+{
+    /// <summary>
+    /// Interaction logic for LoadingSymptomsNotification.xaml
+    /// </summary>
+    public partial class LoadingSymptomsNotification
+    {
+        public LoadingSymptomsNotification()
+        {
+            InitializeComponent();
+            this.Loaded += LoadingSymptomsNotification_Loaded;
+
+            AllergyRpcCalls.OnSignsAndSymptomsUpdated += AllergyRpcCalls_OnSignsAndSymptomsUpdated;
+        }
+
+        private void AllergyRpcCalls_OnSignsAndSymptomsUpdated(object sender, SignsSymptomsUpdatedEventArgs e)
+        {
+            if (e.Done)
+            {
+                Close();
+                return;
+            }
+            else
+                txbLoadMessage.Text = string.Format("Loaded {0} Symptoms", e.LoadedCount);
+        }
+
+        /// <summary>
+        /// Closes at once when loading already finished before the window was shown, since no later
+        /// Done update would close it.
+        /// </summary>
+        private void LoadingSymptomsNotification_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (AllergyRpcCalls.IsInitialized)
+                Close();
+        }
+    }
+}

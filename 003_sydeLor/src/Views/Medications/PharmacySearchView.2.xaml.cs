@@ -1,0 +1,25 @@
+using System.Windows;
+using sydeLor.ViewModel.Medications;
+
+namespace sydeLor.Views.Medications
+{
+    /// <summary>
+    /// Interaction logic for PharmacySearchView.xaml
+    /// </summary>
+    public partial class PharmacySearchView
+    {
+
+        private PharmacySearchVieweModel _viewModel;
+        
+        public PharmacySearchView()
+        {
+            InitializeComponent();
+            // The "as" cast sets _viewModel to null whenever the new DataContext is not a
+            // PharmacySearchVieweModel.
+            DataContextChanged += (o, e) =>
+                {
+                    _viewModel = e.NewValue as PharmacySearchVieweModel;
+                };
+        }
+    }
+}

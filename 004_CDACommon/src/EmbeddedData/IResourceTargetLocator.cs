@@ -1,0 +1,10 @@
+/*
+ * Supplies a single directory path, as a string, for resource targets.
+ */
+namespace CDACommon.EmbeddedData
+{
+    public interface IResourceTargetLocator
+    {
+        string GetResourceTargetDir();
+    }
+}
