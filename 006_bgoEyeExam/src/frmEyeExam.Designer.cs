@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using FENLEVEL.VC.Common;
-using FENLEVEL.CIA;
+using MSC.VC.Common;
+using MSC.CIA;
 namespace bgoEyeExam
 {
 	public partial class frmEyeExam : Form

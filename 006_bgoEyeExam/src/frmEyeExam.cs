@@ -1,7 +1,7 @@
 using System;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.ActiveForms;
-using FENLEVEL.CIA;
+using MSC.VC.Common;
+using MSC.VC.ActiveForms;
+using MSC.CIA;
 using System.Windows.Forms;
 namespace bgoEyeExam
 {
@@ -91,10 +91,10 @@ namespace bgoEyeExam
 				return;
 			// A zero patient handle, or an encounter that cannot be prepared, keeps the dialog
 			// open with nothing saved.
-			if (FENLEVEL.VC.Common.VCInit.VCPatient().Handle == 0) {
+			if (MSC.VC.Common.VCInit.VCPatient().Handle == 0) {
 				e.Cancel = true;
 			}
-			else if (FENLEVEL.VC.Common.VCInit.VCEncounter().Prepare(CSS_Encounter.TxOptionFlags.txEncNotHospReturn)==false) {
+			else if (MSC.VC.Common.VCInit.VCEncounter().Prepare(CSS_Encounter.TxOptionFlags.txEncNotHospReturn)==false) {
 				e.Cancel = true;
 			}
 			else {
@@ -119,7 +119,7 @@ namespace bgoEyeExam
 				sSubString1 += "^" + VCInit.VCPatient().Handle.ToString();
 				sSubString1 += "^" + VCInit.VCEncounter().Handle.ToString();
 				sSubString1 += "^" + VCInit.VCUser().Handle.ToString();
-				sSubString1 += "^" + FENLEVEL.VC.Common.DateFunctions.DateToFMDateStr(DateTime.Today);
+				sSubString1 += "^" + MSC.VC.Common.DateFunctions.DateToFMDateStr(DateTime.Today);
 				sSubString1 += "^" + VCInit.VCSite().Handle.ToString();
 				sSubString1 += "^^0";
 				string sSubString2 = txtLSphere.Text;

@@ -16,8 +16,7 @@ namespace EvviMex
         public override string BuildURL(Dictionary<string, string> tags)
         {
             _medNeedsTaskContext = false;
-            base.BuildURL(tags);
-            return "";
+            return base.BuildURL(tags);
         }
 
         #endregion

@@ -1,0 +1,15 @@
+// Stand-in placeholders: namespaces of the host framework that the parts import and use nothing
+// from. A namespace exists for an importing assembly only when it holds a type.
+namespace MSC.CIA
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace MSC.VC.ActiveForms
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}

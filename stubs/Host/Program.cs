@@ -1,0 +1,120 @@
+// Stand-in for the host program: it reads the context from its settings file, shows each control
+// part in a tab as the host creates it by ProgId, tells it the patient is committed, and offers
+// the dialogs the host opens. The calls the parts make are listed in the "Call log" tab.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using StandIn;
+
+namespace StandIn.Host
+{
+    public static class Program
+    {
+        [STAThread]
+        public static void Main()
+        {
+            var settings = Environment.GetEnvironmentVariable("HOST_CONTEXT");
+            HostContext.Load(string.IsNullOrEmpty(settings) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "context.ini") : settings);
+            Application.EnableVisualStyles();
+            Application.Run(new MainForm());
+        }
+    }
+
+    public class MainForm : Form
+    {
+        private readonly TabControl _tabs = new TabControl { Dock = DockStyle.Fill };
+        private readonly TextBox _log = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false };
+        private readonly TextBox _tags = new TextBox { Width = 420, Text = "SYSTEM=MEDLINEPLUS^TYPE=ICD^CODE=E11.9^NAME=Type 2 diabetes^TEXT=" };
+        private readonly TextBox _url = new TextBox { Width = 420, ReadOnly = true };
+        private int _logged;
+
+        public MainForm()
+        {
+            Text = "Host - " + HostContext.Patient.Name + " (" + HostContext.Patient.Handle + ")";
+            Size = new Size(1100, 750);
+            var bar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+            bar.Controls.Add(Button("New Eye Exam", (s, e) => new bgoEyeExam.frmEyeExam().ShowDialog(this)));
+            bar.Controls.Add(Button("Web Search", (s, e) => new EvviMex.WebSearch(Sites(), "").ShowDialog(this)));
+            bar.Controls.Add(new Label { Text = "Info button tags:", AutoSize = true, Padding = new Padding(0, 6, 0, 0) });
+            bar.Controls.Add(_tags);
+            bar.Controls.Add(Button("Info", (s, e) => RunInfoButton()));
+            bar.Controls.Add(_url);
+            Controls.Add(_tabs);
+            Controls.Add(bar);
+            foreach (var tab in HostContext.Settings.Where(p => p.Key.StartsWith("tab.", StringComparison.OrdinalIgnoreCase)).OrderBy(p => p.Key))
+                AddPart(tab.Value.Split('|')[0], tab.Value.Substring(tab.Value.IndexOf('|') + 1));
+            var logPage = new TabPage("Call log");
+            logPage.Controls.Add(_log);
+            _tabs.TabPages.Add(logPage);
+            var timer = new Timer { Interval = 500 };
+            timer.Tick += (s, e) => ShowCalls();
+            timer.Start();
+        }
+
+        private static Button Button(string text, EventHandler click)
+        {
+            var button = new Button { Text = text, AutoSize = true };
+            button.Click += click;
+            return button;
+        }
+
+        /// <summary>Creates a control part by its type name, shows it in a tab and commits the patient to it.</summary>
+        private void AddPart(string title, string typeName)
+        {
+            var page = new TabPage(title);
+            _tabs.TabPages.Add(page);
+            try
+            {
+                var control = (Control)Activator.CreateInstance(Type.GetType(typeName, true));
+                control.Dock = DockStyle.Fill;
+                page.Controls.Add(control);
+                (control as CSS_Patient.ICSS_PatientEvents)?.Committed();
+            }
+            catch (Exception ex)
+            {
+                var inner = ex.GetBaseException();
+                page.Controls.Add(new Label
+                {
+                    Dock = DockStyle.Fill,
+                    Text = title + " cannot load here (" + typeName + "):\r\n" + inner.GetType().Name + ": " + inner.Message
+                });
+            }
+        }
+
+        private static EvviMex.WebSearch.TSite[] Sites()
+        {
+            return HostContext.Settings.Where(p => p.Key.StartsWith("websearch.", StringComparison.OrdinalIgnoreCase)).OrderBy(p => p.Key)
+                .Select((p, i) =>
+                {
+                    var parts = p.Value.Split('|');
+                    return new EvviMex.WebSearch.TSite { Name = parts[0], IEN = i + 1, URL = parts.Length > 1 ? parts[1] : "", IsDefault = parts.Length > 2 && parts[2] == "default" };
+                }).ToArray();
+        }
+
+        private void RunInfoButton()
+        {
+            var accounts = HostContext.Settings.Where(p => p.Key.StartsWith("account.", StringComparison.OrdinalIgnoreCase))
+                .ToDictionary(p => p.Key.Substring("account.".Length), p => p.Value);
+            try
+            {
+                _url.Text = new EvviMex.URLBuilder(_tags.Text, HostContext.Site.Handle.ToString(), HostContext.User.Handle.ToString()).BuildURL(accounts);
+            }
+            catch (Exception ex)
+            {
+                _url.Text = ex.GetType().Name + ": " + ex.Message;
+            }
+        }
+
+        private void ShowCalls()
+        {
+            lock (RpcServer.Calls)
+            {
+                for (; _logged < RpcServer.Calls.Count; _logged++)
+                    _log.AppendText(RpcServer.Calls[_logged] + Environment.NewLine);
+            }
+        }
+    }
+}
