@@ -8,7 +8,7 @@
  */
 using CDACommon.Debug;
 using CDACommon.Service.Message;
-using FENLEVEL.VC.Common;
+using MSC.VC.Common;
 using System.Collections.Concurrent;
 
 namespace CDACommon

@@ -51,7 +51,7 @@ namespace CSS_Encounter
         UseCurrentDate = 64
     }
 
-    public interface ICSS_Encounter
+    public partial interface ICSS_Encounter
     {
         int Handle { get; }
         bool Prepare(TxOptionFlags flags);

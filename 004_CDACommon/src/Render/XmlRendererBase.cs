@@ -348,7 +348,7 @@ namespace CDACommon.Render
 				.FirstOrDefault(x => x.EndsWithI("." + resourceName));
 			if (qualifiedName == null)
 				throw new KeyNotFoundException($"Could not locate assembly resource named '{resourceName}'");
-			var fileType = isStylesheet ? SheetFileType.Style : SheetFileType.Support;
+			var fileType = isStylesheet ? SheetFileType.Style : SheetFileType.Supplemental;
 			return new StyleSheetFile(resourceName, qualifiedName, fileType, SheetSource.EmbeddedResource);
 		}
 

@@ -9,7 +9,7 @@
  */
 using CDACommon.Debug;
 using CDACommon.Service.Message;
-using FENLEVEL.VC.Common;
+using MSC.VC.Common;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
