@@ -11,7 +11,7 @@ using CIA_CSS;
 using CSS_Encounter;
 using CSS_Patient;
 using CSS_Site;
-using FENLEVEL.VC.Common;
+using MSC.VC.Common;
 
 namespace NORVOTRO.Model
 {

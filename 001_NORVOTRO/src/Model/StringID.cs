@@ -18,7 +18,7 @@ namespace NORVOTRO.Model {
             set {
                 if (value != _id) {
                     _id = value;
-                    NotifyPropertyChanged ("Id");
+                    NotifyPropertyChanged ("IEN");
                 }
             }
         }

@@ -7,8 +7,8 @@ using System.Linq;
 using NORVOTRO.ClockAndCalendar;
 using NORVOTRO.Model;
 using NORVOTRO.Util;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Controls;
+using MSC.VC.Common;
+using MSC.VC.Controls;
 
 namespace NORVOTRO.Templates
 {

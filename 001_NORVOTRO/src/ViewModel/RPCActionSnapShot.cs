@@ -10,7 +10,7 @@ using NORVOTRO.Utility;
 using System.Windows.Input;
 using NORVOTRO.Windows;
 using NORVOTRO.Model.Repository;
-using FENLEVEL.VC.Common;
+using MSC.VC.Common;
 using System.Linq;
 using CIA_CSS;
 namespace NORVOTRO.ViewModel

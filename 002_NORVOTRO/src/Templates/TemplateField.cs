@@ -18,9 +18,9 @@ using System.Windows.Forms;
 using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.Util;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Controls;
+using MSC.VC.Common;
+using MSC.VC.Common.Service.Message;
+using MSC.VC.Controls;
 
 namespace NORVOTRO.Templates
 {

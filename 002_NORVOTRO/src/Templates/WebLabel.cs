@@ -5,7 +5,7 @@
 using System;
 using System.Windows.Forms;
 
-using FENLEVEL.VC.Common.Controls.CommonForm;
+using MSC.VC.Common.Controls.CommonForm;
 
 namespace NORVOTRO.Templates {
 	internal class WebLabel : FieldLabel {

@@ -20,8 +20,8 @@ using System.Windows.Input;
 using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.ViewModel;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.VueCentric.Context;
+using MSC.VC.Common.Service.Message;
+using MSC.VC.Common.VueCentric.Context;
 
 namespace NORVOTRO.View
 {

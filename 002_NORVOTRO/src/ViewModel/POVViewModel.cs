@@ -953,7 +953,7 @@ namespace NORVOTRO.ViewModel
             // The patient type is picked from the repository, and setting it fills the filtered
             // list.
             bool NewPatient = EMRepository.IsNewPatient();
-            SelectedPatientType = NewPatient ? EMPatientType.New : EMPatientType.Established;
+            SelectedPatientType = NewPatient ? EMPatientType.NewPatient : EMPatientType.EstablishedPatient;
         }
 
         private void AddVisitInstruction(VisitInstructionDTO viD, Action callback)

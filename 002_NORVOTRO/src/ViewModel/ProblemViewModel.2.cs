@@ -15,9 +15,9 @@ using NORVOTRO.Services;
 using NORVOTRO.Util;
 using NORVOTRO.View;
 using NORVOTRO.View.Problems;
-using FENLEVEL.VC.Common.Modeling.CIA.VIM.Exceptions;
-using FENLEVEL.VC.Common.VueCentric;
-using FENLEVEL.VC.Vue2.ClinDataSessMgr;
+using MSC.VC.Common.Modeling.CIA.VIM.Exceptions;
+using MSC.VC.Common.VueCentric;
+using MSC.VC.Vue2.ClinDataSessMgr;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -244,7 +244,7 @@ namespace NORVOTRO.ViewModel
                         {
                             // Any failure, including one in the service call, is shown as an error
                             // message instead of reaching the command binding.
-                            FENLEVEL.VC.Common.Service.Message.MessageService.ErrorMessage(ex, "Get SCT Error");
+                            MSC.VC.Common.Service.Message.MessageService.ErrorMessage(ex, "Get SCT Error");
                         }
                     }, _ => IsHistoricalData);
             }     
@@ -273,7 +273,7 @@ namespace NORVOTRO.ViewModel
                     }
                     catch (Exception ex)
                     {
-                        FENLEVEL.VC.Common.Service.Message.MessageService.ErrorMessage(ex, "GetSNOMED Error");
+                        MSC.VC.Common.Service.Message.MessageService.ErrorMessage(ex, "GetSNOMED Error");
                     }
                 }, _ => true);
             }

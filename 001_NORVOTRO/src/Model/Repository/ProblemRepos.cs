@@ -7,8 +7,8 @@ using NORVOTRO.VueCentric.Rpc;
 using NORVOTRO.ViewModel;
 using CIA_CSS;
 using CSS_User;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Interface.Extensibility;
+using MSC.VC.Common;
+using MSC.VC.Interface.Extensibility;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -589,7 +589,7 @@ namespace NORVOTRO.Model.Repository
                     }
                     catch (Exception ex)
                     {
-                        FENLEVEL.VC.Common.Utility.ShowError("Exception getting EducationDate: [" + r.Piece("^", 3) + "]\n\n" + ex.Message, "GetVisitEducations Exception");
+                        MSC.VC.Common.Utility.ShowError("Exception getting EducationDate: [" + r.Piece("^", 3) + "]\n\n" + ex.Message, "GetVisitEducations Exception");
                     }
                     result.Add(record);
                 }
@@ -864,7 +864,7 @@ namespace NORVOTRO.Model.Repository
             }
             else
             {
-                FENLEVEL.VC.Common.Utility.ShowError(resp, "Error adding Comment");
+                MSC.VC.Common.Utility.ShowError(resp, "Error adding Comment");
             }
             return cr;
         }
@@ -1074,7 +1074,7 @@ namespace NORVOTRO.Model.Repository
             {
                 if (cpts[0].StartsWith("-"))
                 {
-                    FENLEVEL.VC.Common.Utility.ShowError("EMGetCPTCode error: " + cpts[0].Piece("^",1) + "  Message: " + cpts[0].Piece("^",2), "EMGetCPTCode error");
+                    MSC.VC.Common.Utility.ShowError("EMGetCPTCode error: " + cpts[0].Piece("^",1) + "  Message: " + cpts[0].Piece("^",2), "EMGetCPTCode error");
                     return result;
                 }
                 result = new StringId(cpts.Last().Piece("^", 4), cpts.Last().Piece("^", 11));
@@ -1164,7 +1164,7 @@ namespace NORVOTRO.Model.Repository
             }
             catch (Exception ex)
             {
-                FENLEVEL.VC.Common.Utility.ShowError("Exception getting Findings Headers: " + ex.Message, "GetFindingHeaders Exception");
+                MSC.VC.Common.Utility.ShowError("Exception getting Findings Headers: " + ex.Message, "GetFindingHeaders Exception");
             }
             return headers;
         }
@@ -1179,7 +1179,7 @@ namespace NORVOTRO.Model.Repository
             }
             catch (Exception ex)
             {
-                FENLEVEL.VC.Common.Utility.ShowError("Exception processing template list. Exception is: " + ex.Message, "GetTemplates Exception");
+                MSC.VC.Common.Utility.ShowError("Exception processing template list. Exception is: " + ex.Message, "GetTemplates Exception");
             }
             return templates;
         }
@@ -1299,7 +1299,7 @@ namespace NORVOTRO.Model.Repository
 
             if (!povs.Any())
             {
-                FENLEVEL.VC.Common.Utility.ShowError("Should not be calling this routine since there are no POVs.", "Zero POVs call error");
+                MSC.VC.Common.Utility.ShowError("Should not be calling this routine since there are no POVs.", "Zero POVs call error");
                 return new OperationResult(-1, "Not POVs invalid call to the SetAsPOVSpecial function", false);
             }
             var pArray = Params("", Encounter.IEN.ToString(), pr.IEN.ToString(),

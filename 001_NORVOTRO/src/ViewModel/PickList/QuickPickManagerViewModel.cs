@@ -35,12 +35,12 @@ namespace NORVOTRO.ViewModel.PickList
 
         private CSS_User.ICSS_User Provider
         {
-            get { return FENLEVEL.VC.Common.VCInit.VCUser(); }
+            get { return MSC.VC.Common.VCInit.VCUser(); }
         }
 
         private CIA_CSS.ICSS_Session Session
         {
-            get { return FENLEVEL.VC.Common.VCInit.VCSession(); }
+            get { return MSC.VC.Common.VCInit.VCSession(); }
         }
         
 
@@ -541,7 +541,7 @@ namespace NORVOTRO.ViewModel.PickList
                             // shown even when writing failed and its error was already displayed.
                             ExportToTabbedFile(saveFileDialog.FileName);
                             
-                            FENLEVEL.VC.Common.Utility.ShowInfo("SNOMED PickList was saved to the file named: \r\n\r\n" + saveFileDialog.FileName, "SNOMED PickList Exported");
+                            MSC.VC.Common.Utility.ShowInfo("SNOMED PickList was saved to the file named: \r\n\r\n" + saveFileDialog.FileName, "SNOMED PickList Exported");
                         }
                     },
                     param => (SelectedPickList != null)

@@ -17,10 +17,10 @@ using System.Linq;
 using System.Windows;
 using NORVOTRO.ModelView;
 using NORVOTRO.Util;
-using static FENLEVEL.VC.Common.DateFunctions;
-using FENLEVEL.VC.Common.ModelView.Common;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.VueCentric;
+using static MSC.VC.Common.DateFunctions;
+using MSC.VC.Common.ModelView.Common;
+using MSC.VC.Common.Service.Message;
+using MSC.VC.Common.VueCentric;
 
 namespace NORVOTRO.Model.Repository
 {

@@ -8,8 +8,8 @@ using System.Linq;
 
 using NORVOTRO.Model.Repository;
 using NORVOTRO.ViewModel;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Service.Logging;
+using MSC.VC.Common;
+using MSC.VC.Common.Service.Logging;
 
 
 namespace NORVOTRO.Services.ProgressiveLoad {

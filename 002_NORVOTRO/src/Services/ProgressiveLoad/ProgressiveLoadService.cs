@@ -3,8 +3,8 @@
  * callers may assign another.
  */
 using System.Collections.Generic;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Extensions;
+using MSC.VC.Common;
+using MSC.VC.Common.Extensions;
 using NORVOTRO.ViewModel;
 
 namespace NORVOTRO.Services.ProgressiveLoad {

@@ -7,9 +7,9 @@
 using System;
 
 using BEHSNMDSvc;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Service.Logging;
-using FENLEVEL.VC.Common.VueCentric;
+using MSC.VC.Common;
+using MSC.VC.Common.Service.Logging;
+using MSC.VC.Common.VueCentric;
 
 namespace NORVOTRO.Services.Snomed {
 	public class DefaultSnomedProvider : ISnomedProvider

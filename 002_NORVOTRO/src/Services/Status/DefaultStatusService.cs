@@ -2,7 +2,7 @@
  * Fires a local STATUS session event with the message prefixed by "IPL: ", or an empty string for
  * null or empty.
  */
-using FENLEVEL.VC.Common.VueCentric;
+using MSC.VC.Common.VueCentric;
 
 namespace NORVOTRO.Services.Status {
 	public class DefaultStatusService : IStatus {

@@ -34,7 +34,7 @@ namespace NORVOTRO.ViewModel.PickList
             }
             catch(Exception ex)
             {
-                FENLEVEL.VC.Common.Service.Message.MessageService.ErrorMessage(ex, "Import PickList Items Error");
+                MSC.VC.Common.Service.Message.MessageService.ErrorMessage(ex, "Import PickList Items Error");
             }
         }), new Predicate<object>(_ => true));
 

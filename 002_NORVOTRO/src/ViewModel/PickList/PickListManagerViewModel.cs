@@ -4,14 +4,14 @@ using NORVOTRO.Model.Repository;
 using NORVOTRO.Util;
 using NORVOTRO.View.PickList;
 using CIAWorkstation.WF.SearchForm;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.VueCentric;
+using MSC.VC.Common.Service.Message;
+using MSC.VC.Common.VueCentric;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using vcCommon;
-using static FENLEVEL.VC.Common.VueCentric.Context;
+using static MSC.VC.Common.VueCentric.Context;
 
 namespace NORVOTRO.ViewModel.PickList
 {

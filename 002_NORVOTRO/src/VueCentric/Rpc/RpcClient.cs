@@ -11,9 +11,9 @@ using System.Collections;
 using System.Collections.Generic;
 using NORVOTRO.Interface.Rpc;
 using CIA_CSS;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.VueCentric;
+using MSC.VC.Common;
+using MSC.VC.Common.Service.Message;
+using MSC.VC.Common.VueCentric;
 
 namespace NORVOTRO.VueCentric.Rpc
 {
@@ -65,7 +65,7 @@ namespace NORVOTRO.VueCentric.Rpc
     public int CallListAsync(Action<int, IList<string>> callback, string rpc, params object[] args)
     {
       // The returned handle is the value to pass to CancelAsyncCall.
-      int handle = FENLEVEL.VC.Common.VueCentric.RpcClient.CallListAsync(rpc, args, callback, null);
+      int handle = MSC.VC.Common.VueCentric.RpcClient.CallListAsync(rpc, args, callback, null);
 
       return handle;
     }

@@ -1,7 +1,7 @@
 /*
  * Holds one readiness entry as an IEN and a term, both plain strings that stay null until set.
  */
-namespace sydeLor.Model
+namespace NORVOTRO.Model
 {
     public class ReadinessRecord
     {

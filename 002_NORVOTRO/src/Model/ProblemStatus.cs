@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace sydeLor.Model
+namespace NORVOTRO.Model
 {
     public class ProblemStatus
     {

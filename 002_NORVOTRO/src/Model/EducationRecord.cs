@@ -5,7 +5,7 @@
  */
 using System;
 using MSC.VC.Common;
-namespace sydeLor.Model
+namespace NORVOTRO.Model
 {
     public class EducationRecord
     {

@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using MSC.VC.Common;
 
-namespace sydeLor.Model
+namespace NORVOTRO.Model
 {
     public class TreatmentRecord
     {

@@ -2,7 +2,7 @@
  * Pairs a VAsthmaIEN with a classification string; the constructor sets both to empty strings, so
  * neither is null unless a caller later assigns null.
  */
-namespace sydeLor.Model
+namespace NORVOTRO.Model
 {
     public class AsthmaClassRecord
     {

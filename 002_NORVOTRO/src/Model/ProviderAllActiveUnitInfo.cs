@@ -1,4 +1,4 @@
-namespace sydeLor.Model.Problems
+namespace NORVOTRO.Model
 {
     /// <summary>
     /// Adds no members to ProblemUnitInfo. Only the type itself differs from its base.

@@ -6,9 +6,9 @@
  */
 using System;
 
-using FENLEVEL.VC.Common;
+using MSC.VC.Common;
 
-namespace sydeLor.Model
+namespace NORVOTRO.Model
 {
     public class InjuryRecord
     {

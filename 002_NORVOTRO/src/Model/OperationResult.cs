@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace sydeLor.Model
+namespace NORVOTRO.Model
 {
     public class OperationResult
     {

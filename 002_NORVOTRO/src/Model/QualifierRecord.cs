@@ -6,7 +6,7 @@
  */
 using System;
 
-namespace sydeLor.Model
+namespace NORVOTRO.Model
 {
     public class QualifierRecord : ICloneable
     {

@@ -11,7 +11,7 @@ using sydeLor.Util;
 using sydeLor.VueCentric.Logging;
 using MSC.VC.Common;
 
-namespace sydeLor.Model
+namespace NORVOTRO.Model
 {
     public class CommentRecord : BaseModel
     {
