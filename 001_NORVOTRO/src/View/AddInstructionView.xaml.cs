@@ -14,7 +14,6 @@ using System.Windows.Media.Imaging;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.Model;
 using NORVOTRO.Util;
-using NORVOTRO.iCARELib;
 
 namespace NORVOTRO.View
 {

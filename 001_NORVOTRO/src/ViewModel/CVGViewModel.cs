@@ -15,9 +15,7 @@ using NORVOTRO.View;
 using System.Collections;
 using System.Windows.Controls;
 using NORVOTRO.Templates;
-using NORVOTRO.UtilClasses;
 using System.Windows.Threading;
-using NORVOTRO.Rules;
 using BEHESigService;
 
 namespace NORVOTRO.ViewModel

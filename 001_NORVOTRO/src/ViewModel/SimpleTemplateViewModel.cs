@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using NORVOTRO.Interface.ViewModel;
 using NORVOTRO.Templates;
 using System.Runtime.InteropServices;
-using vcCtlTemplateEditorV2;
 using NORVOTRO.Model;
 using NORVOTRO.View;
 using NORVOTRO.Model.Repository;

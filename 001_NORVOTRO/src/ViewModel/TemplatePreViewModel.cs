@@ -5,7 +5,6 @@ using NORVOTRO.Interface.ViewModel;
 using NORVOTRO.Templates;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using vcCtlTemplateEditorV2;
 using System.Windows.Input;
 using NORVOTRO.Base;
 

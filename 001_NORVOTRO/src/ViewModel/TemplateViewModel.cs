@@ -8,7 +8,6 @@ using NORVOTRO.Interface.ViewModel;
 using NORVOTRO.Templates;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using vcCtlTemplateEditorV2;
 using System.Windows.Input;
 using NORVOTRO.Base;
 using NORVOTRO.Util;

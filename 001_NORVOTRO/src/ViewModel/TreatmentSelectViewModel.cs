@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using NORVOTRO.Interface.ViewModel;
 using NORVOTRO.Templates;
 using System.Runtime.InteropServices;
-using vcCtlTemplateEditorV2;
 using System.Windows.Input;
 using NORVOTRO.Base;
 using NORVOTRO.Util;

@@ -12,7 +12,6 @@ using System.Windows.Input;
 using NORVOTRO.Interface.ViewModel;
 using NORVOTRO.ViewModel;
 using NORVOTRO.Interface.Util;
-using MSC.VC.Common.Service;
 using MSC.VC.Common.Service.Logging;
 
 namespace NORVOTRO.Base

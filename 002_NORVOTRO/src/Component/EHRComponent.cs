@@ -14,7 +14,7 @@ using NORVOTRO.Util;
 using NORVOTRO.ViewModel;
 using MSC.VC.ActiveForms;
 using MSC.VC.Common;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using MSC.VC.Common.VueCentric.Events;
 using Application = System.Windows.Application;
 

@@ -7,15 +7,12 @@
  */
 using System;
 using System.Collections.Generic;
-using sydeLor.Util;
-using sydeLor.VueCentric.Logging;
 using MSC.VC.Common;
 
 namespace NORVOTRO.Model
 {
     public class CommentRecord : BaseModel
     {
-        private static readonly ILogger _logger = Logger.Get();
         /// <summary>
         /// Shared by all instances. Its layout is registered in the static constructor, which the
         /// runtime runs before FromRecord can use it.

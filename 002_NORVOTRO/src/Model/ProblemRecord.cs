@@ -9,19 +9,11 @@
  * row and one row per qualifier.
  */
 using NORVOTRO.Base;
-using NORVOTRO.Common;
-using NORVOTRO.Common.Service.FMClass;
-using NORVOTRO.Common.Service.Logging;
-using NORVOTRO.Common.UIComponent;
-using NORVOTRO.FMRpc;
 using NORVOTRO.Model.Repository;
-using NORVOTRO.Properties;
-using NORVOTRO.Service.Database.DBModel;
 using NORVOTRO.Util;
 using MSC.VC.Common;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric.Centralite;
-using MSC.VC.Common.VueCentric.Context;
+using CDACommon.Service.Message;
+using static CDACommon.VueCentric.Context;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -911,7 +903,7 @@ namespace NORVOTRO.Model
         /// <summary>
         /// The constructor sets this to a new Visit, so it is non-null on fresh records.
         /// </summary>
-        public MSC.VC.Common.VueCentric.Context.Visit Visit { get; set; }
+        public NORVOTRO.Model.Visit Visit { get; set; }
 
         public ObservableCollection<VisitInstruction> VisitInstructions { get; set; }
         public ObservableCollection<VisitInstruction> OBNotes { get; set; }

@@ -5,7 +5,7 @@
  * IENs are gathered.
  */
 using NORVOTRO.Model;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@
  * Times a single BGOPROB GET call with fixed filter arguments and a final argument of 2, with
  * eye-related data forced on; an empty result is not recorded.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Performance
 {

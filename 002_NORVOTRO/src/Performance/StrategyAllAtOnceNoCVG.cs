@@ -2,7 +2,7 @@
  * Times the same BGOPROB GET call with a final argument of 0. ForceGetEyeRelated is not
  * overridden, so the eye-related setting stays as it was.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Performance
 {

@@ -2,7 +2,7 @@
  * Times the BGOPROB GET call with a final argument of 2 and eye-related data forced off; an empty
  * result is not recorded.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Performance
 {

@@ -3,7 +3,7 @@
  * EDPROB returns stub lines, and each stub gets a BGOPROB1 GETONE background call. That call is
  * waited for before the next one starts.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using System;
 using System.Windows.Forms;
 

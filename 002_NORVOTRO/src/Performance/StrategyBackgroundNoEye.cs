@@ -1,4 +1,4 @@
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using System;
 using System.Windows.Forms;
 

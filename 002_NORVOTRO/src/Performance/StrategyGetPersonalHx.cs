@@ -2,7 +2,7 @@
  * Times one BGOPROB GET call with "P" as the filter argument and eye-related data forced on. It
  * always returns true, so every sample is recorded.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Performance
 {

@@ -2,7 +2,7 @@
  * Times one BGOPROB1 EDPROB call with eye-related data forced on. It always returns true, so empty
  * results are still recorded.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Performance
 {

@@ -2,7 +2,7 @@
  * Times one BGOPROB1 EDPROB call with a trailing argument of 1 and eye-related data forced on; an
  * empty result is dropped as a failed sample.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Performance
 {

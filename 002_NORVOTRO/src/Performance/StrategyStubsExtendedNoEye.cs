@@ -2,7 +2,7 @@
  * Makes the same BGOPROB1 EDPROB call with a trailing argument of 1, but with eye-related data
  * forced off; samples that return no lines are not recorded.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Performance
 {

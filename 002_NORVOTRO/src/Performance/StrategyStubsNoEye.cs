@@ -2,7 +2,7 @@
  * Times one BGOPROB1 EDPROB call without the extra argument and with eye-related data forced off;
  * empty results are skipped as failed samples.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Performance
 {

@@ -2,7 +2,7 @@
  * Times a patient's problems fetched one by one with plain blocking calls and eye-related data
  * forced on. BGOPROB1 EDPROB supplies the stubs, then BGOPROB1 GETONE runs for each stub's IEN.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using System;
 
 namespace NORVOTRO.Performance

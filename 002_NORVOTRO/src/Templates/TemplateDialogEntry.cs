@@ -16,7 +16,7 @@ using System.Linq;
 using System.Windows.Forms;
 using NORVOTRO.Model;
 using NORVOTRO.Util;
-using MSC.VC.Common.Service.Message;
+using CDACommon.Service.Message;
 
 #endregion
 

@@ -19,7 +19,7 @@ using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.Util;
 using MSC.VC.Common;
-using MSC.VC.Common.Service.Message;
+using CDACommon.Service.Message;
 using MSC.VC.Controls;
 
 namespace NORVOTRO.Templates

@@ -5,7 +5,6 @@
 using System;
 using System.Windows.Forms;
 
-using MSC.VC.Common.Controls.CommonForm;
 
 namespace NORVOTRO.Templates {
 	internal class WebLabel : FieldLabel {

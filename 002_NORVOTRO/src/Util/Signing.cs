@@ -8,7 +8,7 @@
 using System;
 using NORVOTRO.Model;
 
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using BEHESigService;
 
 namespace NORVOTRO.Util

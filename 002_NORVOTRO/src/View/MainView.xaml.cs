@@ -20,8 +20,8 @@ using System.Windows.Input;
 using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.ViewModel;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric.Context;
+using CDACommon.Service.Message;
+using static CDACommon.VueCentric.Context;
 
 namespace NORVOTRO.View
 {

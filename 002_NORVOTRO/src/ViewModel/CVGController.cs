@@ -17,7 +17,7 @@ using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.Util;
 using NORVOTRO.ViewModel;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.ViewModel {
     public class CVGController {

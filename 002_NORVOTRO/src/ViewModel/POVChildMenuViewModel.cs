@@ -16,7 +16,7 @@ using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.Util;
 using NORVOTRO.View;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.ViewModel
 {

@@ -13,7 +13,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using NORVOTRO.Util;
 using CSS_Patient;
-using MSC.VC.Common.VueCentric.Context;
+using static CDACommon.VueCentric.Context;
 
 namespace NORVOTRO.ViewModel
 {

@@ -14,10 +14,7 @@ using NORVOTRO.Model.Repository;
 using NORVOTRO.Services;
 using NORVOTRO.Util;
 using NORVOTRO.View;
-using NORVOTRO.View.Problems;
-using MSC.VC.Common.Modeling.CIA.VIM.Exceptions;
-using MSC.VC.Common.VueCentric;
-using MSC.VC.Vue2.ClinDataSessMgr;
+using CDACommon.VueCentric;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -244,7 +241,7 @@ namespace NORVOTRO.ViewModel
                         {
                             // Any failure, including one in the service call, is shown as an error
                             // message instead of reaching the command binding.
-                            MSC.VC.Common.Service.Message.MessageService.ErrorMessage(ex, "Get SCT Error");
+                            CDACommon.Service.Message.MessageService.ErrorMessage(ex, "Get SCT Error");
                         }
                     }, _ => IsHistoricalData);
             }     
@@ -273,7 +270,7 @@ namespace NORVOTRO.ViewModel
                     }
                     catch (Exception ex)
                     {
-                        MSC.VC.Common.Service.Message.MessageService.ErrorMessage(ex, "GetSNOMED Error");
+                        CDACommon.Service.Message.MessageService.ErrorMessage(ex, "GetSNOMED Error");
                     }
                 }, _ => true);
             }

@@ -19,17 +19,12 @@ using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.View;
 using NORVOTRO.Util;
-using NORVOTRO.ProcessViewModel.Services;
 using NORVOTRO.ViewModel.PickList;
-using MSC.VC.Common.Service.Message;
-using MSC.Work.Domain;
-using CivilianBH.Components;
-using NORVOTRO.View.PickList;
-using NORVOTRO.View.Controls;
-using static NORVOTRO.Model.LexiconRepository;
+using CDACommon.Service.Message;
 using System.Windows.Threading;
 using System.Collections;
 
+using NORVOTRO.View.PickList;
 namespace NORVOTRO.ViewModel
 {
     public partial class ProblemViewModel : BaseViewModel, ICloseCommandProvider, ISaveCommandProvider, IComparable<ProblemViewModel>

@@ -14,13 +14,11 @@ using NORVOTRO.Interface.View;
 using NORVOTRO.Interface.ViewModel;
 using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
-using NORVOTRO.Service;
 using NORVOTRO.Services;
 using NORVOTRO.Util;
 using NORVOTRO.View;
 using MSC.VC.Common;
-using MSC.VC.Common.VueCentric;
-using MSC.VC.VC_Objects;
+using CDACommon.VueCentric;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -28,9 +26,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
-using MSC.VC.WPFHelpers;
-using NORVOTRO.Base.Prompts;
-using MSC.VC.Base;
 
 namespace NORVOTRO.ViewModel
 {

@@ -13,14 +13,11 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Data;
 using NORVOTRO.Base;
-using NORVOTRO.Enum;
-using NORVOTRO.Extensions;
 using NORVOTRO.Interface.ViewModel;
 using NORVOTRO.Model;
-using NORVOTRO.Utilities;
 using NORVOTRO.View;
-using MSC.VC.Common.VueCentric;
-using MSC.VC.Common.Service.Message;
+using CDACommon.VueCentric;
+using CDACommon.Service.Message;
 
 namespace NORVOTRO.ViewModel
 {

@@ -13,7 +13,6 @@ using NORVOTRO.Interface.ViewModel;
 using System.Windows.Input;
 using System.Windows.Data;
 using NORVOTRO.ViewModel;
-using NORVOTRO.State;
 
 namespace NORVOTRO.ViewModel
 {

@@ -16,7 +16,7 @@ using System.Windows.Input;
 
 using NORVOTRO.Base;
 using NORVOTRO.Model;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 using NORVOTRO.View;
 

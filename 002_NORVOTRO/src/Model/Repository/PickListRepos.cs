@@ -15,12 +15,10 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using NORVOTRO.ModelView;
 using NORVOTRO.Util;
 using static MSC.VC.Common.DateFunctions;
-using MSC.VC.Common.ModelView.Common;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Model.Repository
 {

@@ -8,10 +8,8 @@
  * come from the shared Context, so a patient and encounter must be in context before most calls.
  */
 using NORVOTRO.Util;
-using BEHSNMDSvc.Classes;
 using MSC.VC.Common;
-using MSC.VC.Common.VueCentric;
-using MSC.VC.Common.VueCentric.Exceptions;
+using CDACommon.VueCentric;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -20,10 +18,9 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using NORVOTRO.Model.Sites;
 using NORVOTRO.Util.Refresh;
 using MSC.VC.Common.Service.Logging;
-using MSC.VC.Common.Service.Message;
+using CDACommon.Service.Message;
 
 namespace NORVOTRO.Model.Repository
 {

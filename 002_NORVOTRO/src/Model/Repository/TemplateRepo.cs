@@ -13,8 +13,8 @@ using System.Linq;
 using NORVOTRO.Templates;
 using NORVOTRO.Util;
 using MSC.VC.Common;
-using MSC.VC.Common.VueCentric;
-using MSC.VC.Common.Service.Message;
+using CDACommon.VueCentric;
+using CDACommon.Service.Message;
 
 namespace NORVOTRO.Model.Repository
 {

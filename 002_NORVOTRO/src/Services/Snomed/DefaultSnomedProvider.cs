@@ -9,7 +9,7 @@ using System;
 using BEHSNMDSvc;
 using MSC.VC.Common;
 using MSC.VC.Common.Service.Logging;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Services.Snomed {
 	public class DefaultSnomedProvider : ISnomedProvider

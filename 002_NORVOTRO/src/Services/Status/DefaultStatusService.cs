@@ -2,7 +2,7 @@
  * Fires a local STATUS session event with the message prefixed by "IPL: ", or an empty string for
  * null or empty.
  */
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.Services.Status {
 	public class DefaultStatusService : IStatus {

@@ -14,11 +14,11 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Linq;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using CIA_CSS;
-using MSC.VC.Common.Performance;
+using CDACommon.Debug;
 using MSC.VC.Common.Service.Logging;
-using MSC.VC.Common.Debugging;
+using CDACommon.Debug;
 using NORVOTRO.Model.Repository;
 
 

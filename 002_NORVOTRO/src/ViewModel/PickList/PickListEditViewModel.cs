@@ -3,16 +3,14 @@ using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.Util;
 using NORVOTRO.View.PickList;
-using CIAWorkstation.WF.SearchForm;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel.Design;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using vcCommon;
 
 namespace NORVOTRO.ViewModel.PickList
 {

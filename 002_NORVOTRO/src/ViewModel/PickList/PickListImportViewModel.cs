@@ -34,7 +34,7 @@ namespace NORVOTRO.ViewModel.PickList
             }
             catch(Exception ex)
             {
-                MSC.VC.Common.Service.Message.MessageService.ErrorMessage(ex, "Import PickList Items Error");
+                CDACommon.Service.Message.MessageService.ErrorMessage(ex, "Import PickList Items Error");
             }
         }), new Predicate<object>(_ => true));
 

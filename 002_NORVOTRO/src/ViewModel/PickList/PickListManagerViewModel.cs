@@ -3,15 +3,13 @@ using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
 using NORVOTRO.Util;
 using NORVOTRO.View.PickList;
-using CIAWorkstation.WF.SearchForm;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using vcCommon;
-using static MSC.VC.Common.VueCentric.Context;
+using static CDACommon.VueCentric.Context;
 
 namespace NORVOTRO.ViewModel.PickList
 {

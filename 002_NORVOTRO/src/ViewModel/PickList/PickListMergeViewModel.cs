@@ -10,7 +10,6 @@ namespace NORVOTRO.ViewModel.PickList
     using System.Collections.ObjectModel;
     using System.Drawing.Printing;
     using Base;
-    using MSC.VC.Common.MDSvc.ExtendedFileManagerService;
     using Interface.ViewModel;
     using Model;
 

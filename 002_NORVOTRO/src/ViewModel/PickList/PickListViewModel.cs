@@ -6,7 +6,7 @@
  * problem list. One shared instance serves every use.
  */
 using System.ComponentModel;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.ViewModel.PickList
 {
@@ -19,11 +19,9 @@ namespace NORVOTRO.ViewModel.PickList
     using NORVOTRO.Services.ProgressiveLoad;
     using NORVOTRO.Util;
     using NORVOTRO.View.PickList;
-    using MSC.VC.Common.MDSvc.ExtendedFileManagerService;
     using Interface.ViewModel;
     using Model;
     using Model.Repository;
-    using MSC.VC.AppFramework;
     using System.Windows.Data;
     using System.Windows.Input;
     using NORVOTRO.Model;

@@ -14,8 +14,8 @@ using NORVOTRO.Services;
 using NORVOTRO.Util;
 using NORVOTRO.View.PickList;
 using Microsoft.Win32;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -413,7 +413,7 @@ namespace NORVOTRO.ViewModel.PickList
                         // name.
                         PickListRecord newPickList = new PickListRecord()
                         {
-                            Owner = new StringId(MSC.VC.Common.VueCentric.Context.User.Name, MSC.VC.Common.VueCentric.Context.User.Handle),
+                            Owner = new StringId(CDACommon.VueCentric.Context.User.Name, CDACommon.VueCentric.Context.User.Handle),
                             Record = { Str = Path.GetFileNameWithoutExtension(openFileDialog.SafeFileName) }
                         };
                         PickListAddViewModel pickListAddViewModel = new PickListAddViewModel()
@@ -760,7 +760,7 @@ namespace NORVOTRO.ViewModel.PickList
             using (new BusyCursor(Cursors.Wait))
             {
                 // Reloads the lists for the current user's handle, with HasCACKey passed through.
-                PickLists = PickListRepos.LoadPickLists(0, 0, MSC.VC.Common.VueCentric.Context.User.Handle, PickListRepos.HasCACKey, 0, false);
+                PickLists = PickListRepos.LoadPickLists(0, 0, CDACommon.VueCentric.Context.User.Handle, PickListRepos.HasCACKey, 0, false);
             }
             // Selecting the first list reloads its items through the SelectedPickList setter.
             if (PickLists.Count > 0) SelectedPickList = PickLists.FirstOrDefault();

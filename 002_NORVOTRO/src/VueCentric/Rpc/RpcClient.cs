@@ -12,8 +12,8 @@ using System.Collections.Generic;
 using NORVOTRO.Interface.Rpc;
 using CIA_CSS;
 using MSC.VC.Common;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 
 namespace NORVOTRO.VueCentric.Rpc
 {
@@ -65,7 +65,7 @@ namespace NORVOTRO.VueCentric.Rpc
     public int CallListAsync(Action<int, IList<string>> callback, string rpc, params object[] args)
     {
       // The returned handle is the value to pass to CancelAsyncCall.
-      int handle = MSC.VC.Common.VueCentric.RpcClient.CallListAsync(rpc, args, callback, null);
+      int handle = CDACommon.VueCentric.RpcClient.CallListAsync(rpc, args, callback, null);
 
       return handle;
     }
