@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace CSS_Patient
 {
-    public interface ICSS_Patient
+    public partial interface ICSS_Patient
     {
         int Handle { get; set; }
         string Name { get; }
@@ -95,7 +95,7 @@ namespace CSS_User
 
 namespace CSS_Site
 {
-    public interface ICSS_Site
+    public partial interface ICSS_Site
     {
         int Handle { get; }
         string Name { get; }
@@ -116,7 +116,7 @@ namespace StandIn
     /// encounter.prepared, user.handle, user.name, user.keys (comma list), site.handle, site.name);
     /// every line is also kept in Settings for the host's own use.
     /// </summary>
-    public static class HostContext
+    public static partial class HostContext
     {
         public static CSS_Patient.Patient Patient { get; } = new CSS_Patient.Patient();
         public static CSS_Encounter.Encounter Encounter { get; } = new CSS_Encounter.Encounter();
@@ -146,6 +146,7 @@ namespace StandIn
             User.Keys.AddRange(Text("user.keys").Split(',').Select(k => k.Trim()).Where(k => k != ""));
             Site.Handle = Int("site.handle");
             Site.Name = Text("site.name");
+            LoadVisit();
         }
 
         public static string Text(string key)

@@ -28,9 +28,14 @@ namespace MSC.VC.Common
 
     public static partial class StringFunctions
     {
-        /// <summary>The pos-th (1-based) piece of data split by delim, or "" when there is none.</summary>
-        public static string Piece(this string data, string delim, int pos = 1)
+        /// <summary>
+        /// The pos-th (1-based, default 1) piece of data split by delim, or "" when there is none.
+        /// pos is a params array so that a part's own Piece(this string, string, int), imported
+        /// beside this one, is the better match for its callers and no call is ambiguous.
+        /// </summary>
+        public static string Piece(this string data, string delim, params int[] position)
         {
+            var pos = position.Length > 0 ? position[0] : 1;
             if (data == null || pos < 1)
                 return "";
             var pieces = data.Split(new[] { delim }, StringSplitOptions.None);

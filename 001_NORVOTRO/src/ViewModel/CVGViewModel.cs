@@ -17,6 +17,8 @@ using System.Windows.Controls;
 using NORVOTRO.Templates;
 using System.Windows.Threading;
 using BEHESigService;
+using NORVOTRO.Base;
+using NORVOTRO.Interface.ViewModel;
 
 namespace NORVOTRO.ViewModel
 {

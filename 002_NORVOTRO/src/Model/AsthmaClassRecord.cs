@@ -6,8 +6,8 @@ namespace NORVOTRO.Model
 {
     public class AsthmaClassRecord
     {
-        private string _vAsthmaIEN;
-        public string VAsthmaIEN
+        private int _vAsthmaIEN;
+        public int VAsthmaIEN
         {
             get { return _vAsthmaIEN; }
             set { _vAsthmaIEN = value; }
@@ -22,7 +22,7 @@ namespace NORVOTRO.Model
 
         public AsthmaClassRecord()
         {
-            VAsthmaIEN = "";
+            VAsthmaIEN = 0;
             Classification = "";
         }
     }

@@ -8,6 +8,8 @@
 using System;
 using System.Collections.Generic;
 using MSC.VC.Common;
+using NORVOTRO.Base;
+using NORVOTRO.Util;
 
 namespace NORVOTRO.Model
 {
@@ -27,7 +29,7 @@ namespace NORVOTRO.Model
         /// </summary>
         public CommentRecord()
         {
-            CommentIEN = "";
+            CommentIEN = 0;
             Number = "";
             Narrative = "";
             EnteredDate = VCInit.VCSession().HostDateTime;
@@ -41,11 +43,11 @@ namespace NORVOTRO.Model
             _kRecs.AddKeyedRecord("N^Problem IEN^Comment IEN^Facility IEN^Comment Number^Narrative^Status^Entered Date^Entered By^Comment ID");
         }
 
-        public string ProblemIEN { get; set; }
+        public long ProblemIEN { get; set; }
 
-        public string CommentIEN { get; set; }
+        public long CommentIEN { get; set; }
 
-        public string FacilityIEN { get; set; }
+        public int FacilityIEN { get; set; }
 
         public string Number { get; set; }
 
@@ -66,6 +68,12 @@ namespace NORVOTRO.Model
 
         public DateTime EnteredDate { get; set; }
         public string EnteredBy { get; set; }
+
+        /// <summary>Who entered the comment (the entered-by value).</summary>
+        public string Author { get => EnteredBy; set => EnteredBy = value; }
+
+        /// <summary>What saving does with the comment.</summary>
+        public RPCPrepareAction DBFlag { get; set; }
         public string CommentID { get; set; }
 
         /// <summary>
@@ -79,9 +87,9 @@ namespace NORVOTRO.Model
 
             Dictionary<string, string> kVs = _kRecs.GetKeyedValues(recRow);
 
-            record.ProblemIEN = kVs["Problem IEN"];
-            record.CommentIEN = kVs["Comment IEN"];
-            record.FacilityIEN = kVs["Facility IEN"];
+            record.ProblemIEN = kVs["Problem IEN"].ToLongDef(0);
+            record.CommentIEN = kVs["Comment IEN"].ToLongDef(0);
+            record.FacilityIEN = kVs["Facility IEN"].ToIntDef(0);
             record.Number = kVs["Comment Number"];
             record.Narrative = kVs["Narrative"];
             record.Status = kVs["Status"];
@@ -103,9 +111,9 @@ namespace NORVOTRO.Model
             List<string> recRows = new List<string>();
 
             AddRecRow(recRows,
-                        record.ProblemIEN,
-                        record.CommentIEN,
-                        record.FacilityIEN,
+                        record.ProblemIEN.ToString(),
+                        record.CommentIEN.ToString(),
+                        record.FacilityIEN.ToString(),
                         record.Number,
                         record.Narrative,
                         record.Status

@@ -9,10 +9,10 @@ namespace NORVOTRO.Model
 {
     public class EducationRecord
     {
-        private string _ien;
+        private int _ien;
         private string _topic;
         private DateTime _date;
-        private string _providerIen;
+        private int _providerIen;
         private string _providerName;
         private string _edMneumonic = "";
         private bool _isSelected;
@@ -22,7 +22,7 @@ namespace NORVOTRO.Model
 
         public string EDCVIEN;
 
-        public string IEN
+        public int IEN
         {
             get { return _ien; }
             set { _ien = value; }
@@ -40,7 +40,7 @@ namespace NORVOTRO.Model
             set { _date = value; }
         }
 
-        public string ProviderIEN
+        public int ProviderIEN
         {
             get { return _providerIen; }
             set { _providerIen = value; }
@@ -75,6 +75,28 @@ namespace NORVOTRO.Model
             get { return _isSaved; }
             set { _isSaved = value; }
         }
+
+        /// <summary>The date of the education (Date).</summary>
+        public DateTime EducationDate
+        {
+            get { return Date; }
+            set { Date = value; }
+        }
+
+        public long ProblemIEN { get; set; }
+        public int VisitIEN { get; set; }
+        public string Description { get; set; }
+        public string EducationType { get; set; }
+        public string ComprehensionLevel { get; set; }
+        public int PortionOfDuration { get; set; }
+        public string ReadinessToLearn { get; set; }
+        public string SNMD { get; set; }
+
+        /// <summary>The topic as summaries name it: its text, trimmed.</summary>
+        public string NormalizedTopic => (Topic ?? "").Trim();
+
+        /// <summary>The topic with its subtopic mnemonic when it has its own, as summaries list it.</summary>
+        public string MixedTypeSubtopicDisplayText => string.IsNullOrEmpty(_edMneumonic) ? NormalizedTopic : NormalizedTopic + " (" + _edMneumonic + ")";
 
         public EducationRecord()
         {

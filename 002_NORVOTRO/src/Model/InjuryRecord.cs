@@ -40,8 +40,8 @@ namespace NORVOTRO.Model
         /// <summary>
         /// Defaults to VCInit.VCSession().HostDateTime
         /// </summary>
-        private DateTime _date;
-        public DateTime Date
+        private DateTime? _date;
+        public DateTime? Date
         {
             get { return _date; }
             set { _date = value; }
@@ -50,21 +50,28 @@ namespace NORVOTRO.Model
         /// <summary>
         /// Defaults to VCInit.VCSession().HostDateTime
         /// </summary>
-        private DateTime _onset;
-        public DateTime Onset
+        private IPDate _onset;
+        public IPDate Onset
         {
             get { return _onset; }
             set { _onset = value; }
         }
 
+        /// <summary>What the injury is associated with.</summary>
+        public string AssociatedWith { get; set; }
+
+        /// <summary>The visit the injury was recorded on.</summary>
+        public int VisitIEN { get; set; }
+
         public InjuryRecord()
         {
             // HostDateTime is read in two separate calls, one for each field.
             Date = VCInit.VCSession().HostDateTime;
-            Onset = VCInit.VCSession().HostDateTime;
+            var today = VCInit.VCSession().HostDateTime;
+            Onset = new IPDate(today.Year, today.Month, today.Day);
         }
 
-        public InjuryRecord(string cause, string code, string place, string episodicity, DateTime onset)
+        public InjuryRecord(string cause, string code, string place, string episodicity, IPDate onset)
         {
             Cause = cause;
             Code = code;

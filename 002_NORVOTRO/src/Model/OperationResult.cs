@@ -13,7 +13,7 @@ namespace NORVOTRO.Model
         /// StatusOk can make it null.
         /// </summary>
         private Nullable<bool> myStatusOk;
-        private string myCode;
+        private long myCode;
         private string myMessage;
 
         public Nullable<bool> StatusOk
@@ -22,7 +22,7 @@ namespace NORVOTRO.Model
             set { myStatusOk = value; }
         }
 
-        public string Code
+        public long Code
         {
             get { return myCode; }
             set { myCode = value; }
@@ -34,14 +34,14 @@ namespace NORVOTRO.Model
             set { myMessage = value; }
         }
 
-        public OperationResult(string code, string message)
+        public OperationResult(long code, string message)
         {
             Code = code;
             Message = message;
             StatusOk = false;
         }
 
-        public OperationResult(string code, string message, bool status)
+        public OperationResult(long code, string message, bool status)
         {
             Code = code;
             Message = message;

@@ -19,6 +19,7 @@ namespace NORVOTRO.Model
         public static ProblemStatus Social { get; set; }
         public static ProblemStatus Inactive { get; set; }
         public static ProblemStatus PersonalHx { get; set; }
+        public static ProblemStatus RoutineAdmin { get; set; }
 
         /// <summary>
         /// Keys are the lookup codes FromCode matches against, compared exactly and
@@ -34,6 +35,7 @@ namespace NORVOTRO.Model
             Social = new ProblemStatus("SOCIAL", "Social/Environmental");
             Inactive = new ProblemStatus("INACTIVE", "Inactive");
             PersonalHx = new ProblemStatus("PERSONHX", "Personal Hx");
+            RoutineAdmin = new ProblemStatus("ROUTINE", "Routine/Admin");
 
             _byCode = new Dictionary<string, ProblemStatus>
                           {
@@ -42,7 +44,8 @@ namespace NORVOTRO.Model
                               {"EPISODIC", Episodic},
                               {"SOCIAL", Social},
                               {"INACTIVE", Inactive},
-                              {"PERSONALHX", PersonalHx}
+                              {"PERSONALHX", PersonalHx},
+                              {"ROUTINE", RoutineAdmin}
                           };
         }
 
@@ -64,6 +67,8 @@ namespace NORVOTRO.Model
             // SOCIAL.
             if (code != null && code.Contains("SOCIAL"))
                 code = "SOCIAL";
+            if (code != null && code.Contains("ROUTINE"))
+                code = "ROUTINE";
             if (!String.IsNullOrEmpty(code))
             {
                 if (_byCode.Keys.Contains(code))

@@ -5,13 +5,15 @@
  * source.
  */
 using System;
+using NORVOTRO.Base;
+using NORVOTRO.Util;
 
 namespace NORVOTRO.Model
 {
-    public class QualifierRecord : ICloneable
+    public class QualifierRecord : BaseModel, ICloneable
     {
         private String myType;
-        private String myIEN;
+        private int myIEN;
         private String mySNOMEDConceptID;
         private String mySNOMEDDescID;
         private String myTerm;
@@ -29,7 +31,7 @@ namespace NORVOTRO.Model
             set { myType = value; }
         }
 
-        public String IEN
+        public int IEN
         {
             get { return myIEN; }
             set { myIEN = value; }
@@ -59,6 +61,26 @@ namespace NORVOTRO.Model
             set { myEnteredBy = value; }
         }
 
+        /// <summary>EnteredBy as a number.</summary>
+        public int EnteredByIEN
+        {
+            get { return EnteredBy.ToIntDef(0); }
+            set { EnteredBy = value.ToString(); }
+        }
+
+        /// <summary>The group of the qualifier's choices (one of a group is picked).</summary>
+        public String GroupName { get; set; }
+
+        public QualifierRecord()
+        {
+        }
+
+        public QualifierRecord(String term, String groupName)
+        {
+            Term = term;
+            GroupName = groupName;
+        }
+
         public String EnteredDate
         {
             get { return myEnteredDate; }
@@ -74,7 +96,11 @@ namespace NORVOTRO.Model
         public bool IsSelected
         {
             get { return amSelected; }
-            set { amSelected = value; }
+            set
+            {
+                amSelected = value;
+                NotifyPropertyChanged("IsSelected");
+            }
         }
 
         /// <summary>

@@ -5,8 +5,8 @@ namespace NORVOTRO.Model
 {
     public class ReadinessRecord
     {
-        private string _ien;
-        public string IEN
+        private int _ien;
+        public int IEN
         {
             get { return _ien; }
             set { _ien = value; }

@@ -15,7 +15,7 @@ namespace NORVOTRO.Model
         /// </summary>
         DateTime myReferralDate;
         string myStatus;
-        string myProviderIEN;
+        int myProviderIEN;
         string myProviderName;
 
         public string ReferralName
@@ -36,7 +36,7 @@ namespace NORVOTRO.Model
             set { myStatus = value; }
         }
 
-        public string ProviderIEN
+        public int ProviderIEN
         {
             get { return myProviderIEN; }
             set { myProviderIEN = value; }

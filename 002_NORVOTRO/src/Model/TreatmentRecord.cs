@@ -11,7 +11,7 @@ namespace NORVOTRO.Model
 {
     public class TreatmentRecord
     {
-        public string IEN { get; set; }
+        public long IEN { get; set; }
 
         public string SNOMEDConceptID { get; set; }
 
@@ -19,23 +19,23 @@ namespace NORVOTRO.Model
 
         public string SNOMEDDesc { get; set; }
 
-        public string ProblemIEN { get; set; }
+        public long ProblemIEN { get; set; }
 
         public DateTime VisitDate { get; set; }
 
         public string Facility { get; set; }
 
-        public string ProviderIEN { get; set; }
+        public long ProviderIEN { get; set; }
 
         public string ProviderName { get; set; }
 
-        public string PatientIEN { get; set; }
+        public int PatientIEN { get; set; }
 
         public string Location { get; set; }
 
         public DateTime EnteredDate { get; set; }
 
-        public string VisitIEN { get; set; }
+        public long VisitIEN { get; set; }
 
         public string VisitCategory { get; set; }
 
@@ -51,6 +51,11 @@ namespace NORVOTRO.Model
 
         public bool IsSaved { get; set; }
         public bool Delete { get; set; }
+
+        /// <summary>The treatment as the problem's summaries show it: its SNOMED description.</summary>
+        public string Description => SNOMEDDesc;
+
+        public string Narrative => SNOMEDDesc;
     }
 
     public class GroupItem : TreatmentRecord

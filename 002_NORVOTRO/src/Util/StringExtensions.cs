@@ -95,6 +95,13 @@ namespace NORVOTRO.Util
             return MFunctions.Piece(data, delim, start, end);
         }
 
+        /// <summary>data with its pieces start..end (end 0: start alone) set to value.</summary>
+        public static string SetPiece(this string data, string delim, string value, int start, int end)
+        {
+            MFunctions.SetPiece(ref data, delim, value, start, end);
+            return data;
+        }
+
         public static int PieceCount(this string data, string delim)
         {
             return MFunctions.PieceCount(data, delim);

@@ -23,8 +23,16 @@ namespace CDACommon.VueCentric
             Callback(data);
         }
 
+        /// <summary>Hears the server's errors when set; without it an error throws.</summary>
+        public Action<int, int, string> ErrorCallback { get; set; }
+
         public void RPCCallbackError(int handle, int errorCode, string errorText)
         {
+            if (ErrorCallback != null)
+            {
+                ErrorCallback(handle, errorCode, errorText);
+                return;
+            }
             throw new Exception(errorText);
         }
     }

@@ -422,6 +422,45 @@ namespace CDACommon.VueCentric
         }
 
         /// <summary>
+        /// The list form of CallStringAsync: the reply reaches callback as lines, with the call's
+        /// handle, which the method also returns (for AbortAsyncRpc); an error from the server
+        /// reaches errorCallback (handle, code, text) when one is given.
+        /// </summary>
+        public static int CallListAsync(string rpc, object[] args, Action<int, IList<string>> callback, Action<int, int, string> errorCallback)
+        {
+            EnsureSession();
+            ForegroundOperationRequested = true;
+            try
+            {
+                var handler = new RpcAsyncHandler();
+                handler.Callback = d =>
+                {
+                    _handlers.Remove(handler.Handle);
+                    callback(handler.Handle, GetList(d));
+                };
+                handler.ErrorCallback = errorCallback;
+                lock (RpcLock)
+                {
+                    handler.Handle = Context.Session.CallRPCAsync(rpc, args, handler, false);
+                }
+                _handlers[handler.Handle] = handler;
+                return handler.Handle;
+            }
+            finally
+            {
+                ForegroundOperationRequested = false;
+            }
+        }
+
+        /// <summary>Aborts an asynchronous call by its handle; its callback is not called.</summary>
+        public static void AbortAsyncRpc(int handle)
+        {
+            EnsureSession();
+            Context.Session.CallRPCAbort(handle);
+            _handlers.Remove(handle);
+        }
+
+        /// <summary>
         /// Called first by the foreground methods that use Context.Session. It throws
         /// ObjectDisposedException naming RpcClient when there is no session.
         /// </summary>

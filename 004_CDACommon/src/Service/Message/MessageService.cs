@@ -299,6 +299,19 @@ namespace CDACommon.Service.Message
 			}
 		}
 
+		/// <summary>The message names the problem list's callers use (NORVOTRO): each passes on to Error, Info, Warn or Debug.</summary>
+		public static void ErrorMessage(Exception ex, string title = null) => Error(ex, title);
+
+		public static void ErrorMessage(string message, string title = null) => Error(message, title);
+
+		public static void ErrorMessage(string message, Exception ex, string title = null) => Error(message, ex, title);
+
+		public static void InfoMessage(string message, string title = null) => Info(message, title);
+
+		public static void WarnMessage(string message, string title = null) => Warn(message, title);
+
+		public static void DebugErrorMessage(string message, Exception ex, string title = null) => Debug(ex == null ? message : message + Environment.NewLine + ex, title);
+
 		public static void Error(string message, Exception ex, string title = null)
 		{
 			EnsureService(Assembly.GetCallingAssembly());
