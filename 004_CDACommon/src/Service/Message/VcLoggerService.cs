@@ -41,7 +41,7 @@ namespace CDACommon.Service.Message
 
 		public void Debug(string message, string title = null)
 		{
-			Log(message, title ?? "Debug Message", "DEBUG");
+			Log(title ?? "Debug Message", message, "DEBUG");
 		}
 
 		private void LogError(string message)
