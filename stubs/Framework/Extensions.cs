@@ -62,8 +62,6 @@ namespace MSC.VC.Common
 {
     public static class CommonExtensions
     {
-        public static bool IsEmpty(this string text) => string.IsNullOrEmpty(text);
-
         public static bool IsNotNullOrEmpty(this string text) => !string.IsNullOrEmpty(text);
 
         /// <summary>The FileMan date of a FileMan date text (0 when it is none).</summary>

@@ -1,7 +1,7 @@
 // Stand-in for the host session's events and object registry (CIA_CSS): components subscribe
 // their ICSS_SessionEvents sinks to event names, EventFireLocal hands an event to every sink
 // subscribed to its name (a name ending in "*" covers every name it begins), registered objects
-// can be found by their ProgId, and HostDateTime is this machine's clock.
+// can be found by their ProgId, HostDateTime is this machine's clock and SiteName the site's name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +12,7 @@ namespace CIA_CSS
     public partial interface ICSS_Session
     {
         DateTime HostDateTime { get; }
+        string SiteName { get; }
         void EventSubscribe(string eventName, ICSS_SessionEvents sink);
         void EventUnsubscribe(string eventName, ICSS_SessionEvents sink);
         void EventFireLocal(string eventName, string eventStub);
@@ -25,6 +26,8 @@ namespace CIA_CSS
         private readonly List<object> _registered = new List<object>();
 
         public DateTime HostDateTime => DateTime.Now;
+
+        public string SiteName => StandIn.HostContext.Site.Name;
 
         /// <summary>Every event fired, "NAME <- stub" (lock it to read).</summary>
         public List<string> FiredEvents { get; } = new List<string>();

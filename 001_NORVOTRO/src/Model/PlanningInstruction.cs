@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using NORVOTRO.Base;
 using MSC.VC.Common;
+using NORVOTRO.Util;
 namespace NORVOTRO.Model
 {
     /// <summary>
@@ -9,7 +11,7 @@ namespace NORVOTRO.Model
     /// step through its setters.
     /// </summary>
     [ComVisible(false)]
-    public class PlanningInstruction : BaseModel
+    public class PlanningInstruction : BaseModel, ISignable
     {
         
         /// <summary>
@@ -207,6 +209,40 @@ namespace NORVOTRO.Model
             }
         }
         public string TypeCh { get; set; }
+
+        /// <summary>Whether the item is marked for deletion when the POVs are saved.</summary>
+        public DeleteManager.DeleteStatus IPStatus { get; set; }
+
+        /// <summary>What the item is, as messages name it: its text.</summary>
+        public string Domain => Texts.Value;
+
+        public StringId Provider => new StringId(Author, ProviderIEN);
+
+        /// <summary>The entered date in local time.</summary>
+        public DateTime DateLocalize => EnteredDate.ToLocalTime();
+
+        /// <summary>The entered day, which groups the items of one day.</summary>
+        public DateTime DateCreated => EnteredDate.Date;
+
+        /// <summary>The entered date as a FileMan date.</summary>
+        public string ItemDate => DateFunctions.DateToFMDateStr(EnteredDate);
+
+        /// <summary>Whether the user may delete the item (the server decides: BGOCPLAN OKDEL).</summary>
+        public bool UserCanDelete => Model.Repository.ProblemRepos.ProviderCanDelete(IType, IEN, CDACommon.VueCentric.Context.User.Handle);
+
+        /// <summary>An unsigned item the user entered can be signed.</summary>
+        public bool CanSign()
+        {
+            return IsUnSigned && ProviderIEN == CDACommon.VueCentric.Context.User.Handle;
+        }
+
+        public string SignatureGroupName => IType == InstructionType.CarePlan ? "Care Plan Instruction" : "Goal Note";
+
+        public string SignatureUID => ProblemIEN + "|" + IEN;
+
+        public string SignatureText => Texts.Value.MaxStr(80);
+
+        public IEnumerable<int> SignatureGroups => IType == InstructionType.CarePlan ? Const.SigGroups.CarePlan : Const.SigGroups.GoalNote;
 
         /// <summary>
         /// The entry date is the host session's date with the time stripped.

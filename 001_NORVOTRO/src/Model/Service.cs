@@ -11,5 +11,7 @@ namespace NORVOTRO.Model {
         public string Status { get; set; }
         public int ProviderIEN { get; set; }
         public string ProviderName { get; set; }
+        public StringId Provider => new StringId (ProviderName, ProviderIEN);
+        public DateTime DateOfService => ConsultDate;
     }
 }

@@ -1,16 +1,18 @@
 namespace NORVOTRO.Model {
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel;
     using System.Runtime.InteropServices;
     using System.Windows;
     using MSC.VC.Common;
+    using NORVOTRO.Util;
 
     /// <summary>
     /// An instruction attached to a visit. As a DependencyObject, it belongs to the thread that
     /// created it.
     /// </summary>
     [ComVisible (false)]
-    public class VisitInstruction : DependencyObject, INotifyPropertyChanged {
+    public class VisitInstruction : DependencyObject, INotifyPropertyChanged, ISignable {
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// The default date is read from the session once, when the property is registered. Every
@@ -23,10 +25,55 @@ namespace NORVOTRO.Model {
             PropertyChanged?.Invoke (this, new PropertyChangedEventArgs (propertyName));
         }
 
+        public VisitInstruction () : this (InstructionType.VisitIns) {
+        }
+
+        /// <summary>One class holds visit instructions and OB notes: type says which.</summary>
+        public VisitInstruction (InstructionType type) {
+            InstructionType = type;
+        }
+
+        public InstructionType InstructionType { get; }
+
+        /// <summary>Whether the item is marked for deletion when the POVs are saved.</summary>
+        public DeleteManager.DeleteStatus VIStatus { get; set; }
+
+        /// <summary>1 once the item is deleted (entered in error), else 0.</summary>
+        public int Deleted { get; set; }
+
+        public string Text => Texts.Value;
+
+        /// <summary>What the item is, as messages name it: its text.</summary>
+        public string Domain => Texts.Value;
+
+        public StringId Provider => new StringId (ProviderName, ProviderIEN);
+
+        /// <summary>The entered date in local time.</summary>
+        public DateTime DateLocalize => EnteredDate.ToLocalTime ();
+
+        /// <summary>The entered day, which groups the items of one day.</summary>
+        public DateTime DateCreated => EnteredDate.Date;
+
+        /// <summary>Whether the user may delete the item (the server decides: BGOVVI OKDEL).</summary>
+        public bool UserCanDelete => Repository.ProblemRepos.ProviderCanDelete (InstructionType.VisitIns, IEN, CDACommon.VueCentric.Context.User.Handle);
+
+        /// <summary>An unsigned item the user entered can be signed.</summary>
+        public bool CanSign () {
+            return IsUnSigned && ProviderIEN == CDACommon.VueCentric.Context.User.Handle;
+        }
+
+        public string SignatureGroupName => InstructionType == InstructionType.OBNote ? "OB Note" : "Visit Instruction";
+
+        public string SignatureUID => ProblemIEN + "|" + IEN;
+
+        public string SignatureText => Texts.Value.MaxStr (80);
+
+        public IEnumerable<int> SignatureGroups => InstructionType == InstructionType.OBNote ? Util.Const.SigGroups.ObNote : Util.Const.SigGroups.VisitInstruction;
+
         public VisitInstruction Clone () {
             // Texts is copied into a new field, so editing the clone leaves this one alone.
             // ContextVisit is shared, not copied.
-            var i = new VisitInstruction {
+            var i = new VisitInstruction (InstructionType) {
                 ContextVisit = ContextVisit,
                 EnteredDate = EnteredDate,
                 Facility = Facility,

@@ -81,6 +81,12 @@ namespace NORVOTRO.Model
         /// indexing throws. The constructor runs first, so its session defaults are overwritten by
         /// the row values.
         /// </summary>
+        /// <summary>The comment of one caret-delimited row ("N^problem IEN^...").</summary>
+        internal static CommentRecord FromRecord(string recRow)
+        {
+            return FromRecord(recRow.Split('^'));
+        }
+
         internal static CommentRecord FromRecord(string[] recRow)
         {
             CommentRecord record = new CommentRecord();

@@ -734,6 +734,7 @@ namespace NORVOTRO.Templates
                     ctrl = tBx;
                     break;
                 case TemplateFieldType.DftComboBox:
+                    {
                     TvcComboBox cBx = new TvcComboBox
                     {
                         Parent = Entry.FPanel, 
@@ -763,6 +764,7 @@ namespace NORVOTRO.Templates
                     }
                     ctrl = cBx;
                     break;
+                    }
                 case TemplateFieldType.DftButton:
                     TemplateFieldButton btn = new TemplateFieldButton
                                                   {

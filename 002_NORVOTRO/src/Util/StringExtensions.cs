@@ -102,6 +102,11 @@ namespace NORVOTRO.Util
             return data;
         }
 
+        public static bool IsEmpty(this string data)
+        {
+            return string.IsNullOrEmpty(data);
+        }
+
         public static int PieceCount(this string data, string delim)
         {
             return MFunctions.PieceCount(data, delim);
