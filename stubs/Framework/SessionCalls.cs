@@ -57,14 +57,15 @@ namespace CIA_CSS
 
         /// <summary>
         /// Makes the call at once (it is in the call log when this returns) and hands the reply
-        /// (lines joined by CRLF) to events.RPCCallback after returning its handle: through the
+        /// (as comma text, as CallRPCList returns it and the parts' list callbacks read it) to
+        /// events.RPCCallback after returning its handle: through the
         /// caller's SynchronizationContext when it has one, as the host does on its UI thread,
         /// otherwise on a pool thread. An aborted call is not answered. option: unused here.
         /// </summary>
         public int CallRPCAsync(string rpc, object[] args, ICSS_SessionEvents events, bool option)
         {
             var handle = Interlocked.Increment(ref _lastHandle);
-            var data = string.Join("\r\n", RpcServer.Call(rpc, args));
+            var data = MSC.VC.Common.Utility.ListToCommaText(RpcServer.Call(rpc, args));
             SendOrPostCallback answer = state =>
             {
                 lock (_aborted)

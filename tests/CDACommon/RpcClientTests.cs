@@ -74,7 +74,7 @@ namespace Tests.CDACommon
             RpcClient.CallStringAsync("ORQQPL LIST", new object[] { "42", "A" }, d => { data = d; done.Set(); });
 
             Assert.True(done.Wait(5000));
-            Assert.Equal("ASTHMA\r\nHYPERTENSION", data);
+            Assert.Equal("\"ASTHMA\",\"HYPERTENSION\"", data);
             Assert.Equal(new[] { "42 | A" }, Server.Calls("ORQQPL LIST"));
         }
     }
