@@ -13,5 +13,6 @@ namespace NORVOTRO.Model {
         public string ProviderName { get; set; }
         public StringId Provider => new StringId (ProviderName, ProviderIEN);
         public DateTime DateOfService => ConsultDate;
+        public DateTime ServiceWhen => ConsultDate;
     }
 }

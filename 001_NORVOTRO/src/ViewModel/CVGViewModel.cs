@@ -85,7 +85,7 @@ namespace NORVOTRO.ViewModel
 
         List<EducationRecord> _selectedEdSubtopics = new List<EducationRecord>();
 
-        public bool IsBEHPovCvg { get { return Repository.ProblemRepos.IsBEHPovCvg; } }
+        public bool IsBEHPovCvg { get { return Model.Repository.ProblemRepos.IsBEHPovCvg; } }
 
         public VisitInstruction VI { get { return _vi; } set { _vi = value; NotifyPropertyChanged("VI"); } }
         public VisitInstruction OB { get { return _ob; } set { _ob = value; NotifyPropertyChanged("OB"); } }
@@ -205,7 +205,7 @@ namespace NORVOTRO.ViewModel
                 // appended, so a topic is added only once across repeated reads.
                 if (_edSubtopics == null)
                 {
-                    _edSubtopics = Repository.ProblemRepos.GetEdSubtopics();
+                    _edSubtopics = Model.Repository.ProblemRepos.GetEdSubtopics();
                 }
 
                 EducationRecord edRecord;
@@ -243,7 +243,7 @@ namespace NORVOTRO.ViewModel
             {
                 if (_comprehensionLevels == null)
                 {
-                    _comprehensionLevels = Repository.ProblemRepos.GetComprehensionLevels();
+                    _comprehensionLevels = Model.Repository.ProblemRepos.GetComprehensionLevels();
                     // A blank entry is added to the end of the loaded list so that no level can be
                     // chosen. This happens once, when the list is first loaded.
                     _comprehensionLevels.Add("");
@@ -259,7 +259,7 @@ namespace NORVOTRO.ViewModel
         }
 
 
-        public IList<ReadinessRecord> ReadinessRecords { get { return Repository.ProblemRepos.ReadinessRecords; } }
+        public IList<ReadinessRecord> ReadinessRecords { get { return Model.Repository.ProblemRepos.ReadinessRecords; } }
         bool _problemHasEducations;
         public bool ProblemHasEducations
         {
@@ -350,7 +350,7 @@ namespace NORVOTRO.ViewModel
 
                 // Readiness terms map to their IENs. A duplicate Term throws here, and the catch
                 // below then reports it as a constructor error.
-                foreach (var r in Repository.ProblemRepos.ReadinessRecords)
+                foreach (var r in Model.Repository.ProblemRepos.ReadinessRecords)
                 {
                     _readinessDic.Add(r.Term, r.IEN);
                 }
@@ -557,7 +557,7 @@ namespace NORVOTRO.ViewModel
             {
                     if (treatmentRecords[cnt].Delete || String.IsNullOrEmpty(treatmentRecords[cnt].SNOMEDDesc))
                     {
-                    Repository.ProblemRepos.DeleteTreatment(treatmentRecords[cnt]);
+                    Model.Repository.ProblemRepos.DeleteTreatment(treatmentRecords[cnt]);
                     treatmentRecords.Remove(treatmentRecords[cnt]);
                     
                 }
@@ -570,7 +570,7 @@ namespace NORVOTRO.ViewModel
             {
                 if (tr.IsSelected && tr.IEN == 0)
                 {
-                    Repository.ProblemRepos.AddTreatment(tr);
+                    Model.Repository.ProblemRepos.AddTreatment(tr);
                 }
             }
         }
@@ -746,7 +746,7 @@ namespace NORVOTRO.ViewModel
             VI.PatientIEN = Patient.Handle;
             VI.IsSelected = true;
 
-            OperationResult added = Repository.ProblemRepos.AddVisitInstruction(VI);
+            OperationResult added = Model.Repository.ProblemRepos.AddVisitInstruction(VI);
             // A failed or missing status stops the save before any rollback history is recorded or
             // any reload happens.
             if (added.StatusOk == null || !added.StatusOk.Value)
@@ -867,7 +867,7 @@ namespace NORVOTRO.ViewModel
 
             if (GN.IEN == 0)
             {
-                OperationResult added = Repository.ProblemRepos.AddCarePlan(GN);
+                OperationResult added = Model.Repository.ProblemRepos.AddCarePlan(GN);
                 // Unlike SaveVI, a failed add here gives no message. Only the history and the list
                 // are skipped, and the problem is still reloaded below.
                 if (added.StatusOk != null && added.StatusOk.Value)
@@ -888,7 +888,7 @@ namespace NORVOTRO.ViewModel
             }
             else if (!GN.IsSigned)
             {
-                OperationResult added = Repository.ProblemRepos.AddCarePlan(GN);
+                OperationResult added = Model.Repository.ProblemRepos.AddCarePlan(GN);
                 if (added.StatusOk != null && added.StatusOk.Value)
                 {
                     PlanningInstruction newGN = GN.Clone();
@@ -945,7 +945,7 @@ namespace NORVOTRO.ViewModel
                 OldPlanningInstruction = GN.Clone();
                 OldPlanningInstruction.Texts.Value = OriginalGoalNoteText;
  
-                OperationResult added = Repository.ProblemRepos.ReplaceCarePlan(NewPlanningInstruction, GN.IEN);
+                OperationResult added = Model.Repository.ProblemRepos.ReplaceCarePlan(NewPlanningInstruction, GN.IEN);
                 if (added.StatusOk != null && added.StatusOk.Value)
                 {
                     NewPlanningInstruction.IEN = added.Code;
@@ -1021,7 +1021,7 @@ namespace NORVOTRO.ViewModel
 
             if (CP.IEN == 0)
             {
-                OperationResult added = Repository.ProblemRepos.AddCarePlan(CP);
+                OperationResult added = Model.Repository.ProblemRepos.AddCarePlan(CP);
 
                 if (added != null && added.StatusOk != null && added.StatusOk.Value)
                 {
@@ -1041,7 +1041,7 @@ namespace NORVOTRO.ViewModel
             }
             else if (!CP.IsSigned)
             {
-                OperationResult added = Repository.ProblemRepos.AddCarePlan(CP);
+                OperationResult added = Model.Repository.ProblemRepos.AddCarePlan(CP);
                 if (added.StatusOk != null && added.StatusOk.Value)
                 {
                     PlanningInstruction newCP = CP.Clone();
@@ -1095,7 +1095,7 @@ namespace NORVOTRO.ViewModel
                 OldPlanningInstruction = CP.Clone();
                 OldPlanningInstruction.Texts.Value = OriginalCarePlanText;
 
-                OperationResult added = Repository.ProblemRepos.ReplaceCarePlan(NewPlanningInstruction, CP.IEN);
+                OperationResult added = Model.Repository.ProblemRepos.ReplaceCarePlan(NewPlanningInstruction, CP.IEN);
                 if (added.StatusOk != null && added.StatusOk.Value)
                 {
                     NewPlanningInstruction.IEN = added.Code;
@@ -1159,7 +1159,7 @@ namespace NORVOTRO.ViewModel
             OB.PatientIEN = Patient.Handle;
             OB.IsSelected = true;
 
-            OperationResult added = Repository.ProblemRepos.AddOBNote(OB);
+            OperationResult added = Model.Repository.ProblemRepos.AddOBNote(OB);
             if (added.StatusOk == null || !added.StatusOk.Value)
             {
                 ShowMessage(added.Message + " Code: " + added.Code, "AddOBNote error");

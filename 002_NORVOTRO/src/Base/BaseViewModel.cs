@@ -81,7 +81,7 @@ namespace NORVOTRO.Base
             dlg.ShowDialog();
         }
 
-        protected static bool ConfirmMessage(string title, string desc, string message, out string retComment, bool getComment)
+        protected static bool ConfirmMessage(string title, string desc, string message, out string retComment, bool getComment = false)
         {
             var vm = new ConfirmDialogViewModel { Title = title, ItemDesc = message, GetComment = getComment, Message = desc };
             var dlg = new View.ConfirmDialogView() { Context = vm };

@@ -72,6 +72,12 @@ namespace NORVOTRO.Model
         /// <summary>Who entered the comment (the entered-by value).</summary>
         public string Author { get => EnteredBy; set => EnteredBy = value; }
 
+        /// <summary>The comment's IEN (CommentIEN).</summary>
+        public long IEN { get => CommentIEN; set => CommentIEN = value; }
+
+        /// <summary>Whether the comment is marked for deletion when the problem is saved.</summary>
+        public DeleteManager.DeleteStatus CommentStatus { get; set; }
+
         /// <summary>What saving does with the comment.</summary>
         public RPCPrepareAction DBFlag { get; set; }
         public string CommentID { get; set; }

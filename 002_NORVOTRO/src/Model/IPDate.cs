@@ -29,6 +29,9 @@ namespace NORVOTRO.Model
         public int Month { get; }
         public int Day { get; }
 
+        /// <summary>True when the month or the day is unknown.</summary>
+        public bool Imprecise => Month < 1 || Day < 1;
+
         /// <summary>The date with an unknown month or day taken as the first; DateTime.MinValue for an empty date.</summary>
         public DateTime DateTime => Year < 1 ? DateTime.MinValue : new DateTime(Year, Math.Max(Month, 1), Math.Max(Day, 1));
 

@@ -180,7 +180,7 @@ namespace NORVOTRO.ViewModel {
                                                      EnteredDate = Context.Session.HostDateTime,
                                                      EnteredByIEN = Context.User.Handle,
                                                      Event = Context.Session.HostDateTime,
-                                                     IType = selectedGridColumn.Substring(0, 1) == "C" ? InstructionType.Plan : InstructionType.Goal,
+                                                     IType = selectedGridColumn.Substring(0, 1) == "C" ? InstructionType.CarePlan : InstructionType.GoalNote,
                                                      Texts = { Value = storedText },
                                                      SignedDate = storedSigned
                                                  };
@@ -251,7 +251,7 @@ namespace NORVOTRO.ViewModel {
                                                  EnteredDate = Context.Session.HostDateTime,
                                                  EnteredByIEN = Context.User.Handle,
                                                  Event = Context.Session.HostDateTime,
-                                                 IType = selectedGridColumn.Substring(0, 1) == "C" ? InstructionType.Plan : InstructionType.Goal,
+                                                 IType = selectedGridColumn.Substring(0, 1) == "C" ? InstructionType.CarePlan : InstructionType.GoalNote,
                                                  Texts = { Value = storedText },
                                                  SignedDate = storedSigned
                                              };

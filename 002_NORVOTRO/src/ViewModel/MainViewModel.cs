@@ -2014,7 +2014,7 @@ namespace NORVOTRO.ViewModel
             try
             {
                 // ICD to SNOMED Reverse mapping triggered by user clicking on GetSCT Button
-                var rowstring = SnomedService.ExecuteICD9toSNMD(SelectedProblem.ICD, "", "");
+                var rowstring = NORVOTRO.Services.SnomedService.ExecuteICD9toSNMD(SelectedProblem.ICD, "", "");
 
                 // Fewer than three "^" pieces means the answer lacks the description id, concept
                 // id and description, so nothing changes.

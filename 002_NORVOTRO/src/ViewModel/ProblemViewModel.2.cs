@@ -219,7 +219,7 @@ namespace NORVOTRO.ViewModel
                             // Maps the problem's ICD code through SnomedService. The reply is read
                             // as '^'-separated pieces: piece 1 is stored as the description ID,
                             // piece 2 as the concept ID and piece 3 as the description text.
-                            string retVal = SnomedService.ExecuteICD9toSNMD(Problem.ICD, "", "");
+                            string retVal = NORVOTRO.Services.SnomedService.ExecuteICD9toSNMD(Problem.ICD, "", "");
                             // Both of the first two pieces must be non-empty; otherwise no field
                             // changes, though Problem is still announced below.
                             if (retVal.Piece("^", 1) != "" && retVal.Piece("^", 2) != "")

@@ -50,7 +50,7 @@ namespace NORVOTRO.ViewModel
                         // IEN and the dialog still opens.
                         if (this.InAddMode)
                         {
-                            var result = Repository.ProblemRepos.AddProblem(this.Problem);
+                            var result = Model.Repository.ProblemRepos.AddProblem(this.Problem);
                             if (result.StatusOk.HasValue && result.StatusOk.Value)
                             {
                                 this.Problem.IEN = result.Code;
@@ -64,7 +64,7 @@ namespace NORVOTRO.ViewModel
                         };
                         // The OB notes wording appears in the title only when the repository
                         // reports `IsBEHPovCvg`.
-                        if (Repository.ProblemRepos.IsBEHPovCvg)
+                        if (Model.Repository.ProblemRepos.IsBEHPovCvg)
                             cmm.Title = "Replace OB Notes / Visit Instructions / Care Plan / Goal Notes / Care Planning Activities";
                         else
                             cmm.Title = "Replace Visit Instructions / Care Plan / Goal Notes / Care Planning Activities";
@@ -685,7 +685,7 @@ namespace NORVOTRO.ViewModel
             {
                 if (this._severities.Count == 0)
                 {
-                    _severities = Repository.ProblemRepos.GetSeverities();
+                    _severities = Model.Repository.ProblemRepos.GetSeverities();
                     QualifierRecord qr = new QualifierRecord
                     {
                         Term = "",

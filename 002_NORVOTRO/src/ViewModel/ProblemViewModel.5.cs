@@ -537,7 +537,7 @@ namespace NORVOTRO.ViewModel
         /// </summary>
         private bool GetSNOMED(string snomedHint)
         {
-            string result = SnomedService.ExecuteLaterality(snomedHint, true);
+            string result = NORVOTRO.Services.SnomedService.ExecuteLaterality(snomedHint, true);
             if (result.PieceCount("^") < 3)
             {
                 BaseViewModel.ShowMessage("APELON: Execute() returned: " + result + ", should return ( SNOMEDDescID ^ SNOMEDConceptID ^ SNOMEDDesc ).", "Not enough data from APELON : Execute()");

@@ -116,7 +116,7 @@ namespace NORVOTRO.ViewModel
         /// call.
         /// </summary>
         public RPCActionSnapShot(ProblemViewModel pvm, Action callback, object clonedObject, NORVOTRO.Model.RPCAction action, string explanation, string rollbackExplanation, IPLType target,
-            IPLType propertyType, NORVOTRO.Model.InstructionType instType, string previousText, long newIEN)
+            IPLType propertyType, NORVOTRO.Model.InstructionType instType, string previousText, long newIEN = 0)
         {
             PVM = pvm;
             this.Callback = callback;

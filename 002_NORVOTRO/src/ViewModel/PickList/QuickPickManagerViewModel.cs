@@ -130,7 +130,7 @@ namespace NORVOTRO.ViewModel.PickList
                         // The result is a caret-delimited record: field 1 is the description ID, 2
                         // the concept ID, 3 the description (reused as the user narrative), 4 the
                         // mapped ICD and 5 the status.
-                        string result = SnomedService.Execute();
+                        string result = NORVOTRO.Services.SnomedService.Execute();
                         // Both IDs must be present; when either is empty the command ends without
                         // a message.
                         if ((result.Piece("^", 1) != "") && (result.Piece("^", 2) != ""))
