@@ -50,6 +50,7 @@ namespace Tests.CDACommon
             RpcClient.BackgroundLoopInterval = 200;
             try
             {
+                Thread.Sleep(250); // the background loop is now in one of its long pauses
                 RpcClient.BackgroundCallString("ORWPT NAME", s => answered++, "1");
                 RpcClient.BackgroundCallString("ORWPT NAME", s => answered++, "2");
                 RpcClient.CancelQueuedRpcs();
