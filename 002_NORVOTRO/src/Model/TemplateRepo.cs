@@ -30,7 +30,19 @@ namespace NORVOTRO.Model
 
         LogicalDelete = 7,
 
-        None = 8
+        None = 8,
+
+        /// <summary>
+        /// Signing from the POV grid: the signature codes of visit instructions, goal notes, care
+        /// plans and OB notes there (Util.Const.SigGroups.CVG).
+        /// </summary>
+        Sign = 835,
+
+        SignGoalNote = 836,
+
+        SignCarePlan = 837,
+
+        SignOBNote = 838
     }
 
     public enum RPCPrepareAction : int
@@ -201,6 +213,10 @@ namespace NORVOTRO.Model
         /// <summary>
         /// Custom instruction type for OB Notes
         /// </summary>
-        OBNote = 8
+        OBNote = 8,
+        /// <summary>
+        /// Education of a problem on the visit
+        /// </summary>
+        Education = 9
     }
 }

@@ -20,7 +20,8 @@ namespace NORVOTRO.Model
         TtGroup,
         TtDocEx,
         TtGroupEx,
-        TtEnd
+        TtEnd,
+        TtField
     }
 
     /// <summary>What a template's file link points at.</summary>

@@ -55,6 +55,12 @@ namespace CDACommon.VueCentric
 
         public static double FMToday => Instance.FMToday;
 
+        /// <summary>The host's view manager (brings a part's view to the front).</summary>
+        public static CIA_CSS.ICSS_Vim Vim => Session.Vim;
+
+        /// <summary>Shows text in the host's status bar (the session's local STATUS event).</summary>
+        public static void SetStatus(string text) => Session.EventFireLocal("STATUS", text);
+
         #endregion
 
         /// <summary>
