@@ -9,7 +9,7 @@ namespace NORVOTRO.Model
 {
     public class EducationRecord
     {
-        private int _ien;
+        private long _ien;
         private string _topic;
         private DateTime _date;
         private int _providerIen;
@@ -22,7 +22,7 @@ namespace NORVOTRO.Model
 
         public string EDCVIEN;
 
-        public int IEN
+        public long IEN
         {
             get { return _ien; }
             set { _ien = value; }

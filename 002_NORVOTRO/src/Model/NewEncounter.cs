@@ -9,7 +9,7 @@ namespace NORVOTRO.Model
     public class NewEncounter
     {
         public long IEN => Context.Encounter.Handle;
-        public long ProviderIEN => Context.Encounter.Provider;
+        public int ProviderIEN => Context.Encounter.Provider;
         public string ProviderName => Context.Encounter.ProviderName;
         public string LocationName => Context.Encounter.LocationName;
     }

@@ -35,7 +35,7 @@ namespace NORVOTRO.Model
         public QualifierRecord Episodicity { get; set; }
         public string FindingFlag { get; set; }
         public string AsthmaControl { get; set; }
-        public long AsthmaIEN { get; set; }
+        public int AsthmaIEN { get; set; }
         public HealingRecord SelectedHealing { get; set; }
 
         /// <summary>The fracture healing entry of the POV; -1 when there is none.</summary>
@@ -53,7 +53,7 @@ namespace NORVOTRO.Model
             ICD = _row.Piece("^", 5);
             IsPrimaryPOV = _row.Piece("^", 16) == "PRIMARY";
             var asthma = _row.Piece("^", 20);
-            AsthmaIEN = asthma.Piece(";", 1).ToLongDef(0);
+            AsthmaIEN = asthma.Piece(";", 1).ToIntDef(0);
             AsthmaControl = asthma.Piece(";", 2);
             POVProviderText = _row.Piece("^", 22);
             ProblemIEN = _row.Piece("^", 24).ToLongDef(0);
