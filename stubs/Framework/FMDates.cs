@@ -1,4 +1,4 @@
-// Stand-in for the host's FileMan date helpers (MSC.VC.Common.DateFunctions): a FileMan date is
+// Stand-in for the host's FileMan date helpers (MSC.VC.Common.DateFunctions, FMDateTime): a FileMan date is
 // YYYMMDD.HHMMSS, the year less 1700, with 00 for an unknown month or day.
 using System;
 using System.Globalization;
@@ -22,5 +22,21 @@ namespace MSC.VC.Common
     /// <summary>The list parameter of an RPC: values by subscript (the call log shows [subscript=value ; ...]).</summary>
     public class TMultList : System.Collections.Generic.SortedDictionary<string, string>
     {
+    }
+}
+
+namespace MSC.VC.Common
+{
+    /// <summary>A FileMan moment; Freeze is the day the session started, taken once, so every comparison sees the same day.</summary>
+    public class FMDateTime
+    {
+        private FMDateTime(DateTime date)
+        {
+            FMNow = date.DateToFMDate();
+        }
+
+        public static FMDateTime Freeze { get; } = new FMDateTime(DateTime.Today);
+
+        public double FMNow { get; }
     }
 }

@@ -224,8 +224,8 @@ namespace NORVOTRO.Model
         /// <summary>The entered day, which groups the items of one day.</summary>
         public DateTime DateCreated => EnteredDate.Date;
 
-        /// <summary>The entered date as a FileMan date.</summary>
-        public string ItemDate => DateFunctions.DateToFMDateStr(EnteredDate);
+        /// <summary>The entered day as a FileMan date.</summary>
+        public string ItemDate => DateFunctions.DateToFMDateStr(DateCreated);
 
         /// <summary>Whether the user may delete the item (the server decides: BGOCPLAN OKDEL).</summary>
         public bool UserCanDelete => Model.Repository.ProblemRepos.ProviderCanDelete(IType, IEN, CDACommon.VueCentric.Context.User.Handle);

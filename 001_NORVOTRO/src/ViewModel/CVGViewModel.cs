@@ -529,7 +529,6 @@ namespace NORVOTRO.ViewModel
                                     // this view model and the problem list show what the server
                                     // now stores.
                                     Problem = PVM.MVM.LoadProblem(Problem);
-                                    PVM.MVM.RefreshProblems();
                                 }
                                 TreatmentDetail = GetTreatmentDetail();
                                 EducationDetail = GetEducationDetail();
@@ -828,7 +827,6 @@ namespace NORVOTRO.ViewModel
                 // already succeeded.
                 Problem = PVM.MVM.LoadProblem(Problem);
                 PVM.RePopulateCVGs();
-                PVM.MVM.RefreshProblems();
             }
             catch (Exception ex)
             { 
@@ -988,7 +986,6 @@ namespace NORVOTRO.ViewModel
 
             Problem = PVM.MVM.LoadProblem(Problem);
             PVM.RePopulateCVGs();
-            PVM.MVM.RefreshProblems();
         }
 
         /// <summary>
@@ -1134,7 +1131,6 @@ namespace NORVOTRO.ViewModel
 
             Problem = PVM.MVM.LoadProblem(Problem);
             PVM.RePopulateCVGs();
-            PVM.MVM.RefreshProblems();
         }
 
         /// <summary>
@@ -1228,7 +1224,6 @@ namespace NORVOTRO.ViewModel
             {
                 Problem = PVM.MVM.LoadProblem(Problem);
                 PVM.RePopulateCVGs();
-                PVM.MVM.RefreshProblems();
             }
             catch (Exception ex)
             { 

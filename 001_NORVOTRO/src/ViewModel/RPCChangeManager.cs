@@ -48,11 +48,14 @@ namespace NORVOTRO.ViewModel
         private Dictionary<long, Dictionary<long, string>> OrigEDDic { get { return _origEDDic; } }
         private Dictionary<long, Dictionary<long, string>> OrigOBDic { get { return _origOBDic; } }
 
-        private readonly Stack<RPCActionSnapShot> _rescindableActions = new Stack<RPCActionSnapShot>();
-        public Stack<RPCActionSnapShot> RescindableActions { get { return _rescindableActions; } }
+        private readonly Stack<RescindableAction> _rescindableActions = new Stack<RescindableAction>();
+        public Stack<RescindableAction> RescindableActions { get { return _rescindableActions; } }
+
+        private readonly List<ProblemViewModel> _pvms;
 
         public RPCChangeManager(IEnumerable<ProblemViewModel> pvms)
         {
+            _pvms = pvms.ToList();
             string methodName = "";
             try
             {
@@ -188,7 +191,7 @@ namespace NORVOTRO.ViewModel
         /// </summary>
         public void Rollback(int rollbackToCount = 0)//uses stack.
         {
-            var selectedFalseList = new List<RPCActionSnapShot>();
+            var selectedFalseList = new List<RescindableAction>();
             while (RescindableActions.Count > rollbackToCount)
             {
                 var actn = RescindableActions.Pop();
@@ -206,6 +209,21 @@ namespace NORVOTRO.ViewModel
             foreach (var action in selectedFalseList)
             {
                 RescindableActions.Push(action);
+            }
+        }
+
+        /// <summary>
+        /// Takes back the deletion marks set in the problem dialog on the tracked problems' care
+        /// plans, goal notes, visit instructions and OB notes; nothing was sent to the server for them.
+        /// </summary>
+        public void RescindingDeletion()
+        {
+            foreach (var problem in _pvms.Select(p => p.Problem))
+            {
+                foreach (var pi in problem.CarePlans.Concat(problem.GoalNotes))
+                    pi.IPStatus = DeleteManager.DeleteStatus.Empty;
+                foreach (var vi in problem.VisitInstructions.Concat(problem.OBNotes))
+                    vi.VIStatus = DeleteManager.DeleteStatus.Empty;
             }
         }
 

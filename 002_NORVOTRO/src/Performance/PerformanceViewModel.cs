@@ -7,7 +7,7 @@
  * synchronous on the calling thread, so status text is repainted through Application.DoEvents.
  */
 using NORVOTRO.Performance;
-using MSC.VC.Common.UI;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -7,7 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MSC.VC.Common.UI;
+using ViewModelCore = NORVOTRO.Base.BaseModel;
 
 namespace NORVOTRO.Performance
 {

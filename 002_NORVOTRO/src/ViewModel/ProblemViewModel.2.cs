@@ -266,7 +266,7 @@ namespace NORVOTRO.ViewModel
                             this.CloseCallback(null);
                         }
 
-                        this.DoEvents();
+                        DoEvents();
                     }
                     catch (Exception ex)
                     {
@@ -389,8 +389,27 @@ namespace NORVOTRO.ViewModel
             {
                 return GetCommand("InactivateCVGCommand",
                     pm => InactivateCVG(),
-                    ps => MVM.InactivateIsEnabled);
+                    ps => CanInactivate);
             }
+        }
+
+        /// <summary>
+        /// Asks for a comment and inactivates the selected goal note ("GN") or care plan ("CP")
+        /// through BGOCPLAN UPSTAT with status "I", then reloads the problem so its lists show
+        /// what the server stores.
+        /// </summary>
+        private void InactivateCVG()
+        {
+            var isGoal = SelectedGridColumn == "GN";
+            var pi = isGoal ? SelectedGoalNote : SelectedCarePlan;
+            var name = isGoal ? "Goal Note" : "Care Plan";
+            if (!ConfirmMessage("Inactivate " + name + "?", "Are you sure that you wish to Inactivate ?", pi.Texts.Value, out var comment, true))
+                return;
+            var result = ProblemRepos.ChangeCarePlanStatus(pi, "I", comment);
+            if (result.StatusOk == false)
+                ShowMessage(result.Message, "Error Inactivating " + name);
+            Problem = MVM.LoadProblem(Problem);
+            RePopulateCVGs();
         }
 
         public string InjuryEpisodicity

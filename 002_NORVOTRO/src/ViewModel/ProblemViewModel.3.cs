@@ -23,6 +23,7 @@ using NORVOTRO.ViewModel.PickList;
 using CDACommon.Service.Message;
 using System.Windows.Threading;
 using System.Collections;
+using MSC.VC.Common;
 
 using NORVOTRO.View.PickList;
 namespace NORVOTRO.ViewModel

@@ -832,12 +832,12 @@ namespace NORVOTRO.ViewModel
                         string strMessage = "", strTitle = "";
                         string caption = "Delete Care Planning Information", bodytext = "";
                         // The selected grid column decides which kind of item is affected. For
-                        // example "AssignedDate" is a care plan and "GoalDate" a treatment goal
+                        // example "CP" is a care plan and "GN" a treatment goal
                         // note. Items already marked Delete get wording that says they will be
                         // reactivated.
                         switch (SelectedGridColumn)
                         {
-                            case "AssignedDate":
+                            case "CP":
                                 strTitle = "Addtl. Social Care Needs";
                                 caption = "Mark Care Plan for Deletion";
                                 bodytext = string.Format("The Addtl. Social Care Need{0} '{1}' will be placed in a 'ready to delete' state. " +
@@ -845,14 +845,14 @@ namespace NORVOTRO.ViewModel
                                 _selectedCarePlan.Domain);
                                 break;
 
-                            case "InstructionText":
+                            case "VI":
                                 strTitle = "Visit Instructions";
                                 caption = "Mark Visit Instruction for Deletion";
                                 bodytext = string.Format("The Visit Instruction{0} '{1}' will be placed in a 'ready to delete' state. " +
                                 "The deletion will be complete after saving the POV changes.", (_selectedVisitInstruction.VIStatus == DeleteManager.DeleteStatus.Delete) ? " will be reactivated and" : "",
                                 _selectedVisitInstruction.Domain);
                                 break;
-                            case "TimeTaken":
+                            case "OB":
                                 strTitle = "OB Note";
                                 caption = "Mark OB Note for Deletion";
                                 bodytext = string.Format("The OB Note{0} '{1}' will be placed in a 'ready to delete' state. " +
@@ -860,7 +860,7 @@ namespace NORVOTRO.ViewModel
                                 _selectedOBNote.Domain);
                                 break;
 
-                            case "GoalDate":
+                            case "GN":
                                 strTitle = "Treatment Goal Note";
                                 caption = "Mark Treatment Goal Note for Deletion";
                                 bodytext = string.Format("The Treatment Goal Note{0} '{1}' will be placed in a 'ready to delete' state. " +
@@ -873,12 +873,12 @@ namespace NORVOTRO.ViewModel
 
                         }
 
-                        var messageType = MessageWindow.MessageType.OkCancel;
+                        var messageType = QuestionType.OkCancel;
                         // The whole change depends on the user choosing OK. Cancel leaves statuses
                         // as they are, but the grids are still refreshed below.
-                        var result = MessageService.Default.ShowMessage(bodytext, caption, messageType);
+                        var result = MessageService.Ask(bodytext, messageType, caption);
 
-                        if (result == MessageWindow.Result.Ok)
+                        if (result == InteractionResult.Ok)
                         {
                             bool bOldStatus = true;
                             // Each branch passes the item's current status to DeleteManager,
@@ -886,28 +886,28 @@ namespace NORVOTRO.ViewModel
                             // flag for the rescind entry.
                             switch (SelectedGridColumn)
                             {
-                                case "AssignedDate":
+                                case "CP":
                                     var dm = new DeleteManager(_selectedCarePlan.IPStatus);
                                     dm.DeleteThis();
                                     bOldStatus = dm.Revert;
                                     _selectedCarePlan.IPStatus = dm.Status;
                                     break;
 
-                                case "InstructionText":
+                                case "VI":
                                     var dmVIS = new DeleteManager(_selectedVisitInstruction.VIStatus);
                                     dmVIS.DeleteThis();
                                     bOldStatus = dmVIS.Revert;
                                     _selectedVisitInstruction.VIStatus = dmVIS.Status;
                                     break;
 
-                                case "TimeTaken":
+                                case "OB":
                                     var dmOBN = new DeleteManager(_selectedOBNote.VIStatus);
                                     dmOBN.DeleteThis();
                                     bOldStatus = dmOBN.Revert;
                                     _selectedOBNote.VIStatus = dmOBN.Status;
                                     break;
 
-                                case "GoalDate":
+                                case "GN":
                                     var dmGN = new DeleteManager(_selectedGoalNote.IPStatus);
                                     dmGN.DeleteThis();
                                     bOldStatus = dmGN.Revert;
@@ -929,7 +929,7 @@ namespace NORVOTRO.ViewModel
                                     },
                                 Parameters = new object[] { bOldStatus }
                             };
-                            ChangeManager.RescindableActions.Add(ra);
+                            ChangeManager.RescindableActions.Push(ra);
                         }
 
                         RePopulateCVGs();
@@ -937,10 +937,10 @@ namespace NORVOTRO.ViewModel
                         UpdateProblemData();
                     },
                 _ => SelectedGridColumn != "" &&
-                            ((SelectedGridColumn == "AssignedDate" && _selectedCarePlan != null) ||
-                             (SelectedGridColumn == "InstructionText" && _selectedVisitInstruction != null) ||
-                             (SelectedGridColumn == "TimeTaken" && _selectedOBNote != null) ||
-                             (SelectedGridColumn == "GoalDate" && _selectedGoalNote != null))
+                            ((SelectedGridColumn == "CP" && _selectedCarePlan != null) ||
+                             (SelectedGridColumn == "VI" && _selectedVisitInstruction != null) ||
+                             (SelectedGridColumn == "OB" && _selectedOBNote != null) ||
+                             (SelectedGridColumn == "GN" && _selectedGoalNote != null))
                 );
             }
         }
@@ -1039,7 +1039,7 @@ namespace NORVOTRO.ViewModel
             {
                 _episodicitySaved = value;
                 if (!string.IsNullOrEmpty(value.Term)) AddQualifier(value);
-                NotifyPropertyChanged("Episodicity");
+                NotifyPropertyChanged("EpisodicitySaved");
             }
         }
 

@@ -29,7 +29,7 @@ namespace NORVOTRO.ViewModel
     /// Each setup method uses GetCommand, inherited from BaseViewModel, passing a name, an execute
     /// lambda and a can-execute lambda. Every can-execute lambda here returns true.
     /// </summary>
-    public class RPCActionSnapShot : BaseViewModel
+    public class RPCActionSnapShot : RescindableAction
     {
         /// <summary>
         /// PVM is the view model whose lists are edited and whose Problem is reloaded after each
@@ -58,7 +58,6 @@ namespace NORVOTRO.ViewModel
         /// </summary>
         public NORVOTRO.Model.RPCAction ActionPerformed { get; set; }
 
-        public bool IsSelected { get; set; }
 
         /// <summary>
         /// Cast to PlanningInstruction for goal notes and care plans, and to VisitInstruction for
@@ -135,7 +134,7 @@ namespace NORVOTRO.ViewModel
         /// Runs the command with the parameter captured at setup time. It does nothing if setup
         /// never ran or no case matched.
         /// </summary>
-        public void Rollback()
+        public override void Rollback()
         {
             if (RollbackCommand != null)
                 RollbackCommand.Execute(RollbackParameter);

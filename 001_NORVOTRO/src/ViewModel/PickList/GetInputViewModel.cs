@@ -190,7 +190,7 @@ namespace NORVOTRO.ViewModel.PickList
             get
             {
                 return GetCommand(
-                    value: _ =>
+                    "SearchCommand", _ =>
                     {
                         using (new BusyCursor(Cursors.Wait))
                         {
@@ -313,7 +313,7 @@ namespace NORVOTRO.ViewModel.PickList
             get
             {
                 return GetCommand(
-                    value: _ =>
+                    "CloseCommand", _ =>
                     {
                         IsClosing = true;
                         if (CloseCallback != null)
@@ -332,7 +332,7 @@ namespace NORVOTRO.ViewModel.PickList
             get
             {
                 return GetCommand(
-                    value: param =>
+                    "SaveCommand", param =>
                     {
                         if (CloseCallback != null)
                         {
@@ -354,8 +354,8 @@ namespace NORVOTRO.ViewModel.PickList
             // against something that isn't done changing yet.
             _searchDelayTimer.Stop();
             _searchDelayTimer.Start(
-                delay: _searchDelay,
-                callBack: DoSearch);
+                _searchDelay,
+                DoSearch);
         }
 
         //---------------------------------------------------------------------

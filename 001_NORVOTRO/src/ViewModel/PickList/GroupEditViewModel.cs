@@ -59,7 +59,7 @@ namespace NORVOTRO.ViewModel.PickList
             get
             {
                 return GetCommand(
-                    value: _ =>
+                    "CloseCommand", _ =>
                         {
                             IsClosing = true;
                             if (CloseCallback != null)
@@ -78,7 +78,7 @@ namespace NORVOTRO.ViewModel.PickList
             get
             {
                 return GetCommand(
-                    value: _ =>
+                    "SaveCommand", _ =>
                         {
                             if (CloseCallback != null)
                             {
@@ -87,9 +87,9 @@ namespace NORVOTRO.ViewModel.PickList
                                 // declines, the dialog stays open with Group unchanged.
                                 if (ConfirmMessage(
                                     title: Group == "" ? "Clear Group" : "Set Group",
-                                    header: Group == "" ? "Clear Group" : "Group: " + Group,
-                                    question: "Are you sure you want to " + (Group == "" ? "clear" : "save") + " the Group?",
-                                    message: out message))
+                                    desc: Group == "" ? "Clear Group" : "Group: " + Group,
+                                    message: "Are you sure you want to " + (Group == "" ? "clear" : "save") + " the Group?",
+                                    retComment: out message))
                                 {
                                     CloseCallback(Group);
                                 }

@@ -92,7 +92,7 @@ namespace NORVOTRO.ViewModel.PickList
                 _showAll = value;
                 // Reloads the lists with the new flag; the selected list and its items are left as
                 // they were.
-                PickLists = PickListRepos.LoadPickLists(Context.Encounter.Location, Context.User.Handle, 0, _showAll, isActiveVisit: false);
+                PickLists = PickListRepos.LoadPickLists(Context.Encounter.Location, Context.User.Handle, 0, _showAll, 0);
             }
         }
 
@@ -110,7 +110,7 @@ namespace NORVOTRO.ViewModel.PickList
             Problems = listproblems;
             using (new BusyCursor(Cursors.Wait))
             {
-                PickLists = PickListRepos.LoadPickLists(Context.Encounter.Location, Context.User.Handle,0,ShowAll,isActiveVisit:false);
+                PickLists = PickListRepos.LoadPickLists(Context.Encounter.Location, Context.User.Handle,0,ShowAll,0);
             }
             try
             {
@@ -242,8 +242,8 @@ namespace NORVOTRO.ViewModel.PickList
                     // description and provider text.
                     if (matchedproblem.IsStub)
                     {
-                        var problemVm = new ProblemViewModel { Problem = matchedproblem };
-                        ProgressiveLoadService.LoadFullData(problemVm);
+                        var problemVm = new ProblemViewModel(null) { Problem = matchedproblem };
+                        ProgressiveLoadService.LoadFullData(new[] { problemVm });
                         matchedproblem = problemVm.Problem;
                     }
                     string errmsg;
@@ -288,7 +288,7 @@ namespace NORVOTRO.ViewModel.PickList
             {
                 // With the CAC flag, all pick lists are loaded; otherwise only the user's. The
                 // backing field is set directly, so no change notice is raised.
-                _pickLists = PickListRepos.HasCACKey ? PickListRepos.LoadPickLists(0, 0, 0, PickListRepos.HasCACKey, isActiveVisit: false) : PickListRepos.LoadPickLists(Context.User.Handle);
+                _pickLists = PickListRepos.HasCACKey ? PickListRepos.LoadPickLists(0, 0, 0, PickListRepos.HasCACKey, 0) : PickListRepos.LoadPickLists(Context.User.Handle);
                 bool bFound = false;
                 if (_pickLists != null)
                 {
@@ -311,7 +311,7 @@ namespace NORVOTRO.ViewModel.PickList
                         using (new BusyCursor(Cursors.Wait))
                         {
                             PickLists = PickListRepos.LoadPickLists(Context.Encounter.Location, Context.User.Handle
-                                   , isActiveVisit: ShowAll);
+                                   , 0, ShowAll, 0, true);
                         }
                         foreach (PickListRecord plr in PickLists)
                             if (plr.Record.SIEN == pr.Record.SIEN)

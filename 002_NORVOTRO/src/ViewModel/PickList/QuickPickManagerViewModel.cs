@@ -101,7 +101,7 @@ namespace NORVOTRO.ViewModel.PickList
                             // With HasCACKey every pick list is loaded; otherwise only those tied
                             // to the current user's handle.
                             if (PickListRepos.HasCACKey)
-                                this.PickLists = PickListRepos.LoadPickLists();
+                                this.PickLists = PickListRepos.LoadPickLists(0, 0, 0, PickListRepos.HasCACKey, 0);
                             else
                                 this.PickLists = PickListRepos.LoadPickLists(Context.User.Handle);
                             // Reselects by name (Record.Str) because the reload produces new
