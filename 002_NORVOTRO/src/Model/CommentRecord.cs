@@ -34,6 +34,7 @@ namespace NORVOTRO.Model
             Narrative = "";
             EnteredDate = VCInit.VCSession().HostDateTime;
             EnteredBy = VCInit.VCUser().Handle.ToString();
+            DBFlag = RPCPrepareAction.JustShow;
         }
 
         static CommentRecord()
@@ -75,10 +76,14 @@ namespace NORVOTRO.Model
         /// <summary>The comment's IEN (CommentIEN).</summary>
         public long IEN { get => CommentIEN; set => CommentIEN = value; }
 
-        /// <summary>Whether the comment is marked for deletion when the problem is saved.</summary>
-        public DeleteManager.DeleteStatus CommentStatus { get; set; }
+        /// <summary>Whether the comment is marked for deletion when the problem is saved: DBFlag Delete.</summary>
+        public DeleteManager.DeleteStatus CommentStatus
+        {
+            get => DBFlag == RPCPrepareAction.Delete ? DeleteManager.DeleteStatus.Delete : DeleteManager.DeleteStatus.Empty;
+            set => DBFlag = value == DeleteManager.DeleteStatus.Delete ? RPCPrepareAction.Delete : RPCPrepareAction.JustShow;
+        }
 
-        /// <summary>What saving does with the comment.</summary>
+        /// <summary>What saving does with the comment; a comment read from the server is only shown.</summary>
         public RPCPrepareAction DBFlag { get; set; }
         public string CommentID { get; set; }
 

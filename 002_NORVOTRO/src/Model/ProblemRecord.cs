@@ -700,14 +700,14 @@ namespace NORVOTRO.Model
 
         /// <summary>
         /// Stores the result of IPDate.ToIPDate on the value's Display text, not the passed object
-        /// itself. The value must be non-null because its Display is read.
+        /// itself; null clears the onset.
         /// </summary>
         public IPDate OnsetDate
         {
             get { return _onsetDate; }
             set
             {
-                _onsetDate = IPDate.ToIPDate(value.Display);
+                _onsetDate = IPDate.ToIPDate(value?.Display);
                 NotifyPropertyChanged("OnsetDate");
             }
         }
