@@ -71,7 +71,7 @@ namespace NORVOTRO.View
                         DataContext = _vm,
                         CommandParameter = rec + "^" + contextMenu.Name.Substring(0, 2),
                         Header = rec.Piece("^", 2),
-                        Icon = new System.Windows.Controls.Image() { Source = new BitmapImage(new Uri(@"../Images/List.ico", UriKind.Relative)), Width = 15, Height = 25 },
+                        Icon = new System.Windows.Controls.Image() { Source = new BitmapImage(new Uri("pack://application:,,,/NORVOTRO;component/Images/List.ico")), Width = 15, Height = 25 },
                         Command = _vm.TemplateSelectionCommand
                     };
                     contextMenu.Items.Add(item);

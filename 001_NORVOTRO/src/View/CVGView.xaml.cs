@@ -56,7 +56,7 @@ namespace NORVOTRO.View
                     // letters of the menu name ("VI", "GN" or "CP"), so one
                     // TemplateSelectionCommand can tell which box the template is for. The header
                     // shows the second "^" piece.
-                    var menuItem = new MenuItem() { DataContext = _vm, CommandParameter = template + "^" + contextMenu.Name.Substring(0, 2), Header = template.Piece("^", 2), Icon = new Image() { Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("../Images/List.ico", UriKind.Relative)), Width = 15, Height = 25 } };
+                    var menuItem = new MenuItem() { DataContext = _vm, CommandParameter = template + "^" + contextMenu.Name.Substring(0, 2), Header = template.Piece("^", 2), Icon = new Image() { Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/NORVOTRO;component/Images/List.ico")), Width = 15, Height = 25 } };
                     menuItem.SetBinding(MenuItem.CommandProperty, new System.Windows.Data.Binding("TemplateSelectionCommand"));
                     contextMenu.Items.Add(menuItem);
                 }
@@ -191,7 +191,7 @@ namespace NORVOTRO.View
                 // The stored record is deleted as soon as its box is unticked, not when the dialog
                 // closes.
                 if (_educationValues[newKey].IEN != 0)
-                    ProblemRepos.DeleteVisitEducation(_educationValues[newKey].IEN);
+                    ProblemRepos.DeleteVisitEducation(_educationValues[newKey]);
             }
             // Visibility is worked out again from Educations after the change, which overrides the
             // value set from SelectedItems above.

@@ -328,7 +328,7 @@ namespace NORVOTRO.View
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
         private void FreqVisible_Click(object sender, RoutedEventArgs e)
         {
-            this._mvm.IsCommentsVisible = !this._mvm.IsCommentsVisible;
+            this._mvm.IsFreqVisible = !this._mvm.IsFreqVisible;
         }
 
         /// <summary>

@@ -347,14 +347,14 @@ namespace NORVOTRO.View
 	}
 
 		/// <summary>
-		/// Loads a template's children from the repository only once, guarded by FExpanded; when
-		/// FChildren equals TtField the fetch is skipped but the template is still marked expanded.
+		/// Loads a template's children from the repository only once, guarded by FExpanded; a
+		/// template without children skips the fetch but is still marked expanded.
 		/// </summary>
 		public static void ExpandTemplate(Template template)
 		{
 			if (template.FExpanded)
 				return;
-			if (template.FChildren != TemplateType.TtField)
+			if (template.FChildren != TemplateChildren.TcNone)
 			{
 				try
 				{
