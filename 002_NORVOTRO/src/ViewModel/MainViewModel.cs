@@ -320,12 +320,13 @@ namespace NORVOTRO.ViewModel
         }
 
         /// <summary>
-        /// Shared setup: a fresh visit context, finding headers, core-tab and column settings, the
-        /// eye-related tab flag, and readiness and asthma lookups stored on ProblemRepos for other
-        /// view models.
+        /// Shared setup, on the UI thread: the message service starts there, then a fresh visit
+        /// context, finding headers, core-tab and column settings, the eye-related tab flag, and
+        /// readiness and asthma lookups stored on ProblemRepos for other view models.
         /// </summary>
         private void InitMainViewModel()
         {
+            MessageService.Initialize();
             try
             {
                 using (PerformanceTrack.Track("DEFAULT")?.Comment("Initializing IPL"))
@@ -1545,6 +1546,15 @@ namespace NORVOTRO.ViewModel
                             ProblemRepos.AddCommentRecord(c);
                         }
                     }
+
+                    // Care planning items the dialog marked for deletion are deleted now: signed
+                    // ones as entered in error, unsigned ones outright.
+                    foreach (var vi in problem.VisitInstructions.Where(v => v.VIStatus == DeleteManager.DeleteStatus.Delete).ToList())
+                        pvm.DeleteVisitInstruction(vi, vi.IsSigned, "E", "");
+                    foreach (var ob in problem.OBNotes.Where(v => v.VIStatus == DeleteManager.DeleteStatus.Delete).ToList())
+                        pvm.DeleteOBNote(ob, ob.IsSigned, "E", "");
+                    foreach (var pi in problem.CarePlans.Concat(problem.GoalNotes).Where(p => p.IPStatus == DeleteManager.DeleteStatus.Delete).ToList())
+                        if (pi.IsSigned) ProblemRepos.SetCarePlanEnteredInError(pi, "E", ""); else ProblemRepos.DeleteInstruction(pi.IType, pi.IEN);
 
                     // process any unchecked educations
                     ProblemRepos.DeleteUncheckedEducations(problem, VisitEducations);
