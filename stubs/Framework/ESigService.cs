@@ -15,11 +15,18 @@ namespace BEHESigService
         TxsUnsigned,
         esQueued,
         rlsReleasedForSignature,
-        NeedSignature
+        NeedSignature,
+        Complete,
+        Clerked,
+        Pass_and_Sign,
+        Unable_to_Sign,
+        SignInProgress,
+        PendingSelection,
+        DEASchedule
     }
 
     [ProgId("BEHESigService.ESigService")]
-    public class ESigService
+    public partial class ESigService
     {
         public class Item
         {

@@ -97,12 +97,12 @@ namespace MSC.VC.Common.Extensions
 {
     public static class DisposableExtensions
     {
-        /// <summary>Disposes, and when quiet is set swallows what disposing throws.</summary>
-        public static void TryDispose(this IDisposable item, bool quiet)
+        /// <summary>Disposes what is disposable (anything else is left as it is), and when quiet is set swallows what disposing throws.</summary>
+        public static void TryDispose(this object item, bool quiet)
         {
             try
             {
-                item?.Dispose();
+                (item as IDisposable)?.Dispose();
             }
             catch (Exception) when (quiet)
             {

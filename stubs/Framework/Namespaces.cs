@@ -13,3 +13,24 @@ namespace MSC.VC.ActiveForms
     {
     }
 }
+
+namespace MSC.VC.Model
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace MSC.VC.Common.Support
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace MSC.VC.Common.Scripting
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}

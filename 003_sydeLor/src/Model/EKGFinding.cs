@@ -3,8 +3,7 @@
  * status. Identity rests on the concept ID alone: Equals treats two findings with the same ID as
  * equal whatever their other fields, so collections and lookups merge such findings.
  */
-using sydeLor.Globals;
-using FENLEVEL.VC.Common;
+using MSC.VC.Common;
 
 namespace sydeLor.Model
 {

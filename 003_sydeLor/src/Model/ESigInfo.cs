@@ -13,7 +13,7 @@ using sydeLor.Service;
 using sydeLor.ViewModel.Allergies;
 using sydeLor.ViewModel.Medications;
 using sydeLor.Model.Problems;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace sydeLor.Model
 {

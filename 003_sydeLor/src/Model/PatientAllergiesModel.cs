@@ -4,7 +4,7 @@
  */
 namespace sydeLor.Model
 {
-    using FENLEVEL.VC.Common;
+    using MSC.VC.Common;
 
     public class PatientAllergiesModel
     {

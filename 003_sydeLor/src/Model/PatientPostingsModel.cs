@@ -5,7 +5,7 @@
  */
 namespace sydeLor.Model
 {
-    using FENLEVEL.VC.Common;
+    using MSC.VC.Common;
     using System;
 
     public class PatientPostingsModel

@@ -4,7 +4,7 @@
  * loading signs and symptoms.
  */
 using System;
-using FENLEVEL.VC.Common.Service.Message;
+using CDACommon.Service.Message;
 using System.Windows;
 
 namespace sydeLor.Service

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace sydeLor.Service
+namespace sydeLor.Model
 {
 	/// <summary>
 	/// Agents are shared per identifier in a process-wide cache; instances are only created by the

@@ -9,9 +9,9 @@
 using sydeLor.Model;
 using BEHESigService;
 using CIA_CSS;
-using MSC.VC.Common.Performance;
+using CDACommon.Debug;
 using MSC.VC.Common.Service.Logging;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using sydeLor.Model;
 using sydeLor.Model.Document;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace sydeLor.Service
 {

@@ -2,9 +2,9 @@
  * Shows inactive records only in a debug session; the setter is empty, so assigning the property
  * changes nothing.
  */
-using MSC.VC.Common.Debugging;
+using CDACommon.Debug;
 
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using System.Xml.Serialization;
 
 namespace sydeLor.Service

@@ -18,12 +18,12 @@ using System.Xml;
 using sydeLor.Model.Document;
 using CDACommon.Document;
 using CDACommon.Extensions;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.Performance;
-using FENLEVEL.VC.Common.Service.Logging;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.VueCentric;
+using MSC.VC.Common;
+using MSC.VC.Common.Extensions;
+using CDACommon.Debug;
+using MSC.VC.Common.Service.Logging;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 
 namespace sydeLor.Service
 {
@@ -594,7 +594,7 @@ namespace sydeLor.Service
                     if (!cdaDoc.StartsWith("<?xml "))
                     {
                         cdaDocErrors.Add("Not a valid XML document (" + debugDocs[i].FileName + ").");
-                        FENLEVEL.VC.Common.Service.Logging.LogService.Error("File (" + debugDocs[i].FileName + ") is not a valid XML document:\n\n" + cdaDoc, "Bad Format");
+                        MSC.VC.Common.Service.Logging.LogService.Error("File (" + debugDocs[i].FileName + ") is not a valid XML document:\n\n" + cdaDoc, "Bad Format");
                         docs[i].Source = "Error";
 
                         continue;

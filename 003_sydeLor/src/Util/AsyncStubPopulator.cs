@@ -11,8 +11,8 @@ using System.Collections.Generic;
 using System.Linq;
 using sydeLor.Util;
 using MSC.VC.Common.Service.Logging;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 
 namespace sydeLor.Util
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using sydeLor.Model;
+using sydeLor.Model.Document;
 
 namespace sydeLor.Util
 {
@@ -34,7 +35,7 @@ namespace sydeLor.Util
         string GetParam(string paramName, bool returnCached = true);
         string GetParam(string paramName, string entity, int instance = 1, bool returnCached = true);
         string GetParam(string paramName, string entity, string setting, bool returnCached = true);
-        List<ReconciledRecord> GetReconciledRecords(int patientHandle);
+        List<ReconciliationEvent> GetReconciledRecords(int patientHandle);
         System.Collections.ObjectModel.ObservableCollection<string> GetSubSets(string prefix);
 
         /// <summary>

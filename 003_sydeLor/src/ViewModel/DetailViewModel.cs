@@ -8,7 +8,7 @@
 using System;
 using System.Collections.Generic;
 
-using FENLEVEL.VC.Common.UI;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 #endregion
 
 namespace sydeLor.ViewModel

@@ -13,9 +13,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.UI;
-using FENLEVEL.VC.Common.VueCentric;
+using MSC.VC.Common.Extensions;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
+using CDACommon.VueCentric;
 #endregion
 
 namespace sydeLor.ViewModel

@@ -5,7 +5,7 @@ using System;
 
 namespace CDACommon.Extensions
 {
-	public static class StringExtensions
+	public static class StringComparisonExtensions
 	{
 		public static bool EndsWithI(this string me, string value)
 		{

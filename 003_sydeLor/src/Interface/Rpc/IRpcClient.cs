@@ -6,6 +6,7 @@
 namespace sydeLor.Interface.Rpc
 {
     using Model;
+    using Model.Document;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -32,7 +33,7 @@ namespace sydeLor.Interface.Rpc
         string GetParam(string AParamName, bool returnCached = true);
         string GetParam(string AParamName, string Entity, int Instance = 1, bool returnCached = true);
         string GetParam(string AParamName, string Entity, string Setting, bool returnCached = true);
-        List<ReconciledRecord> GetReconciledRecords(int patientHandle);
+        List<ReconciliationEvent> GetReconciledRecords(int patientHandle);
         ObservableCollection<string> GetSubSets(string prefix);
         bool SaveReconciledData(CdaDocumentRecord rec, string[] args);
     }

@@ -4,7 +4,6 @@ using System.Xml.Linq;        // Needed for XElement object
 using System.Windows;
 using MSC.VC.Common;
 using MSC.VC.Model;
-using sydeLor.Model.Labs;
 
 namespace sydeLor.Model.Allergies
 {

@@ -3,7 +3,7 @@
  * dosage strings. In both cases the dosage text is split on '&' and handed to Dose. Dose needs at
  * least eight pieces from that split.
  */
-using FENLEVEL.VC.Common;
+using MSC.VC.Common;
 
 namespace sydeLor.Model.Medications
 {

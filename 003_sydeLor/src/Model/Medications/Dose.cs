@@ -9,8 +9,8 @@
 using System;
 using System.Linq;
 
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Support;
+using MSC.VC.Common;
+using MSC.VC.Common.Support;
 
 namespace sydeLor.Model.Medications
 {

@@ -2,7 +2,7 @@
  * Records the outcome of a check as success, warning or error with a message and title, and later
  * shows it through MessageService unless suppressed.
  */
-using MSC.VC.Common.Service.Message;
+using CDACommon.Service.Message;
 
 namespace sydeLor.Model.Medications
 {

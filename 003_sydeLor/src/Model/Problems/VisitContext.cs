@@ -12,7 +12,7 @@ using System.Windows;
 using sydeLor.Service.ProblemSupport;
 
 using CSS_Encounter;
-using FENLEVEL.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace sydeLor.Model.Problems
 {

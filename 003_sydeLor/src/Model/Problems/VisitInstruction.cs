@@ -8,7 +8,7 @@
 using System;
 using System.Windows;
 
-using FENLEVEL.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace sydeLor.Model.Problems
 {

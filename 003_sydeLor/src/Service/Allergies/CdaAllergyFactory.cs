@@ -13,10 +13,10 @@ using System.Windows.Forms;
 using sydeLor.Model.Document;
 using sydeLor.ViewModel.Allergies;
 using CDACommon.Extensions;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.Service.Logging;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.VueCentric;
+using MSC.VC.Common.Extensions;
+using MSC.VC.Common.Service.Logging;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 
 namespace sydeLor.Service.Allergies
 {
@@ -24,7 +24,7 @@ namespace sydeLor.Service.Allergies
     {
         public static IEnumerable<SourceAdverseReactionViewModel> BuildAll(CdaDocumentRecord cdaDoc)
         {
-            using (FENLEVEL.VC.Common.Performance.PerformanceTrack.Track("DEFAULT"))
+            using (CDACommon.Debug.PerformanceTrack.Track("DEFAULT"))
             {
                 var sources = new List<SourceAdverseReactionViewModel>();
                 var xDoc = cdaDoc.xDoc;

@@ -14,9 +14,8 @@ using System.Linq;
 using System.Threading;
 using sydeLor.Model;
 using sydeLor.Util;
-using sydeLor.View._CIR_SharedUI;
 using sydeLor.ViewModel.Allergies;
-using FENLEVEL.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 
 namespace sydeLor.Service.Allergies
 {

@@ -12,7 +12,7 @@ using System.Linq;
 using System.Xml;
 using sydeLor.Model.Document;
 using CDACommon.Extensions;
-using FENLEVEL.VC.Common.Extensions;
+using MSC.VC.Common.Extensions;
 
 namespace sydeLor.Service.Allergies
 {

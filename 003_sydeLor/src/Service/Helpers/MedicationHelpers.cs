@@ -9,7 +9,7 @@
 using sydeLor.Model;
 using sydeLor.Model.Medications;
 using sydeLor.ViewModel.Medications;
-using FENLEVEL.VC.Common.Extensions;
+using MSC.VC.Common.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -16,9 +16,8 @@ using sydeLor.Util;
 using sydeLor.ViewModel.Medications;
 using MSC.VC.Common;
 using MSC.VC.Common.Extensions;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
-using MSC.VC.Common.Window.Message;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 using System.Linq;
 using System.Threading;
 

@@ -18,8 +18,8 @@ using CDACommon.Document;
 using CDACommon.Extensions;
 using MSC.VC.Common.Extensions;
 using LogService = MSC.VC.Common.Service.Logging.LogService;
-using MessageService = MSC.VC.Common.Service.Message.MessageService;
-using PerformanceTrack = MSC.VC.Common.Performance.PerformanceTrack;
+using MessageService = CDACommon.Service.Message.MessageService;
+using PerformanceTrack = CDACommon.Debug.PerformanceTrack;
 using Utility = MSC.VC.Common.Utility;
 
 namespace sydeLor.Service.ProblemSupport

@@ -11,7 +11,7 @@ using System.Collections.ObjectModel;
 using sydeLor.Model;
 using sydeLor.Model.Problems;
 using MSC.VC.Common.Extensions;
-using RpcClient = MSC.VC.Common.VueCentric.RpcClient;
+using RpcClient = CDACommon.VueCentric.RpcClient;
 
 namespace sydeLor.Service.ProblemSupport
 {

@@ -16,12 +16,12 @@ using System.Linq;
 using sydeLor.Model;
 using sydeLor.Model.Problems;
 using sydeLor.Views.Problems;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.Performance;
-using FENLEVEL.VC.Common.Service;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.VueCentric;
+using MSC.VC.Common;
+using MSC.VC.Common.Extensions;
+using CDACommon.Debug;
+using MSC.VC.Common.Service;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
 
 #region Usings
 using sydeLor.ViewModel.Problems;

@@ -17,12 +17,12 @@ using sydeLor.Model;
 using sydeLor.Model.Problems;
 using sydeLor.Util;
 using sydeLor.ViewModel.Problems;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.Performance;
-using FENLEVEL.VC.Common.VueCentric;
-using FENLEVEL.VC.Common.Service.Logging;
-using FENLEVEL.VC.Common.Service.Message;
+using MSC.VC.Common;
+using MSC.VC.Common.Extensions;
+using CDACommon.Debug;
+using CDACommon.VueCentric;
+using MSC.VC.Common.Service.Logging;
+using CDACommon.Service.Message;
 
 namespace sydeLor.Service.ProblemSupport
 {

@@ -13,41 +13,26 @@ namespace sydeLor.Service.ProblemSupport
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using FENLEVEL.VC.Common.Extensions;
+	using MSC.VC.Common.Extensions;
 
 	using System.Threading;
 
-	using FENLEVEL.VC.Common;
-	using FENLEVEL.VC.Common.Service.Message;
-	using FENLEVEL.VC.Common.Service.Logging;
-	using FENLEVEL.VC.Common.Performance;
-	using FENLEVEL.VC.Common.VueCentric;
+	using MSC.VC.Common;
+	using CDACommon.Service.Message;
+	using MSC.VC.Common.Service.Logging;
+	using CDACommon.Debug;
+	using CDACommon.VueCentric;
 
 	using sydeLor.Model;
 	using sydeLor.Model.Problems;
-	using sydeLor.Model.ExternalServices;
 	using sydeLor.ViewModel.Problems;
 	using sydeLor.Util;
-
-	public enum DetailsMode
-	{
-		NONE,
-		CYCLE_ONE,
-		CYCLE_TWO,
-		BOTH
-	}
-
-	public enum RpcStrategy
-	{
-		UseOne = 0,
-		UseTwo
-	}
 
 	public abstract class RpmsProblemDataProviderBase : IRecordDataProvider<RpmsProblemRecord>, IDisposable
 	{
 
 		/// <summary>
-		/// Left unset, this is UseOne, because that member is given the value 0 and an enum
+		/// Left unset, this is Background, because that member is given the value 0 and an enum
 		/// property starts at zero.
 		/// </summary>
 		public RpcStrategy RpcMode { get; set; }

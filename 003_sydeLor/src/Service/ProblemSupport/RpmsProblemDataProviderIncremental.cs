@@ -12,8 +12,8 @@ using System.Threading;
 using sydeLor.Util;
 using sydeLor.ViewModel.Problems;
 using LogService = MSC.VC.Common.Service.Logging.LogService;
-using RpcClient = MSC.VC.Common.VueCentric.RpcClient;
-using Context = MSC.VC.Common.VueCentric.Context;
+using RpcClient = CDACommon.VueCentric.RpcClient;
+using Context = CDACommon.VueCentric.Context;
 
 namespace sydeLor.Service.ProblemSupport
 {

@@ -16,10 +16,10 @@ using sydeLor.Util;
 using sydeLor.ViewModel.Problems;
 using LogLevel = MSC.VC.Common.Service.Logging.LogLevel;
 using LogService = MSC.VC.Common.Service.Logging.LogService;
-using MessageService = MSC.VC.Common.Service.Message.MessageService;
+using MessageService = CDACommon.Service.Message.MessageService;
 using ProgramContext = MSC.VC.Common.Util.ProgramContext;
-using RpcClient = MSC.VC.Common.VueCentric.RpcClient;
-using Context = MSC.VC.Common.VueCentric.Context;
+using RpcClient = CDACommon.VueCentric.RpcClient;
+using Context = CDACommon.VueCentric.Context;
 using StringExtensions = MSC.VC.Common.Extensions.StringExtensions;
 
 namespace sydeLor.Service.ProblemSupport

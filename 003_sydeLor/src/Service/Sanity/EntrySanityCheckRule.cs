@@ -9,8 +9,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using CDACommon.Extensions;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.Service.Logging;
+using MSC.VC.Common.Extensions;
+using MSC.VC.Common.Service.Logging;
 
 namespace sydeLor.Service.Sanity
 {

@@ -6,8 +6,8 @@
  */
 using sydeLor.Model.Document;
 using CDACommon.Extensions;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.Service.Logging;
+using MSC.VC.Common.Extensions;
+using MSC.VC.Common.Service.Logging;
 using System;
 using System.Collections.Generic;
 using System.Xml;

@@ -4,7 +4,7 @@
  */
 using sydeLor.Model.Document;
 using CDACommon.Document;
-using FENLEVEL.VC.Common.Service.Logging;
+using MSC.VC.Common.Service.Logging;
 
 namespace sydeLor.Service.Sanity
 {

@@ -9,7 +9,7 @@
 using System.Collections.Generic;
 using sydeLor.Model;
 using sydeLor.Model.Allergies;
-using MSC.VC.Common.UI;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using System.ComponentModel;
 using System;
 

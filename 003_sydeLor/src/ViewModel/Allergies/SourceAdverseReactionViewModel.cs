@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using sydeLor.Model;
 using MSC.VC.Common.Extensions;
-using MSC.VC.Common.Service.Message;
+using CDACommon.Service.Message;
 
 namespace sydeLor.ViewModel.Allergies
 {

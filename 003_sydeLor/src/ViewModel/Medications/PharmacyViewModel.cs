@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using sydeLor.Model.Medications;
 using sydeLor.Service.Medications;
-using FENLEVEL.VC.Common.UI;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 
 namespace sydeLor.ViewModel.Medications
 {

@@ -14,7 +14,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using MSC.VC.Common.Extensions;
-using MSC.VC.Common.VueCentric;
+using CDACommon.VueCentric;
 using sydeLor.Model;
 using sydeLor.Model.Document;
 using sydeLor.Model.Problems;

@@ -1,0 +1,13 @@
+/*
+ * The outcome of a check (ValidationResult).
+ */
+namespace sydeLor.Model.Medications
+{
+    public enum ResultType
+    {
+        None,
+        Success,
+        Warning,
+        Error
+    }
+}
