@@ -39,14 +39,16 @@ namespace NORVOTRO.Performance
                 {
                     var dp = new DataPoint() { PatientIEN = patientIEN };
 
+                    var callsBefore = CallsMade;
                     _startTime();
                     var success = _performCalls(patientIEN);
                     var time = _stopTime();
 
                     // A failed sample is timed but not recorded, so a profile can end with fewer
-                    // than patients × samples points.
+                    // than patients × samples points. The latency is added once per call of this
+                    // sample.
                     if (success == false) continue;
-                    dp.ExecutionMs = time + (rpcLatency * CallsMade);
+                    dp.ExecutionMs = time + (rpcLatency * (CallsMade - callsBefore));
                     target.DataPoints.Add(dp);
                 }
             }
