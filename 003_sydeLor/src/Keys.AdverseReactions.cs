@@ -32,6 +32,16 @@ namespace sydeLor
 			public const string Comments = "Comments:";
 			public const String LastModified = "Last Modified:";
 			public const String Reconciled = "Reconciled:";
+			/// <summary>
+			/// Every label above in the order of the detail lines (Keys.cs's order): agent, event and
+			/// signs first, reconciled last.
+			/// </summary>
+			public static readonly string[] Keys =
+			{
+				CausativeAgent, Event, SignsSymptoms, DrugClasses, Ingredients, Originated, OriginatedDate, Verfied, VerifiedBy,
+				ObservedHistorical, Source, InactivationDate, InactivationReason, InactivatedBy, ReactivationDate, ReactivatedBy,
+				Comments, LastModified, Reconciled,
+			};
 		}
     }
 }

@@ -73,7 +73,7 @@ namespace CSS_Encounter
 
 namespace CSS_User
 {
-    public interface ICSS_User
+    public partial interface ICSS_User
     {
         int Handle { get; }
         string Name { get; }

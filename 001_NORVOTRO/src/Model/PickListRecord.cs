@@ -40,6 +40,20 @@ namespace NORVOTRO.Model
                 NotifyPropertyChanged("CanUseAsPOV");
             }
         }
+        /// <summary>The names and numbers of the StringIds above, one by one (the reconciliation part reads a pick list row this way).</summary>
+        public string PickListName { get => Record.Str; set => Record.Str = value; }
+        public string IEN { get => Record.SIEN; set => Record.SIEN = value; }
+        public string HospitalName { get => HospitalLocation.Str; set => HospitalLocation.Str = value; }
+        public string HospitalIEN { get => HospitalLocation.SIEN; set => HospitalLocation.SIEN = value; }
+        public string ClinicStopName { get => ClinicStop.Str; set => ClinicStop.Str = value; }
+        public string ClinicStopIEN { get => ClinicStop.SIEN; set => ClinicStop.SIEN = value; }
+        public string ProviderName { get => Provider.Str; set => Provider.Str = value; }
+        public string ProviderIEN { get => Provider.SIEN; set => Provider.SIEN = value; }
+        public string OwnerName { get => Owner.Str; set => Owner.Str = value; }
+        public string OwnerIEN { get => Owner.SIEN; set => Owner.SIEN = value; }
+        public string ProviderClassName { get => ProviderClass.Str; set => ProviderClass.Str = value; }
+        public string ProviderClassIEN { get => ProviderClass.SIEN; set => ProviderClass.SIEN = value; }
+
         /// <summary>
         /// Every StringId starts as an empty value with id 0 rather than null, so callers can read
         /// them without null checks.

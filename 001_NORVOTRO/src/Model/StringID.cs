@@ -80,6 +80,12 @@ namespace NORVOTRO.Model {
             return _str;
         }
 
+        /// <summary>The number as the reconciliation part names it (IEN).</summary>
+        public long Id { get => IEN; set => IEN = value; }
+
+        /// <summary>Picked in a list of choices (the reconciliation part's home medication explanations).</summary>
+        public bool IsSelected { get; set; }
+
         public string ToMumps () {
             // Id and name joined by "^". Id 12 with name ASPIRIN gives "12^ASPIRIN"; with no id it
             // gives "^ASPIRIN".

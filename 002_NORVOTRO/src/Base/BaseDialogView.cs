@@ -146,6 +146,13 @@ namespace NORVOTRO.Base
             // Change the window style to not include WS_SYSMENU
             SetWindowLong(hWnd, GWL_STYLE, (GetWindowLong(hWnd, GWL_STYLE) & ~WS_SYSMENU));
         }
+        /// <summary>Shows the dialog owned by owner (the reconciliation part's dialogs are shown this way).</summary>
+        public bool? ShowDialog(Window owner)
+        {
+            Owner = owner;
+            return ShowDialog();
+        }
+
         void IDialogView.Show() => base.Show();
         bool? IDialogView.ShowDialog() => base.ShowDialog(); 
     }

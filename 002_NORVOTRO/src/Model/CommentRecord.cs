@@ -93,12 +93,12 @@ namespace NORVOTRO.Model
         /// the row values.
         /// </summary>
         /// <summary>The comment of one caret-delimited row ("N^problem IEN^...").</summary>
-        internal static CommentRecord FromRecord(string recRow)
+        public static CommentRecord FromRecord(string recRow)
         {
             return FromRecord(recRow.Split('^'));
         }
 
-        internal static CommentRecord FromRecord(string[] recRow)
+        public static CommentRecord FromRecord(string[] recRow)
         {
             CommentRecord record = new CommentRecord();
 
@@ -123,7 +123,7 @@ namespace NORVOTRO.Model
         /// date, entered by and comment ID are omitted. Example: problem 12, comment 3, facility
         /// 500, number 1, narrative Stable and status A give "12^3^500^1^Stable^A".
         /// </summary>
-        internal static IList<string> ToRecords(CommentRecord record)
+        public static IList<string> ToRecords(CommentRecord record)
         {
             List<string> recRows = new List<string>();
 

@@ -47,5 +47,10 @@ namespace NORVOTRO.Model
             Message = message;
             StatusOk = status;
         }
+
+        /// <summary>The code as the server's reply gives it (the reconciliation part's form); no number is 0.</summary>
+        public OperationResult(string code, string message, bool status) : this(long.TryParse(code, out var value) ? value : 0, message, status)
+        {
+        }
     }
 }

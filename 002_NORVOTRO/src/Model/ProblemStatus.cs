@@ -20,6 +20,8 @@ namespace NORVOTRO.Model
         public static ProblemStatus Inactive { get; set; }
         public static ProblemStatus PersonalHx { get; set; }
         public static ProblemStatus RoutineAdmin { get; set; }
+        /// <summary>Shown while a problem's details are still being read (not a code FromCode knows).</summary>
+        public static ProblemStatus Loading { get; set; }
 
         /// <summary>
         /// Keys are the lookup codes FromCode matches against, compared exactly and
@@ -36,6 +38,7 @@ namespace NORVOTRO.Model
             Inactive = new ProblemStatus("INACTIVE", "Inactive");
             PersonalHx = new ProblemStatus("PERSONHX", "Personal Hx");
             RoutineAdmin = new ProblemStatus("ROUTINE", "Routine/Admin");
+            Loading = new ProblemStatus("LOADING", "Loading...");
 
             _byCode = new Dictionary<string, ProblemStatus>
                           {

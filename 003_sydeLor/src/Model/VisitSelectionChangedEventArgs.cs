@@ -5,6 +5,7 @@
 namespace sydeLor.Model
 {
     using System;
+    using NORVOTRO.Model;
 
     public class VisitSelectionChangedEventArgs : EventArgs
     {

@@ -1356,8 +1356,8 @@ namespace sydeLor.Service
                     foreach (string item in data)
                     {
                         var record = item.Split('^');
-                        InformationSource objItem = new InformationSource { IEN = record[0], Str = record[1] };
-                        retVal.Add(objItem.IEN, objItem);
+                        InformationSource objItem = new InformationSource { SIEN = record[0], Str = record[1] };
+                        retVal.Add(objItem.SIEN, objItem);
                     }
                     _informationSources = retVal;
                     onComplete();

@@ -180,7 +180,7 @@ namespace sydeLor.Service
                 {
                     // The error is shown to the user and the list is returned as it stands, so the
                     // next call tries again.
-                    MSC.VC.Common.Service.Message.MessageService.ErrorMessage("GetSubSets(" + prefix + ") error. Result Value: " + result, ex);
+                    CDACommon.Service.Message.MessageService.ErrorMessage("GetSubSets(" + prefix + ") error. Result Value: " + result, ex);
                 }
             }
             return sets;

@@ -3,6 +3,8 @@
  * callback or on_error on the calling thread's dispatcher.
  */
 using System;
+using NORVOTRO.Interface.Util;
+using System.Reactive.Linq;
 
 namespace sydeLor.Util
 {

@@ -7,6 +7,7 @@ using System;
 using sydeLor.Model;
 using sydeLor.Model.Problems;
 using MSC.VC.Common;
+using NORVOTRO.Model;
 
 namespace sydeLor.Util
 {

@@ -27,7 +27,7 @@ namespace sydeLor.Util
             string[] keyNames,
             string keyValueSeparator = "",
             string lineSeparator = " ",
-            string[] keysUseNewlineSeparator = null)
+            params string[] keysUseNewlineSeparator)
         {
             if (keysUseNewlineSeparator == null) keysUseNewlineSeparator = new string[] { };
 

@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Linq;
 
 namespace sydeLor.Util
 {

@@ -16,6 +16,7 @@ using System.Linq;
 using MSC.VC.Common.Extensions;
 using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using CDACommon.VueCentric;
+using CDACommon.Extensions;
 #endregion
 
 namespace sydeLor.ViewModel

@@ -12,13 +12,13 @@ namespace CDACommon.Extensions
 {
 	public static class XmlExtensions
 	{
-		/// <summary>Every element the path reaches, in document order.</summary>
-		public static IEnumerable<XmlNode> Children(this XmlNode me, string path)
+		/// <summary>Every element the path reaches, in document order, as a new list.</summary>
+		public static List<XmlNode> Children(this XmlNode me, string path)
 		{
 			IEnumerable<XmlNode> nodes = me == null ? new XmlNode[0] : new[] { me };
 			foreach (var step in path.Split('/'))
 				nodes = nodes.SelectMany(n => n.ChildNodes.OfType<XmlElement>().Where(c => c.LocalName == LocalName(step)));
-			return nodes;
+			return nodes.ToList();
 		}
 
 		/// <summary>The first element the path reaches, or null.</summary>
@@ -31,7 +31,7 @@ namespace CDACommon.Extensions
 		public static string Attr(this XmlNode me, string path)
 		{
 			var at = path.LastIndexOf('/');
-			var owners = at < 0 ? new[] { me } : me.Children(path.Substring(0, at));
+			IEnumerable<XmlNode> owners = at < 0 ? new[] { me } : me.Children(path.Substring(0, at));
 			var name = path.Substring(at + 1).TrimStart('@');
 			return owners
 				.Select(o => o?.Attributes?.Cast<XmlAttribute>().FirstOrDefault(a => a.Name == name || a.LocalName == LocalName(name))?.Value)

@@ -324,10 +324,9 @@ namespace CDACommon.VueCentric
         }
 
         /// <summary>
-        /// The session returns comma text, which GetList splits. The returned object is a string[],
-        /// so it is fixed-size.
+        /// The session returns comma text, which GetList splits; the lines come as a new List.
         /// </summary>
-        public static IList<string> CallList(string rpc, params object[] args)
+        public static List<string> CallList(string rpc, params object[] args)
         {
             EnsureSession();
             ForegroundOperationRequested = true;
@@ -339,7 +338,7 @@ namespace CDACommon.VueCentric
                     result = Context.Session.CallRPCList(rpc, args);
                 }
 
-                return GetList(result);
+                return new List<string>(GetList(result));
             }
             finally
             {
@@ -450,6 +449,15 @@ namespace CDACommon.VueCentric
             {
                 ForegroundOperationRequested = false;
             }
+        }
+
+        /// <summary>
+        /// CallListAsync for a string reply: the reply reaches callback with the call's handle,
+        /// which the method also returns; an error reaches errorCallback (handle, code, text).
+        /// </summary>
+        public static int CallStringAsync(string rpc, object[] args, Action<int, string> callback, Action<int, int, string> errorCallback)
+        {
+            return CallListAsync(rpc, args, (handle, lines) => callback(handle, string.Join("\r\n", lines)), errorCallback);
         }
 
         /// <summary>Aborts an asynchronous call by its handle; its callback is not called.</summary>

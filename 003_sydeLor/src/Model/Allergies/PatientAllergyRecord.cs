@@ -5,6 +5,7 @@
  */
 using System;
 using System.Collections.ObjectModel;
+using NORVOTRO.Model;
 
 namespace sydeLor.Model.Allergies
 {

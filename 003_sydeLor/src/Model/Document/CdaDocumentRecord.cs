@@ -311,9 +311,9 @@ namespace sydeLor.Model.Document
             get
             {
                 var result = 0;
-                result += SourceProblems.Sum(x => x.CcdaAction == Action.None ? 0 : 1);
-                result += SourceAdverseReactions.Sum(x => x.CcdaAction == Action.None ? 0 : 1);
-                result += SourceMedications.Sum(x => x.CcdaAction == Action.None ? 0 : 1);
+                result += SourceProblems.Sum(x => x.CcdaAction == CcdaActions.Blank ? 0 : 1);
+                result += SourceAdverseReactions.Sum(x => x.CcdaAction == CcdaActions.Blank ? 0 : 1);
+                result += SourceMedications.Sum(x => x.CcdaAction == CcdaActions.Blank ? 0 : 1);
                 return result;
             }
         }

@@ -17,6 +17,8 @@ using sydeLor.Service.Medications;
 using sydeLor.ViewModel;
 using sydeLor.ViewModel.Medications;
 using MSC.VC.Common;
+using NORVOTRO.Model;
+using CDACommon.VueCentric;
 
 #endregion
 
@@ -994,7 +996,7 @@ namespace sydeLor.Model.Medications
         private void UpdateNadeanNumber()
         {
             int ien;
-            if (OrderableItem == null || string.IsNullOrEmpty(ClinicalIndicator?.SNOMEDCode) || !int.TryParse(OrderableItem.IEN, out ien)) NadeanNumber = string.Empty;
+            if (OrderableItem == null || string.IsNullOrEmpty(ClinicalIndicator?.SNOMEDCode) || !int.TryParse(OrderableItem.SIEN, out ien)) NadeanNumber = string.Empty;
             else NadeanNumber = MedsRpcCalls.GetNadeanNumber(ien, ClinicalIndicator.SNOMEDCode, Context.Encounter.Provider);
         }
 

@@ -1,6 +1,7 @@
 namespace sydeLor.Model.Medications
 {
   using System.Collections.Generic;
+  using NORVOTRO.Model;
 
   public class MedsDefaults
   {

@@ -14,6 +14,7 @@ using sydeLor.Service;
 using sydeLor.Service.Medications;
 using BEHESigService;
 using MSC.VC.Common;
+using CDACommon.VueCentric;
 
 #endregion
 

@@ -4,6 +4,7 @@
  */
 using System.Collections.Generic;
 using System.Linq;
+using NORVOTRO.Model;
 
 namespace sydeLor.Model.Medications
 {

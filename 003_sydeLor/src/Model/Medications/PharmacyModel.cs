@@ -7,6 +7,7 @@
 using System;
 using MSC.VC.Common;
 using MSC.VC.Common.Extensions;
+using sydeLor.Util;
 
 namespace sydeLor.Model.Medications
 {

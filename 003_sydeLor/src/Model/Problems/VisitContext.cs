@@ -13,6 +13,7 @@ using sydeLor.Service.ProblemSupport;
 
 using CSS_Encounter;
 using CDACommon.VueCentric;
+using NORVOTRO.Model;
 
 namespace sydeLor.Model.Problems
 {
@@ -77,7 +78,7 @@ namespace sydeLor.Model.Problems
             {
                 Visit visit = new Visit
                               {
-                                  Id = Context.Encounter.Handle,
+                                  IEN = Context.Encounter.Handle,
                                   Location = new StringId(Context.Encounter.LocationName, Context.Encounter.Location)
                               };
                 // Prefers the provider entry from the pick list, keyed by the provider number as

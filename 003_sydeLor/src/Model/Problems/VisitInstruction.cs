@@ -9,6 +9,7 @@ using System;
 using System.Windows;
 
 using CDACommon.VueCentric;
+using NORVOTRO.Model;
 
 namespace sydeLor.Model.Problems
 {
@@ -85,7 +86,7 @@ namespace sydeLor.Model.Problems
                     // It becomes read-only when it is locked or belongs to a different visit than
                     // the current selection. For example, VisitIEN "5" against a selected visit
                     // IEN "7" gives true.
-                    if (this.IsLocked || this.ContextVisit.Visit.IEN != this.VisitIEN) ret = true;
+                    if (this.IsLocked || this.ContextVisit.Visit.IEN.ToString() != this.VisitIEN) ret = true;
                 }
                 return ret;
             }

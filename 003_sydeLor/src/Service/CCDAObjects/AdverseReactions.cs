@@ -9,6 +9,7 @@ using sydeLor.Model.Allergies;
 using sydeLor.Service;
 using sydeLor.Service.CCDAObjects;
 using System.Xml.Serialization;
+using sydeLor.Model;
 
 #endregion
 

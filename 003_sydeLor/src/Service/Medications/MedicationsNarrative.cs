@@ -20,6 +20,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using CDACommon.Debug;
+using StringExtensions = MSC.VC.Common.Extensions.StringExtensions;
 
 namespace sydeLor.Service.Medications
 {

@@ -12,14 +12,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using sydeLor.Model;
 using sydeLor.Model.Medications;
 using sydeLor.ViewModel.Medications;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.VueCentric;
-using static FENLEVEL.VC.Common.MFunctions;
-using static FENLEVEL.VC.Common.VueCentric.Context;
+using MSC.VC.Common;
+using MSC.VC.Common.Extensions;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
+using static MSC.VC.Common.MFunctions;
+using static CDACommon.VueCentric.Context;
 
 namespace sydeLor.Service.Medications
 {
@@ -520,7 +521,7 @@ namespace sydeLor.Service.Medications
                 if (ocMsg != null)
                 {
                     var disp = MessageService.Ask($"{ocMsg}\n\nClick RETRY to select another provider.\nClick CANCEL to cancel the current order.",
-                        QuestionType.Retry, "Order not completed", false);
+                        QuestionType.RetryCancel, "Order not completed", false);
                     if (disp == InteractionResult.Cancel)
                     {
                         result.SetErrorMessage(ocMsg, "Order not completed");
@@ -888,9 +889,9 @@ namespace sydeLor.Service.Medications
 
             foreach (var s in medication.ComplexSteps)
             {
-                ValidateDosage(ref errMsg, s.Dose, medication.OrderableItem.IEN);
-                ValidateRoute(ref errMsg, s.Route, medication.OrderableItem.IEN);
-                ValidateSchedule(ref errMsg, s, medication.OrderableItem.IEN, medication.Ien);
+                ValidateDosage(ref errMsg, s.Dose, medication.OrderableItem.SIEN);
+                ValidateRoute(ref errMsg, s.Route, medication.OrderableItem.SIEN);
+                ValidateSchedule(ref errMsg, s, medication.OrderableItem.SIEN, medication.Ien);
 
                 // If it's not complex, we only need to validate the first step.
                 if (!medication.IsComplexMedication)
@@ -993,9 +994,9 @@ namespace sydeLor.Service.Medications
                 return;
 
             int oiId = (int)med.OrderableItem.Id;
-            string eDateFM = FENLEVEL.VC.Common.DateFunctions.DateToFMDateStr(med.EarliestDate.Date);
+            string eDateFM = MSC.VC.Common.DateFunctions.DateToFMDateStr(med.EarliestDate.Date);
             string eDate = med.EarliestDate.ToShortDateString();
-            string validDate = MedsRpcCalls.ValidateEarliestDate(oiId, eDateFM, Patient.Handle, Encounter.Provider, med.DaysSupply, med.Drug.IEN);
+            string validDate = MedsRpcCalls.ValidateEarliestDate(oiId, eDateFM, Patient.Handle, Encounter.Provider, med.DaysSupply, med.Drug.SIEN);
             if (validDate.StartsWith("1"))
                 AppendText(ref errMessage, $"The selected earliest date '{eDate}' is not allowed\n" +
                     $"Please change the date to {DateFunctions.FMDateStrToDate(MFunctions.Piece(validDate, U, 2)).ToShortDateString()} or later.");

@@ -20,6 +20,7 @@ using CDACommon.Service.Message;
 using CDACommon.VueCentric;
 using System.Linq;
 using System.Threading;
+using NORVOTRO.Model;
 
 namespace sydeLor.Service.Medications
 {

@@ -11,7 +11,9 @@ using System.Collections.ObjectModel;
 using sydeLor.Model;
 using sydeLor.Model.Problems;
 using MSC.VC.Common.Extensions;
+using NORVOTRO.Model;
 using RpcClient = CDACommon.VueCentric.RpcClient;
+using CDACommon.Extensions;
 
 namespace sydeLor.Service.ProblemSupport
 {

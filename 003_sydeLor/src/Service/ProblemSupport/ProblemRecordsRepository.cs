@@ -15,7 +15,8 @@ using System.Globalization;
 using System.Linq;
 using sydeLor.Model;
 using sydeLor.Model.Problems;
-using sydeLor.Views.Problems;
+using NORVOTRO.View;
+using MessageViewModel = NORVOTRO.ViewModel.MessageViewModel;
 using MSC.VC.Common;
 using MSC.VC.Common.Extensions;
 using CDACommon.Debug;
@@ -25,6 +26,10 @@ using CDACommon.VueCentric;
 
 #region Usings
 using sydeLor.ViewModel.Problems;
+using NORVOTRO.Model;
+using TreatmentRecord = sydeLor.Model.Problems.TreatmentRecord;
+using VisitInstruction = sydeLor.Model.Problems.VisitInstruction;
+using CDACommon.Extensions;
 #endregion
 
 
@@ -92,7 +97,7 @@ namespace sydeLor.Service.ProblemSupport
                     RpcClient.CallString("BGOCPLAN SET",
                         record.PatientIEN,
                         record.ProblemIEN,
-                        (record.Type + "^" +
+                        (record.TypeCh + "^" +
                          record.IEN + "^" +
                          record.Event.DateToFMDateStr() + "^" +
                          record.ProviderIEN),
@@ -178,7 +183,7 @@ namespace sydeLor.Service.ProblemSupport
                     // attached in those cases. Any other value, including an empty one, is sent as
                     // is.
                     response = RpcClient.CallString("BGOPROB SET", Context.Patient.Handle,
-                        record.IEN, ((record.Visit.IEN == "0") || (record.Visit.IEN == "-1") ? "" : record.Visit.IEN),
+                        record.IEN, ((record.Visit.IEN == 0) || (record.Visit.IEN == -1) ? "" : record.Visit.IEN.ToString()),
                         recs);
                     result = GetOperationResult(response);
                 }
@@ -580,7 +585,7 @@ namespace sydeLor.Service.ProblemSupport
                         string[] a = item.Split(new[] { '^' });
                         var record = new EducationRecord
                         {
-                            IEN = a[0],
+                            IEN = Utility.StrToIntDef(a[0], 0),
                             Topic = System.Threading.Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(a[1].ToLower()),
                             EdMneumonic = a[2],
                             IsSelected = false
@@ -1007,7 +1012,7 @@ namespace sydeLor.Service.ProblemSupport
                     string[] a = item.Split(new[] { '^' });
                     ReadinessRecord record = new ReadinessRecord
                     {
-                        IEN = a[0],
+                        IEN = Utility.StrToIntDef(a[0], 0),
                         Term = a[1]
                     };
 
@@ -1157,10 +1162,10 @@ namespace sydeLor.Service.ProblemSupport
                             // Only comments with no problem IEN and with narrative text that is
                             // not blank are stamped with that IEN and the site handle, then saved.
                             // AddCommentRecord reports its own errors.
-                            foreach (var comment in recProb.Problem.Comments.Where(x => string.IsNullOrEmpty(x.ProblemIEN) && !string.IsNullOrWhiteSpace(x.Narrative)))
+                            foreach (var comment in recProb.Problem.Comments.Where(x => x.ProblemIEN == 0 && !string.IsNullOrWhiteSpace(x.Narrative)))
                             {
-                                comment.ProblemIEN = recProb.Problem.IEN;
-                                comment.FacilityIEN = Context.Site.Handle.ToString();
+                                comment.ProblemIEN = Utility.StrToIntDef(recProb.Problem.IEN, 0);
+                                comment.FacilityIEN = Context.Site.Handle;
                                 AddCommentRecord(comment);
                             }
                         }
@@ -1379,7 +1384,7 @@ namespace sydeLor.Service.ProblemSupport
                 try
                 {
                     string response = RpcClient.CallString("BGOPROB1 EDIT", Context.Patient.Handle, record.IEN,
-                        ((record.Visit.IEN == "0") || (record.Visit.IEN == "-1") ? "" : record.Visit.IEN), recs);
+                        ((record.Visit.IEN == 0) || (record.Visit.IEN == -1) ? "" : record.Visit.IEN.ToString()), recs);
                     result = GetOperationResult(response);
                 }
                 catch (Exception e)
@@ -1429,7 +1434,7 @@ namespace sydeLor.Service.ProblemSupport
                     AsthmaClassRecord record = new AsthmaClassRecord
                     {
                         Classification = a[1],
-                        VAsthmaIEN = ""
+                        VAsthmaIEN = 0
                     };
                     // There is no try here, so a repeated classification throws ArgumentException.
                     // _classifications then keeps its previous value.

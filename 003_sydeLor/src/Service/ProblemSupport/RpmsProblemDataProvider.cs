@@ -23,6 +23,9 @@ using CDACommon.Debug;
 using CDACommon.VueCentric;
 using MSC.VC.Common.Service.Logging;
 using CDACommon.Service.Message;
+using NORVOTRO.Model;
+using VisitInstruction = sydeLor.Model.Problems.VisitInstruction;
+using TreatmentRecord = sydeLor.Model.Problems.TreatmentRecord;
 
 namespace sydeLor.Service.ProblemSupport
 {
@@ -369,8 +372,8 @@ namespace sydeLor.Service.ProblemSupport
             string[] s = rowString.Split(new[] { '^' });
             PlanningInstruction pi = new PlanningInstruction
                                      {
-                                             IEN = s[1],
-                                             ProblemIEN = s[2],
+                                             IEN = s[1].ToIntDef(0),
+                                             ProblemIEN = s[2].ToIntDef(0),
                                              Author = s[3],
                                              EnteredDate = Convert.ToDateTime(s[4]),
                                              RecStatus = s[5],
@@ -667,12 +670,12 @@ namespace sydeLor.Service.ProblemSupport
                         //Asthma Definition Type Information
                         record.AsthmaClassification.Classification = baseLevel.Piece("^", 2);
                         record.AsthmaControl = baseLevel.Piece("^", 3);
-                        record.AsthmaClassification.VAsthmaIEN = baseLevel.Piece("^", 4);
+                        record.AsthmaClassification.VAsthmaIEN = baseLevel.Piece("^", 4).ToIntDef(0);
                         // A true flag from "P" piece 17 is kept; otherwise the flag becomes true
                         // when this row carries a VAsthmaIEN. If the "A" row comes before the "P"
                         // row, the "P" row later overwrites the flag.
                         if (record.IsAsthmaRelated == false) // if not true, set from RPC.
-                            record.IsAsthmaRelated = !string.IsNullOrEmpty(record.AsthmaClassification.VAsthmaIEN);
+                            record.IsAsthmaRelated = record.AsthmaClassification.VAsthmaIEN != 0;
                         break;
                     case "H":
                         //Add injury data for injury_condition probelms.
@@ -690,7 +693,7 @@ namespace sydeLor.Service.ProblemSupport
                                         Cause = baseLevel.Piece("^", 5),
                                         Code = baseLevel.Piece("^", 6), //place code
                                         Place = baseLevel.Piece("^", 7),
-                                        VisitIEN = baseLevel.Piece("^", 8)
+                                        VisitIEN = baseLevel.Piece("^", 8).ToIntDef(0)
                                 };
                         // The place keeps only the text before the first '~', so "HOME~2" becomes
                         // "HOME". A place that is exactly "~" is left as it is.
@@ -702,7 +705,7 @@ namespace sydeLor.Service.ProblemSupport
                                 inj.Place = place;
                             }
                         }
-                        if (string.IsNullOrEmpty(inj.VisitIEN) && Context.Encounter.Handle != inj.VisitIEN.ToIntDef(0))
+                        if (inj.VisitIEN == 0 && Context.Encounter.Handle != inj.VisitIEN)
                             inj.Episodicity = "REVISIT";
 
                         // Each "H" row replaces Injury, so when several are present the last one
@@ -717,8 +720,8 @@ namespace sydeLor.Service.ProblemSupport
                         CommentRecord n =
                                 new CommentRecord
                                 {
-                                        FacilityIEN = baseLevel.Piece("^", 2),
-                                        CommentIEN = baseLevel.Piece("^", 3),
+                                        FacilityIEN = baseLevel.Piece("^", 2).ToIntDef(0),
+                                        CommentIEN = baseLevel.Piece("^", 3).ToIntDef(0),
                                         Number = baseLevel.Piece("^", 4),
                                         Narrative = baseLevel.Piece("^", 5),
                                         Status = baseLevel.Piece("^", 6),
@@ -726,7 +729,7 @@ namespace sydeLor.Service.ProblemSupport
                                                           ? Context.Session.HostDateTime
                                                           : Convert.ToDateTime(baseLevel.Piece("^", 7)),
                                         Author = baseLevel.Piece("^", 8),
-                                        ProblemIEN = problemIEN
+                                        ProblemIEN = problemIEN.ToIntDef(0)
                                 };
                         record.Comments.Add(n);
                         break;
@@ -736,7 +739,7 @@ namespace sydeLor.Service.ProblemSupport
                         QualifierRecord q = new QualifierRecord
                                             {
                                                     Type = baseLevel.Piece("^", 2),
-                                                    IEN = baseLevel.Piece("^", 3),
+                                                    IEN = baseLevel.Piece("^", 3).ToIntDef(0),
                                                     SNOMEDConceptID = baseLevel.Piece("^", 4),
                                                     Term = baseLevel.Piece("^", 5),
                                                     EnteredByIEN = baseLevel.Piece("^", 6).ToIntDef(0),
@@ -750,8 +753,8 @@ namespace sydeLor.Service.ProblemSupport
                         PlanningInstruction g =
                                 new PlanningInstruction
                                 {
-                                        IEN = baseLevel.Piece("^", 2),
-                                        ProblemIEN = baseLevel.Piece("^", 3),
+                                        IEN = baseLevel.Piece("^", 2).ToIntDef(0),
+                                        ProblemIEN = baseLevel.Piece("^", 3).ToIntDef(0),
                                         Author = baseLevel.Piece("^", 4),
                                         EnteredDate = string.IsNullOrEmpty(baseLevel.Piece("^", 5))
                                                           ? Context.Session.HostDateTime
@@ -776,8 +779,8 @@ namespace sydeLor.Service.ProblemSupport
                         PlanningInstruction c =
                                 new PlanningInstruction
                                 {
-                                        IEN = baseLevel.Piece("^", 2),
-                                        ProblemIEN = baseLevel.Piece("^", 3),
+                                        IEN = baseLevel.Piece("^", 2).ToIntDef(0),
+                                        ProblemIEN = baseLevel.Piece("^", 3).ToIntDef(0),
                                         Author = baseLevel.Piece("^", 4),
                                         EnteredDate = string.IsNullOrEmpty(baseLevel.Piece("^", 5))
                                                           ? Context.Session.HostDateTime
@@ -871,7 +874,7 @@ namespace sydeLor.Service.ProblemSupport
                                              ReferralName = baseLevel.Piece("^", 2),
                                              ReferralDate = Convert.ToDateTime(baseLevel.Piece("^", 3).Replace('@', ' ')),
                                              Status = baseLevel.Piece("^", 4),
-                                             ProviderIEN = baseLevel.Piece("^", 5),
+                                             ProviderIEN = baseLevel.Piece("^", 5).ToIntDef(0),
                                              ProviderName = baseLevel.Piece("^", 6)
                                      };
                         record.Referrals.Add(r);
@@ -881,7 +884,7 @@ namespace sydeLor.Service.ProblemSupport
                                             {
                                                     Topic = baseLevel.Piece("^", 2),
                                                     EducationDate = Convert.ToDateTime(baseLevel.Piece("^", 3).Replace('@', ' ')),
-                                                    ProviderIEN = baseLevel.Piece("^", 4),
+                                                    ProviderIEN = baseLevel.Piece("^", 4).ToIntDef(0),
                                                     ProviderName = baseLevel.Piece("^", 5)
                                             };
                         record.Educations.Add(e);

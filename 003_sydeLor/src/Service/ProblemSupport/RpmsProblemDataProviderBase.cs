@@ -27,6 +27,9 @@ namespace sydeLor.Service.ProblemSupport
 	using sydeLor.Model.Problems;
 	using sydeLor.ViewModel.Problems;
 	using sydeLor.Util;
+	using NORVOTRO.Model;
+	using VisitInstruction = sydeLor.Model.Problems.VisitInstruction;
+	using TreatmentRecord = sydeLor.Model.Problems.TreatmentRecord;
 
 	public abstract class RpmsProblemDataProviderBase : IRecordDataProvider<RpmsProblemRecord>, IDisposable
 	{
@@ -357,12 +360,12 @@ namespace sydeLor.Service.ProblemSupport
 					case "A":
 						record.AsthmaClassification.Classification = line.Piece(2);
 						record.AsthmaControl = line.Piece(3);
-						record.AsthmaClassification.VAsthmaIEN = line.Piece(4);
+						record.AsthmaClassification.VAsthmaIEN = line.Piece(4).ToIntDef(0);
 
 						// A non-empty VAsthmaIEN can only raise IsAsthmaRelated; it never clears a
 						// flag that piece 17 already set.
 						if (!record.IsAsthmaRelated)
-							record.IsAsthmaRelated = !string.IsNullOrEmpty(record.AsthmaClassification.VAsthmaIEN);
+							record.IsAsthmaRelated = record.AsthmaClassification.VAsthmaIEN != 0;
 						break;
 
 					case "H":
@@ -376,7 +379,7 @@ namespace sydeLor.Service.ProblemSupport
 												Cause = line.Piece(5),
 												Code = line.Piece(6),
 												Place = line.Piece(7),
-												VisitIEN = line.Piece(8)
+												VisitIEN = line.Piece(8).ToIntDef(0)
 											};
 						var tmpPlace = injuryRec.Place;
 
@@ -392,7 +395,7 @@ namespace sydeLor.Service.ProblemSupport
 						}
 						// An injury tied to a visit other than the current encounter is marked
 						// "REVISIT". A non-numeric VisitIEN compares as 0.
-						if (!string.IsNullOrEmpty(injuryRec.VisitIEN) && Context.Encounter.Handle != injuryRec.VisitIEN.ToIntDef(0))
+						if (injuryRec.VisitIEN != 0 && Context.Encounter.Handle != injuryRec.VisitIEN)
 							injuryRec.Episodicity = "REVISIT";
 
 						record.Injury = injuryRec;
@@ -403,14 +406,14 @@ namespace sydeLor.Service.ProblemSupport
 						// ProblemIEN comes from the "P" row read earlier in this same block.
 						var tmpComment = new CommentRecord
 											 {
-												 FacilityIEN = line.Piece(2),
-												 CommentIEN = line.Piece(3),
+												 FacilityIEN = line.Piece(2).ToIntDef(0),
+												 CommentIEN = line.Piece(3).ToIntDef(0),
 												 Number = line.Piece(4),
 												 Narrative = line.Piece(5),
 												 Status = line.Piece(6),
 												 EnteredDate = string.IsNullOrEmpty(line.Piece(7)) ? Context.Session.HostDateTime : Convert.ToDateTime(line.Piece(7)),
 												 Author = line.Piece(8),
-												 ProblemIEN = ien
+												 ProblemIEN = ien.ToIntDef(0)
 											 };
 
 						record.Comments.Add(tmpComment);
@@ -421,7 +424,7 @@ namespace sydeLor.Service.ProblemSupport
 						var tmpQual = new QualifierRecord
 										  {
 											  Type = line.Piece(2),
-											  IEN = line.Piece(3),
+											  IEN = line.Piece(3).ToIntDef(0),
 											  SNOMEDConceptID = line.Piece(4),
 											  Term = line.Piece(5),
 											  EnteredByIEN = line.Piece(6).ToIntDef(0),
@@ -435,8 +438,8 @@ namespace sydeLor.Service.ProblemSupport
 					case "G":
 						var tmpProblemG = new PlanningInstruction
 											  {
-												  IEN = line.Piece(2),
-												  ProblemIEN = line.Piece(3),
+												  IEN = line.Piece(2).ToIntDef(0),
+												  ProblemIEN = line.Piece(3).ToIntDef(0),
 												  Author = line.Piece(4),
 												  EnteredDate = string.IsNullOrEmpty(line.Piece(5)) ? Context.Session.HostDateTime : Convert.ToDateTime(line.Piece(5)),
 												  RecStatus = line.Piece(6),
@@ -464,8 +467,8 @@ namespace sydeLor.Service.ProblemSupport
 					case "C":
 						var tmpProblemC = new PlanningInstruction
 											  {
-												  IEN = line.Piece(2),
-												  ProblemIEN = line.Piece(3),
+												  IEN = line.Piece(2).ToIntDef(0),
+												  ProblemIEN = line.Piece(3).ToIntDef(0),
 												  Author = line.Piece(4),
 												  EnteredDate = string.IsNullOrEmpty(line.Piece(5)) ? Context.Session.HostDateTime : Convert.ToDateTime(line.Piece(5)),
 												  RecStatus = line.Piece(6)
@@ -562,7 +565,7 @@ namespace sydeLor.Service.ProblemSupport
 											 ReferralName = line.Piece(2),
 											 ReferralDate = Convert.ToDateTime(line.Piece(3).Replace('@', ' ')),
 											 Status = line.Piece(4),
-											 ProviderIEN = line.Piece(5),
+											 ProviderIEN = line.Piece(5).ToIntDef(0),
 											 ProviderName = line.Piece(6)
 										 };
 						record.Referrals.Add(tmpRef);
@@ -573,7 +576,7 @@ namespace sydeLor.Service.ProblemSupport
 										{
 											Topic = line.Piece(2),
 											EducationDate = Convert.ToDateTime(line.Piece(3).Replace('@', ' ')),
-											ProviderIEN = line.Piece(4),
+											ProviderIEN = line.Piece(4).ToIntDef(0),
 											ProviderName = line.Piece(5)
 										};
 						record.Educations.Add(tmpEd);
@@ -739,8 +742,8 @@ namespace sydeLor.Service.ProblemSupport
 			var pieces = rowString.Split('^');
 			var record = new PlanningInstruction
 			{
-				IEN = pieces[1],
-				ProblemIEN = pieces[2],
+				IEN = pieces[1].ToIntDef(0),
+				ProblemIEN = pieces[2].ToIntDef(0),
 				Author = pieces[3],
 				EnteredDate = Convert.ToDateTime(pieces[4]),
 				RecStatus = pieces[5],

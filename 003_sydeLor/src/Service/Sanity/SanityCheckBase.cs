@@ -11,6 +11,7 @@ using MSC.VC.Common.Service.Logging;
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using CDACommon.Debug;
 
 namespace sydeLor.Service.Sanity
 {

@@ -13,8 +13,8 @@ using System.Windows.Input;
 using sydeLor.Model.Medications;
 using sydeLor.Views.Medications;
 using MSC.VC.Common;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.UI;
+using CDACommon.Service.Message;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 
 namespace sydeLor.ViewModel.Medications
 {

@@ -15,8 +15,8 @@ using sydeLor.Model;
 using sydeLor.Model.Medications;
 using sydeLor.Views.Medications;
 using MSC.VC.Common;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.UI;
+using CDACommon.Service.Message;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 
 namespace sydeLor.ViewModel.Medications
 {

@@ -13,11 +13,15 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using MSC.VC.Common;
 using MSC.VC.Common.Extensions;
 using CDACommon.VueCentric;
 using sydeLor.Model;
 using sydeLor.Model.Document;
 using sydeLor.Model.Problems;
+using NORVOTRO.Model;
+using TreatmentRecord = sydeLor.Model.Problems.TreatmentRecord;
+using VisitInstruction = sydeLor.Model.Problems.VisitInstruction;
 
 namespace sydeLor.ViewModel.Problems
 {
@@ -860,8 +864,8 @@ namespace sydeLor.ViewModel.Problems
             // year, then names the document's Source value.
             CommentRecord cr = new CommentRecord
             {
-                ProblemIEN = rpmsProblemRecord.IEN,
-                FacilityIEN = Context.Site.Handle.ToString(),
+                ProblemIEN = Utility.StrToIntDef(rpmsProblemRecord.IEN, 0),
+                FacilityIEN = Context.Site.Handle,
                 Author = Context.User.Name,
                 EnteredDate = Context.Session.HostDateTime,
                 Narrative = "This problem was reconciled from CCDA " + sourceProblem.CdaDocument.CreatedDate.ToString("MM/dd/yyyy") + " submitted by " + sourceProblem.Source + "."
@@ -922,7 +926,7 @@ namespace sydeLor.ViewModel.Problems
                     "A",
                     record.AsthmaClassification.Classification,
                     record.AsthmaControl,
-                    record.AsthmaClassification.VAsthmaIEN);
+                    record.AsthmaClassification.VAsthmaIEN.ToString());
             }
 
             // Each qualifier gives Q followed by type, IEN, concept ID, entered-by IEN, entered
@@ -937,7 +941,7 @@ namespace sydeLor.ViewModel.Problems
                 AddRecRow(returnList,
                     "Q",
                     qual.Type,
-                    qual.IEN,
+                    qual.IEN.ToString(),
                     qual.SNOMEDConceptID,
                     qual.EnteredByIEN.ToString(),
                     qual.EnteredDate,

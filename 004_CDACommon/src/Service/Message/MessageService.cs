@@ -310,7 +310,7 @@ namespace CDACommon.Service.Message
 
 		public static void WarnMessage(string message, string title = null) => Warn(message, title);
 
-		public static void DebugErrorMessage(string message, Exception ex, string title = null) => Debug(ex == null ? message : message + Environment.NewLine + ex, title);
+		public static void DebugErrorMessage(string message, Exception ex = null, string title = null) => Debug(ex == null ? message : message + Environment.NewLine + ex, title);
 
 		public static void Error(string message, Exception ex, string title = null)
 		{
