@@ -78,19 +78,19 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 
 				if(gSession != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(gSession);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(gSession)) System.Runtime.InteropServices.Marshal.ReleaseComObject(gSession);
 					gSession = null;
 				}
 
 				if(gPatient != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(gPatient);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(gPatient)) System.Runtime.InteropServices.Marshal.ReleaseComObject(gPatient);
 					gPatient = null;
 				}
 
 				if(gUser != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(gUser);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(gUser)) System.Runtime.InteropServices.Marshal.ReleaseComObject(gUser);
 					gUser = null;
 				}
 
@@ -735,9 +735,8 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 					f.MoveFirst();
 
 					// This counting pass only decides how large the array is. The fill loop
-					// further down reads every record without checking sensitivity, so when some
-					// rows are hidden the array is smaller than the record set, and the fill loop
-					// copies only the last RecordsToDisplay records.
+					// further down skips the same hidden records, so it copies exactly
+					// RecordsToDisplay records.
 					for(int RecordLoop = 1;RecordLoop <= f.RecordCount;RecordLoop++)
 					{
 						if(SPTLib.PatientIsSensitive(ref s, f.get_Value("Patient-P")))
@@ -781,6 +780,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 				// newest position first in the array.
 				for(i = RecordsToDisplay;i >= (RecordsToDisplay-TotalRecords);i--)
 				{
+					while(!DisplaySensitive && SPTLib.PatientIsSensitive(ref s, f.get_Value("Patient-P"))) f.MovePrevious();
 					GridPosition += 1;
 					SuicideRecords[GridPosition].Act = Utility.GetCodeValue(SuiLib.SuicideCodeSets.ActCodes, f.get_Value("Act"));
 					SuicideRecords[GridPosition].DateCreated = DateFunctions.FMDateStrToDate(f.get_Value("DateCreated").Trim()).ToShortDateString();
@@ -810,8 +810,8 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 			}
 			finally 
 			{
-				if(f != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(f);
-				if(s != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
+				if(f != null) if (System.Runtime.InteropServices.Marshal.IsComObject(f)) System.Runtime.InteropServices.Marshal.ReleaseComObject(f);
+				if(s != null) if (System.Runtime.InteropServices.Marshal.IsComObject(s)) System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
 			}
 		}
 
@@ -895,8 +895,8 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 			}
 			finally
 			{
-				if(f != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(f);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
+				if(f != null) if (System.Runtime.InteropServices.Marshal.IsComObject(f)) System.Runtime.InteropServices.Marshal.ReleaseComObject(f);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(s)) System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
 			}
 		}
 

@@ -491,9 +491,9 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 				// Both COM references are released even when an exception is thrown. Without this,
 				// the server connection and file object would stay alive after every load.
 				if (objFile != null)
-					Marshal.ReleaseComObject(objFile);
+					if (Marshal.IsComObject(objFile)) Marshal.ReleaseComObject(objFile);
 				if (objCAServer != null)
-					Marshal.ReleaseComObject(objCAServer);
+					if (Marshal.IsComObject(objCAServer)) Marshal.ReleaseComObject(objCAServer);
 			}
 		}
 	}

@@ -840,12 +840,12 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
                 // The COM objects are released in every path, including after exceptions.
                 if (miFile != null)
                 {
-                    Marshal.ReleaseComObject(miFile);
+                    if (Marshal.IsComObject(miFile)) Marshal.ReleaseComObject(miFile);
                 }
 
                 if (ncServer != null)
                 {
-                    Marshal.ReleaseComObject(ncServer);
+                    if (Marshal.IsComObject(ncServer)) Marshal.ReleaseComObject(ncServer);
                 }
             }
 
@@ -925,10 +925,10 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 
             finally
             {
-                Marshal.ReleaseComObject(ncServer);
+                if (Marshal.IsComObject(ncServer)) Marshal.ReleaseComObject(ncServer);
                 if (miFile != null)
                 {
-                    Marshal.ReleaseComObject(miFile);
+                    if (Marshal.IsComObject(miFile)) Marshal.ReleaseComObject(miFile);
                 }
             }
         }

@@ -124,10 +124,10 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
             {
                 // mServer is created before the try, so it is always released. mFile is released
                 // only if CreateFileObject got as far as returning one.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(mServer);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(mServer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(mServer);
                 if (mFile != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mFile);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(mFile)) System.Runtime.InteropServices.Marshal.ReleaseComObject(mFile);
                 }
             }
         }
@@ -237,10 +237,10 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(mServer);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(mServer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(mServer);
                 if (mFile != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mFile);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(mFile)) System.Runtime.InteropServices.Marshal.ReleaseComObject(mFile);
                 }
             }
         }

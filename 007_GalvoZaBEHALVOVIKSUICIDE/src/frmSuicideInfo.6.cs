@@ -336,9 +336,9 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 				// released.
 				if(!(oFile == null))
 				{					
-				    Marshal.ReleaseComObject(oFile);
+				    if (Marshal.IsComObject(oFile)) Marshal.ReleaseComObject(oFile);
 				}
-                Marshal.ReleaseComObject(oServer);                
+                if (Marshal.IsComObject(oServer)) Marshal.ReleaseComObject(oServer);                
 	        }
         }
 
@@ -399,7 +399,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
             {
                 // Releases the print COM object on every path, including the early return when the
                 // user declines to print unsaved changes.
-                Marshal.ReleaseComObject(x);
+                if (Marshal.IsComObject(x)) Marshal.ReleaseComObject(x);
             }
 
 

@@ -144,16 +144,16 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE {
             // Marshal.ReleaseComObject lowers the runtime callable wrapper's count by one. Any
             // later call through the same wrapper elsewhere in the process throws
             // InvalidComObjectException once that count reaches zero.
-            if (SpellChecker != null) {Marshal.ReleaseComObject(SpellChecker); SpellChecker = null;}
+            if (SpellChecker != null) {if (Marshal.IsComObject(SpellChecker)) Marshal.ReleaseComObject(SpellChecker); SpellChecker = null;}
             // The session, user, patient and site objects are released here, so this form acts as
             // their owner. A caller that handed these references in should not keep using them
             // after the form closes.
-            if (eSession != null) {Marshal.ReleaseComObject(eSession); eSession = null;}
-            if (eUser != null) { Marshal.ReleaseComObject(eUser); eUser = null; }
+            if (eSession != null) {if (Marshal.IsComObject(eSession)) Marshal.ReleaseComObject(eSession); eSession = null;}
+            if (eUser != null) { if (Marshal.IsComObject(eUser)) Marshal.ReleaseComObject(eUser); eUser = null; }
             // ePatient starts as null, so a form closed before a patient was set skips this
             // release.
-            if (ePatient != null) { Marshal.ReleaseComObject(ePatient); ePatient = null; }
-            if (eSite != null) { Marshal.ReleaseComObject(eSite); eSite = null; }
+            if (ePatient != null) { if (Marshal.IsComObject(ePatient)) Marshal.ReleaseComObject(ePatient); ePatient = null; }
+            if (eSite != null) { if (Marshal.IsComObject(eSite)) Marshal.ReleaseComObject(eSite); eSite = null; }
             // Child controls and components are managed objects and are touched only when
             // disposing is true, because during finalization they may already have been collected.
             if (disposing) {

@@ -7,7 +7,21 @@ namespace MSC.CIA
     }
 }
 
-namespace MSC.VC.ActiveForms
+namespace MSC.VC.Exceptions
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace vcAPIForms
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace vcCommon
 {
     internal static class NamespacePlaceholder
     {

@@ -61,14 +61,23 @@ namespace StandIn.Host
             return button;
         }
 
-        /// <summary>Creates a control part by its type name, shows it in a tab and commits the patient to it.</summary>
-        private void AddPart(string title, string typeName)
+        /// <summary>
+        /// Creates a control part by its type name, sets the properties named after it
+        /// ("|Property=value"), shows it in a tab and commits the patient to it.
+        /// </summary>
+        private void AddPart(string title, string typeAndSettings)
         {
+            var typeName = typeAndSettings.Split('|')[0];
             var page = new TabPage(title);
             _tabs.TabPages.Add(page);
             try
             {
                 var control = (Control)Activator.CreateInstance(Type.GetType(typeName, true));
+                foreach (var setting in typeAndSettings.Split('|').Skip(1).Select(s => s.Split('=')))
+                {
+                    var property = control.GetType().GetProperty(setting[0].Trim());
+                    property.SetValue(control, Convert.ChangeType(setting[1].Trim(), property.PropertyType));
+                }
                 control.Dock = DockStyle.Fill;
                 page.Controls.Add(control);
                 (control as CSS_Patient.ICSS_PatientEvents)?.Committed();
