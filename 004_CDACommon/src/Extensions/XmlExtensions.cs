@@ -12,12 +12,14 @@ namespace CDACommon.Extensions
 {
 	public static class XmlExtensions
 	{
-		/// <summary>Every element the path reaches, in document order, as a new list.</summary>
+		/// <summary>Every element the path reaches (an "@name" step reaches an attribute), in document order, as a new list.</summary>
 		public static List<XmlNode> Children(this XmlNode me, string path)
 		{
 			IEnumerable<XmlNode> nodes = me == null ? new XmlNode[0] : new[] { me };
 			foreach (var step in path.Split('/'))
-				nodes = nodes.SelectMany(n => n.ChildNodes.OfType<XmlElement>().Where(c => c.LocalName == LocalName(step)));
+				nodes = nodes.SelectMany(n => step.StartsWith("@")
+					? n.Attributes?.Cast<XmlNode>().Where(a => a.LocalName == LocalName(step.Substring(1))) ?? new XmlNode[0]
+					: n.ChildNodes.OfType<XmlElement>().Where(c => c.LocalName == LocalName(step)));
 			return nodes.ToList();
 		}
 

@@ -42,7 +42,17 @@ namespace CDACommon.ViewModel
             }
         }
 
-        public Window Owner { get; set; }
+        /// <summary>
+        /// The window this view model's dialogs belong to. Kept in an object field, so the class
+        /// (and every row view model built on it) loads where WPF cannot (Mono).
+        /// </summary>
+        public Window Owner
+        {
+            get { return (Window)_owner; }
+            set { _owner = value; }
+        }
+
+        private object _owner;
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -926,7 +926,7 @@ namespace sydeLor.ViewModel.Problems
                     "A",
                     record.AsthmaClassification.Classification,
                     record.AsthmaControl,
-                    record.AsthmaClassification.VAsthmaIEN.ToString());
+                    record.AsthmaClassification.VAsthmaIEN == 0 ? "" : record.AsthmaClassification.VAsthmaIEN.ToString());
             }
 
             // Each qualifier gives Q followed by type, IEN, concept ID, entered-by IEN, entered
@@ -941,7 +941,7 @@ namespace sydeLor.ViewModel.Problems
                 AddRecRow(returnList,
                     "Q",
                     qual.Type,
-                    qual.IEN.ToString(),
+                    qual.IEN == 0 ? "" : qual.IEN.ToString(),
                     qual.SNOMEDConceptID,
                     qual.EnteredByIEN.ToString(),
                     qual.EnteredDate,
