@@ -340,7 +340,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
             try
             {
                 string strCode = GetASUFACCode();
-                if (strCode == null)
+                if (string.IsNullOrEmpty(strCode))
                 {
                     throw new DataException("Case number generation failed because the location ID in the site context was not set");
                 }

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests.Suicide
 {
-    public class FormTests
+    public partial class FormTests
     {
         private static T Get<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GalvoZa.BEH.ALVOVIK.SUICIDE;
 using StandIn;
 using Tests.Support;
@@ -44,6 +45,28 @@ namespace Tests.Suicide
         {
             var control = January();
             Assert.Equal(new[] { "2025-01-10|DEMO,PATIENT|DOCTOR,ANNA|ATTEMPTED SUICIDE", "2025-01-31|SAMPLE,OTHER|DOCTOR,ANNA|ATTEMPTED SUICIDE" }, Part.Rows(control));
+        }
+    
+        [Theory]
+        [InlineData("DG SECURITY OFFICER")]
+        [InlineData("DG RECORD ACCESS")]
+        [InlineData("DG SENSITIVITY")]
+        public void SensitivePatientsAreListedForHoldersOfAKey(string key)
+        {
+            Assert.Equal(new[] { "2025-01-10|DEMO,PATIENT", "2025-01-15|SENSITIVE,PATIENT", "2025-01-31|SAMPLE,OTHER" },
+                Part.Rows(January(key)).Select(r => string.Join("|", r.Split('|').Take(2))));
+        }
+
+        [Fact]
+        public void WithoutAPatientNothingIsListedOrAdded()
+        {
+            Server.Replies("");
+            Server.Context(patient: 0);
+            Part.Data(Part.Form(1, 42, "3250105"));
+            var control = Part.Open();
+            Assert.Empty(Part.Rows(control));
+            Assert.False(Part.Field<System.Windows.Forms.Button>(control, "btnAdd").Visible);
+            Assert.Equal("(No patient selected)", Part.Field<System.Windows.Forms.Label>(control, "lblMode").Text);
         }
     }
 }
