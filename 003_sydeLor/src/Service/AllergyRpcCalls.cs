@@ -1419,6 +1419,8 @@ namespace sydeLor.Service
                             }
                             SignsAndSymptomsUpdated(done);
                         }
+                        else
+                            done = true; // nothing after the start: the list is complete
                         // On the last batch, onComplete reports to Init and paging stops.
                         // Otherwise the method calls itself with the new start value, chaining one
                         // background call per batch instead of looping.
