@@ -236,7 +236,7 @@ namespace sydeLor.Model
 
     public PlanningInstruction()
     {
-      DateTime dtb = MSC.VC.Common.VCInit.VCSession().HostDateTime;
+      DateTime dtb = FENLEVEL.VC.Common.VCInit.VCSession().HostDateTime;
       // Only the date part is kept, so the stored time of day is midnight.
       this.EnteredDate = dtb.Date;
     }

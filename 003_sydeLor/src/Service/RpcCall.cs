@@ -17,7 +17,7 @@ namespace sydeLor.Service
     /// </summary>
     public class RpcCall : IRpcCall
     {
-        private static readonly ILogger _logger = sydeLor.VueCentric.Logging.Logger.Get();
+        private static readonly ILogger _logger = sydeLor.VueCentric.Logger.Get();
 
 
         /// <summary>
