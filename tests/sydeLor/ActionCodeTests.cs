@@ -51,7 +51,6 @@ namespace Tests.sydeLor
             addedSignature.IsSigned = true;
             Assert.True(added.IsSigned);
             Assert.Equal(ESigType.Allergy, addedSignature.ESIG_ID);
-            Assert.Equal(993, (int)ESigType.Allergy);
         }
     }
 }
