@@ -26,7 +26,9 @@ namespace sydeLor
         // ReSharper restore InconsistentNaming
         private static readonly Assembly SydelorAssembly = Assembly.GetExecutingAssembly();
 
-        private CIRPane _dlg;
+        // The window is kept in an object field, so the control loads where WPF cannot (Mono).
+        private object _pane;
+        private CIRPane _dlg { get { return (CIRPane)_pane; } set { _pane = value; } }
         public Button btnCIR;
         private ToolTip ToolTip;
         private ICSS_Patient Patient { get { return MSC.VC.Common.VCInit.VCPatient(); } }

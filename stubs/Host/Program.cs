@@ -80,7 +80,10 @@ namespace StandIn.Host
                 }
                 control.Dock = DockStyle.Fill;
                 page.Controls.Add(control);
-                (control as CSS_Patient.ICSS_PatientEvents)?.Committed();
+                if (control is CSS_Patient.ICSS_PatientEvents patientEvents)
+                    patientEvents.Committed();
+                else
+                    (control as CSS_Encounter.ICSS_EncounterEvents)?.Committed();
             }
             catch (Exception ex)
             {

@@ -22,6 +22,8 @@ namespace NORVOTRO.Model
         public static ProblemStatus RoutineAdmin { get; set; }
         /// <summary>Shown while a problem's details are still being read (not a code FromCode knows).</summary>
         public static ProblemStatus Loading { get; set; }
+        /// <summary>No status (the reconciliation part's rows of document problems not added).</summary>
+        public static ProblemStatus Empty { get; set; }
 
         /// <summary>
         /// Keys are the lookup codes FromCode matches against, compared exactly and
@@ -39,6 +41,7 @@ namespace NORVOTRO.Model
             PersonalHx = new ProblemStatus("PERSONHX", "Personal Hx");
             RoutineAdmin = new ProblemStatus("ROUTINE", "Routine/Admin");
             Loading = new ProblemStatus("LOADING", "Loading...");
+            Empty = new ProblemStatus("", "");
 
             _byCode = new Dictionary<string, ProblemStatus>
                           {

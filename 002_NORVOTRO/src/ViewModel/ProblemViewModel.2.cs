@@ -207,6 +207,12 @@ namespace NORVOTRO.ViewModel
 
         public string FirstComment { get; set; }
 
+        /// <summary>
+        /// True, after telling the user, when another of the patient's problems has the concept
+        /// (the problem list's check; the reconciliation part checks its own problems).
+        /// </summary>
+        protected virtual bool IsSNOMEDConceptIDDuplicate(string conceptId) => MVM.IsSNOMEDConceptIDDuplicate(conceptId, Problem);
+
         public ICommand GetSCTCommand
         {
             get
@@ -224,10 +230,10 @@ namespace NORVOTRO.ViewModel
                             // changes, though Problem is still announced below.
                             if (retVal.Piece("^", 1) != "" && retVal.Piece("^", 2) != "")
                             {
-                                // When MVM.IsSNOMEDConceptIDDuplicate reports the concept ID as a
+                                // When IsSNOMEDConceptIDDuplicate reports the concept ID as a
                                 // duplicate, the command returns before changing any field or
                                 // raising the Problem notice.
-                                if (MVM.IsSNOMEDConceptIDDuplicate(retVal.Piece("^", 2), Problem)) return;
+                                if (IsSNOMEDConceptIDDuplicate(retVal.Piece("^", 2))) return;
                                 // The description ID goes straight to the record, while the
                                 // concept ID and text go through this view-model's own setters.
                                 Problem.SNOMEDDescID = retVal.Piece("^", 1);

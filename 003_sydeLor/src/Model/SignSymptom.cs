@@ -27,6 +27,12 @@ namespace sydeLor.Model
             set { _isSelectable = value; }
         }
 
+        /// <summary>The choice that maps a document's symptom to none of the patient's (it is left out).</summary>
+        public static SignSymptom NoEquivalent()
+        {
+            return new SignSymptom { IEN = "0", Name = "<No Equivalent>", IsSelectable = true };
+        }
+
         public override string ToString()
         {
             // Lists show the name; when Name is null, the type name from object.ToString appears

@@ -13,8 +13,9 @@ using System.Windows;
 using System.Windows.Input;
 using sydeLor.Model;
 using sydeLor.Views;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.UI;
+using MSC.VC.Common.Extensions;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
+using CDACommon.Extensions;
 
 namespace sydeLor.ViewModel
 {

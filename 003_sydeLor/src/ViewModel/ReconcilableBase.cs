@@ -20,9 +20,9 @@ using sydeLor.Model.Document;
 using sydeLor.Util;
 using sydeLor.Views;
 
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.UI;
-using FENLEVEL.VC.Common.VueCentric;
+using CDACommon.Service.Message;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
+using CDACommon.VueCentric;
 
 namespace sydeLor.ViewModel
 {

@@ -99,6 +99,16 @@ namespace CDACommon.ViewModel
         protected virtual ICommand GetCommand(string name, Action execute, Func<object, bool> canExecute)
              => GetCommand(name, x => execute(), canExecute);
 
+        /// <summary>
+        /// Always executable. The forms without a name (the reconciliation part's view models) are
+        /// cached under the calling member's name.
+        /// </summary>
+        protected virtual ICommand GetCommand(string name, Action<object> execute)
+            => GetCommand(name, execute, (Func<object, bool>)null);
+
+        protected virtual ICommand GetCommand(Action<object> execute, Func<object, bool> canExecute = null, [CallerMemberName] string name = null)
+            => GetCommand(name, execute, canExecute);
+
         #endregion
 
         #region Variations that watch for changes in properties that might change can-execute status

@@ -14,14 +14,15 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using CDACommon.Util;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.Service.Message;
-using FENLEVEL.VC.Common.UI;
-using FENLEVEL.VC.Common.VueCentric.Context;
+using MSC.VC.Common.Extensions;
+using CDACommon.Service.Message;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
+using static CDACommon.VueCentric.Context;
 using sydeLor.Model;
 using sydeLor.Model.Allergies;
 using sydeLor.Service;
+using sydeLor.Util;
+using NORVOTRO.Model;
 
 namespace sydeLor.ViewModel.Allergies
 {
@@ -1071,7 +1072,7 @@ namespace sydeLor.ViewModel.Allergies
         {
             _signSearchDelayTimer.Stop();
 
-            _signSearchDelayTimer.Start(_signSearchDelayMs, SignDoSearch);
+            _signSearchDelayTimer.Start(TimeSpan.FromMilliseconds(_signSearchDelayMs), SignDoSearch);
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ using sydeLor.Model.Allergies;
 using sydeLor.Model.Document;
 using sydeLor.Service;
 using sydeLor.Service.Allergies;
-using sydeLor.Service.ESig;
+using static sydeLor.Service.ESig;
 using sydeLor.Util;
 using sydeLor.ViewModel.Medications;
 using sydeLor.Views.Allergies;
@@ -21,16 +21,17 @@ using Microsoft.VisualBasic;
 using MSC.VC.Common.EHR;
 using MSC.VC.Common.Extensions;
 using MSC.VC.Common.Messaging;
-using MSC.VC.Common.Performance;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.UI;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Debug;
+using CDACommon.Service.Message;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
+using CDACommon.VueCentric;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using CDACommon.Extensions;
 
 namespace sydeLor.ViewModel.Allergies
 {
@@ -38,7 +39,7 @@ namespace sydeLor.ViewModel.Allergies
     /// Reconciliation view model for adverse reactions, joining local (RPMS) items, document
     /// (source) items and the reconciled result rows.
     /// </summary>
-    public class AllergyReconciliationViewModel : ReconcilableBase<RPMSAdverseViewModel, SourceAdverseReactionViewModel, ReconciledAdverseViewModel>, IProvideReconcileCommands
+    public class AllergyReconciliationViewModel : ReconcilableBase<RPMSAdverseViewModel, SourceAdverseReactionViewModel, ReconciledAdverseViewModel>, IProvideAllergyReconcileCommands
     {
         /// <summary>
         /// Property names passed to GetCommand together with the can-execute check, so source
@@ -269,7 +270,7 @@ namespace sydeLor.ViewModel.Allergies
         }
         public override DetailsViewModel GetDetailsVm()
         {
-            ReactionDetailsViewModel result = new ReactionDetailsViewModel(null, SelectedRpmsItems, SelectedSourceItems);
+            ReactionDetailsViewModel result = new ReactionDetailsViewModel(this, SelectedRpmsItems, SelectedSourceItems);
             return result;
         }
         /// <summary>

@@ -4,15 +4,17 @@
  * equivalent" choice first. Save is enabled only once every translation has a choice, sets
  * Accepted and closes through the caller's callback; Close leaves Accepted false.
  */
+using sydeLor.Model;
 using sydeLor.Model.Allergies;
 using MSC.VC.Common.Extensions;
-using MSC.VC.Common.UI;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
+using CDACommon.Extensions;
 
 namespace sydeLor.ViewModel.Allergies
 {

@@ -7,10 +7,9 @@
  * CloseCallback and Close hands it null, so the caller sets CloseCallback and calls Init before
  * showing the window.
  */
-using MSC.VC.Common.UI;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using sydeLor.Model;
 using sydeLor.Service.ProblemSupport;
-using sydeLor.Utils;
 using sydeLor.ViewModel.Problems;
 using sydeLor.Views.PickList;
 using System;
@@ -21,6 +20,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
+using NORVOTRO.Model;
 
 namespace sydeLor.ViewModel.PickList
 {

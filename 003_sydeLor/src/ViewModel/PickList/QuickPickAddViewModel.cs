@@ -10,7 +10,6 @@ using System.Windows.Input;
 
 using sydeLor.Model;
 using sydeLor.Model.Problems;
-using sydeLor.Model.Vitals;
 using sydeLor.Service;
 using sydeLor.Views;
 

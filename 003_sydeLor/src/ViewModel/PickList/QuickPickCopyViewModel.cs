@@ -3,11 +3,12 @@
  * ToPickList. Save is enabled only when both are set and passes FromPickList to CloseCallback,
  * while Close sets IsClosing and passes null.
  */
-using MSC.VC.Common.UI;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using sydeLor.Model;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using NORVOTRO.Model;
 
 namespace sydeLor.ViewModel.PickList
 {

@@ -5,14 +5,15 @@
  * assigns it before showing the dialog.
  */
 using MSC.VC.Common;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.UI;
+using CDACommon.Service.Message;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using sydeLor.Model;
 using sydeLor.Service.ProblemSupport;
 using sydeLor.ViewModel.Problems;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using NORVOTRO.Model;
 
 namespace sydeLor.ViewModel.PickList
 {

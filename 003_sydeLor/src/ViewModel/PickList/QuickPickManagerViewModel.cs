@@ -6,8 +6,8 @@
  * CloseCallback once it has a concept ID, and Close passes null.
  */
 using MSC.VC.Common;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.UI;
+using CDACommon.Service.Message;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using CDACommon.VueCentric;
 using sydeLor.Model;
 using sydeLor.Service.ProblemSupport;
@@ -16,6 +16,7 @@ using sydeLor.Views.PickList;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using NORVOTRO.Model;
 
 namespace sydeLor.ViewModel.PickList
 {   

@@ -3,7 +3,7 @@
  * Problem has a non-empty concept ID and passes Problem to CloseCallback. Close sets IsClosing and
  * passes null, and the manager's callback closes the view in either case.
  */
-using MSC.VC.Common.UI;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using sydeLor.ViewModel.Problems;
 using System;
 using System.Windows.Input;

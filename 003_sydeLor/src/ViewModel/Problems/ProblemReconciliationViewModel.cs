@@ -22,15 +22,18 @@ using sydeLor.Model.Document;
 using sydeLor.Model.Problems;
 using sydeLor.Util;
 using sydeLor.ViewModel;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.Performance;
-using FENLEVEL.VC.Common.Service.Message;
-using sydeLor.Views.Problems;
+using MSC.VC.Common;
+using MSC.VC.Common.Extensions;
+using CDACommon.Debug;
+using CDACommon.Service.Message;
+using NORVOTRO.View;
 using sydeLor.Service.ProblemSupport;
-using sydeLor.Service.ESig;
+using static sydeLor.Service.ESig;
 using BEHESigService;
 using sydeLor.Service;
+using CDACommon.Extensions;
+using CDACommon.VueCentric;
+using ProblemStatus = NORVOTRO.Model.ProblemStatus;
 
 namespace sydeLor.ViewModel.Problems
 {
@@ -238,7 +241,7 @@ namespace sydeLor.ViewModel.Problems
                 RpmsProblemRecord problem = new RpmsProblemRecord();
                 problem.Location = Context.Site.Handle.ToString();
                 problem.IEN = null;
-                problem.Visit = new sydeLor.Model.Visit();
+                problem.Visit = new NORVOTRO.Model.Visit();
                 problem.ProblemID = ProblemRecordsRepository.GetProblemID(Context.Patient.Handle.ToString());
 
                 var dlg = new ProblemView();
@@ -258,7 +261,7 @@ namespace sydeLor.ViewModel.Problems
                     {
                         if (pr.Visit == null)
                         {
-                            pr.Visit = new sydeLor.Model.Visit();
+                            pr.Visit = new NORVOTRO.Model.Visit();
                         }
 
                         // The new record goes only into ReconciledItems, marked Added and carrying
@@ -339,7 +342,7 @@ namespace sydeLor.ViewModel.Problems
                         {
                             if (pr.Visit == null)
                             {
-                                pr.Visit = new sydeLor.Model.Visit();
+                                pr.Visit = new NORVOTRO.Model.Visit();
                             }
 
                             rpr.CcdaActionCode = CcdaActions.Added;
@@ -396,8 +399,7 @@ namespace sydeLor.ViewModel.Problems
         }
 
         /// <summary>
-        /// Works like the not-significant flag. The difference is that a new record keeps its
-        /// status object and only the status name is cleared.
+        /// Works like the not-significant flag: a new record gets the empty status.
         /// </summary>
         public void SourceProbDoNotAddRedundant(IEnumerable<SourceProblemRecord> problemsToFlag)
         {
@@ -411,7 +413,7 @@ namespace sydeLor.ViewModel.Problems
                     {
                         isNewRecord = true;
                         reconciled = problem.ToReconciled();
-                        reconciled.Problem.Status.Name = string.Empty; // set empty state to make sure that the record doesn't match a newly added item
+                        reconciled.Problem.Status = ProblemStatus.Empty; // set empty state to make sure that the record doesn't match a newly added item
                     }
 
                     reconciled.Source = problem.Source;
@@ -634,7 +636,7 @@ namespace sydeLor.ViewModel.Problems
                     // The dialog is given an empty visit when the record has none.
                     if (reconciled.Problem.Visit == null)
                     {
-                        reconciled.Problem.Visit = new sydeLor.Model.Visit();
+                        reconciled.Problem.Visit = new NORVOTRO.Model.Visit();
                     }
 
 

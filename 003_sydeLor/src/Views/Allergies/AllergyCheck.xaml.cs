@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using sydeLor.Service;
 using sydeLor.ViewModel.Allergies;
-using FENLEVEL.VC.Common.Extensions;
+using MSC.VC.Common.Extensions;
 
 namespace sydeLor.Views.Allergies
 {

@@ -8,7 +8,7 @@ using System.Windows.Media.Animation;
 using sydeLor.ViewModel;
 using sydeLor.ViewModel.Allergies;
 using CSS_Patient;
-using FENLEVEL.VC.Common;
+using MSC.VC.Common;
 using VB = Microsoft.VisualBasic;
 using WB = Microsoft.Win32;
 using sydeLor.Service;
