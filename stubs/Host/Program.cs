@@ -19,6 +19,13 @@ namespace StandIn.Host
             var settings = Environment.GetEnvironmentVariable("HOST_CONTEXT");
             HostContext.Load(string.IsNullOrEmpty(settings) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "context.ini") : settings);
             Application.EnableVisualStyles();
+            // A part whose click needs what this machine lacks (WPF under Mono): say so and go on.
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+            Application.ThreadException += (s, e) =>
+            {
+                var inner = e.Exception.GetBaseException();
+                Dialogs.Show(inner.GetType().Name + ": " + inner.Message, "Host", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            };
             Application.Run(new MainForm());
         }
     }
