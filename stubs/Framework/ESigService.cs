@@ -1,7 +1,8 @@
 // Stand-in for the host's electronic signature service (BEHESigService, ProgId
 // BEHESigService.ESigService): keeps the queue of items waiting for the user's signature by
 // signature type and item id; a review asks the user (StandIn.Dialogs) to sign them, and signed
-// items leave the queue.
+// items leave the queue, each announced to the session as the host does: the event SIGN.<type>
+// with the stub "id^type^^^^^1" (the item's id up to its first "^"; the last piece 1 = signed).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -89,7 +90,10 @@ namespace BEHESigService
             if (StandIn.Dialogs.Show(text, "Electronic Signature", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                 return false;
             foreach (var item in items)
+            {
                 Items.Remove(item);
+                CIA_CSS.CSS_SessionClass.Current.EventFireLocal("SIGN." + item.Type, item.ID.Split('^')[0] + "^" + item.Type + "^^^^^1");
+            }
             return true;
         }
     }

@@ -15,7 +15,7 @@ namespace Tests.sydeLor
     /// <summary>The patient's own allergies: read as the allergy section reads them, and the reconciled ones saved after signing.</summary>
     public class AllergyTests
     {
-        private const string Definitions =
+        internal const string Definitions =
             "== ORWDAL32 DEF\n~Reactions\niD^Drug\niF^Food\n~Nature of Reaction\niA^Allergy\n~Top Ten\ni39^ANXIETY\n~Severity\ni1^MILD\n" +
             "== BEHOARMU REASONS\n1^PATIENT\n2^OUTSIDE RECORD\n== BEHOARMU SNOMED\n418038007^Propensity to adverse reactions to substance^418038007\n" +
             "== ORWDAL32 SYMPTOMS\n12^HIVES\n";

@@ -65,7 +65,7 @@ namespace sydeLor.ViewModel
             {
                 _cirPane = value;
                 Owner = value;
-                foreach (var section in Sections)
+                foreach (var section in Sections.OfType<ReconcilableBase>())
                     section.SetOwner(value);
             }
         }
@@ -157,7 +157,7 @@ namespace sydeLor.ViewModel
         {
             if (ESig.RequireReview)
                 ESig.Review(false);
-            ProcessSignedItems();
+            ProcessSignedItems(SelectedDocument);
         }, _ => SelectedDocument != null, nameof(SelectedDocument));
 
         public ICommand CloseCommand => GetCommand(nameof(CloseCommand), _ => CirPane?.Close(), _ => true);
@@ -166,7 +166,7 @@ namespace sydeLor.ViewModel
         /// Saves each section's signed rows, shows the errors, and records the document's
         /// reconciliation: the date of each section signed and the signed items.
         /// </summary>
-        public void ProcessSignedItems()
+        public void ProcessSignedItems(CdaDocumentRecord document)
         {
             var tracker = ESig.SigningTracker.Get();
             var signed = new List<string>();
@@ -177,17 +177,23 @@ namespace sydeLor.ViewModel
                 section?.ProcessSignedItems();
                 foreach (var info in tracker.ForType(type).Values.Where(i => i.IsSigned == true))
                     signed.Add(info.ListItem);
-                if (type == ESigType.Allergy) SelectedDocument.AllergyDateTime = Context.Session.HostDateTime;
-                if (type == ESigType.Medication) SelectedDocument.MedicationDateTime = Context.Session.HostDateTime;
-                if (type == ESigType.Problem) SelectedDocument.ProblemDateTime = Context.Session.HostDateTime;
+                if (type == ESigType.Allergy) document.AllergyDateTime = Context.Session.HostDateTime;
+                if (type == ESigType.Medication) document.MedicationDateTime = Context.Session.HostDateTime;
+                if (type == ESigType.Problem) document.ProblemDateTime = Context.Session.HostDateTime;
                 tracker.Remove(type);
                 section?.ReloadRpmsData(true);
             }
             if (ESig.SigningTracker.AcceptErrors.Any())
-                AcceptErrorsViewModel.Execute(CirPane, ESig.SigningTracker.AcceptErrors.ToList());
-            ESig.SigningTracker.AcceptErrors.Clear();
+                ShowAcceptErrors();
             if (signed.Any())
-                RpmsDataRepository.SaveReconciledData(SelectedDocument, signed.ToArray());
+                RpmsDataRepository.SaveReconciledData(document, signed.ToArray());
+        }
+
+        /// <summary>What could not be saved, by section (then forgotten).</summary>
+        private void ShowAcceptErrors()
+        {
+            AcceptErrorsViewModel.Execute(CirPane, ESig.SigningTracker.AcceptErrors.ToList());
+            ESig.SigningTracker.AcceptErrors.Clear();
         }
 
         private IReconcilable SectionOf(ESigType type)

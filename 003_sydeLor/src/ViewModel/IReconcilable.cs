@@ -2,11 +2,11 @@
  * What a section of the reconciliation window (allergies, medications, problems) offers the
  * window: loading the patient's own items and an incoming document's, accepting, cancelling and
  * saving the signed result, and its title, state and details dialog. Written from its
- * implementation, ReconcilableBase.
+ * implementation, ReconcilableBase (whose SetOwner, naming a WPF type, stays out of it, so that
+ * the sections load where WPF cannot).
  */
 using System;
 using System.Collections.ObjectModel;
-using System.Windows;
 using System.Windows.Input;
 using sydeLor.Model.Document;
 
@@ -49,8 +49,6 @@ namespace sydeLor.ViewModel
         void ProcessSignedItems();
 
         void ReloadRpmsData(bool keepUnsigned);
-
-        void SetOwner(Window owner);
     }
 
     public interface IReconcilable<Rpms, Source, Reconcil> : IReconcilable

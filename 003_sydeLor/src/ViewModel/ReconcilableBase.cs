@@ -157,8 +157,11 @@ namespace sydeLor.ViewModel
         /// <inheritdoc />
         public abstract void ReloadRpmsData(bool keepUnsigned);
 
-        /// <inheritdoc />
-        public virtual void SetOwner(Window owner)
+        /// <summary>
+        /// The window the section's dialogs are shown over. Not virtual: a virtual method that
+        /// names a WPF type keeps the class from loading where WPF cannot (Mono).
+        /// </summary>
+        public void SetOwner(Window owner)
         {
             this.Owner = owner;
         }

@@ -14,9 +14,9 @@ namespace sydeLor.ViewModel.PickList
 {
     internal class QuickPickCopyViewModel : ViewModelBase, ICloseCommandProvider, ISaveCommandProvider
     {
-        public PickListRecord FromPickList;
-        public PickListRecord ToPickList;
-        public ObservableCollection<PickListRecord> PickLists;
+        public PickListRecord FromPickList { get; set; }
+        public PickListRecord ToPickList { get; set; }
+        public ObservableCollection<PickListRecord> PickLists { get; set; }
         public Action<PickListRecord> CloseCallback { get; set; }
         public ICommand CloseCommand => GetCommand("CloseCommand", _ =>
         {

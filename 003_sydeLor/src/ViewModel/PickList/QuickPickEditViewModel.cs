@@ -31,7 +31,7 @@ namespace sydeLor.ViewModel.PickList
         {
             PickLists = pickLists;
         }
-        public RpmsProblemRecord Problem { get; set; }
+        public RpmsProblemRecord Problem { get; set; } = new RpmsProblemRecord();
         public PickListRecord SelectedPickList { get; set; }
         public ObservableCollection<PickListRecord> PickLists
         {

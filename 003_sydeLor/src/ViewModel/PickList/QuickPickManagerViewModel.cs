@@ -151,6 +151,7 @@ namespace sydeLor.ViewModel.PickList
             set
             {
                 _selectedPickList = value;
+                if (value != null) LoadPickListItems(value.IEN);
                 NotifyPropertyChanged("SelectedPickList");
             }
         }
@@ -173,9 +174,9 @@ namespace sydeLor.ViewModel.PickList
             }
         }
 
-        public static void LoadPickListItems(string ien)
+        public void LoadPickListItems(string ien)
         {
-
+            PickListItems = PickListRepos.LoadPickListItems(ien);
         }
         /// <summary>
         /// These wrappers forward to Problem without a null check, so Problem must be assigned
@@ -226,7 +227,7 @@ namespace sydeLor.ViewModel.PickList
 
 
         public Action<RpmsProblemRecord> CloseCallback { get; set; }
-        public RpmsProblemRecord Problem { get; set; }
+        public RpmsProblemRecord Problem { get; set; } = new RpmsProblemRecord();
         public QuickPickManagerViewModel(ObservableCollection<PickListRecord> pickLists)
         {
             PickLists = pickLists;

@@ -18,7 +18,7 @@ namespace sydeLor.ViewModel.PickList
             PickList = picklist;
         }
         public Action<RpmsProblemRecord> CloseCallback { get; set; }
-        public RpmsProblemRecord Problem { get; set; }
+        public RpmsProblemRecord Problem { get; set; } = new RpmsProblemRecord();
         public ICommand CloseCommand => GetCommand("CloseCommand", _ =>
         {
             IsClosing = true;
