@@ -76,6 +76,8 @@ namespace MSC.VC.Common.Extensions
     {
         public static bool EqualsI(this string text, string other) => string.Equals(text, other, StringComparison.OrdinalIgnoreCase);
 
+        public static bool StartsWithI(this string text, string start) => text != null && start != null && text.StartsWith(start, StringComparison.OrdinalIgnoreCase);
+
         public static bool ContainsI(this string text, string part) => text != null && part != null && text.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
 
         public static string ReplaceI(this string text, string old, string replacement)

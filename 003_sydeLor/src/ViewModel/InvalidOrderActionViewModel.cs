@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using MSC.VC.Common;
+using CDACommon.ViewModel;
 
 namespace sydeLor.ViewModel
 {

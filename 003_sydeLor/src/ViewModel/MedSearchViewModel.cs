@@ -7,15 +7,16 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using sydeLor.Model;
-using sydeLor.Service;
+using sydeLor.Model.Medications;
+using sydeLor.Service.Medications;
 using sydeLor.Util;
+using CDACommon.ViewModel;
+using NORVOTRO.Model;
 
 namespace sydeLor.ViewModel
 {
     public class MedSearchViewModel : BaseViewModel, ICloseCommandProvider
     {
-        private readonly MedsRpcCalls _medsRpcCalls;
         private string _searchText;
         private readonly OrderableListInfo _listInfo;
         private TimerReturnOnDispatcher _searchDelayTimer;
@@ -89,9 +90,8 @@ namespace sydeLor.ViewModel
             _searchText = search;
 
             OrderableItems = new ObservableCollection<StringId>();
-            _medsRpcCalls = MedsRpcCalls.Get();
             // Fetched once; every later search uses this list's IEN and count.
-            _listInfo = _medsRpcCalls.GetOrderableListInfo(isNonVa);
+            _listInfo = MedsRpcCalls.GetOrderableListInfo(isNonVa);
             _searchDelayTimer = new TimerReturnOnDispatcher();
             // 10,000,000 ticks of 100 ns make one second.
             _searchDelay = new TimeSpan(10000000);
@@ -109,7 +109,7 @@ namespace sydeLor.ViewModel
 
         private void DoSearch()
         {
-            int positionOfOrderable = _medsRpcCalls.GetIndexOfOrderable(_listInfo.ListIen, SearchText);
+            int positionOfOrderable = MedsRpcCalls.GetIndexOfOrderable(_listInfo.ListIen, SearchText);
             // A position of zero or less loads nothing.
             if (positionOfOrderable > 0)
             {
@@ -118,7 +118,7 @@ namespace sydeLor.ViewModel
                 // position 120 in a 500-item list gives 150 and position 490 gives 500.
                 if (positionOfOrderable + 30 < eoi) eoi = positionOfOrderable + 30;
 
-                var tmpOrderableList = _medsRpcCalls.GetSubsetOfOrderable(_listInfo.ListIen, positionOfOrderable, eoi);
+                var tmpOrderableList = MedsRpcCalls.GetSubsetOfOrderable(_listInfo.ListIen, positionOfOrderable, eoi);
 
                 if (tmpOrderableList.Count > 0)
                 {

@@ -333,7 +333,7 @@ namespace sydeLor.Service.Medications
             }
             else
             {
-                var scheduleName = step.Schedule.Name;
+                var scheduleName = step.Schedule?.Name ?? "";
                 // These branches are exclusive, so only the first matching problem is reported for
                 // a schedule.
                 if (string.IsNullOrEmpty(scheduleName) & scheduleRequired)
@@ -346,7 +346,7 @@ namespace sydeLor.Service.Medications
                 {
                     AppendText(ref errMsg, "Schedule must be entered.");
                 }
-                else if (string.IsNullOrEmpty(scheduleName))
+                else if (!string.IsNullOrEmpty(scheduleName))
                 {
                     // The name is checked against the inpatient ('I') or outpatient ('O')
                     // schedules, depending on the current patient.
@@ -399,14 +399,15 @@ namespace sydeLor.Service.Medications
         /// (counted only when the order is not outpatient) and the comments (counted only when the
         /// server says comments go to the SIG), then compares the total with the selected
         /// pharmacy's limit. For example, SIG 120 plus comments 40 gives 160; with a limit of 140,
-        /// the message ends "(160)". Needs Pharmacy.Pharmacy to be set when routing is "E".
+        /// the message ends "(160)". Without a pharmacy there is no limit (a missing pharmacy is
+        /// reported by ValidateData).
         /// </summary>
         private static void ValidateSIGLength(ref string errMsg, MedicationModel medication)
         {
             var pharmMethod = "";
             if (medication.PickupRouting != null)
                 pharmMethod = medication.PickupRouting.Code;
-            if (pharmMethod == "E")
+            if (pharmMethod == "E" && medication.Pharmacy != null)
             {
                 int tmpSigLength = 0;
                 if (!string.IsNullOrEmpty(medication.SIGCalculated))
@@ -1020,13 +1021,12 @@ namespace sydeLor.Service.Medications
         }
 
         /// <summary>
-        /// Both parts apply only to electronic routing, and both read PickupRouting.Code, so
-        /// PickupRouting must be set. A pharmacy without the EPCS service level is rejected for
+        /// Both parts apply only to electronic routing (no pickup routing: neither). A pharmacy without the EPCS service level is rejected for
         /// "2345"-classified orderables, and the patient must have a mailing address.
         /// </summary>
         public static void ValidatePharmacyEPCS(ref string errMsg, MedicationModel med)
         {
-            if (med.PickupRouting.Code == "E")
+            if (med.PickupRouting?.Code == "E")
 
                 if (med.Pharmacy?.Pharmacy != null && MedsRpcCalls.IsDEAClassified((int)med.OrderableItem.Id, "2345")
                     && !med.Pharmacy.Pharmacy.HasServiceLevel(PharmacyModel.ServiceLevel.EPCS))
@@ -1034,7 +1034,7 @@ namespace sydeLor.Service.Medications
                     AppendText(ref errMsg, "The selected Pharmacy does not accept controlled substance prescriptions.");
                 }
 
-            if (med.PickupRouting.Code == "E")
+            if (med.PickupRouting?.Code == "E")
             {
                 var patient = Patient.Handle;
                 var pId = Encounter.Provider;

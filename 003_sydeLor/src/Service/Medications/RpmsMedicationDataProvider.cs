@@ -253,7 +253,7 @@ namespace sydeLor.Service.Medications
         /// returns. Lines after the header become Text, and lines after a "|" line become XMLText.
         /// When nothing matches, order is left as it was and is not cleared.
         /// </summary>
-        private static void SetMedsOrderFields(MedsOrder order, IList<string> orderData, string anOrderID = "")
+        internal static void SetMedsOrderFields(MedsOrder order, IList<string> orderData, string anOrderID = "")
         {
             var od = orderData.ToList();
 

@@ -7,7 +7,7 @@
  */
 using sydeLor.Service;
 using sydeLor.Service.Helpers;
-using MSC.VC.Common.Service.Message;
+using CDACommon.Service.Message;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
@@ -48,12 +48,12 @@ namespace sydeLor.ViewModel.Medications {
         }
         public ICommand MedsDiscontinueCommand {
             get {
-                return _medCommandProvider.RpmsDiscontinueCommand;
+                return _medCommandProvider.MedsDiscontinueCommand;
             }
         }
         public ICommand MedsDontAddDiscontinueCommand {
             get {
-                return _medCommandProvider.MedsDontAddDiscontinueCommand;
+                return _medCommandProvider.SourceDoNotAddDiscontinueCommand;
             }
         }
         public ICommand MedsDontAddDuplicateCommand {

@@ -26,9 +26,6 @@ namespace sydeLor.ViewModel.Medications
 	public class MedOIFormularyAlternativesViewModel : ViewModelBase, ICloseCommandProvider, ISaveCommandProvider
 	{
 		private readonly IList<string> _displayList = new List<string>();
-		/// <summary>
-		/// _lstChecks is not used by any member in this class.
-		/// </summary>
 		private readonly Dictionary<int, string> _lstChecks = new Dictionary<int, string>();
 		private string _btnAcceptHeader = "";
 		private bool _btnAcceptIsVisible = true;
@@ -111,6 +108,12 @@ namespace sydeLor.ViewModel.Medications
 		public IList<string> DisplayList
 		{
 			get { return _displayList; }
+		}
+
+		/// <summary>The alternatives, number and name; the view's selection (SelectedItem) is one of them.</summary>
+		public Dictionary<int, string> LstChecks
+		{
+			get { return _lstChecks; }
 		}
 
 		/// <summary>
@@ -221,8 +224,8 @@ namespace sydeLor.ViewModel.Medications
 				IOrderedEnumerable<KeyValuePair<string, int>> sortedPairs;
 				if (invertSort) sortedPairs = sortDict.OrderByDescending(pair => pair.Value);
 				else sortedPairs = sortDict.OrderBy(pair => pair.Value);
-				// Names are appended to the existing list; it is not cleared between calls.
-				foreach (var pair in sortedPairs) _displayList.Add(pair.Key);
+				// The alternatives are offered by number and name (LstChecks), the selection giving both.
+				foreach (var pair in sortedPairs) _lstChecks.Add(pair.Value, pair.Key);
 
 				Title = "Formulary Alternatives";
 				Header = "The selected drug is not in the formulary.  Alternatives are:";

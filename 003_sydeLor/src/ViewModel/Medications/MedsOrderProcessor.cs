@@ -16,17 +16,15 @@ using System.Windows;
 using sydeLor.Model;
 using sydeLor.Model.Medications;
 using sydeLor.Service;
-using sydeLor.Service.Extensions;
 using sydeLor.Service.Helpers;
 using sydeLor.Service.Medications;
-using sydeLor.ViewModel.Medications.SearchedForMeds;
 using sydeLor.Views.Medications;
 using MSC.VC.Common;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
+using NORVOTRO.Model;
 using static MSC.VC.Common.MFunctions;
-using Encounter = MSC.VC.Common.VueCentric.Context.Encounter;
-using User = MSC.VC.Common.VueCentric.Context.User;
+using static CDACommon.VueCentric.Context;
 
 namespace sydeLor.ViewModel.Medications
 {
@@ -264,7 +262,7 @@ namespace sydeLor.ViewModel.Medications
                         {
                             // The reason IEN comes from the choice that ShowDiscontinue stored on
                             // reconItem.DiscontinueReason when the dialog was saved.
-                            DCOrder(medOrder, reconItem.DiscontinueReason.IEN);
+                            DCOrder(medOrder, reconItem.DiscontinueReason.SIEN);
                             reconItem.MedsOrder = medOrder;
                             // CancelReconciledAction checks for this code later if the reconciled
                             // action is withdrawn.
@@ -348,10 +346,10 @@ namespace sydeLor.ViewModel.Medications
 
             // A known orderable item identifies the drug, which allows a DEA/controlled-substance
             // check before the dialog is shown.
-            if (!string.IsNullOrEmpty(vm.Medication.OrderableItem?.IEN))
+            if (!string.IsNullOrEmpty(vm.Medication.OrderableItem?.SIEN))
             {
                 // New for 2.6
-                var orderableItemIEN = int.Parse(prefill.OrderableItem.IEN);
+                var orderableItemIEN = int.Parse(prefill.OrderableItem.SIEN);
                 var providerIEN = Encounter.Provider;
                 var checkOverrides = false;
 
@@ -382,7 +380,7 @@ namespace sydeLor.ViewModel.Medications
 
                 // A cancelled search or a result without an IEN ends the add. medication is
                 // already null because it was cleared at the start.
-                if (string.IsNullOrWhiteSpace(vm.Medication.OrderableItem?.IEN))
+                if (string.IsNullOrWhiteSpace(vm.Medication.OrderableItem?.SIEN))
                 {
                     medOrder = null;
                     return false;
@@ -1207,7 +1205,7 @@ namespace sydeLor.ViewModel.Medications
             if (MedsRpcCalls.LockOrder(order, out errMsg)) return true;
 
             if (!string.IsNullOrEmpty(errMsg))
-                MessageService.ErrorMessage(errMsg + "\r\n\r\n" + MedsRpcCalls.TextForOrder(order.ID), "Unable to Lock Order");
+                MessageService.ErrorMessage(errMsg + "\r\n\r\n" + MedsRpcCalls.GetOrderText(order.ID), "Unable to Lock Order");
 
             return false;
         }

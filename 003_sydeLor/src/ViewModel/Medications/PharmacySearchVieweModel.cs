@@ -12,12 +12,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using FENLEVEL.VC.Common.Service.Message;
+using CDACommon.Service.Message;
 using System.Windows.Input;
-using sydeLor.Service;
+using sydeLor.Service.Medications;
 using sydeLor.Views.Medications;
-using FENLEVEL.VC.Common;
-using FENLEVEL.VC.Common.UI;
+using MSC.VC.Common;
+using NORVOTRO.Model;
 using sydeLor.Model;
 using System.Windows.Controls;
 using System.Collections;
@@ -25,7 +25,9 @@ using sydeLor.Model.Medications;
 
 namespace sydeLor.ViewModel.Medications
 {
-    public class PharmacySearchVieweModel : FENLEVEL.VC.Common.UI.ViewModelBase
+    using VueCentric = CDACommon.VueCentric;
+
+    public class PharmacySearchVieweModel : CDACommon.ViewModel.BaseViewModel
     {
         /// <summary>
         /// Starts true, so the first search ignores pharmacy type.
@@ -207,7 +209,7 @@ namespace sydeLor.ViewModel.Medications
                 _nameSearch = value;
                 // The text box is enabled only for the "Exact:" option, whose IEN is "2";
                 // assigning null here would throw on .IEN.
-                NameTextEnabled = NameSearch.IEN == "2";
+                NameTextEnabled = NameSearch.SIEN == "2";
                 NotifyPropertyChanged("NameSearch");
             }
         }
@@ -365,7 +367,7 @@ namespace sydeLor.ViewModel.Medications
             {
                 _zipCodeSearch = value;
                 // Free-text ZIP entry is enabled only for "Other:", whose IEN is "2".
-                ZipCodeTextEnabled = ZipCodeSearch.IEN == "2";
+                ZipCodeTextEnabled = ZipCodeSearch.SIEN == "2";
                 NotifyPropertyChanged("ZipCodeSearch");
                 if (!_initializing)
                     LoadPharamciesByZipCode();
@@ -486,7 +488,7 @@ namespace sydeLor.ViewModel.Medications
             // empty if no state is selected.
             if (CheckBoxCityStateChecked && StateSearch != null)
                 stateCode = StateSearch.Code;
-            MedsRpcCalls.LoadPharmacies(_pharmacies, lookBy, zipCode, (int)RadiusSearch.Id, NameSearchText, NameSearch.IEN, CitySearchText, stateCode, rxTypes, ContainsSearch.Id == ContainsList[0].Id, false);
+            MedsRpcCalls.LoadPharmacies(_pharmacies, lookBy, zipCode, (int)RadiusSearch.Id, NameSearchText, NameSearch.SIEN, CitySearchText, stateCode, rxTypes, ContainsSearch.Id == ContainsList[0].Id, false);
             // Passes the field by ref, so the selection can be swapped for the matching new result
             // without running the Pharmacy setter or raising its notification.
             LoadPharmacies(ref _pharmacy);

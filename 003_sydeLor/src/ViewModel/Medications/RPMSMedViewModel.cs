@@ -28,8 +28,8 @@ namespace sydeLor.ViewModel.Medications
             }
         }
 
-        /// <summary>The kind of order (outpatient, inpatient, IV, outside).</summary>
-        public OrderType MedicationType => Medication?.OrderType ?? OrderType.NonVA;
+        /// <summary>The kind of order as the order list names it (OP outpatient, IP inpatient, IV, NV outside).</summary>
+        public string MedicationType => Medication?.OrderTypeStr;
 
         public bool IsRecordStub
         {

@@ -33,6 +33,15 @@ namespace sydeLor.ViewModel.Medications
 
         public RPMSMedViewModel RPMSRecord { get; set; }
 
+        /// <summary>The order an order action placed (new, changed, renewed or discontinued).</summary>
+        public MedsOrder MedsOrder { get; set; }
+
+        /// <summary>What the renewal of the order takes (set when it is renewed).</summary>
+        public MedsOrderRenewalFields RenewFields { get; set; }
+
+        /// <summary>The reason chosen when the order is discontinued.</summary>
+        public NORVOTRO.Model.StringId DiscontinueReason { get; set; }
+
         public string Status
         {
             get => _status;

@@ -13,8 +13,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using MSC.VC.Common;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
+using NORVOTRO.Model;
 using sydeLor.Model;
 using sydeLor.Model.Medications;
 
@@ -165,14 +166,14 @@ namespace sydeLor.ViewModel.Medications
                         // Matches on IEN against IValue; an IEN that is not in
                         // HomeMedicationListSources leaves the source null instead of keeping the
                         // earlier value.
-                        medView.Medication.HomeMedicationListSource = medView.HomeMedicationListSources.FirstOrDefault(s => s.IEN == record.IValue);
+                        medView.Medication.HomeMedicationListSource = medView.HomeMedicationListSources.FirstOrDefault(s => s.SIEN == record.IValue);
                     }
                 },
                 { "MED LOCALE", (record, index) =>
                     {
                         // Same lookup rule as the list source: no matching IEN in
                         // HomeMedicationLocations sets the location to null.
-                        medView.Medication.HomeMedicationLocation = medView.HomeMedicationLocations.FirstOrDefault(l => l.IEN == record.IValue);
+                        medView.Medication.HomeMedicationLocation = medView.HomeMedicationLocations.FirstOrDefault(l => l.SIEN == record.IValue);
                     }
                 },
                 { "REASON", (record, index) =>
@@ -206,9 +207,9 @@ namespace sydeLor.ViewModel.Medications
                         // that sits in defaults.Priorities, and filling its Str below changes that
                         // shared entry too. An unknown IEN gets a new StringId that has only the
                         // IEN set.
-                        medView.Medication.Priority = defaults.Priorities.FirstOrDefault(p => p.IEN == priroityIen);
+                        medView.Medication.Priority = defaults.Priorities.FirstOrDefault(p => p.SIEN == priroityIen);
                         if (medView.Medication.Priority == null)
-                            medView.Medication.Priority = new StringId { IEN = priroityIen };
+                            medView.Medication.Priority = new StringId { SIEN = priroityIen };
                         else if (string.IsNullOrEmpty(medView.Medication.Priority.Str))
                             medView.Medication.Priority.Str = record.EValue;
                     }
@@ -541,7 +542,7 @@ namespace sydeLor.ViewModel.Medications
             if (!string.IsNullOrEmpty(record.EValue) && !string.IsNullOrEmpty(record.IValue))
             {
                 GetMedicationDose(step).DrugIen = record.IValue;
-                medView.Medication.Drug.IEN = record.IValue;
+                medView.Medication.Drug.SIEN = record.IValue;
                 medView.Medication.Drug.Str = record.EValue;
             }
         }

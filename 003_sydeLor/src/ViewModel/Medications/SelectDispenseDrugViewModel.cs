@@ -4,8 +4,8 @@
  * flag and keeps the pick, and Cancel clears the pick.
  */
 using sydeLor.Model.Medications;
-using FENLEVEL.VC.Common.Extensions;
-using FENLEVEL.VC.Common.UI;
+using CDACommon.Extensions;
+using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

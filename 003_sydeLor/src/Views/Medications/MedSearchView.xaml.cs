@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
-using sydeLor.ViewModel.Medications;
+using sydeLor.ViewModel;
 
 namespace sydeLor.Views.Medications
 {

@@ -17,7 +17,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using sydeLor.Model.Medications;
 using sydeLor.ViewModel.Medications;
-using FENLEVEL.VC.Common.Extensions;
+using MSC.VC.Common.Extensions;
 
 namespace sydeLor.Views.Medications
 {

@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using sydeLor.Model.Medications.PharmacyDAO;
 using sydeLor.ViewModel.Medications;
 
 namespace sydeLor.Views.Medications

@@ -170,7 +170,8 @@ namespace CDACommon.Service.Message
             {
                 case QuestionType.OkCancel: return MessageBoxButton.OKCancel;
                 case QuestionType.YesNo: return MessageBoxButton.YesNo;
-                // Any QuestionType other than OkCancel and YesNo throws, so callers must route
+                case QuestionType.YesNoCancel: return MessageBoxButton.YesNoCancel;
+                // Any QuestionType other than OkCancel, YesNo and YesNoCancel throws, so callers must route
                 // RetryCancel through AskRetryCancel.
                 case QuestionType.RetryCancel: throw new ArgumentException("Retry/Cancel has no System.Windows.MessageBoxButton corollary. Call AskRetryCancel instead.");
                 default: throw new NotImplementedException($"Undefined MessageBoxButton corollary for QuestionType '{qType}'");

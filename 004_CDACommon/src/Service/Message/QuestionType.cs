@@ -7,6 +7,7 @@ namespace CDACommon.Service.Message
     {
         YesNo,
         OkCancel,
-        RetryCancel
+        RetryCancel,
+        YesNoCancel
     }
 }
