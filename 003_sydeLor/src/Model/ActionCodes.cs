@@ -17,10 +17,8 @@ namespace sydeLor.Model
         InactiveTolerableReaction,
         InactiveNoLongerAllergic,
         Renew,
-        Renewed,
         AddOutside,
-        AddOutpatient,
-        NewOrder
+        AddOutpatient
     }
 
     public enum CcdaActions
@@ -31,8 +29,6 @@ namespace sydeLor.Model
         NotSignificant,
         Discontinued,
         AddedOutsideMed,
-        AddedOutpatientMed,
-        Renewed,
-        NewOrder
+        AddedOutpatientMed
     }
 }

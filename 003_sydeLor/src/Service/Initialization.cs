@@ -3,6 +3,7 @@
  * order.
  */
 using sydeLor.Model.Problems;
+using sydeLor.Service.Medications;
 using System.Windows;
 
 namespace sydeLor.Service

@@ -416,11 +416,12 @@ namespace sydeLor.Service.Medications
                 RpcClient.CallString("BEHORXFN UNLKORD", orderId.Piece("="));
         }
 
+        /// <summary>Releases the lock on the order: on the one it stood for before it was discontinued (OriginalID), else on itself.</summary>
         public static void UnlockOrder(MedsOrder order)
         {
             if (order == null)
                 return;
-            UnlockOrder(order.ID);
+            UnlockOrder(string.IsNullOrEmpty(order.OriginalID) ? order.ID : order.OriginalID);
             order.Locked = false;
         }
 

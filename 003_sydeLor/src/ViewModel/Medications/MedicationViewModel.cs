@@ -274,7 +274,7 @@ namespace sydeLor.ViewModel.Medications
             {
                 ClinicalIndicators = MedsRpcCalls.LoadClinicalIndicators(Context.Patient.Handle);
                 if (medication.ClinicalIndicator != null)
-                    medication.ClinicalIndicator = ClinicalIndicators.FirstOrDefault(c => c.DisplayText == medication.ClinicalIndicator.DisplayText) ?? medication.ClinicalIndicator;
+                    medication.ClinicalIndicator = ClinicalIndicators.FirstOrDefault(c => c.NarrativeText == medication.ClinicalIndicator.NarrativeText) ?? medication.ClinicalIndicator;
                 if (medication.ClinicalIndicator != null && !ClinicalIndicators.Contains(medication.ClinicalIndicator))
                     ClinicalIndicators.Add(medication.ClinicalIndicator);
                 if (medication.PickupRouting != null)

@@ -83,10 +83,10 @@ namespace sydeLor.ViewModel.Medications
                     // The SIG shown in the reconciled list is replaced with the SIG calculated by
                     // the saved dialog.
                     reconViewModel.Medication.SIG = med.SIGCalculated;
-                    // Outside adds are recorded as Renewed and the rest as NewOrder.
+                    // Outside adds are recorded as AddOutside and the rest as AddOutpatient.
                     // CancelReconciledAction later reads this code through IsOrderAction to decide
                     // whether the placed order must be discontinued.
-                    reconViewModel.RpmsActionCode = isOutside ? RpmsActions.Renewed : RpmsActions.NewOrder;
+                    reconViewModel.RpmsActionCode = isOutside ? RpmsActions.AddOutside : RpmsActions.AddOutpatient;
                     reconViewModel.MedsOrder = medOrder;
                     // The medication is given the new order's ID so the reconciled row points at
                     // the order the dialog produced.
@@ -138,7 +138,7 @@ namespace sydeLor.ViewModel.Medications
                                 var reconViewModel = med.ToReconciledMedicationsViewModel();
                                 reconViewModel.Medication = med;
                                 reconViewModel.Medication.SIG = med.SIGCalculated;
-                                reconViewModel.CcdaActionCode = isNonVa ? CcdaActions.Renewed : CcdaActions.NewOrder; // set action based on Dialog Type
+                                reconViewModel.CcdaActionCode = isNonVa ? CcdaActions.AddedOutsideMed : CcdaActions.AddedOutpatientMed; // set action based on Dialog Type
                                 // The chosen action is copied back onto the source row as well, so
                                 // the source list reflects what was done with it.
                                 smVM.CcdaAction = reconViewModel.CcdaActionCode;

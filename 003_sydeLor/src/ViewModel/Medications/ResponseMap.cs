@@ -860,8 +860,8 @@ namespace sydeLor.ViewModel.Medications
                             {
                                 ComplexMedStep cms = med.ComplexSteps[i];
                                 string dispense = "";
-                                if (cms.Dose != null && cms.Dose.Dispense != null)
-                                    dispense = cms.Dose.Dispense.IEN;
+                                if (cms.Dose != null)
+                                    dispense = cms.Dose.DrugIen ?? "";
                                 newOrderList.Add(string.Format(NVP_FSTR, MFunctions.BuildSubscript(dialogDefinitionsKey, i + 1), dispense));
                             }
                             break;
