@@ -63,6 +63,10 @@ namespace sydeLor.Service {
             Svc.Add(ItemType, ID, ItemText, GroupName, SignState);
         }
 
+        public static void Add(ESigType ItemType, string ID, string ItemText, string GroupName, TxSignState SignState) {
+            Add((int) ItemType, ID, ItemText, GroupName, SignState);
+        }
+
         public static void Add(ESigInfo esigInfo) {
             // ESIG_ID is cast to the integer item type used by the service.
             Add((int) esigInfo.ESIG_ID, esigInfo.ID_String, esigInfo.ItemText, esigInfo.GroupName, esigInfo.SignState);
@@ -124,6 +128,10 @@ namespace sydeLor.Service {
         /// </summary>
         public static void Remove(int ItemType, string ID) {
             Svc.Remove(ItemType, ID);
+        }
+
+        public static void Remove(ESigType ItemType, string ID) {
+            Remove((int) ItemType, ID);
         }
 
         public static void Remove(ESigInfo esigInfo) {

@@ -19,11 +19,12 @@ using CDACommon.Service.Message;
 using CDACommon.VueCentric;
 using sydeLor.Model;
 using sydeLor.Model.Document;
-using sydeLor.Model.Problems;
 using sydeLor.Service;
 using sydeLor.Service.Allergies;
+using sydeLor.Service.Medications;
 using sydeLor.Service.Sanity;
 using sydeLor.ViewModel.Allergies;
+using sydeLor.ViewModel.Medications;
 using sydeLor.ViewModel.Problems;
 using ViewModelBase = CDACommon.ViewModel.BaseViewModel;
 
@@ -41,12 +42,12 @@ namespace sydeLor.ViewModel
         public CIRPaneViewModel()
         {
             Title = "Clinical Information Reconciliation - " + Context.Patient.Name;
-            AllergyRpcCalls.Init();
-            VisitContext.Init();
+            Initialization.InitializeServices();
 
             AllergyReconciliation = new AllergyReconciliationViewModel(new RpmsAllergyDataProvider());
+            MedicationReconciliation = new MedicationReconciliationViewModel(new RpmsMedicationDataProvider());
             ProblemReconciliation = new ProblemReconciliationViewModel(DataProviderFactory.ForProblems(DataSegmentationMode.Incremental));
-            Sections = new ObservableCollection<IReconcilable> { AllergyReconciliation, ProblemReconciliation };
+            Sections = new ObservableCollection<IReconcilable> { AllergyReconciliation, MedicationReconciliation, ProblemReconciliation };
             foreach (var section in Sections)
             {
                 section.ReconciliationAccepted += Section_ReconciliationAccepted;
@@ -71,6 +72,8 @@ namespace sydeLor.ViewModel
         }
 
         public AllergyReconciliationViewModel AllergyReconciliation { get; }
+
+        public MedicationReconciliationViewModel MedicationReconciliation { get; }
 
         public ProblemReconciliationViewModel ProblemReconciliation { get; }
 
@@ -139,6 +142,7 @@ namespace sydeLor.ViewModel
                 _showInactiveRecords = value;
                 UserSettings.CirPaneShowInactiveRecords = value;
                 AllergyReconciliation.ShowInactiveSourceItems = value;
+                MedicationReconciliation.ShowInactiveSourceItems = value;
                 ProblemReconciliation.ShowInactiveSourceItems = value;
                 NotifyPropertyChanged(nameof(ShowInactiveRecords));
             }
@@ -202,7 +206,7 @@ namespace sydeLor.ViewModel
             {
                 case ESigType.Allergy: return AllergyReconciliation;
                 case ESigType.Problem: return ProblemReconciliation;
-                default: return Sections.FirstOrDefault(s => s.SectionName == "Medications");
+                default: return MedicationReconciliation;
             }
         }
 

@@ -21,14 +21,17 @@ using sydeLor.Service.Helpers;
 using sydeLor.Service.Medications;
 using sydeLor.Util;
 using BEHESigService;
+using MSC.VC.Common;
 using MSC.VC.Common.Extensions;
-using MSC.VC.Common.Performance;
-using MSC.VC.Common.Service.Message;
-using MSC.VC.Common.VueCentric;
+using CDACommon.Debug;
+using CDACommon.Extensions;
+using CDACommon.Service.Message;
+using CDACommon.VueCentric;
+using NORVOTRO.Model;
 
 namespace sydeLor.ViewModel.Medications
 {
-	public class MedicationReconciliationViewModel : ReconcilableBase<RPMSMedViewModel, SourceMedicationViewModel, ReconciledMedicationsViewModel>, IProvideReconcileCommands
+	public class MedicationReconciliationViewModel : ReconcilableBase<RPMSMedViewModel, SourceMedicationViewModel, ReconciledMedicationsViewModel>, IProvideMedicationReconcileCommands
 	{
 		#region State Variables
 		private bool _enableMedChangeCommands;
@@ -316,7 +319,7 @@ namespace sydeLor.ViewModel.Medications
 
 		public override DetailsViewModel GetDetailsVm()
 		{
-			MedDetailsViewModel medsDetails = new MedDetailsViewModel(null, SelectedRpmsItems, SelectedSourceItems, ReconciledItems);
+			MedDetailsViewModel medsDetails = new MedDetailsViewModel(this, SelectedRpmsItems, SelectedSourceItems, ReconciledItems);
 			return medsDetails;
 		}
 
