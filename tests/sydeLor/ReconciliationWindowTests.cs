@@ -75,11 +75,11 @@ namespace Tests.sydeLor
             Assert.Equal("PENICILLIN", window.AllergyReconciliation.RpmsItems.Single().CausativeAgent);
             Assert.Equal(RpmsActions.ReviewedNoAction, window.AllergyReconciliation.ReconciledItems.Single().RpmsActionCode);
             Assert.Equal("101", window.ProblemReconciliation.ReconciledItems.Single().Problem.IEN);
-            Assert.Equal(new[] { "*Adverse Reactions", "*Problems" }, window.Sections.Select(s => s.SectionDisplayTitle));
+            Assert.Equal(new[] { "*Adverse Reactions", "*Medications", "*Problems" }, window.Sections.Select(s => s.SectionDisplayTitle));
             Assert.Equal(new[] { "42" }, Server.Calls("BEHOCIR1 PTCCD"));
 
             window.ShowInactiveRecords = true;
-            Assert.True(window.AllergyReconciliation.ShowInactiveSourceItems && window.ProblemReconciliation.ShowInactiveSourceItems);
+            Assert.True(window.AllergyReconciliation.ShowInactiveSourceItems && window.MedicationReconciliation.ShowInactiveSourceItems && window.ProblemReconciliation.ShowInactiveSourceItems);
         }
 
         [Fact]
