@@ -73,9 +73,10 @@ namespace CIA_CSS
                         return;
                 events.RPCCallback(handle, data);
             };
+            // The answer comes after the call has returned its handle, as the server's does.
             var context = SynchronizationContext.Current;
             if (context != null)
-                context.Post(answer, null);
+                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(10); context.Post(answer, null); });
             else
                 ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(10); answer(null); });
             return handle;
