@@ -93,6 +93,31 @@ namespace Tests.sydeLor
         }
 
         [Fact]
+        public void AddingTheDocumentsAllergyFillsTheDialogFromTheAgentSearchAndSavingAddsItsRow()
+        {
+            OpenVisit();
+            Server.Replies(AllergyTests.Definitions + "== BEHOART DUPCHK\n0\n" +
+                           "== ORWDAL32 ALLERGY MATCH\n1^VA Allergies File^^^TOP\n\"7^PENICILLIN G^GMRD(120.82,\"B\")^D^1\"\n");
+            var section = AllergySection();
+            var incoming = CdaAllergyFactory.BuildAll(DocumentTests.ListDocuments(("summary.xml", Ccda.Document)).Single()).Single();
+
+            var dialog = new AdverseReactionEditViewModel(section.ReconciledItems, null, incoming, null) { CcdaActionCode = CcdaActions.Added };
+
+            Assert.Equal(new[] { "Penicillin G" }, Server.Calls("ORWDAL32 ALLERGY MATCH"));
+            Assert.Equal(new[] { "PENICILLIN G", "Drug", "HIVES" }, new[] { dialog.CausativeAgent.Text, dialog.SelectedReaction.Name, dialog.SignsSymptoms.Single().Symptom });
+            Assert.True(dialog.SaveCommand.CanExecute(null));
+            dialog.EventType = dialog.EventCodes.Single(); // what the user picks where the document's names none here
+            dialog.AgentInfoSource = dialog.InformationSources.Last();
+            dialog.SaveCommand.Execute(null);
+
+            var added = section.ReconciledItems.Single();
+            Assert.Equal(new[] { "PENICILLIN G", "0", "ACTIVE", "OUTSIDE RECORD" }, new[] { added.CausativeAgent, added.AllergyId, added.Status, added.Source });
+            Assert.Equal(CcdaActions.Added, added.CcdaActionCode);
+            Assert.Equal(CcdaActions.Added, incoming.CcdaAction);
+            Assert.Equal("12", added.PatientSignsAndSymptoms.Single().IEN);
+        }
+
+        [Fact]
         public void AllergyCommandsNeedAnUnlockedVisit()
         {
             OpenVisit("");
