@@ -656,9 +656,9 @@ namespace NORVOTRO.ViewModel
 	        {
 		        Problem.IsPersonalHistory = value;
                 // Setting true forces the status to personal history; setting false leaves the
-                // status as it was. The notice names Status, not IsPersonalHistory.
+                // status as it was.
                 if (value) Problem.Status = ProblemStatus.PersonalHx;
-                this.NotifyPropertyChanged("Status");
+                this.NotifyPropertyChanged("Problem");
             }
         }
 

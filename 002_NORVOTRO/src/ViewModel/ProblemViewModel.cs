@@ -933,7 +933,7 @@ namespace NORVOTRO.ViewModel
                         }
 
                         RePopulateCVGs();
-                        NotifyPropertyChanged("InstructionText");
+                        NotifyPropertyChanged("HasInstructions");
                         UpdateProblemData();
                     },
                 _ => SelectedGridColumn != "" &&
