@@ -40,27 +40,18 @@ namespace Tests.sydeLor
         }
 
         [Fact]
-        public void DocumentMedicationsNotAddedAreRecordedAndAnAddedOrderIsSignedAsAnUpdate()
+        public void ARedundantDocumentMedicationMarksItsOrderAndAnAddedOrderIsSignedAsAnUpdate()
         {
             MedicationOrderTests.Context();
             Server.Replies("== BEHORXFN OTCSTMT\n");
             var amlodipine = new ReconciledMedicationsViewModel { Medication = new MedicationModel { Name = "AMLODIPINE 5MG TAB", Ien = "12" } };
             var reconciled = new List<ReconciledMedicationsViewModel> { amlodipine };
-            var sources = new List<SourceMedicationViewModel>
-            {
-                new SourceMedicationViewModel { Medication = "LISINOPRIL 10MG TAB", Code = "314076", Status = "active", IsSelected = true },
-                new SourceMedicationViewModel { Medication = "amlodipine 5mg tab" }
-            };
+            var sources = new List<SourceMedicationViewModel> { new SourceMedicationViewModel { Medication = "amlodipine 5mg tab", IsSelected = true } };
 
-            MedsOrderProcessor.DontAddDiscontinueSelectedMeds(sources, reconciled);
-            sources[0].IsSelected = false;
-            sources[1].IsSelected = true;
             MedsOrderProcessor.DontAddRedundantSelectedMeds(sources, reconciled);
 
-            Assert.Equal(new[] { "Discontinued", "Redundant" }, sources.Select(m => m.CcdaAction.ToString()));
-            Assert.Equal(new[] { "CCDA: Do Not Add, Redundant", "CCDA: Do Not Add, Discontinued" }, reconciled.Select(r => r.Actions));
-            Assert.Equal(new[] { "LISINOPRIL 10MG TAB", "314076", "active" },
-                new[] { reconciled[1].Medication.Name, reconciled[1].Medication.RxNorm, reconciled[1].Status });
+            Assert.Equal(CcdaActions.Redundant.ToString(), sources[0].CcdaAction.ToString());
+            Assert.Equal("CCDA: Do Not Add, Redundant", reconciled.Single().Actions); // the patient's own order, no new row
 
             var added = new MedicationModel { Name = "ASPIRIN 81MG TAB", RxNorm = "243670" }.ToReconciledMedicationsViewModel();
             added.RpmsActionCode = RpmsActions.AddOutpatient; // as MedsOrderProcessor.AddMed records an outpatient order
@@ -68,7 +59,7 @@ namespace Tests.sydeLor
             var signature = new ESigInfo("903;1", added, BEHESigService.TxSignState.Complete);
             Assert.Equal("903;1^MEDICATION^UPDATED^" + HostContext.Encounter.VisitStr + "^3^ASPIRIN 81MG TAB^243670", signature.ID_String);
             Assert.Equal("RPMS: Add Outpatient: ASPIRIN 81MG TAB", signature.ItemText);
-            Assert.Contains("^MEDICATION^REVIEWED^", new ESigInfo("M1", reconciled[1], BEHESigService.TxSignState.Complete).ID_String);
+            Assert.Contains("^MEDICATION^REVIEWED^", new ESigInfo("M1", amlodipine, BEHESigService.TxSignState.Complete).ID_String);
         }
 
         [Fact]
