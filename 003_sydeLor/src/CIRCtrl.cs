@@ -114,11 +114,14 @@ namespace sydeLor
 
         /// <summary>
         /// Detaching the handler and clearing the field makes the next click build a fresh pane.
+        /// The patient's ordering lock, which the medication section's order actions keep while
+        /// the pane is open, is released with it.
         /// </summary>
         private void CirPane_Closed(object sender, EventArgs e)
         {
             _dlg.Closed -= CirPane_Closed;
             _dlg = null;
+            ViewModel.Medications.MedsOrderProcessor.UnlockPatient();
         }
 
         private RecCount NotReconciledCount()
