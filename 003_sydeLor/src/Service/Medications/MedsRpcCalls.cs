@@ -309,7 +309,8 @@ namespace sydeLor.Service.Medications
 
         /// <summary>
         /// Fills pharmacies with the pharmacies found (one a line, as PharmacyModel reads them): lookBy holds Z (by zip code and radius),
-        /// N (name: nameHow 0 starts with, 1 contains, 2 exact), C (city and state), T (of the types, ":" between them; anyOf: one of them, else all).
+        /// N (name: nameHow 0 starts with, 1 contains, 2 exact), C (city and state), T (of the types, ":" between them: R retail, M mail
+        /// order, L long-term care, S specialty, H all hours, F fax, as the search view's type boxes name them; anyOf: one of them, else all).
         /// append keeps what pharmacies holds.
         /// </summary>
         public static void LoadPharmacies(IList<PharmacyViewModel> pharmacies, string lookBy, string zipCode, int radius, string name, string nameHow,
