@@ -24,7 +24,7 @@ namespace Tests.sydeLor
             IList<RpmsProblemRecord> problems = null;
             var completed = false;
             DataProviderFactory.ForProblems(mode).RetrieveAllAsync(new SynchronizationContext(), p => problems = p, () => completed = true);
-            for (var i = 0; i < 500 && !(completed && problems.All(p => !p.IsRecordStub)); i++)
+            for (var i = 0; i < 500 && !(completed && problems != null && problems.All(p => !p.IsRecordStub)); i++)
                 Thread.Sleep(20);
             Assert.True(completed);
             return problems;
