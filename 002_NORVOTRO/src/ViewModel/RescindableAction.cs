@@ -16,7 +16,8 @@ namespace NORVOTRO.ViewModel
 
         public object[] Parameters { get; set; }
 
-        public bool IsSelected { get; set; }
+        /// <summary>A step is taken back unless it is deselected (every rollback undoes the steps it covers).</summary>
+        public bool IsSelected { get; set; } = true;
 
         public virtual void Rollback() => Action?.Invoke(Parameters);
     }

@@ -18,7 +18,6 @@ using CDACommon.VueCentric;
 using CIA_CSS;
 using CDACommon.Debug;
 using MSC.VC.Common.Service.Logging;
-using CDACommon.Debug;
 using NORVOTRO.Model.Repository;
 
 
