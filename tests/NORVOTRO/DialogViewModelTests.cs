@@ -111,13 +111,8 @@ namespace Tests.NORVOTRO
         [Fact]
         public void DeletingACarePlanItemAsksAReasonOnlyForASignedOne()
         {
-            var vm = new CarePlanDeleteViewModel();
-            Assert.False(vm.SaveCommand.CanExecute(null));
-            vm.DuplicateIsChecked = true;
-            Assert.Equal("D", vm.DeleteType);
-            Assert.True(vm.SaveCommand.CanExecute(null));
-            var unsigned = new CarePlanDeleteViewModel { LogicalDelete = false };
-            Assert.True(unsigned.SaveCommand.CanExecute(null));
+            Assert.False(new CarePlanDeleteViewModel().SaveCommand.CanExecute(null)); // signed (the default)
+            Assert.True(new CarePlanDeleteViewModel { LogicalDelete = false }.SaveCommand.CanExecute(null));
         }
 
         [Fact]

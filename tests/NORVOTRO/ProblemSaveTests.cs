@@ -49,9 +49,10 @@ namespace Tests.NORVOTRO
             problem.Qualifiers.Clear();
             problem.IsPersonalHistory = true;
             problem.Status = ProblemStatus.Episodic;
+            problem.NoRedisclose = true; // marked not re-disclosable
             Assert.True(ProblemRepos.UpdateProblem(problem).StatusOk);
             Assert.False(problem.IsPersonalHistory); // a status other than personal history ends it
-            Assert.Equal(new[] { "42 | 105 | 7 | [P^195967001^301485011^night cough^J45.909^1^3200100^Episodic^^9^1^0^^0]" }, Server.Calls("BGOPROB1 EDIT"));
+            Assert.Equal(new[] { "42 | 105 | 7 | [P^195967001^301485011^night cough^J45.909^1^3200100^Episodic^^9^1^0^^1]" }, Server.Calls("BGOPROB1 EDIT"));
 
             var deleted = ProblemRepos.DeleteProblem(problem, "E", "entered twice");
             Assert.False(deleted.StatusOk);
@@ -73,6 +74,34 @@ namespace Tests.NORVOTRO
             Assert.Equal(new[] { "Add", "Select/Replace" }, candidates.Select(c => c.Action));
             Assert.Equal("Asthma of left lung with Asthma of right lung", candidates[1].Desc);
             Assert.Equal(new[] { "42^195967001^RIGHT^" }, Server.Calls("BGOPROB2 DUPCHK"));
+        }
+
+        [Fact]
+        public void TheProblemDialogsCoursesInjuryCausesAndAsthmaClassesComeFromTheServer()
+        {
+            Server.Context();
+            Server.Replies(
+                "== BGOSNLK SUBSET\nSubacute^11^19939008\nChronic^12^90734009\n" +
+                "== BGOICDLK ICDLKUP\n1^77^Fall on stairs^W10.9XXA\n" +
+                "== BGOUTL3 GETSET\nH^Home\nS^School\n" +
+                "== BGOPROB GET CLASS\n1^MILD PERSISTENT\n2^SEVERE PERSISTENT\n");
+
+            var courses = ProblemRepos.GetClinicalCourses();
+            Assert.Equal(new[] { "Chronic", "Subacute" }, courses.Select(c => c.Term));
+            Assert.All(courses, c => Assert.Equal("C", c.Type));
+            Assert.Equal(new[] { "EHR IPL CLINICAL COURSE" }, Server.Calls("BGOSNLK SUBSET"));
+
+            var cause = ProblemRepos.RetrieveInjuryCauses("fall", 1, new System.DateTime(2020, 1, 15), "F", 2, 0).Single();
+            Assert.Equal(77, cause.IEN);
+            Assert.Equal("W10.9XXA", cause.MappedICD);
+            Assert.Equal("Fall on stairs", cause.SNOMEDDesc);
+            Assert.Equal(new[] { "fall^1^3200115^F^2^0" }, Server.Calls("BGOICDLK ICDLKUP"));
+            Assert.Equal(new[] { "HOME", "SCHOOL" }, ProblemRepos.GetInjuryPlaces());
+            Assert.Equal(new[] { "9000010.07 | .11" }, Server.Calls("BGOUTL3 GETSET"));
+
+            Assert.Equal(new[] { "MILD PERSISTENT", "SEVERE PERSISTENT" }, ProblemRepos.GetAsthmaClassifications("J45.909", "301485011").Select(a => a.Classification));
+            Assert.Equal("SEVERE PERSISTENT", ProblemRepos.GetAsthmaClassification("SEVERE PERSISTENT").Classification);
+            Assert.Equal(new[] { "J45.909^301485011^ASTHMA SEVERITY" }, Server.Calls("BGOPROB GET CLASS"));
         }
     }
 }

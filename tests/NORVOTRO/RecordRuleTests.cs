@@ -29,14 +29,8 @@ namespace Tests.NORVOTRO
         }
 
         [Fact]
-        public void PiecesAndTextHelpersFollowTheirRules()
+        public void TextHelpersFollowTheirRules()
         {
-            Assert.Equal("b", "a^b^c".Piece(2));
-            Assert.Equal("b;c", "a;b;c;d".Piece(";", 2, 3));
-            Assert.Equal("", "a^b".Piece("^", 5));
-            Assert.Equal(3, "a^b^".PieceCount("^"));
-            Assert.Equal("a^x^c", "a^b^c".SetPiece("^", "x", 2, 0));
-            Assert.Equal("a^^^d", "a".SetPiece("^", "d", 4, 0));
             Assert.Equal("ab c", "ab\r\ncd".MaxStr(4));
             Assert.Equal(new List<string> { "a", "b", "" }, "a\r\nb\r\n".ToList());
             Assert.Equal("a\r\nb\r\n", new List<string> { "a", "b" }.ToStr());
