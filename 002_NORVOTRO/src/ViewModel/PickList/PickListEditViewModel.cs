@@ -11,6 +11,7 @@ using System.ComponentModel.Design;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using vcCommon;
 
 namespace NORVOTRO.ViewModel.PickList
 {

@@ -9,6 +9,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
+using vcCommon;
 using static CDACommon.VueCentric.Context;
 
 namespace NORVOTRO.ViewModel.PickList
