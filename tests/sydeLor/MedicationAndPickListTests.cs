@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using sydeLor.Model;
@@ -7,12 +8,14 @@ using sydeLor.Service;
 using sydeLor.Service.Medications;
 using sydeLor.Service.ProblemSupport;
 using sydeLor.ViewModel.Medications;
+using sydeLor.ViewModel.PickList;
+using NORVOTRO.Model;
 using Tests.Support;
 using Xunit;
 
 namespace Tests.sydeLor
 {
-    /// <summary>The patient's own medication orders as the medication section reads them; the problem quick picks; the reconciliation recorded for a document.</summary>
+    /// <summary>The patient's own medication orders as the medication section reads them; the problem quick picks and their manager; the reconciliation recorded for a document.</summary>
     public class MedicationAndPickListTests
     {
         [Fact]
@@ -67,6 +70,21 @@ namespace Tests.sydeLor
             Assert.Equal(new[] { "5^^^" }, Server.Calls("BGOSNOPR GETITEMS"));
             Assert.Equal(new[] { "5^^^^^^32^1" }, Server.Calls("BGOSNOPR SETITEM"));
             Assert.Equal(new[] { "IHS" }, Server.Calls("BGOSNLK GETSUB"));
+        }
+
+        [Fact]
+        public void TheQuickPickManagerShowsTheItemsOfTheListChosen()
+        {
+            Server.Context();
+            Server.Replies("== BGOSNOPR GETITEMS ?? 5^\n31^Wheezing^1234^56018004^E^4^wheeze^1^^Symptoms\n" +
+                           "== BGOSNOPR GETITEMS ?? 6^\n40^Hypertension^63954016^38341003^C^^^1^^Diseases\n");
+            var lists = new ObservableCollection<PickListRecord> { new PickListRecord { IEN = "5", PickListName = "RESPIRATORY" }, new PickListRecord { IEN = "6", PickListName = "CARDIAC" } };
+
+            var manager = new QuickPickManagerViewModel(lists);
+            Assert.Equal(new[] { "Wheezing" }, manager.PickListItems.Select(i => i.DisplayValue));
+            manager.SelectedPickList = lists[1];
+
+            Assert.Equal(new[] { "Hypertension" }, manager.PickListItems.Select(i => i.DisplayValue));
         }
 
         [Fact]

@@ -86,7 +86,9 @@ namespace Tests.sydeLor
         public void AcceptedRowsAreSignedThroughTheHostThenSavedAndTheReconciliationRecorded()
         {
             Server.Context();
-            Server.Replies(AllergyTests.Definitions + PatientItems + "== BEHOCIR SET\n15\n");
+            Server.Replies(AllergyTests.Definitions + PatientItems + "== BEHOCIR SET\n15\n" +
+                           "== BEHORXFN GETRXS\n~OP^12;O^LISINOPRIL 10MG TAB^^3240110^3^10MG^1^12^ACTIVE^3231210^30^30^1^3231201^RX123^11~PROVIDER,ONE^^^NORTH^^0^NW^^314076^P^\n" +
+                           "== BEHORXCV DETAIL\nLISINOPRIL 10MG TAB\nOrder # 5001\n");
             var window = OpenWindow();
             var document = DocumentTests.ListDocuments(("summary.xml", Ccda.Document)).Single();
             ESig.SigningTracker.Get().Reset();
@@ -94,7 +96,9 @@ namespace Tests.sydeLor
             lock (CIA_CSS.CSS_SessionClass.Current.FiredEvents)
                 fired = CIA_CSS.CSS_SessionClass.Current.FiredEvents.Count;
 
-            window.ProblemReconciliation.AcceptReconciliation(true);
+            // Each section's Accept, as its button runs it; the problems accepted first stay queued for the one Sign.
+            window.ProblemReconciliation.ReconciledAcceptCommand.Execute(null);
+            window.MedicationReconciliation.ReconciledAcceptCommand.Execute(null);
             var problem = window.ProblemReconciliation.ReconciledItems.Single();
             Assert.False(problem.IsSigned);
             Assert.True(ESig.Review(false));
@@ -103,12 +107,12 @@ namespace Tests.sydeLor
             window.ProcessSignedItems(document);
 
             var record = Server.Calls("BEHOCIR SET").Single();
-            Assert.Matches(@"^\^42\^Dr\. Paul Smith\^1\^North Clinic Hospital\^\^\d{7}(\.\d+)?\^ \| \[P\^101\]$", record); // the problem section's date, the signed problem
+            Assert.Matches(@"^\^42\^Dr\. Paul Smith\^1\^North Clinic Hospital\^\^\d{7}(\.\d+)?\^\d{7}(\.\d+)? \| \[M\^12 ; P\^101\]$", record); // the problem and medication sections' dates, their signed items
             Assert.Equal("15", document.IEN);
             Assert.NotNull(document.ProblemDateTime);
             Assert.Null(document.AllergyDateTime);
             lock (CIA_CSS.CSS_SessionClass.Current.FiredEvents)
-                Assert.Equal(new[] { "SIGN.991", "CIR.42" }, CIA_CSS.CSS_SessionClass.Current.FiredEvents.Skip(fired).Select(e => e.Substring(0, e.IndexOf(' '))));
+                Assert.Equal(new[] { "SIGN.991", "SIGN.992", "CIR.42" }, CIA_CSS.CSS_SessionClass.Current.FiredEvents.Skip(fired).Select(e => e.Substring(0, e.IndexOf(' '))));
             Assert.False(ESig.SigningTracker.Get().AnyPending(ESigType.Problem));
         }
     }

@@ -38,6 +38,7 @@ namespace sydeLor.ViewModel
         private List<SanityCheckResult> _sanityResults = new List<SanityCheckResult>();
         private bool _documentsLoading;
         private bool _showInactiveRecords;
+        private readonly Dictionary<ESigType, Dictionary<string, ESigInfo>> _accepted = new Dictionary<ESigType, Dictionary<string, ESigInfo>>();
 
         public CIRPaneViewModel()
         {
@@ -185,6 +186,7 @@ namespace sydeLor.ViewModel
                 if (type == ESigType.Medication) document.MedicationDateTime = Context.Session.HostDateTime;
                 if (type == ESigType.Problem) document.ProblemDateTime = Context.Session.HostDateTime;
                 tracker.Remove(type);
+                _accepted.Remove(type);
                 section?.ReloadRpmsData(true);
             }
             if (ESig.SigningTracker.AcceptErrors.Any())
@@ -210,12 +212,21 @@ namespace sydeLor.ViewModel
             }
         }
 
-        /// <summary>The accepted section's rows join the host's signature list.</summary>
+        /// <summary>
+        /// The accepted section's rows join the host's signature list. A section's Accept starts the
+        /// tracker afresh; what the other sections accepted before stays in it for the one Sign.
+        /// </summary>
         private void Section_ReconciliationAccepted(object sender, EventArgs e)
         {
-            foreach (var entries in ESig.SigningTracker.Get().Values)
-                foreach (var info in entries.Values.Where(i => i.IsSigned != true && !ESig.Exists(i)))
+            var tracker = ESig.SigningTracker.Get();
+            foreach (var accepted in _accepted.Where(a => SectionOf(a.Key) != sender && !tracker.ContainsKey(a.Key)).ToList())
+                tracker.Add(accepted.Key, accepted.Value);
+            foreach (var entries in tracker)
+            {
+                _accepted[entries.Key] = entries.Value;
+                foreach (var info in entries.Value.Values.Where(i => i.IsSigned != true && !ESig.Exists(i)))
                     ESig.Add(info);
+            }
         }
 
         private void LoadDocuments()

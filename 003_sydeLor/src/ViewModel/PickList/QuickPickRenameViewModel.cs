@@ -12,7 +12,7 @@ namespace sydeLor.ViewModel.PickList
 {
     internal class QuickPickRenameViewModel : ViewModelBase, ICloseCommandProvider, ISaveCommandProvider
     {
-        public readonly QuickPickManagerViewModel PickList;
+        public QuickPickManagerViewModel PickList { get; }
         public QuickPickRenameViewModel(QuickPickManagerViewModel picklist)
         {
             PickList = picklist;

@@ -1,12 +1,13 @@
 /*
  * The problem dialog of the problem section: NORVOTRO's problem view model, shown by NORVOTRO's
- * ProblemView, over one of the section's problem rows. When the dialog opens, the row's values go
- * to a NORVOTRO problem record (every property both hold under one name and type, and the entry
- * number); the lists both hold (comments, care plans, goals, qualifiers, the asthma class) are the
- * row's own. When the dialog saves, the values come back to the row, which CloseCallback hands on.
- * Nothing is written to the server here: the section saves the row once it is signed. SNOMED
- * duplicates are checked against the section's problems, and the pick list is the section's own
- * (PickListViewModel, with its quick-pick manager).
+ * ProblemView, over one of the section's problem rows, with a main view model of its own as
+ * NORVOTRO makes one outside its window (finding headers, reloading the problem). When the dialog
+ * opens, the row's values go to a NORVOTRO problem record (every property both hold under one name
+ * and type, and the entry number); the lists both hold (comments, care plans, goals, qualifiers,
+ * the asthma class) are the row's own. When the dialog saves, the values come back to the row,
+ * which CloseCallback hands on. Nothing is written to the server here: the section saves the row
+ * once it is signed. SNOMED duplicates are checked against the section's problems, and the pick
+ * list is the section's own (PickListViewModel, with its quick-pick manager).
  */
 using System;
 using System.Linq;
@@ -27,7 +28,7 @@ namespace sydeLor.ViewModel.Problems
         private readonly ISnomedDupeChecker _dupeChecker;
         private RpmsProblemRecord _row;
 
-        public ProblemViewModel(ISnomedDupeChecker dupeChecker) : base(null)
+        public ProblemViewModel(ISnomedDupeChecker dupeChecker) : base(new NORVOTRO.ViewModel.MainViewModel(out _))
         {
             _dupeChecker = dupeChecker;
         }
