@@ -73,12 +73,16 @@ namespace CIA_CSS
                         return;
                 events.RPCCallback(handle, data);
             };
-            // The answer comes after the call has returned its handle, as the server's does.
+            // The answer comes after the caller has kept the handle the call returns, as the
+            // server's does: a UI thread runs what is posted to it only once the caller is done;
+            // elsewhere the answer waits a while on a pool thread.
             var context = SynchronizationContext.Current;
-            if (context != null)
-                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(10); context.Post(answer, null); });
+            if (context is System.Windows.Forms.WindowsFormsSynchronizationContext || context?.GetType().Name == "DispatcherSynchronizationContext")
+                context.Post(answer, null);
+            else if (context != null)
+                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(100); context.Post(answer, null); });
             else
-                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(10); answer(null); });
+                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(100); answer(null); });
             return handle;
         }
 
