@@ -317,12 +317,13 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
                     throw new Exception(sLastErr);
                 }
 
-                // Clears the changed flag only after the server delete succeeded, then hides the
-                // form. On any failure the catch shows the error and the form stays open with its
-                // state unchanged.
+                // Clears the changed flag only after the server delete succeeded, then closes the
+                // form (not Hide: under Mono a dialog ended by Hide leaves its owner disabled). On
+                // any failure the catch shows the error and the form stays open with its state
+                // unchanged.
                 SetDataChanged(false);
                 oFile.CloseFile();
-                this.Hide();
+                this.Close();
 
             }
             catch (Exception exc)

@@ -160,7 +160,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 			this.lblHighestGrade.AutoSize = true;
 			this.lblHighestGrade.Visible = false;
 			this.txtEduOther.Name = "txtEduOther";
-			this.txtEduOther.Location = new Point(150, 104);
+			this.txtEduOther.Location = new Point(170, 104);
 			this.txtEduOther.Width = 50;
 			this.txtEduOther.MaxLength = 2;
 			this.txtEduOther.Visible = false;

@@ -16,7 +16,7 @@ namespace GalvoZa.BEH
 
         public ctlDataSelector()
         {
-            Height = _text.Height;
+            Height = Math.Max(_text.Height, 24);
             Controls.Add(_text);
             Controls.Add(_choose);
             _text.TextChanged += (s, e) => OnTextChanged(e);

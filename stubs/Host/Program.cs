@@ -56,6 +56,8 @@ namespace StandIn.Host
             var logPage = new TabPage("Call log");
             logPage.Controls.Add(_log);
             _tabs.TabPages.Add(logPage);
+            Shown += (s, e) => ShowPart();
+            _tabs.SelectedIndexChanged += (s, e) => ShowPart();
             var timer = new Timer { Interval = 500 };
             timer.Tick += (s, e) => ShowCalls();
             timer.Start();
@@ -69,14 +71,31 @@ namespace StandIn.Host
         }
 
         /// <summary>
-        /// Creates a control part by its type name, sets the properties named after it
-        /// ("|Property=value"), shows it in a tab and commits the patient to it.
+        /// Adds the tab of a control part; the part is made when its tab is first shown, in a page
+        /// of its full size (under Mono, an anchored control that a part hides while its page is
+        /// not laid out keeps its place when the page grows).
         /// </summary>
         private void AddPart(string title, string typeAndSettings)
         {
+            _tabs.TabPages.Add(new TabPage(title) { Tag = new[] { title, typeAndSettings } });
+        }
+
+        private void ShowPart()
+        {
+            var part = _tabs.SelectedTab?.Tag as string[];
+            if (part == null)
+                return;
+            _tabs.SelectedTab.Tag = null;
+            CreatePart(_tabs.SelectedTab, part[0], part[1]);
+        }
+
+        /// <summary>
+        /// Creates a control part by its type name, sets the properties named after it
+        /// ("|Property=value"), shows it in its tab and commits the patient to it.
+        /// </summary>
+        private static void CreatePart(TabPage page, string title, string typeAndSettings)
+        {
             var typeName = typeAndSettings.Split('|')[0];
-            var page = new TabPage(title);
-            _tabs.TabPages.Add(page);
             try
             {
                 var control = (Control)Activator.CreateInstance(Type.GetType(typeName, true));

@@ -166,6 +166,7 @@ namespace Tests.Suicide
                 Get<Button>(form, "btnDelete").PerformClick();
             });
             Assert.Equal(new[] { "Really delete the displayed suicide form?" }, texts);
+            Assert.True(control.FindForm().Enabled);
             Assert.Empty(Part.Rows(control));
             Assert.Null(Stored(9, ".01"));
         }
