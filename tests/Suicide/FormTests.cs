@@ -14,8 +14,10 @@ using Xunit;
 
 namespace Tests.Suicide
 {
-    public partial class FormTests
+    public partial class FormTests : IDisposable
     {
+        public void Dispose() => Part.Stop();
+
         private static T Get<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 
         private static void Choose(Form form, string combo, string text)

@@ -7,8 +7,10 @@ using Xunit;
 
 namespace Tests.Suicide
 {
-    public class ListTests
+    public class ListTests : IDisposable
     {
+        public void Dispose() => Part.Stop();
+
         [Fact]
         public void PatientsFormsAreListedNewestFirstFiveAtMost()
         {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using GalvoZa.BEH.ALVOVIK.SUICIDE;
 using StandIn;
 using Xunit;
@@ -17,6 +18,7 @@ namespace Tests.Suicide
         private static readonly List<Exception> Failures = new List<Exception>();
         private static readonly List<KeyValuePair<Type, Action<Form>>> Handlers = new List<KeyValuePair<Type, Action<Form>>>();
         private static readonly HashSet<Form> Handled = new HashSet<Form>();
+        private static readonly List<Form> Hosts = new List<Form>();
         private static Timer _watch;
 
         /// <summary>
@@ -55,6 +57,7 @@ namespace Tests.Suicide
             // The focus starts on a box of the host's: Mono's DataGrid throws when an empty grid takes it.
             var host = new Form { Controls = { new TextBox { Dock = DockStyle.Top } } };
             host.ActiveControl = host.Controls[0];
+            Hosts.Add(host);
             host.Controls.Add(control);
             control.Committed();
             host.Show();
@@ -139,6 +142,17 @@ namespace Tests.Suicide
                     form.Hide();
                 }
             }));
+        }
+
+        /// <summary>Ends a test (each test class calls it): stops watching for dialogs and closes the host windows.</summary>
+        public static void Stop()
+        {
+            _watch?.Dispose();
+            _watch = null;
+            Handlers.Clear();
+            foreach (var host in Hosts)
+                host.Dispose();
+            Hosts.Clear();
         }
 
         /// <summary>Throws what went wrong inside a dialog, and fails when a dialog waited for did not open.</summary>
