@@ -35,11 +35,7 @@ namespace MSC.VC.Common
         /// </summary>
         public static string Piece(this string data, string delim, params int[] position)
         {
-            var pos = position.Length > 0 ? position[0] : 1;
-            if (data == null || pos < 1)
-                return "";
-            var pieces = data.Split(new[] { delim }, StringSplitOptions.None);
-            return pos <= pieces.Length ? pieces[pos - 1] : "";
+            return MFunctions.Piece(data, delim, position.Length > 0 ? position[0] : 1);
         }
     }
 

@@ -45,7 +45,7 @@ namespace MSC.VC.Controls
 
         public double FMDateTime
         {
-            get => DateTime.TryParse(Text, out var date) ? double.Parse(DateFunctions.DateToFMDateStr(DateOnly ? date.Date : date), CultureInfo.InvariantCulture) : 0;
+            get => DateTime.TryParse(Text, out var date) ? (DateOnly ? date.Date : date).DateToFMDate() : 0;
             set => Text = value <= 0 ? "" : FMDates.Show(value, !DateOnly);
         }
     }

@@ -77,23 +77,23 @@ namespace StandIn.Host
         /// </summary>
         private void AddPart(string title, string typeAndSettings)
         {
-            _tabs.TabPages.Add(new TabPage(title) { Tag = new[] { title, typeAndSettings } });
+            _tabs.TabPages.Add(new TabPage(title) { Tag = typeAndSettings });
         }
 
         private void ShowPart()
         {
-            var part = _tabs.SelectedTab?.Tag as string[];
-            if (part == null)
+            var typeAndSettings = _tabs.SelectedTab?.Tag as string;
+            if (typeAndSettings == null)
                 return;
             _tabs.SelectedTab.Tag = null;
-            CreatePart(_tabs.SelectedTab, part[0], part[1]);
+            CreatePart(_tabs.SelectedTab, typeAndSettings);
         }
 
         /// <summary>
         /// Creates a control part by its type name, sets the properties named after it
         /// ("|Property=value"), shows it in its tab and commits the patient to it.
         /// </summary>
-        private static void CreatePart(TabPage page, string title, string typeAndSettings)
+        private static void CreatePart(TabPage page, string typeAndSettings)
         {
             var typeName = typeAndSettings.Split('|')[0];
             try
@@ -117,7 +117,7 @@ namespace StandIn.Host
                 page.Controls.Add(new Label
                 {
                     Dock = DockStyle.Fill,
-                    Text = title + " cannot load here (" + typeName + "):\r\n" + inner.GetType().Name + ": " + inner.Message
+                    Text = page.Text + " cannot load here (" + typeName + "):\r\n" + inner.GetType().Name + ": " + inner.Message
                 });
             }
         }
