@@ -2,7 +2,8 @@
 // BEHESigService.ESigService): keeps the queue of items waiting for the user's signature by
 // signature type and item id; a review asks the user (StandIn.Dialogs) to sign them, and signed
 // items leave the queue, each announced to the session as the host does: the event SIGN.<type>
-// with the stub "id^type^^^^^1" (the item's id up to its first "^"; the last piece 1 = signed).
+// with the stub "id^type^1^^^^1" (the item's id up to its first "^"; piece 3 and the last piece
+// 1 = signed, where the problem list and the reconciliation part read it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,7 +93,7 @@ namespace BEHESigService
             foreach (var item in items)
             {
                 Items.Remove(item);
-                CIA_CSS.CSS_SessionClass.Current.EventFireLocal("SIGN." + item.Type, item.ID.Split('^')[0] + "^" + item.Type + "^^^^^1");
+                CIA_CSS.CSS_SessionClass.Current.EventFireLocal("SIGN." + item.Type, item.ID.Split('^')[0] + "^" + item.Type + "^1^^^^1");
             }
             return true;
         }

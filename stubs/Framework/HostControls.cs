@@ -66,7 +66,7 @@ namespace MSC.VC.Common.VueCentric.Events
 
 namespace MSC.VC.Common.Performance
 {
-    /// <summary>Subscribes a component's event sink to one session event at a time.</summary>
+    /// <summary>Subscribes a component's event sink to one session event at a time (from the start when made with a name).</summary>
     public class EventTracker
     {
         private readonly ICSS_SessionEvents _sink;
@@ -76,6 +76,7 @@ namespace MSC.VC.Common.Performance
         {
             _sink = owner as ICSS_SessionEvents;
             Name = eventName;
+            Subscribe(eventName);
         }
 
         public string Name { get; }

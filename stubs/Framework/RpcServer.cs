@@ -4,7 +4,8 @@
 // Reply file: lines starting with '#' are comments. "== RPC NAME" starts the reply of that RPC;
 // "== RPC NAME ?? text" starts a reply used only when the call's arguments (as the log shows
 // them) contain text. Argument replies are tried first, in file order. The reply is every line up
-// to the next "==" line; an RPC with no reply answers empty.
+// to the next "==" line; an RPC with no reply answers empty. A line ">> EVENT stub" in a reply is
+// no reply line: it names an event the server fires, with that stub, once the caller has the answer.
 // Settings: HOST_RPC_REPLIES names the reply file (default: replies.txt beside the program);
 // HOST_RPC_LOG names the call log file (default: rpc-calls.log beside the program).
 using System;
@@ -22,6 +23,7 @@ namespace StandIn
             public string Rpc;
             public string ArgsText;
             public List<string> Lines = new List<string>();
+            public List<string> Events = new List<string>();
         }
 
         private static List<Entry> _entries = new List<Entry>();
@@ -37,8 +39,24 @@ namespace StandIn
             return string.IsNullOrEmpty(value) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fallback) : value;
         }
 
-        /// <summary>Answers one call with the reply lines the reply file holds for it.</summary>
+        /// <summary>Answers one call with the reply lines the reply file holds for it, then fires its events.</summary>
         public static IList<string> Call(string rpc, object[] args)
+        {
+            var reply = Call(rpc, args, out var events);
+            if (events.Count > 0)
+                CIA_CSS.CSS_SessionClass.AfterCaller(_ => Fire(events));
+            return reply;
+        }
+
+        /// <summary>The events a reply names ("EVENT stub"), fired to the session's subscribers.</summary>
+        internal static void Fire(IEnumerable<string> events)
+        {
+            foreach (var e in events.Select(e => e.Split(new[] { ' ' }, 2)))
+                CIA_CSS.CSS_SessionClass.Current.EventFireLocal(e[0], e.Length > 1 ? e[1] : "");
+        }
+
+        /// <summary>Answers one call with the reply lines the reply file holds for it; events: those the reply names.</summary>
+        internal static IList<string> Call(string rpc, object[] args, out List<string> events)
         {
             var argsText = FormatArgs(args);
             lock (Calls)
@@ -55,6 +73,7 @@ namespace StandIn
                 Load(Setting("HOST_RPC_REPLIES", "replies.txt"));
                 var entry = _entries.FirstOrDefault(e => e.Rpc == rpc && e.ArgsText != null && argsText.Contains(e.ArgsText))
                             ?? _entries.FirstOrDefault(e => e.Rpc == rpc && e.ArgsText == null);
+                events = entry == null ? new List<string>() : new List<string>(entry.Events);
                 return entry == null ? new List<string>() : new List<string>(entry.Lines);
             }
         }
@@ -104,6 +123,10 @@ namespace StandIn
                             ArgsText = at < 0 ? null : head.Substring(at + 2).Trim()
                         };
                         entries.Add(current);
+                    }
+                    else if (current != null && line.StartsWith(">>"))
+                    {
+                        current.Events.Add(line.Substring(2).Trim());
                     }
                     else if (current != null)
                     {

@@ -60,22 +60,32 @@ namespace CIA_CSS
         /// (as comma text, as CallRPCList returns it and the parts' list callbacks read it) to
         /// events.RPCCallback after returning its handle: through the
         /// caller's SynchronizationContext when it has one, as the host does on its UI thread,
-        /// otherwise on a pool thread. An aborted call is not answered. option: unused here.
+        /// otherwise on a pool thread. An aborted call is not answered; the events its reply names
+        /// follow the answer. option: unused here.
         /// </summary>
         public int CallRPCAsync(string rpc, object[] args, ICSS_SessionEvents events, bool option)
         {
             var handle = Interlocked.Increment(ref _lastHandle);
-            var data = MSC.VC.Common.Utility.ListToCommaText(RpcServer.Call(rpc, args));
-            SendOrPostCallback answer = state =>
+            var data = MSC.VC.Common.Utility.ListToCommaText(RpcServer.Call(rpc, args, out var serverEvents));
+            AfterCaller(state =>
             {
+                bool aborted;
                 lock (_aborted)
-                    if (_aborted.Remove(handle))
-                        return;
-                events.RPCCallback(handle, data);
-            };
-            // The answer comes after the caller has kept the handle the call returns, as the
-            // server's does: a UI thread runs what is posted to it only once the caller is done;
-            // elsewhere the answer waits a while on a pool thread.
+                    aborted = _aborted.Remove(handle);
+                if (!aborted)
+                    events.RPCCallback(handle, data);
+                RpcServer.Fire(serverEvents);
+            });
+            return handle;
+        }
+
+        /// <summary>
+        /// Runs what the server sends after a call (an asynchronous answer, the events a reply
+        /// names) after the caller is done, as the server's comes: a UI thread runs what is posted
+        /// to it only once the caller is done; elsewhere it waits a while on a pool thread.
+        /// </summary>
+        internal static void AfterCaller(SendOrPostCallback answer)
+        {
             var context = SynchronizationContext.Current;
             if (context is System.Windows.Forms.WindowsFormsSynchronizationContext || context?.GetType().Name == "DispatcherSynchronizationContext")
                 context.Post(answer, null);
@@ -83,7 +93,6 @@ namespace CIA_CSS
                 ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(100); context.Post(answer, null); });
             else
                 ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(100); answer(null); });
-            return handle;
         }
 
         public void CallRPCAbort(int handle)

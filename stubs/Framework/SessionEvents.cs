@@ -1,7 +1,8 @@
 // Stand-in for the host session's events and object registry (CIA_CSS): components subscribe
 // their ICSS_SessionEvents sinks to event names, EventFireLocal hands an event to every sink
-// subscribed to its name (a name ending in "*" covers every name it begins), registered objects
-// can be found by their ProgId, HostDateTime is this machine's clock and SiteName the site's name.
+// subscribed to its name (a name covers its subtypes: "SIGN" receives "SIGN.805"), registered
+// objects can be found by their ProgId (and the host hands its patient and encounter calls to
+// those that take them), HostDateTime is this machine's clock and SiteName the site's name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,11 +56,11 @@ namespace CIA_CSS
                 sink.EventCallback(eventName, eventStub);
         }
 
+        /// <summary>A name matches itself and any name that starts with it and "." ("PCC.42" matches "PCC.42.PRB").</summary>
         private static bool Matches(string subscribed, string eventName)
         {
-            if (subscribed.EndsWith("*"))
-                return eventName.StartsWith(subscribed.TrimEnd('*'), StringComparison.OrdinalIgnoreCase);
-            return string.Equals(subscribed, eventName, StringComparison.OrdinalIgnoreCase);
+            return string.Equals(subscribed, eventName, StringComparison.OrdinalIgnoreCase)
+                   || eventName.StartsWith(subscribed + ".", StringComparison.OrdinalIgnoreCase);
         }
 
         public void RegisterObject(object component)
@@ -67,6 +68,13 @@ namespace CIA_CSS
             lock (_registered)
                 if (!_registered.Contains(component))
                     _registered.Add(component);
+        }
+
+        /// <summary>The objects registered so far, in order.</summary>
+        public List<object> Registered()
+        {
+            lock (_registered)
+                return _registered.ToList();
         }
 
         /// <summary>The next registered object after "after" whose class carries the ProgId; null after the last.</summary>

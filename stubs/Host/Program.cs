@@ -1,6 +1,7 @@
 // Stand-in for the host program: it reads the context from its settings file, shows each control
-// part in a tab as the host creates it by ProgId, tells it the patient is committed, and offers
-// the dialogs the host opens. The calls the parts make are listed in the "Call log" tab.
+// part in a tab as the host creates it by ProgId, tells it (and the objects it registers) the
+// encounter and patient are committed, and offers the dialogs the host opens. The calls the parts
+// make are listed in the "Call log" tab.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -91,13 +92,17 @@ namespace StandIn.Host
 
         /// <summary>
         /// Creates a control part by its type name, sets the properties named after it
-        /// ("|Property=value"), shows it in its tab and commits the patient to it.
+        /// ("|Property=value"), shows it in its tab and commits the encounter and the patient to
+        /// it: to the control and every object registered with the session while it was made that
+        /// takes the encounter's or the patient's calls (the encounter's first: the problem list
+        /// leaves loading to the patient's Committed when the patient has changed).
         /// </summary>
         private static void CreatePart(TabPage page, string typeAndSettings)
         {
             var typeName = typeAndSettings.Split('|')[0];
             try
             {
+                var registered = CIA_CSS.CSS_SessionClass.Current.Registered();
                 var control = (Control)Activator.CreateInstance(Type.GetType(typeName, true));
                 foreach (var setting in typeAndSettings.Split('|').Skip(1).Select(s => s.Split('=')))
                 {
@@ -106,10 +111,11 @@ namespace StandIn.Host
                 }
                 control.Dock = DockStyle.Fill;
                 page.Controls.Add(control);
-                if (control is CSS_Patient.ICSS_PatientEvents patientEvents)
-                    patientEvents.Committed();
-                else
-                    (control as CSS_Encounter.ICSS_EncounterEvents)?.Committed();
+                var sinks = new object[] { control }.Concat(CIA_CSS.CSS_SessionClass.Current.Registered().Except(registered)).Distinct().ToList();
+                foreach (var sink in sinks.OfType<CSS_Encounter.ICSS_EncounterEvents>())
+                    sink.Committed();
+                foreach (var sink in sinks.OfType<CSS_Patient.ICSS_PatientEvents>())
+                    sink.Committed();
             }
             catch (Exception ex)
             {
