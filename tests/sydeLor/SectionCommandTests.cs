@@ -17,6 +17,8 @@ namespace Tests.sydeLor
     /// <summary>The commands of the window's allergy and problem sections, on the patient's rows and the document's.</summary>
     public class SectionCommandTests
     {
+        private const string AgentSearch = "== BEHOART DUPCHK\n0\n== ORWDAL32 ALLERGY MATCH\n1^VA Allergies File^^^TOP\n\"7^PENICILLIN G^GMRD(120.82,\"B\")^D^1\"\n";
+
         private static void OpenVisit(string visit = "7;3240105.1015;A")
         {
             Server.Context();
@@ -96,8 +98,7 @@ namespace Tests.sydeLor
         public void AddingTheDocumentsAllergyFillsTheDialogFromTheAgentSearchAndSavingAddsItsRow()
         {
             OpenVisit();
-            Server.Replies(AllergyTests.Definitions + "== BEHOART DUPCHK\n0\n" +
-                           "== ORWDAL32 ALLERGY MATCH\n1^VA Allergies File^^^TOP\n\"7^PENICILLIN G^GMRD(120.82,\"B\")^D^1\"\n");
+            Server.Replies(AllergyTests.Definitions + AgentSearch);
             var section = AllergySection();
             var incoming = CdaAllergyFactory.BuildAll(DocumentTests.ListDocuments(("summary.xml", Ccda.Document)).Single()).Single();
 
@@ -115,6 +116,26 @@ namespace Tests.sydeLor
             Assert.Equal(CcdaActions.Added, added.CcdaActionCode);
             Assert.Equal(CcdaActions.Added, incoming.CcdaAction);
             Assert.Equal("12", added.PatientSignsAndSymptoms.Single().IEN);
+        }
+
+        [Fact]
+        public void TheDocumentsAllergyFirstNotAddedCanBeAdded()
+        {
+            OpenVisit();
+            Server.Replies(AllergyTests.Definitions + AgentSearch);
+            var section = AllergySection();
+            var incoming = CdaAllergyFactory.BuildAll(DocumentTests.ListDocuments(("summary.xml", Ccda.Document)).Single()).Single();
+            section.SourceItems.Add(incoming);
+            incoming.IsSelected = true;
+            section.SourceDoNotAddRedundantCommand.Execute(null);
+
+            // as the section's add hands it on for an agent whose row is marked do not add
+            var dialog = new AdverseReactionEditViewModel(section.ReconciledItems, null, incoming, null) { CcdaActionCode = CcdaActions.Added, CanAdd = true };
+            dialog.EventType = dialog.EventCodes.Single();
+            dialog.AgentInfoSource = dialog.InformationSources.Last();
+            dialog.SaveCommand.Execute(null);
+
+            Assert.Equal(CcdaActions.Added, section.ReconciledItems.Single().CcdaActionCode);
         }
 
         [Fact]
@@ -179,11 +200,11 @@ namespace Tests.sydeLor
         }
 
         [Fact]
-        public void TheIncomingDocumentRendersWholeOrBySection()
+        public void TheIncomingDocumentRendersWholeOrBySectionTitledWithSpacesAround()
         {
             Server.Context();
             Server.Replies("");
-            var document = DocumentTests.ListDocuments(("summary.xml", Ccda.Document)).Single();
+            var document = DocumentTests.ListDocuments(("summary.xml", Ccda.Document.Replace("<title>Problems", "<title> Problems "))).Single();
             var renderer = RendererFactory.GetRenderer(document);
 
             var whole = renderer.Render(document.SourceXml);

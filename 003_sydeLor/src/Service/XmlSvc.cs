@@ -68,11 +68,11 @@ namespace sydeLor.Service
             return source != "" ? source : Text(doc, "/ClinicalDocument/author/assignedAuthor/representedOrganization/name");
         }
 
-        /// <summary>The titles of the body's sections, in document order.</summary>
+        /// <summary>The titles of the body's sections, in document order, as the renderer compares them (untrimmed).</summary>
         public static List<CdaTocVm> GetTableOfContents(FlatXml doc)
         {
             return doc.SelectNodes(BodySections + "/title").Cast<XmlNode>()
-                .Select(t => new CdaTocVm { Title = t.InnerText.Trim() }).ToList();
+                .Select(t => new CdaTocVm { Title = t.InnerText }).ToList();
         }
 
         /// <summary>A CCD (HL7 v3, as a C-CDA): its source and responsible party as for a C-CDA.</summary>

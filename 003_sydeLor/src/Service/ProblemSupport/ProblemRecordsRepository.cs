@@ -1160,7 +1160,8 @@ namespace sydeLor.Service.ProblemSupport
                         {
                             // Comments can only be saved after AddProblem has written the new IEN.
                             // Only comments with no problem IEN and with narrative text that is
-                            // not blank are stamped with that IEN and the site handle, then saved.
+                            // not blank are stamped with that IEN and the site handle, then saved,
+                            // and so is the first comment typed when the problem was added.
                             // AddCommentRecord reports its own errors.
                             foreach (var comment in recProb.Problem.Comments.Where(x => x.ProblemIEN == 0 && !string.IsNullOrWhiteSpace(x.Narrative)))
                             {
@@ -1168,6 +1169,8 @@ namespace sydeLor.Service.ProblemSupport
                                 comment.FacilityIEN = Context.Site.Handle;
                                 AddCommentRecord(comment);
                             }
+                            if (!string.IsNullOrEmpty(recProb.FirstComment))
+                                AddCommentRecord(new CommentRecord { ProblemIEN = Utility.StrToIntDef(recProb.Problem.IEN, 0), FacilityIEN = Context.Site.Handle, Narrative = recProb.FirstComment });
                         }
                     }
                     else if (recProb.RpmsActionCode == RpmsActions.Changed)

@@ -1110,8 +1110,8 @@ namespace sydeLor.ViewModel.Allergies
 
         /// <summary>
         /// NoKnownAllergies skips every check. A duplicate new entry fails at once with that single
-        /// message; otherwise all missing-field messages are collected one per line, so a missing
-        /// reaction and no signs give two lines.
+        /// message, unless CanAdd (the agent's row was marked do not add); otherwise all missing-field
+        /// messages are collected one per line, so a missing reaction and no signs give two lines.
         /// </summary>
         private bool Validate(out string errMsg)
         {
@@ -1120,7 +1120,7 @@ namespace sydeLor.ViewModel.Allergies
             if (AdverseReaction.NoKnownAllergies)
                 return true;
             
-            if (!IsChange && CausativeAgent != null)
+            if (!IsChange && !CanAdd && CausativeAgent != null)
                 if (AllergyRpcCalls.AdverseReactionExists(CausativeAgent.Text, _reconciledAdverseViewModelList))
                 {
                     errMsg = "An entry already exists for " + CausativeAgent.Text + ".";

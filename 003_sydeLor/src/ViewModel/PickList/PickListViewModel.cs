@@ -187,6 +187,7 @@ namespace sydeLor.ViewModel.PickList
                     Owner = quickpickview
                 };
                 quickpickview.DataContext = quickpickviewmodel;
+                quickpickviewmodel.CloseCallback = pr => quickpickview.Close();
                 quickpickview.ShowDialog(Owner);
             },
             _ => true);

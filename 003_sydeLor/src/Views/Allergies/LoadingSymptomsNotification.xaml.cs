@@ -23,7 +23,10 @@ namespace sydeLor.Views.Allergies
 
         private void AllergyRpcCalls_OnSignsAndSymptomsUpdated(object sender, SignsSymptomsUpdatedEventArgs e)
         {
-            if (e.Done)
+            // The update comes on the background RPC thread: the window changes on its own.
+            if (!Dispatcher.CheckAccess())
+                Dispatcher.Invoke(() => AllergyRpcCalls_OnSignsAndSymptomsUpdated(sender, e));
+            else if (e.Done)
             {
                 Close();
                 return;
