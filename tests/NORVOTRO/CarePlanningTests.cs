@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using NORVOTRO.Model;
 using NORVOTRO.Model.Repository;
+using NORVOTRO.Util;
 using Tests.Support;
 using Xunit;
 
@@ -60,6 +61,21 @@ namespace Tests.NORVOTRO
             ProblemRepos.DeleteOBNote(obNote);
             Assert.Equal(new[] { "17 | 3" }, Server.Calls("BGOVOB SIGN"));
             Assert.Equal(new[] { "17" }, Server.Calls("BGOVOB DEL"));
+        }
+
+        [Fact]
+        public void TheProblemDialogSignsItsCarePlansAndOBNotesUnderTheirOwnCodes()
+        {
+            Server.Context();
+            Server.Replies("");
+            var plan = new PlanningInstruction { IType = InstructionType.CarePlan, ProblemIEN = 101, IEN = 15, ProviderIEN = 3 };
+            var obNote = new VisitInstruction(InstructionType.OBNote) { ProblemIEN = 101, IEN = 17, ProviderIEN = 3 };
+
+            // as the dialog's Sign CP and Sign OB commands queue and sign them
+            Signing.Enqueue(plan, 827);
+            Assert.True(Signing.Sign(plan));
+            Signing.Enqueue(obNote, 828);
+            Assert.True(Signing.Sign(obNote));
         }
     }
 }

@@ -291,10 +291,12 @@ namespace NORVOTRO.View
                 if (source == null && dgSender.SelectedItems.Count > 0) //needed to stop the tabcontrol from firing DataGrid selection changes
                     e.Handled = true;
                 // Copies all selected rows, in selection order, into the view model; when nothing
-                // is selected this is an empty list, not null.
+                // is selected this is an empty list, not null. The grid's current row becomes the
+                // view model's selected problem (a null row leaves it as it was).
                 List<ProblemViewModel>
                     pvmList = dgSender.SelectedItems.Cast<ProblemViewModel>().ToList();
                 ((MainViewModel) DataContext).SelectedProblemViewModels = pvmList;
+                ((MainViewModel) DataContext).SelectedProblemViewModel = (ProblemViewModel) dgSender.SelectedItem;
             }
         }
 

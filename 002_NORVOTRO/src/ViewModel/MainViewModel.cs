@@ -1547,15 +1547,6 @@ namespace NORVOTRO.ViewModel
                         }
                     }
 
-                    // Care planning items the dialog marked for deletion are deleted now: signed
-                    // ones as entered in error, unsigned ones outright.
-                    foreach (var vi in problem.VisitInstructions.Where(v => v.VIStatus == DeleteManager.DeleteStatus.Delete).ToList())
-                        pvm.DeleteVisitInstruction(vi, vi.IsSigned, "E", "");
-                    foreach (var ob in problem.OBNotes.Where(v => v.VIStatus == DeleteManager.DeleteStatus.Delete).ToList())
-                        pvm.DeleteOBNote(ob, ob.IsSigned, "E", "");
-                    foreach (var pi in problem.CarePlans.Concat(problem.GoalNotes).Where(p => p.IPStatus == DeleteManager.DeleteStatus.Delete).ToList())
-                        if (pi.IsSigned) ProblemRepos.SetCarePlanEnteredInError(pi, "E", ""); else ProblemRepos.DeleteInstruction(pi.IType, pi.IEN);
-
                     // process any unchecked educations
                     ProblemRepos.DeleteUncheckedEducations(problem, VisitEducations);
                     // Outpatient edits manage POVs: a problem marked POV is set as POV, and one
@@ -1618,6 +1609,17 @@ namespace NORVOTRO.ViewModel
                             pvm.IsInpatientDx = false;
                         }
                     }
+
+                    // Care planning items the dialog marked for deletion are deleted now, after the
+                    // POV save (deleting one reloads pvm.Problem): signed ones as entered in error,
+                    // unsigned ones outright.
+                    foreach (var vi in problem.VisitInstructions.Where(v => v.VIStatus == DeleteManager.DeleteStatus.Delete).ToList())
+                        pvm.DeleteVisitInstruction(vi, vi.IsSigned, "E", "");
+                    foreach (var ob in problem.OBNotes.Where(v => v.VIStatus == DeleteManager.DeleteStatus.Delete).ToList())
+                        pvm.DeleteOBNote(ob, ob.IsSigned, "E", "");
+                    foreach (var pi in problem.CarePlans.Concat(problem.GoalNotes).Where(p => p.IPStatus == DeleteManager.DeleteStatus.Delete).ToList())
+                        if (pi.IsSigned) ProblemRepos.SetCarePlanEnteredInError(pi, "E", ""); else ProblemRepos.DeleteInstruction(pi.IType, pi.IEN);
+
                     // The CHARTREVIEW payload is "P^U^" followed by the visit string and the user
                     // handle.
                     Context.Session.EventFireLocal("CHARTREVIEW",

@@ -2066,7 +2066,7 @@ namespace NORVOTRO.Model.Repository
                 // otherwise hvalue stays null and joins as an empty piece.
                 if (pvm.Problem.POVIEN == pvm.ActivePOV.POVIEN)
                 {
-                    var fractureHealing = pvm.Problem.FractureHealings.FirstOrDefault(h => h.IsSelected);
+                    var fractureHealing = pvm.SelectedFractureHealing;
                     if (fractureHealing != null) hvalue = fractureHealing.SNOMEDConceptID;
                 }
                 largs.Add(Params(
@@ -2094,7 +2094,7 @@ namespace NORVOTRO.Model.Repository
                     hvalue = "";
                     if (pov.POVIEN == pvm.ActivePOV.POVIEN)
                     {
-                        var fractureHealing = pvm.Problem.FractureHealings.FirstOrDefault(h => h.IsSelected);
+                        var fractureHealing = pvm.SelectedFractureHealing;
                         if (fractureHealing != null) hvalue = fractureHealing.SNOMEDConceptID;
                     }
 
