@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using sydeLor.Model;
 using sydeLor.Util;
 using sydeLor.VueCentric;
 using sydeLor.ViewModel.Allergies;
@@ -15,9 +16,9 @@ namespace sydeLor.Service
     /// Wraps the clinical record RPCs used by the allergy screens. The patient comes from the
     /// current VueCentric session.
     /// </summary>
-    public class RpcCall : IRpcCall
+    public class RpcCall
     {
-        private static readonly ILogger _logger = sydeLor.VueCentric.Logger.Get();
+        private static readonly ILogger _logger = sydeLor.VueCentric.Logging.Logger.Get();
 
 
         /// <summary>
@@ -58,7 +59,7 @@ namespace sydeLor.Service
                         var rowDetails = "";
                         // Every row starts with this action. Reconciliation views may replace it
                         // later.
-                        var action = "RPMS: Reviewed, No Action";
+                        var action = RpmsActions.ReviewedNoAction;
 
                         // Active is the default. The list row can change it to inactive.
                         var status = Keys.RecordStatus.Active;
@@ -468,7 +469,7 @@ namespace sydeLor.Service
                                     AllergyInactiveTimeStamp = allergyInactivationTimeStamp,
                                     CausativeAgent = causativeAgent,
                                     Event = eventAgent,
-                                    SignsSymptoms = signsSymptoms,
+                                    SignsSymptomNames = signsSymptoms.Split(new[] { ", " }, StringSplitOptions.None).ToList(),
                                     DrugClasses = drugClasses,
                                     Ingredients = ingredients,
                                     Originated = originated,
@@ -482,8 +483,7 @@ namespace sydeLor.Service
                                     InactivatedBy = inactivatedBy,
                                     Comments = comments,
                                     LastModified = lastmodified,
-                                    RowDetails = rowDetails,
-                                    Action = action,
+                                    RpmsActionCode = action,
                                     Status = status,
                                     SignsSymptomsList = signsSymptomsList
                                 });

@@ -1,15 +1,13 @@
 /*
  * Backs an adverse reaction form in which most input values sit next to a read-only label taken
  * from Keys.AdverseReactionVmTitles, so the view can bind label and value from one object. The
- * setters only store their values and call nothing else. An AllergyRpcCalls instance is obtained
- * from AllergyRpcCalls.Get() for every new view model.
+ * setters only store their values and call nothing else.
  */
 using sydeLor.Model;
 using sydeLor.Service;
-using FENLEVEL.VC.Common;
-using sydeLor.Windows;
+using MSC.VC.Common;
 using System.Windows;
-using FENLEVEL.VC.BEH.ISI_UIControls.ISI_UserSelect;
+using CDACommon.ViewModel;
 
 namespace sydeLor.ViewModel
 {
@@ -155,11 +153,5 @@ namespace sydeLor.ViewModel
             get { return _sig; }
             set { _sig = value; }
         }
-
-        /// <summary>
-        /// The field initializer runs before any constructor body, so Get() is called each time a
-        /// view model is created.
-        /// </summary>
-        AllergyRpcCalls _allergyRpcCalls = AllergyRpcCalls.Get();
     }
 }

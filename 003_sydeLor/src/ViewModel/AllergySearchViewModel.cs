@@ -5,7 +5,7 @@
  * AllergyMatches, and each list stays null until a caller assigns one.
  */
 using System.Collections.Generic;
-using sydeLor.Model;
+using sydeLor.Model.Allergies;
 
 namespace sydeLor.ViewModel
 {

@@ -4,6 +4,7 @@
  */
 using System;
 using System.Windows.Input;
+using CDACommon.ViewModel;
 
 namespace sydeLor.ViewModel
 {

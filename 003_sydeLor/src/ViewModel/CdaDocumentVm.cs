@@ -3,8 +3,9 @@
  * binding. The CdaDocumentRecord field must be set before any property is used, since each one
  * dereferences it without a check.
  */
-using sydeLor.Model;
-using FENLEVEL.VC.Common;
+using sydeLor.Model.Document;
+using MSC.VC.Common;
+using CDACommon.ViewModel;
 using System;
 using System.Windows.Controls;
 

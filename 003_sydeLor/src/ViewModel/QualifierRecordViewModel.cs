@@ -4,7 +4,8 @@
  * holding it. Only the Term and IsSelected setters raise change notifications.
  */
 using System;
-using sydeLor.Model;
+using NORVOTRO.Model;
+using CDACommon.ViewModel;
 
 
 namespace sydeLor.ViewModel
@@ -45,7 +46,7 @@ namespace sydeLor.ViewModel
             set { QualRecord.Type = value; }
         }
 
-        public String IEN
+        public int IEN
         {
             get { return QualRecord.IEN; }
             set { QualRecord.IEN = value; }

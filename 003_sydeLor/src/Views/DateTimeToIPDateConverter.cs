@@ -5,7 +5,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using sydeLor.Model.Problems;
+using NORVOTRO.Model;
 
 namespace sydeLor.Views
 {
@@ -26,7 +26,7 @@ namespace sydeLor.Views
             var dt = value as DateTime?;
             if (!dt.HasValue)
                 return IPDate.MinValue;
-            return new IPDate(dt.Value);
+            return new IPDate(dt.Value.Year, dt.Value.Month, dt.Value.Day);
         }
     }
 }

@@ -7,7 +7,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using sydeLor.Model.Document;
-using FENLEVEL.VC.Common.Extensions;
+using MSC.VC.Common.Extensions;
 
 namespace sydeLor.Views
 {

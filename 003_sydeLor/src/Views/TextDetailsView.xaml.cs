@@ -5,7 +5,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using sydeLor.ViewModel.Document;
 
 namespace sydeLor.Views
 {

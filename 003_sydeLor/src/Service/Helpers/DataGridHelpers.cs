@@ -4,9 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using sydeLor.Model;
 using sydeLor.Model.Medications;
 using sydeLor.ViewModel.Medications;
 using Microsoft.Windows.Controls;
+using DataGridRow = System.Windows.Controls.DataGridRow;
 
 namespace sydeLor.Service.Helpers
 {
@@ -229,9 +231,9 @@ namespace sydeLor.Service.Helpers
             return rpmsMed;
         }
 
-        public static void RecMedsSetReconcileAction(ReconciledMedicationsViewModel reconItem, string actionCode)
+        public static void RecMedsSetReconcileAction(ReconciledMedicationsViewModel reconItem, CcdaActions actionCode)
         {
-            reconItem.ActionCode = actionCode;
+            reconItem.CcdaActionCode = actionCode;
         }
 
         public static List<SourceMedicationViewModel> RpmsMedFindMatchingCdaMeds(RPMSMedViewModel rpmsMed, IList<SourceMedicationViewModel> srcMedList)
@@ -279,7 +281,7 @@ namespace sydeLor.Service.Helpers
             // Matches by reference to the same source view model, not by name or code. Entries
             // marked "CCDA: Do Not Add, Redundant" do not count as added. A message box is shown
             // whenever this returns true.
-            bool srcMedAlreadyAdded = reconciledMedications.Any(r => (r.Medication.SourceViewModel == srcMed) && (r.ActionCode != "CCDA: Do Not Add, Redundant"));
+            bool srcMedAlreadyAdded = reconciledMedications.Any(r => (r.Medication.SourceViewModel == srcMed) && (r.CcdaActionCode != CcdaActions.Redundant));
             if (srcMedAlreadyAdded) MessageBox.Show( srcMed.Medication + " has already been added to the list of reconciled medications.");
 
             return srcMedAlreadyAdded;
@@ -318,7 +320,7 @@ namespace sydeLor.Service.Helpers
             return rpmsMedsFound;
         }
 
-        public static void SourceMedsSetReconcileAction(IList<SourceMedicationViewModel> srcMeds, IList<RPMSMedViewModel> rpmsMeds, List<ReconciledMedicationsViewModel> reconciledMeds, string actionCode)
+        public static void SourceMedsSetReconcileAction(IList<SourceMedicationViewModel> srcMeds, IList<RPMSMedViewModel> rpmsMeds, List<ReconciledMedicationsViewModel> reconciledMeds, CcdaActions actionCode)
         {
             // Only selected source meds are processed. Each matching RPMS med gets the action on
             // its reconciled entry, and that entry is created if it is missing.

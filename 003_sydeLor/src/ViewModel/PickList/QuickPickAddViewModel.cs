@@ -12,6 +12,8 @@ using sydeLor.Model;
 using sydeLor.Model.Problems;
 using sydeLor.Service;
 using sydeLor.Views;
+using CDACommon.ViewModel;
+using NORVOTRO.Model;
 
 namespace sydeLor.ViewModel.PickList
 {

@@ -3,8 +3,8 @@
  * the wrapped record, so the view model keeps no copy of its own. Only IsSelected and Term raise
  * change notifications, so bound controls refresh for those two and for no other property.
  */
-using sydeLor.Model.Problems;
-using MSC.VC.Common.UI;
+using NORVOTRO.Model;
+using ViewModelCore = CDACommon.ViewModel.BaseViewModel;
 namespace sydeLor.ViewModel.Problems {
     public class QualifierRecordViewModel : ViewModelCore {
         public QualifierRecord QualRecord { get; set; }
@@ -39,7 +39,7 @@ namespace sydeLor.ViewModel.Problems {
                 QualRecord.EnteredDate = value;
             }
         }
-        public string IEN {
+        public int IEN {
             get {
                 return QualRecord.IEN; 
             }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using sydeLor.Model.Problems;
-using sydeLor.Model.ActionCodes;
+using sydeLor.Model;
 
 namespace sydeLor.ViewModel.Problems
 {
@@ -15,6 +15,9 @@ namespace sydeLor.ViewModel.Problems
 
         public List<ReconciledProblemRecord> ReconciledProblems { get => _reconciledProblems; set => _reconciledProblems = value; }
 
+        public ReconciledProblemViewModel(ISnomedDupeChecker dupeChecker) : base(dupeChecker)
+        {
+        }
 
     }
     #endregion

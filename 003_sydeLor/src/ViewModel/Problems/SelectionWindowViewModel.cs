@@ -2,7 +2,7 @@
  * Holds an observable collection of ProblemUnitInfo, created empty in the constructor, for a
  * selection window to fill.
  */
-using sydeLor.Model.Problems;
+using NORVOTRO.Model;
 using System.Collections.ObjectModel;
 namespace sydeLor.ViewModel.Problems {
     public class SelectionWindowViewModel {

@@ -9,7 +9,7 @@ namespace sydeLor.Views.Problems
     /// </summary>
     public partial class ProblemDetailsView
     {
-        public CIRPaneProblemViewModel CirPaneProblemViewModel;
+        public ProblemReconciliationViewModel CirPaneProblemViewModel;
         public ProblemDetailsView()
         {
             InitializeComponent();
@@ -49,11 +49,10 @@ namespace sydeLor.Views.Problems
             var grid = sender as Microsoft.Windows.Controls.DataGrid;
             if (grid != null)
             {
-                // For these rows the flag lives on the record's Problem, not on the record.
                 foreach (RpmsProblemRecord r in grid.Items)
-                    r.Problem.IsSelected = false;
+                    r.IsSelected = false;
                 foreach (RpmsProblemRecord r in grid.SelectedItems)
-                    r.Problem.IsSelected = true;
+                    r.IsSelected = true;
             }
         }
     }
