@@ -32,7 +32,7 @@ namespace NORVOTRO.Model
                 PatientIEN = PatientIEN,
                 ProviderIEN = ProviderIEN,
                 RecStatus = RecStatus,
-                StatusName = StatusName,
+                StatusName = "Unsigned",
                 StatusIEN = StatusIEN,
                 Event = Event,
                 Texts = new WordProcessingField { Value = Texts.Value }
