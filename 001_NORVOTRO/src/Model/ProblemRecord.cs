@@ -444,9 +444,7 @@ namespace NORVOTRO.Model
                 // the PIP indicates the problem in on the report and the 
                 // class is ad-hoc query for reports as well.
                 IsPrenatal = value == "1";
-                // The notification raised here is for Class, not PIP, so bindings on Class
-                // refresh. No notification is raised for PIP itself.
-                NotifyPropertyChanged("Class");
+                NotifyPropertyChanged("PIP");
             }
         }
 
@@ -565,6 +563,7 @@ namespace NORVOTRO.Model
             CarePlans.Clear();
             VisitInstructions.Clear();
             OBNotes.Clear();
+            Services.Clear();
             try
             {
                 VisitInstruction vi = null;
@@ -836,10 +835,9 @@ namespace NORVOTRO.Model
             string newDate;
             string newTime;
             string tString = dateString.Trim();
-            // The no-space branch runs only when PieceCount reports 0 pieces for a space. A lone
-            // date or time usually counts as 1 piece, which routes it to the else branch, where
-            // the time piece is then empty.
-            if (tString.PieceCount(" ") == 0)
+            // The no-space branch runs when PieceCount reports at most 1 piece for a space, so a
+            // lone date or time is routed here.
+            if (tString.PieceCount(" ") <= 1)
             {
                 // there is no space char between date and time, this needs special handling
                 if (tString.Piece(" ", 1).Contains('/')) // it's a date
@@ -975,16 +973,18 @@ namespace NORVOTRO.Model
                         catch (Exception ex)
                         {
                             Utility.ShowError("Error: " + ex.Message + "  Trace: " + ex.StackTrace, "Error in ProblemRecord FromRecord");
+                            record = new ProblemRecord();
+                            hasBeenSet = false;
+                            problemIEN = 0;
                         }
                         break;
 
                     case "P1":
-                        // A missing last hospital date falls back to today's host date before it
-                        // is converted.
-                        string r = string.IsNullOrEmpty(recRow.Piece("^", P1_LAST_HOSP_DATE)) ? Session.HostDateTime.ToShortDateString() : recRow.Piece("^", P1_LAST_HOSP_DATE);
+                        // A missing last hospital date falls back to today's host date.
+                        string r = recRow.Piece("^", P1_LAST_HOSP_DATE);
                         record.Frequency = recRow.Piece("^", P1_PROBLEM_FREQ).ToIntDef(0);
                         record.IsEyeRelated = recRow.Piece("^", P1_IS_EYE_DX) == "1";
-                        record.LastInpatientVisit = DateFunctions.FMDateStrToDate(r);
+                        record.LastInpatientVisit = string.IsNullOrEmpty(r) ? Session.HostDateTime.Date : DateFunctions.FMDateStrToDate(r);
                         break;
 
                     case "A": // asthma
