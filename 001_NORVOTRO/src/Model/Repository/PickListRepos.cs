@@ -309,7 +309,7 @@ namespace NORVOTRO.Model.Repository
         {
 			// Checked before the try so the stripped name below is decided from the name as it
 			// arrived.
-			var markedDefault = plr.Record.Str.EndsWith(" *");
+			var markedDefault = plr.Record.Str != null && plr.Record.Str.EndsWith(" *");
             try
             {
                 //Must have defaults for these in case the text is deleted
