@@ -328,8 +328,8 @@ namespace NORVOTRO.Model.Repository
                 }
                 // Place arrives as "text~code". Only the text before "~" is kept, and a bare "~"
                 // is left as is for the emptiness check used elsewhere. A Place with no "~" at all
-                // makes IndexOf return -1, and Substring then throws.
-                if (injrec.Place != "~")
+                // is kept as it is.
+                if (injrec.Place != "~" && injrec.Place.IndexOf('~') >= 0)
                 {
                     var place = injrec.Place.Substring(0, injrec.Place.IndexOf('~')); //throw away vista coded place value. Set by user if needed.
                     injrec.Place = place;
@@ -739,9 +739,9 @@ namespace NORVOTRO.Model.Repository
                     }
                 }
                 // The last group has no following "C" line to flush it, so it is added here.
-                // Unlike the check above, this Add throws if the final code already appeared
-                // earlier in the reply.
-                if (i == listCt - 1 && currList != null)
+                // Like the check above, a final code that already appeared earlier in the reply
+                // keeps its first term list.
+                if (i == listCt - 1 && currList != null && !map.ContainsKey(code))
                 {
                     map.Add(code, currList.ToArray());
                 }
@@ -847,7 +847,7 @@ namespace NORVOTRO.Model.Repository
         /// <summary>
         /// Returns an empty CommentRecord and shows an error when the reply starts with "-"
         /// (character code 45). Otherwise the reply is prefixed with "N^" so that it parses as a
-        /// comment row. An empty reply throws at resp[0].
+        /// comment row. An empty reply is shown as an error too.
         /// </summary>
         public static CommentRecord AddCommentRecord(CommentRecord record)
         {
@@ -857,7 +857,7 @@ namespace NORVOTRO.Model.Repository
             string resp = RPCClient.CallString("BGOPRBN SET", arr);
             var cr = new CommentRecord();
             // 45 is the character code for "-", which marks an error reply.
-            if (resp[0] != 45)
+            if (!string.IsNullOrEmpty(resp) && resp[0] != 45)
             {
                 resp = "N^" + resp;
                 cr = CommentRecord.FromRecord(resp);
