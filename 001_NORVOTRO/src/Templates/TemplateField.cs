@@ -45,7 +45,7 @@ public class TemplateField
     List<string> items = null;
     bool required;
     TemplateDialogEntry entry;
-    int UNewTemplateFieldIDCnt { get; set; }
+    static int UNewTemplateFieldIDCnt { get; set; }
 
     public static TemplateDialogEntries UDlgEntries { get; set; } = new TemplateDialogEntries();
 
@@ -60,7 +60,6 @@ public class TemplateField
             {
                 FID = fldIEN.ToString();
                 FFldName = data[1].Piece("^", 1);
-                FldType = TemplateFieldCode2Field(data[1].Piece("^", 2));
                 FInactive = data[1].Piece("^", 3) == "1";
                 FMaxLen = data[1].Piece("^", 4).ToIntDef(0);
                 EditDefault = data[1].Piece("^", 5);
@@ -94,6 +93,7 @@ public class TemplateField
                 FMaxVal = data[1].Piece("^", 14).ToIntDef(0);
                 FIncrement = data[1].Piece("^", 15).ToIntDef(0);
                 FDateType = TemplateDateCode2DateType(data[1].Piece("^", 16));
+                FldType = TemplateFieldCode2Field(data[1].Piece("^", 2));
             }
         }
 
@@ -317,7 +317,7 @@ public class TemplateField
                 // i2 is the position just before the next marker, if there is one, or the end of
                 // the string.
                 i2 = str1.Substring(pos + FLD.Length).IndexOf(FLD, StringComparison.Ordinal);
-                if (i2 == 0)
+                if (i2 < 0)
                     i2 = str1.Length;
                 else
                     i2 = (pos + FLD.Length) + i2 - 1;
@@ -553,19 +553,19 @@ public class TemplateField
         var newValue = value;
         var i = newValue.IndexOf(FLD, StringComparison.Ordinal);
         int j = 0;
-        while (i > 0)
+        while (i >= 0)
         {
             var k = newValue.Substring(j + i + FLD.Length).IndexOf("}", StringComparison.Ordinal);
             // A marker with no closing brace ends the scan and is left in place.
             if (k > 0)
             {
                 newValue = newValue.Remove(i+j, FLD.Length + k + "}".Length);
-                j += (i - 1);
-                i = newValue.Substring(j + 1).IndexOf(FLD, StringComparison.Ordinal);
+                j += i;
+                i = newValue.Substring(j).IndexOf(FLD, StringComparison.Ordinal);
             }
             else
             {
-                i = 0;
+                i = -1;
             }
         }
         return newValue;
@@ -691,7 +691,7 @@ public class TemplateField
                             else
                             {
                                 cb.Width = FontWidth() * this.TextWidth();
-                                cb.MaxDropDownItems = cb.Items.Count;
+                                cb.MaxDropDownItems = Math.Max(cb.Items.Count, 1);
 
                             }
                             item = cb;
@@ -711,8 +711,9 @@ public class TemplateField
                             };
                             foreach (var s in Items)
                                 bt.Items.Add(StripEmbedded(s));
-                            // Items[0] is read even when the list is empty.
-                            bt.Text = this.Items[0];
+                            // With no default item, the first item is shown when there is one.
+                            if ((bt.Text == "") && (this.Items.Count > 0))
+                                bt.Text = StripEmbedded(this.Items[0]);
                             item = bt;
                             break;
                         }
@@ -837,7 +838,7 @@ public class TemplateField
                                 Maximum = (decimal)FMaxVal,
                                 Increment = Math.Max(FIncrement, 1),
                                 ThousandsSeparator = false,
-                                Value = (decimal)EditDefault.ToIntDef(0),
+                                Value = (decimal)Math.Min(Math.Max(EditDefault.ToIntDef(0), FMinVal), FMaxVal),
                                 TextAlign = HorizontalAlignment.Center,
                                 BorderStyle = BorderStyle.FixedSingle,
                                 Width = FontWidth() * 10
