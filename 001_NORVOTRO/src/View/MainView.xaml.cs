@@ -163,6 +163,11 @@ namespace NORVOTRO.View
                     // becomes Ascending, so the first click on a column sorts ascending and each
                     // later click flips the direction.
                     ListSortDirection direction = (column.SortDirection != ListSortDirection.Ascending) ? ListSortDirection.Ascending : ListSortDirection.Descending;
+                    foreach (DataGridColumn c in datagrid.Columns)
+                    {
+                        if (c != column)
+                            c.SortDirection = null;
+                    }
                     column.SortDirection = direction;
 
                     // Deferring the refresh means clearing the sort and installing the new
