@@ -289,9 +289,10 @@ namespace NORVOTRO.View
             // Set the first row as selected.
             this.POVDataGrid.SelectedItem = this.POVDataGrid.Items.Count == 0 ? null : this.POVDataGrid.Items[0];
 
-            // Reads SelectedProblemViewModel after the first row is selected, so an empty grid
-            // with no selection would fail here.
-            vm.HasAnyEducation = vm.SelectedProblemViewModel.HasAnyEducation;
+            // Reads SelectedProblemViewModel after the first row is selected; an empty grid
+            // with no selection skips the read.
+            if (vm.SelectedProblemViewModel != null)
+                vm.HasAnyEducation = vm.SelectedProblemViewModel.HasAnyEducation;
         }
 
         /// <summary>
