@@ -15,6 +15,7 @@ namespace NORVOTRO.ViewModel
         #region Private Members
         private readonly ProblemViewModel _pvm;
         private ItemRecord _selectedIDAndDescription;
+        private readonly Action _restoreInjury;
 
         private bool _isLexicon;
 
@@ -59,7 +60,7 @@ namespace NORVOTRO.ViewModel
                     // Update the corresponding ResolvedInjuryID and ResolvedInjuryDescription.
                     _pvm.ResolvedInjuryID = value.MappedICD;
                     // These values are written to the problem at once, before Save. Closing the
-                    // dialog does not undo them.
+                    // dialog restores the values the problem held when the dialog was created.
                     _pvm.ResolvedInjuryDescription = value.SNOMEDDesc;
                     NotifyPropertyChanged("SelectedIDAndDescription");
                 }
@@ -148,6 +149,13 @@ namespace NORVOTRO.ViewModel
         public InjuryCauseDialogViewModel(ProblemViewModel pvm, string injuryCauseHint)
         {
             _pvm = pvm;
+            var originalID = pvm.ResolvedInjuryID;
+            var originalDescription = pvm.ResolvedInjuryDescription;
+            _restoreInjury = () =>
+            {
+                pvm.ResolvedInjuryID = originalID;
+                pvm.ResolvedInjuryDescription = originalDescription;
+            };
             DialogInjuryHint = injuryCauseHint;
         }
 
@@ -205,6 +213,7 @@ namespace NORVOTRO.ViewModel
                     value: _ =>
                     {
                         IsClosing = true;
+                        _restoreInjury();
                         if (InjuryCauseDialogCallback != null)
                         {
                             // Null signals cancel.
