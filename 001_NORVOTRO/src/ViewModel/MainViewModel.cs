@@ -297,7 +297,7 @@ namespace NORVOTRO.ViewModel
 
         /// <summary>
         /// A null assignment is ignored, so this property cannot be cleared by setting it to null.
-        /// ClearProblems resets the backing selection through SelectedProblem instead.
+        /// ClearProblems resets the backing field directly instead.
         /// </summary>
         public ProblemViewModel SelectedProblemViewModel
         {
@@ -388,8 +388,8 @@ namespace NORVOTRO.ViewModel
                 return;
 
             // The problem is reloaded from the repository so the item list reflects the server
-            // after signing. The reloaded view model is then used only to stamp the date, and the
-            // entry already in AllProblems is not replaced here.
+            // after signing. The reloaded view model replaces the entry in AllProblems and is then
+            // used to stamp the date.
             pvm = LoadProblemVM( pvm.Problem.IEN );
 
             var visitIns = pvm.VisitInstructions.FirstOrDefault( g => g.IEN == viIEN );
@@ -1450,7 +1450,8 @@ namespace NORVOTRO.ViewModel
                 return GetCommand( "UpdatePOVsCommand",
                                     _ =>
                                     {
-                                        EstablishVisit();
+                                        if ( !EstablishVisit() )
+                                            return;
 
                                         var povProblems = new List<ProblemViewModel>();
 
@@ -1474,8 +1475,9 @@ namespace NORVOTRO.ViewModel
                                                     var pviewmodel = AllProblems.FirstOrDefault( p => p.Problem.IEN == thisProblem.IEN );
                                                     // The view model looked up by IEN may be null if the
                                                     // chosen problem is not in AllProblems. That null is
-                                                    // added to the list as is.
-                                                    povProblems.Add( pviewmodel );
+                                                    // not added to the list.
+                                                    if ( pviewmodel != null )
+                                                        povProblems.Add( pviewmodel );
                                                 }
                                                 else
                                                     povProblems.Add( pvm );
@@ -1650,6 +1652,8 @@ namespace NORVOTRO.ViewModel
                 if ( setPOV ) // new problem not existing in the current problem list
                 {
                     exproblem = AddNewProblemNI( pl );
+                    if ( exproblem == null )
+                        return;
                     exproblem.IsSelected = true;
                     SelectedProblemViewModels.Add( exproblem );
                 }
@@ -2735,7 +2739,8 @@ namespace NORVOTRO.ViewModel
 
             LoadVisitRelatedData( visitEducations, pvm.Problem );
 
-            LoadProblemViewModel_AndAddToProblemRecordsAndProblemViewModels( visitEducations, pvm.Problem );
+            RemoveProblem( pvm.Problem );
+            pvm = LoadProblemViewModel_AndAddToProblemRecordsAndProblemViewModels( visitEducations, pvm.Problem );
 
             return pvm;
         }
@@ -3134,7 +3139,8 @@ namespace NORVOTRO.ViewModel
             HasProblemsSubacute = false;
 
             SelectedProblem = null;
-            SelectedProblemViewModel = null;
+            _selectedProblemViewModel = null;
+            NotifyPropertyChanged( "SelectedProblemViewModel" );
 
             MainIsInEditMode = false;
             _expandCollapse = "Expand All";
