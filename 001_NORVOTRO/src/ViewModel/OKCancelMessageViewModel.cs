@@ -24,7 +24,7 @@ namespace NORVOTRO.ViewModel
                 return GetCommand(
                     value: param =>
                     {
-                        IsClosing = false;
+                        IsClosing = true;
                         if (CloseCallback != null)
                         {
                             // False means cancel and true means OK. This is the only result the
