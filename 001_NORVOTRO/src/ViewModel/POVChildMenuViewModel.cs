@@ -604,6 +604,9 @@ namespace NORVOTRO.ViewModel
         /// </summary>
         private void ExecuteInactivate(Action callback)
         {
+            if (TargetPI == null)
+                return;
+
             var vm = new ConfirmDialogViewModel();
             
             if (CellName == "Goal")
