@@ -126,6 +126,7 @@ namespace NORVOTRO.ViewModel {
             // The filtered list is rebuilt in the SelectedPatientType setter, so this must run
             // after the table is filled. Run earlier, the screen would start with an empty list.
             SelectedPatientType = EMPatientType.EstablishedPatient;
+            EMGetCPTCode();
         }
 
         public ObservableCollection<string> AsthmaControls {
@@ -168,7 +169,7 @@ namespace NORVOTRO.ViewModel {
                                                                   //there can be some weird situations where doc selects user region then switches to 'CPRS list 50054' 
                                                                   //in which case user-selected might appear as unselected, so don't delete
                                                                   treatmentRecord.Delete = false;
-                                                                  updateList.Add (treatmentRecord);
+                                                                  if (!updateList.Contains(treatmentRecord)) updateList.Add (treatmentRecord);
                                                               }
                                              
 
@@ -293,14 +294,14 @@ namespace NORVOTRO.ViewModel {
         public IList<POVRecord> ExistingPOVs {
             get {
                 // Loaded once and cached until TryToDeletePOVs clears the cache. With no visit,
-                // null is returned and nothing is cached, so a later read tries again.
+                // an empty list is returned and nothing is cached, so a later read tries again.
                 if(_existingPOVs != null)
                 {
                     return _existingPOVs;
                 }
                 if (_visitContext.Visit == null)
                 {
-                    return _existingPOVs;
+                    return new List<POVRecord>();
                 }
 
                 _existingPOVs = ProblemRepos.GetPOVs(Encounter.IEN);
@@ -677,7 +678,7 @@ namespace NORVOTRO.ViewModel {
                 if( value == _selectedProblemViewModel) return;
                 
                 _selectedProblemViewModel = value; 
-                HasAnyEducation = _selectedProblemViewModel.HasAnyEducation;
+                HasAnyEducation = _selectedProblemViewModel != null && _selectedProblemViewModel.HasAnyEducation;
                 NotifyPropertyChanged ("SelectedProblemViewModel");
             }
 
@@ -1390,7 +1391,7 @@ namespace NORVOTRO.ViewModel {
             
 
             foreach (var education in educations) {
-                MainViewModel.AppendToUpdateDictionary(education.EducationRecord.IEN);
+                MainViewModel.AppendToUpdateDictionary(education.EducationRecord.ProblemIEN);
                 UpdateOrAddEducationRecord (education, callback);
             }
         }
