@@ -77,10 +77,10 @@ namespace NORVOTRO.ViewModel.PickList
 				// using the SIEN returned by the save.
 				return GetCommand("AddCommand", param =>
 				{
-					SelectedPickList = new PickListRecord();
+					var newRecord = new PickListRecord();
 					var user = new StringId(Provider.Name, Provider.Handle);
-					SelectedPickList.Owner = user;
-					var context = new PickListEditViewModel(SelectedPickList)
+					newRecord.Owner = user;
+					var context = new PickListEditViewModel(newRecord)
 					{
 						Title = "Add PickList"
 					};
@@ -116,8 +116,8 @@ namespace NORVOTRO.ViewModel.PickList
 							}
 							LoadAllPickLists();
 							// The reload replaces every record, so the new list is found again by
-							// SIEN rather than reusing newpicklist.
-							var addedItem = PickLists != null ? PickLists.FirstOrDefault(pl => pl.Record.SIEN == newpicklist.Record.SIEN) : null;
+							// SIEN, falling back to newpicklist when it is absent.
+							var addedItem = (PickLists != null ? PickLists.FirstOrDefault(pl => pl.Record.SIEN == newpicklist.Record.SIEN) : null) ?? newpicklist;
 							if (addedItem != null)
 							{
 								SelectedPickList = addedItem;
@@ -158,9 +158,9 @@ namespace NORVOTRO.ViewModel.PickList
 							if (save.StatusOk != null && (bool)save.StatusOk)
 							{
 								LoadAllPickLists();
-								// The record's Index is used as a position in the reloaded list,
-								// which assumes the reload keeps the same order.
-								SelectedPickList = PickLists[pl.Index];
+								// The edited list is found again by SIEN in the reloaded list.
+								var edited = PickLists != null ? PickLists.FirstOrDefault(p => p.Record.SIEN == pl.Record.SIEN) : null;
+								if (edited != null) SelectedPickList = edited; else ClearSelectedPickList();
 							}
 							else
 							{
@@ -175,9 +175,16 @@ namespace NORVOTRO.ViewModel.PickList
 
 		private bool IsValidManager()
 		{
-			// Managers is null until a list with a stored SIEN has been selected, and this call
-			// needs it set.
-			return Managers.Any(m => m.SIEN == Provider.Handle.ToString());
+			// Managers is null until a list with a stored SIEN has been selected, and a null
+			// value counts as not a manager.
+			return Managers != null && Managers.Any(m => m.SIEN == Provider.Handle.ToString());
+		}
+
+		private void ClearSelectedPickList()
+		{
+			_selectedPickList = null;
+			Managers = null;
+			NotifyPropertyChanged("SelectedPickList");
 		}
 
 		public ICommand DeleteCommand
@@ -194,9 +201,9 @@ namespace NORVOTRO.ViewModel.PickList
 						{
 							LoadAllPickLists();
 							// After a delete the first list is selected; when the reload is empty
-							// the setter ignores null and keeps the deleted record.
-							if (PickLists != null)
-								SelectedPickList = PickLists.FirstOrDefault();
+							// the selection is cleared.
+							var first = PickLists != null ? PickLists.FirstOrDefault() : null;
+							if (first != null) SelectedPickList = first; else ClearSelectedPickList();
 						}
 						else
 						{
@@ -223,8 +230,8 @@ namespace NORVOTRO.ViewModel.PickList
 							// duplicate name picks the first match.
 							PickListRepos.SubsetImport(selectedSubset, newName);
 							LoadAllPickLists();
-							if (PickLists != null)
-								SelectedPickList = PickLists.FirstOrDefault(pl => pl.Record.Str == newName);
+							var imported = PickLists != null ? PickLists.FirstOrDefault(pl => pl.Record.Str == newName) : null;
+							if (imported != null) SelectedPickList = imported; else ClearSelectedPickList();
 							// Saving closes the manager and returns the selection, so it only
 							// happens when a list was found.
 							if (SelectedPickList != null)
