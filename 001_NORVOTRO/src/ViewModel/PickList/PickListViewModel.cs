@@ -302,9 +302,9 @@ namespace NORVOTRO.ViewModel.PickList
             SecKeyFound = sSecurityCheck.Piece("|", 1) == "1";
             PickListRepos.HasCACKey = sSecurityCheck.Piece("|", 2) == "1";
             bViewOnlyMenu = sSecurityCheck.Piece("|", 3) == "1";
-            // An empty sFunctionKey counts as approved, so only the PROVIDER key then decides the
+            // An empty sFunctionKey counts as not approved, so only the PROVIDER key then decides the
             // key check.
-            bKeyApproved = (sSecurityCheck.Piece("|", 4) == "1") | sFunctionKey == "";
+            bKeyApproved = (sSecurityCheck.Piece("|", 4) == "1") & sFunctionKey != "";
 
             iParamAssigned = xx1.Piece("~", 1) == "1";
             uClass = xx1.Piece("~", 2);
@@ -336,23 +336,24 @@ namespace NORVOTRO.ViewModel.PickList
                     {
                         // With the CAC key, every pick list is loaded for management. Without it,
                         // only the lists tied to the provider are loaded.
-                        _pickLists = PickListRepos.HasCACKey
+                        var pickLists = PickListRepos.HasCACKey
                                         ? PickListRepos.LoadPickLists(0, 0, 0, PickListRepos.HasCACKey, 0, false)
                                         : PickListRepos.LoadPickLists(Provider.Handle);
+                        var selectedPickList = _selectedPickList;
 
-                        if (_pickLists != null)
+                        if (pickLists != null)
                         {
                             // Lists are matched by Record.Str. If the current list is gone, the
                             // first loaded list is used. If nothing loaded, the old selection is
                             // kept.
-                            var bFound = _pickLists.Any(pl => pl.Record.Str == _selectedPickList.Record.Str);
-                            if (!bFound && _pickLists.Count > 0) _selectedPickList = _pickLists[0];
+                            var bFound = selectedPickList != null && pickLists.Any(pl => pl.Record.Str == selectedPickList.Record.Str);
+                            if (!bFound && pickLists.Count > 0) selectedPickList = pickLists[0];
                         }
 
                         var vm = new QuickPickManagerViewModel
                                      {
-                                         PickLists = _pickLists,
-                                         SelectedPickList = _selectedPickList
+                                         PickLists = pickLists,
+                                         SelectedPickList = selectedPickList
                                      };
 
                         var dlg = new QuickPickManagerView { Context = vm };
