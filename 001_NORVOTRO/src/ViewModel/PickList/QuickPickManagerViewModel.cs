@@ -370,6 +370,7 @@ namespace NORVOTRO.ViewModel.PickList
                                     if (opResult.StatusOk.HasValue && !opResult.StatusOk.Value)
                                     {
                                         ShowMessage(opResult.Message, "MergePickLists error");
+                                        return;
                                     }
                                     else
                                     {
@@ -378,7 +379,7 @@ namespace NORVOTRO.ViewModel.PickList
                                     }
                                 }
                                 // The target is reselected by its Index into PickLists. This runs
-                                // even when the merge failed, and it assumes the reloaded
+                                // only after a successful merge, and it assumes the reloaded
                                 // collection keeps the same order.
                                 SelectedPickList = PickLists[toPickList.Index];
                                 ShowMessage("Merged PickList: " + fromPickList.Record.Str + " items into PickList: " + toPickList.Record.Str, "Merged PickList");
@@ -465,7 +466,7 @@ namespace NORVOTRO.ViewModel.PickList
                             var newPickList = new PickListRecord
                             {
                                 Owner = new StringId(Provider.Name, Provider.Handle),
-                                Record = { Str = openFileDialog.SafeFileName.TrimEnd('.', 'z', 'g', 'p') }
+                                Record = { Str = Path.GetFileNameWithoutExtension(openFileDialog.SafeFileName) }
                             };
 
                             var context = new PickListAddViewModel()
@@ -666,9 +667,10 @@ namespace NORVOTRO.ViewModel.PickList
             {
                 try
                 {
-                    // If writing throws, the exception is shown and the writer is not closed on
-                    // that path.
-                    var file = new StreamWriter(sFile);
+                    // If writing throws, the exception is shown and the writer is still closed
+                    // by the using block.
+                    using (var file = new StreamWriter(sFile))
+                    {
                     var line = HeaderGroup + TAB + HeaderSNOMEDDesc + TAB + HeaderStatus + TAB + HeaderSNOMEDConceptID + TAB + HeaderSNOMEDDescID;
                     file.WriteLine(line);
                     foreach (var item in Items)
@@ -677,6 +679,7 @@ namespace NORVOTRO.ViewModel.PickList
                         file.WriteLine(line);
                     }
                     file.Close();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -687,9 +690,8 @@ namespace NORVOTRO.ViewModel.PickList
 
         /// <summary>
         /// Reads one item per non-empty line, taking fields 1 to 5 by tab position in the same
-        /// order ExportToTabbedFile writes. The header row is not skipped, so an exported file's
-        /// header comes back as an item that the user can deselect in the import dialog. Any items
-        /// parsed before an error are still returned.
+        /// order ExportToTabbedFile writes. A first line equal to the header row it writes is
+        /// skipped. Any items parsed before an error are still returned.
         /// </summary>
         private ObservableCollection<ItemRecord> ImportFromTabbedFile(string sFile)
         {
@@ -698,12 +700,17 @@ namespace NORVOTRO.ViewModel.PickList
             {
                 try
                 {
-                    var file = new StreamReader(sFile);
+                    using (var file = new StreamReader(sFile))
+                    {
+                    var header = HeaderGroup + TAB + HeaderSNOMEDDesc + TAB + HeaderStatus + TAB + HeaderSNOMEDConceptID + TAB + HeaderSNOMEDDescID;
+                    var firstLine = true;
                     // Peek returns -1 at end of stream, so the loop stops after the last line.
                     while (file.Peek() >= 0)
                     {
                         var nextLine = file.ReadLine();
-                        if (nextLine != null && !nextLine.IsEmpty())
+                        var isHeader = firstLine && nextLine == header;
+                        firstLine = false;
+                        if (nextLine != null && !nextLine.IsEmpty() && !isHeader)
                         {
                             var itemRecord = new ItemRecord
                             {
@@ -718,6 +725,7 @@ namespace NORVOTRO.ViewModel.PickList
                         }
                     }
                     file.Close();
+                    }
                 }
                 catch (Exception ex)
                 {
