@@ -33,9 +33,9 @@ namespace NORVOTRO.ViewModel.PickList {
             get { return _selectedSubset; }
             set {
                 _selectedSubset = value;
-                // A subset starting with "PICK" in any case loses its first five characters, the
-                // prefix and one separator. "PICK ASTHMA" becomes "ASTHMA".
-                NewName = _selectedSubset.ToUpper ().StartsWith ("PICK") ? _selectedSubset.Substring (5) : _selectedSubset;
+                // A subset starting with "PICK" in any case and a separator loses its first five
+                // characters, the prefix and the separator. "PICK ASTHMA" becomes "ASTHMA".
+                NewName = _selectedSubset != null && _selectedSubset.Length > 4 && _selectedSubset.ToUpper ().StartsWith ("PICK") && !char.IsLetterOrDigit (_selectedSubset[4]) ? _selectedSubset.Substring (5) : _selectedSubset;
                 NotifyPropertyChanged ("SelectedSubset");
             }
         }
