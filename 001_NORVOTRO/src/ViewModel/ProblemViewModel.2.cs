@@ -545,6 +545,7 @@ namespace NORVOTRO.ViewModel {
         public QualifierRecord Episodicity {
             get {
                 if (_episodicity == null) {
+                    if (ExistingPOVs == null) return new QualifierRecord();
                     _episodicity = new QualifierRecord();
                     // If a saved POV exists but its term matches no episodicity, this becomes null
                     // and the null is cached, because the null check only runs once per null.
@@ -589,10 +590,11 @@ namespace NORVOTRO.ViewModel {
             }
             set {
                 _episodicitySaved = value;
-                if (!string.IsNullOrEmpty(value.Term)) {
+                if (value != null && !string.IsNullOrEmpty(value.Term)) {
                     AddQualifier(value);
                 }
-                // This raises the change for Episodicity, not EpisodicitySaved.
+                // This raises the change for EpisodicitySaved and for Episodicity.
+                NotifyPropertyChanged("EpisodicitySaved");
                 NotifyPropertyChanged("Episodicity");
             }
 
@@ -631,7 +633,7 @@ namespace NORVOTRO.ViewModel {
 
         public POVRecord ActivePOV {
             get {
-                return ExistingPOVs.FirstOrDefault();
+                return ExistingPOVs == null ? null : ExistingPOVs.FirstOrDefault();
             }
         }
 
