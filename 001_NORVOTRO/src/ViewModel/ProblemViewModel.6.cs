@@ -438,7 +438,7 @@ namespace NORVOTRO.ViewModel
             {
                 // switch the FullView to the selected problem
                 var pvm = MVM.AllProblems.FirstOrDefault(p2 => p2.Problem.IEN == dupProblem.IEN);
-                problem = pvm.Problem;
+                problem = (pvm != null) ? pvm.Problem : ProblemRepos.GetProblemRecord(dupProblem.IEN, false);
             }
             return problem;
         }
