@@ -47,15 +47,14 @@ namespace NORVOTRO.ViewModel {
             return retval;
         }
         /// <summary>
-        /// Returns every service: grouping by consult date only orders them newest date first,
-        /// keeping source order within a date.
+        /// Returns only the services sharing the most recent consult date, in source order.
         /// </summary>
         private List<Service> LatestServices() {
             var v = from grp in
-                        from g in Problem.Services
-                        group g by g.ConsultDate into g
-                        orderby g.Key descending
-                        select g
+                        (from g in Problem.Services
+                         group g by g.ConsultDate into g
+                         orderby g.Key descending
+                         select g).Take(1)
                     from s in grp
                     select s;
 
@@ -82,11 +81,11 @@ namespace NORVOTRO.ViewModel {
             return r;
         }
         /// <summary>
-        /// Higher priority sorts first. A null priority on either side never yields -1: two nulls
-        /// compare equal, one null gives 1.
+        /// Higher priority sorts first. A null priority sorts after any set priority: two nulls
+        /// compare equal.
         /// </summary>
         public int CompareTo(ProblemViewModel that) {
-            if (Priority > that.Priority && Priority != null && that.Priority != null) {
+            if (Priority != null && (that.Priority == null || Priority > that.Priority)) {
                 return -1;
             }
             if (Priority == that.Priority) {
