@@ -155,12 +155,14 @@ namespace NORVOTRO.ViewModel
                 // this loop and leaves the dictionary empty.
                 foreach (ReadinessRecord rrec in ProblemRepos.ReadinessRecords)
 	            {
-                    _readinessDic.Add(rrec.Term, rrec.IEN);
+                    if (!_readinessDic.ContainsKey(rrec.Term))
+                        _readinessDic.Add(rrec.Term, rrec.IEN);
 	            }
                 // An empty term maps to 0 so a blank readiness selection still resolves to a key.
-                // Add throws on duplicate keys, so a repeated term, or a repository entry with an
-                // empty term, lands in the catch below and skips this entry.
-                _readinessDic.Add("", 0);
+                // A repeated term keeps its first IEN, and a repository entry with an empty term
+                // is kept in place of this entry.
+                if (!_readinessDic.ContainsKey(""))
+                    _readinessDic.Add("", 0);
             }
             catch (Exception ex)
             {
@@ -321,7 +323,7 @@ namespace NORVOTRO.ViewModel
                             {
                                 OperationResult or1 = ProblemRepos.AddProblem(Problem);
                                 // An unset StatusOk or a false one leaves IEN at 0 and the dialog
-                                // still opens for the unsaved problem.
+                                // is not opened for the unsaved problem.
                                 if (or1.StatusOk.HasValue)
                                 {
                                     if (or1.StatusOk.Value)
@@ -346,6 +348,11 @@ namespace NORVOTRO.ViewModel
                                             Problem.Comments.Add(cr);
                                         }
                                     }
+                                }
+                                if (Problem.IEN == 0)
+                                {
+                                    ShowMessage("The problem could not be saved, so items cannot be added to it.", "Add CVG Error");
+                                    return;
                                 }
                             }
 
