@@ -196,14 +196,13 @@ namespace NORVOTRO.ViewModel
             // When selecting "Unspecified" laterality, get rid of the ladateraity added.
             else if (problem.LateralityUnspecified)
             {
-                // Unspecified cuts the text before its first comma, using Piece with position 1.
-                // This drops any added side, and also anything after an earlier comma in the
-                // description itself. Example: "Knee pain, Right" becomes "Knee pain".
+                // Unspecified cuts the text at the comma of the added side, so a comma in the
+                // description itself stays. Example: "Knee pain, Right" becomes "Knee pain".
                 string s = providerNarrative.ToUpper();
                 if (s.Contains(", LEFT")
                     || s.Contains(", RIGHT")
                     || s.Contains(", BILATERAL"))
-                    providerNarrative = providerNarrative.Piece(",", 1);
+                    providerNarrative = providerNarrative.Substring(0, Math.Max(s.LastIndexOf(", LEFT"), Math.Max(s.LastIndexOf(", RIGHT"), s.LastIndexOf(", BILATERAL"))));
             }
         }
 
@@ -437,9 +436,10 @@ namespace NORVOTRO.ViewModel
         {
             get
             {
-                // This throws NullReferenceException when the onset getter returns null, which
+                // MinValue is returned when the onset getter returns null, which
                 // happens when an injury exists with a MinValue onset.
-                return ResolvedInjuryOnset.DateTime;
+                var onset = ResolvedInjuryOnset;
+                return onset != null ? onset.DateTime : DateTime.MinValue;
             }
             set
             {
