@@ -370,15 +370,15 @@ namespace NORVOTRO.ViewModel
                 switch (InstructionType)
                 {
                     case InstructionType.GoalNote:
-                        // Only slot 0 is compared and replaced. This indexing throws if the
-                        // displayed list is empty.
-                        if (PVM.ProviderInfo.InUnitGoalNotes[0].IEN == param.TargetPI.IEN)
+                        // Only slot 0 is compared and replaced, and only when the displayed
+                        // list has entries.
+                        if (PVM.ProviderInfo.InUnitGoalNotes.Count > 0 && PVM.ProviderInfo.InUnitGoalNotes[0].IEN == param.TargetPI.IEN)
                         {
                             PVM.ProviderInfo.InUnitGoalNotes[0] = param.TargetPI;
                         }
                         break;
                     case InstructionType.CarePlan:
-                        if (PVM.ProviderInfo.InUnitCarePlans[0].IEN == param.TargetPI.IEN)
+                        if (PVM.ProviderInfo.InUnitCarePlans.Count > 0 && PVM.ProviderInfo.InUnitCarePlans[0].IEN == param.TargetPI.IEN)
                         {
                             PVM.ProviderInfo.InUnitCarePlans[0] = param.TargetPI;
                         }
@@ -890,10 +890,14 @@ namespace NORVOTRO.ViewModel
                     return;
                 }
                 var instruction = param.TargetVI;
-                // Clearing the IEN makes AddVisitInstruction create a record. result.Code is used
-                // as the new IEN without checking whether the add succeeded.
+                // Clearing the IEN makes AddVisitInstruction create a record. result.Code becomes
+                // the new IEN only when the add succeeded.
                 instruction.IEN = 0;
                 var result = ProblemRepos.AddVisitInstruction(instruction);
+                if (result.StatusOk != true)
+                {
+                    return;
+                }
                 instruction.IEN = result.Code;
                 // The same instance is inserted into all three lists, so a later change to one
                 // entry shows in all of them.
