@@ -128,7 +128,7 @@ namespace NORVOTRO.Base
 
         private void CloseCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Close();
+            base.Close();
         }
 
         private bool DialogCanClose()
