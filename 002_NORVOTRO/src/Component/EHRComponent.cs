@@ -53,6 +53,7 @@ namespace NORVOTRO.Component
             if (disposing && (components != null)) components.Dispose();
             _events.Dispose();
             VCInit.ReleaseAll();
+            base.Dispose(disposing);
         }
 
         private void _createMainView()
