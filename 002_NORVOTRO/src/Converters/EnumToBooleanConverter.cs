@@ -1,7 +1,8 @@
 /*
  * Binds an enum property to radio-button style bools. Convert gives true when the value equals the
- * enum member named by the string parameter. ConvertBack returns that member whatever bool comes
- * in. A missing parameter, or a value that is not a defined member, gives UnsetValue.
+ * enum member named by the string parameter. ConvertBack returns that member when true comes
+ * in and leaves the source alone for false. A missing parameter, or a value that is not a defined
+ * member, gives UnsetValue.
  */
 using System;
 using System.Windows;
@@ -30,6 +31,9 @@ namespace NORVOTRO.Converters
       string parameterString = parameter as string;
       if (parameterString == null)
         return DependencyProperty.UnsetValue;
+
+      if (value is bool && !(bool)value)
+        return Binding.DoNothing;
 
       return Enum.Parse(targetType, parameterString);
     }
