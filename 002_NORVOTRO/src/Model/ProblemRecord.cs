@@ -724,7 +724,7 @@ namespace NORVOTRO.Model
 
         /// <summary>
         /// "1" makes IsPrenatal true; any other value makes it false. The notification raised is
-        /// "Class".
+        /// "PIP".
         /// </summary>
         public string PIP
         {
@@ -733,7 +733,7 @@ namespace NORVOTRO.Model
             {
                 _pip = value;
                 IsPrenatal = value == "1";
-                NotifyPropertyChanged("Class");
+                NotifyPropertyChanged("PIP");
             }
         }
 
@@ -916,6 +916,7 @@ namespace NORVOTRO.Model
             CarePlans.Clear();
             VisitInstructions.Clear();
             OBNotes.Clear();
+            Services.Clear();
 
             try
             {
@@ -1125,21 +1126,26 @@ namespace NORVOTRO.Model
                         }
                         catch (Exception ex)
                         {
-                            // Reports the failure and moves on to the next row. Rows after it
-                            // still attach to whichever problem is current.
+                            // Reports the failure and moves on to the next row. Rows up to the
+                            // next "P" row go to a throwaway record that is never added.
                             MessageService.ErrorMessage(ex, "Error in ProblemRecord FromRecord");
+                            problem = new ProblemRecord();
+                            added = false;
+                            problemIEN = 0;
                             continue;
 
                         }
                         break;
                     case "P1":
-                        // A blank last-hospital date falls back to the short date text of
+                        // A blank last-hospital date falls back to the date of
                         // Session.HostDateTime. A value of "0" means no inpatient visit and maps
                         // to DateTime.MinValue. Anything else goes through FMDateStrToDate.
                         var floodHospDate = (string.IsNullOrEmpty(row.Piece("^", P1_LAST_HOSP_DATE)) ? Session.HostDateTime.ToShortDateString() : row.Piece("^", P1_LAST_HOSP_DATE));
 
                         if (floodHospDate == "0")
                             problem.LastInpatientVisit = DateTime.MinValue;
+                        else if (string.IsNullOrEmpty(row.Piece("^", P1_LAST_HOSP_DATE)))
+                            problem.LastInpatientVisit = Session.HostDateTime.Date;
                         else
                             problem.LastInpatientVisit = DateFunctions.FMDateStrToDate(floodHospDate);
 
@@ -1641,7 +1647,7 @@ namespace NORVOTRO.Model
             string dtarray, formatteddtarray, tmarray, formattedtmarray;
             string dateTimeStr = null;
             string fdatetimestr = dateString.Trim();
-            if (fdatetimestr.PieceCount(" ") == 0)
+            if (fdatetimestr.PieceCount(" ") <= 1)
             {
                 if (fdatetimestr.Piece(" ", 1).Contains('/'))
                 {
