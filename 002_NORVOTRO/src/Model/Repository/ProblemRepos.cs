@@ -411,9 +411,9 @@ namespace NORVOTRO.Model.Repository
                 if (AllInjuryFieldsAreEmpty(injury))
                     return;
 
-                // A place that is not exactly "~" is cut to the text before the first "~", so
-                // "HOME~X" becomes "HOME"; a lone "~" is kept and counts as empty.
-                if (injury.Place != "~")
+                // A place that contains "~" but is not exactly "~" is cut to the text before the
+                // first "~", so "HOME~X" becomes "HOME"; a lone "~" is kept and counts as empty.
+                if (injury.Place != "~" && injury.Place.Contains("~"))
                 {
                     string szPlace = injury.Place.Substring(0, injury.Place.IndexOf('~'));
                     injury.Place = szPlace;
@@ -1044,10 +1044,10 @@ namespace NORVOTRO.Model.Repository
                     }
 
                     // The last row closes the current concept, because no later "C" row will come
-                    // to store it.
+                    // to store it; a concept that repeats keeps its first codes, as above.
                     if (i == resultList.Count - 1)
                     {
-                        if (icdCodes != null)
+                        if (icdCodes != null && !dic.Keys.Contains(currentConpectId))
                         {
                             dic.Add(currentConpectId, icdCodes.ToArray());
                             _icdSemanticsCache.Add(currentConpectId, icdCodes.ToArray());
@@ -1229,7 +1229,7 @@ namespace NORVOTRO.Model.Repository
         #region Additional Comments
 
         /// <summary>
-        /// A reply starting with "-" is an error: the save notice is withdrawn, the message is
+        /// A reply that is empty or starts with "-" is an error: the save notice is withdrawn, the message is
         /// shown, and a blank CommentRecord comes back. Any other reply gets "N^" prepended and is
         /// parsed into the returned record.
         /// </summary>
@@ -1243,7 +1243,7 @@ namespace NORVOTRO.Model.Repository
 
             var rtr = new CommentRecord();
 
-            if (response[0] != '-')
+            if (!string.IsNullOrEmpty(response) && response[0] != '-')
             {
                 response = "N^" + response;
                 rtr = CommentRecord.FromRecord(response);
