@@ -125,7 +125,7 @@ namespace NORVOTRO.Model.Repository
         public static string TemplateIDInfo(string id)
         {
             // The search goes root by root, then child by child, with one GetTemplateChildren call
-            // per root. The first child whose record starts with id, or whose first '^' piece
+            // per root. The first child whose record starts with id and '^', or whose first '^' piece
             // equals id, is returned. Roots themselves are never compared, and "" means no child
             // matched.
             var objects = GetTemplateRoots(Context.User.Handle);
@@ -137,7 +137,7 @@ namespace NORVOTRO.Model.Repository
                 foreach (var childObj in objLst)
                 {
                     var childId = childObj.Piece("^",1);
-                    if (childObj.StartsWith(id))
+                    if (childObj.StartsWith(id + "^"))
                         return childObj;
                     else if (childId == id)
                         return childObj;
