@@ -27,6 +27,7 @@ namespace NORVOTRO.Performance
             do
             {
                 var ids = _extractIds(rpcResult);
+                if (ids.Length == 0) break;
                 foreach (var id in ids)
                 {
                     result.Add(id);
@@ -57,7 +58,7 @@ namespace NORVOTRO.Performance
         }
         private static string[]  _getLines(string rpcResult)
         {
-            return  rpcResult.Split('\n');
+            return  rpcResult.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
     }
 }
