@@ -127,8 +127,8 @@ namespace NORVOTRO.Performance
 
                     
 
-                    // Drops the last character of the line ending appended after the final row.
-                    sb.Length = sb.Length - 1;
+                    // Drops the line ending appended after the final row.
+                    sb.Length = sb.Length - Environment.NewLine.Length;
 
                     var directory = Path.GetDirectoryName(ExportPath);
 
@@ -283,6 +283,8 @@ namespace NORVOTRO.Performance
 
             // Backup eye related value
             var eyeRelated = Model.Repository.ProblemRepos.GetIncludeEyeRelated();
+            try
+            {
 
             // Execute profile strategies
             foreach (var p in Profiles)
@@ -298,8 +300,12 @@ namespace NORVOTRO.Performance
                 Application.DoEvents();
             }
 
+            }
+            finally
+            {
             // Restore eye related
             Model.Repository.ProblemRepos.SetIncludeEyeRelated(eyeRelated ? "1" : "0");
+            }
 
             // Finish up
             StatusText = "Profiling completed";
