@@ -539,6 +539,7 @@ namespace NORVOTRO.Templates
           FChildren = TemplateChildren.TcNone;
           break;
       }
+      _bkup = null;
     }
 
     /// <summary>
@@ -561,6 +562,7 @@ namespace NORVOTRO.Templates
         // The gap sets the number of extra blank lines between children; with a gap of 1, each
         // separator is two line breaks.
         string text = "\r\n".Repeat(FGap);
+        bool first = true;
         // Children of an indenting group are built one level deeper, and the finally block
         // restores the level even when a child throws.
         if (FIndentItems)
@@ -571,9 +573,10 @@ namespace NORVOTRO.Templates
           {
             if (fItem.FActive && (fItem.TemplateType == TemplateType.TtDoc || fItem.TemplateType == TemplateType.TtGroup))
             {
-              // The separator goes before every included child except the first item of the list.
-              if (fItem != FItems[0])
+              // The separator goes before every included child except the first included child.
+              if (!first)
                 boilerplate = boilerplate + text + "\r\n";
+              first = false;
               string str2 = fItem.FullBoilerPlate();
               // Each child's text carries properties derived from this group, such as its gap and
               // hide settings.
@@ -801,7 +804,8 @@ namespace NORVOTRO.Templates
   }
 
   /// <summary>
-  /// Looks up dialog entries by ID in FEntries and numbers new template fields.
+  /// Looks up dialog entries by ID in this list, where each new entry registers itself, and
+  /// numbers new template fields.
   /// </summary>
   public class TemplateDialogEntries : List<TemplateDialogEntry>
   {
@@ -819,7 +823,7 @@ namespace NORVOTRO.Templates
       // An empty ID never matches and gives null; otherwise the first entry with the same FID is
       // returned.
       if (anID != "")
-        return FEntries.FirstOrDefault(entry => entry.FID == anID);
+        return this.FirstOrDefault(entry => entry.FID == anID);
       return null;
     }
 
