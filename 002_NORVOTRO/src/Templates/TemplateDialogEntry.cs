@@ -47,6 +47,7 @@ namespace NORVOTRO.Templates
 		private int _maxX;
 		private int _yinc;
 		private int _ybase;
+		private readonly List<Label> _labels = new List<Label>();
 
 		public TemplateDialogEntry( Control parent, string aid, List<string> textList )
 		{
@@ -358,6 +359,7 @@ namespace NORVOTRO.Templates
 		{
 			// Places a label at the cursor and advances _x by its width.
 			var j = new Label { AutoSize = true, Parent = FPanel, Text = text, Left = _x, Top = _y };
+			_labels.Add( j );
 			_x += j.Width;
 		}
 
@@ -392,6 +394,9 @@ namespace NORVOTRO.Templates
 			{
 				if( FFirstBuild )
 					FFirstBuild = false;
+				foreach( var l in _labels )
+					l.Dispose();
+				_labels.Clear();
 				_y = 0;
 				_x = 0;
 				_maxX = 0;
@@ -426,7 +431,7 @@ namespace NORVOTRO.Templates
 							{
 								do
 								{
-									if( text[w + 1] == ' ' )
+									if( text[w] == ' ' )
 									{
 										DoLabel( text.Substring( 0, w ) );
 										NextLine();
@@ -439,9 +444,10 @@ namespace NORVOTRO.Templates
 								{
 									if( _x == 0 )
 									{
-										DoLabel( text.Substring( 0, maxLen ) );
+										w = NumCharsFitInWidth( FFont, text, maxLen );
+										DoLabel( text.Substring( 0, w ) );
 										NextLine();
-										text = text.Substring( maxLen + 1 );
+										text = text.Substring( w );
 									}
 									else
 										NextLine();
@@ -471,7 +477,7 @@ namespace NORVOTRO.Templates
 								_x = maxLen;
 							// When the parent is a checked TvcCheckBox, the entry's control is
 							// checked as well.
-							if((parent is MSC.VC.Controls.TvcCheckBox) && ((MSC.VC.Controls.TvcCheckBox)parent).Checked)
+							if((parent is MSC.VC.Controls.TvcCheckBox) && ((MSC.VC.Controls.TvcCheckBox)parent).Checked && (entry.Control is MSC.VC.Controls.TvcCheckBox))
 									((MSC.VC.Controls.TvcCheckBox) (entry.Control)).Checked = true;
 							if( entry.Control.Width + _x + iVal > maxLen )
 								NextLine();
@@ -503,10 +509,12 @@ namespace NORVOTRO.Templates
 
 		private static int NumCharsFitInWidth( Font font, string txt, int width )
 		{
-			// Measures txt with TextRenderer within width and one font height, and returns the
-			// measured width.
-			var psf = new Size( width, font.Height );
-			return TextRenderer.MeasureText( txt, font, psf ).Width;
+			// Measures leading parts of txt with TextRenderer and returns how many characters fit
+			// within width.
+			int n = 0;
+			while( ( n < txt.Length ) && ( TextRenderer.MeasureText( txt.Substring( 0, n + 1 ), font ).Width <= width ) )
+				n++;
+			return n;
 		}
 
 		public void UpDownChange( object sender, EventArgs e )
