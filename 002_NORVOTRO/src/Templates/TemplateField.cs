@@ -58,7 +58,7 @@ namespace NORVOTRO.Templates
         private bool _required;
         private TemplateDialogEntry _entry;
 
-        private int UNewTemplateFieldIDCnt { get; set; }
+        private static int UNewTemplateFieldIDCnt { get; set; }
         /// <summary>
         /// Dialog entries that ResolveTemplateFields asks, in order, for the text of a numbered
         /// control.
@@ -141,7 +141,6 @@ namespace NORVOTRO.Templates
                 {
                     FID = id.ToString();
                     FFldName = data[1].Piece("^", 1);
-                    FldType = TemplateFieldCode2Field(data[1].Piece("^", 2));
                     FInactive = (data[1].Piece("^", 3) == "1");
                     FMaxLen = data[1].Piece("^", 4).ToIntDef(0);
                     EditDefault = data[1].Piece("^", 5);
@@ -181,6 +180,7 @@ namespace NORVOTRO.Templates
                     FMaxVal = data[1].Piece("^", 14).ToIntDef(0);
                     FIncrement = data[1].Piece("^", 15).ToIntDef(0);
                     FDateType = TemplateDateCode2DateType(data[1].Piece("^", 16));
+                    FldType = TemplateFieldCode2Field(data[1].Piece("^", 2));
                 }
             }
             // A new field gets a negative ID string and a placeholder name, so it can't collide
@@ -389,21 +389,21 @@ namespace NORVOTRO.Templates
                 // Each pass searches only the remaining text; processed text moves into line, and
                 // the loop exits once no tag prefix is found.
                 pos = text.IndexOf("{FLD:", StringComparison.Ordinal);
-                int p = (pos > 0 ? text.Substring(pos).IndexOf("}", StringComparison.Ordinal) : 0);
+                int p = (pos >= 0 ? text.Substring(pos).IndexOf("}", StringComparison.Ordinal) : 0);
                 if (p > 0)
                 {
                     // endPos locates the start of the next tag, so a brace that lies beyond it is
                     // not taken as this tag's end.
                     endPos = text.Substring(pos + "{FLD:".Length).IndexOf("{FLD:", StringComparison.Ordinal);
-                    if (endPos == 0)
+                    if (endPos < 0)
                         endPos = text.Length;
                     else
                         endPos = pos + "{FLD:".Length + endPos - 1;
                 }
-                if (pos > 0
-                    && p == 0)
-                    pos = 0;
-                if (pos > 0
+                if (pos >= 0
+                    && p < 0)
+                    pos = -1;
+                if (pos >= 0
                     && p > 0)
                 {
                     if (p > endPos)
@@ -633,19 +633,18 @@ namespace NORVOTRO.Templates
             string str = value;
             int pos = str.IndexOf("{FLD:", StringComparison.Ordinal);
             int offset = 0;
-            while (pos > 0)
+            while (pos >= 0)
             {
                 var posEnd = str.Substring(offset + pos + "{FLD:".Length).IndexOf("}", StringComparison.Ordinal);
                 if (posEnd > 0)
                 {
-                    // offset and the search from offset+1 move the next search past the point
-                    // where the tag was removed.
+                    // offset moves the next search to the point where the tag was removed.
                     str = str.Remove(pos + offset, "{FLD:".Length + posEnd + "}".Length);
-                    offset += pos - 1;
-                    pos = str.Substring(offset + 1).IndexOf("{FLD:", StringComparison.Ordinal);
+                    offset += pos;
+                    pos = str.Substring(offset).IndexOf("{FLD:", StringComparison.Ordinal);
                 }
                 else
-                    pos = 0;
+                    pos = -1;
             }
             return str;
         }
@@ -760,7 +759,7 @@ namespace NORVOTRO.Templates
                     else
                     {
                         cBx.Width = FontWidth() * TextWidth();
-                        cBx.MaxDropDownItems = cBx.Items.Count;
+                        cBx.MaxDropDownItems = Math.Max(cBx.Items.Count, 1);
                     }
                     ctrl = cBx;
                     break;
@@ -778,7 +777,8 @@ namespace NORVOTRO.Templates
                                                   };
                     foreach (string t in Items)
                         btn.Items.Add(StripEmbedded(t));
-                    btn.Text = Items[0];
+                    if (btn.Text == "" && Items.Count > 0)
+                        btn.Text = StripEmbedded(Items[0]);
                     ctrl = btn;
                     break;
                 case TemplateFieldType.DftCheckBoxes:
@@ -894,9 +894,9 @@ namespace NORVOTRO.Templates
                     // The up-down sits inside a panel, and the panel is the registered control
                     // carrying Tag and the disabled state, 10 pixels taller than the up-down.
                     var panel = new Panel {Parent = Entry.FPanel, Enabled = false, Tag = ctrlID};
-                    // Minimum and Maximum are set before Value, so the default is checked against
-                    // the field's range; NumericUpDown throws ArgumentOutOfRangeException for a
-                    // value outside it. Increment is at least 1.
+                    // Minimum and Maximum are set before Value, and the default is kept inside
+                    // the field's range, since NumericUpDown throws ArgumentOutOfRangeException
+                    // for a value outside it. Increment is at least 1.
                     NumericUpDown numCtrl = new NumericUpDown
                                                 {
                                                     Parent = panel, 
@@ -907,7 +907,7 @@ namespace NORVOTRO.Templates
                                                     Maximum = FMaxVal,
                                                     Increment = Math.Max(FIncrement, 1),
                                                     ThousandsSeparator = false,
-                                                    Value = EditDefault.ToIntDef(0)
+                                                    Value = Math.Min(Math.Max(EditDefault.ToIntDef(0), FMinVal), FMaxVal)
                                                 };
                     numCtrl.TextChanged += Entry.UpDownChange;
                     panel.Height = numCtrl.Height + 10;
