@@ -267,13 +267,13 @@ namespace NORVOTRO.Util.Refresh
         /// <param name="comment"></param>
         public static void NotifyDeleting(CommentRecord comment)
         {
-            // A comment delete is announced as an Add on its parent problem's PCC problem event.
+            // A comment delete is announced as an Edit on its parent problem's PCC problem event.
             // CancelDeleting uses the same pair so that CancelEvent can find it.
-            ExpectEvent(Event_PCC_Problem, Operation.Add, comment.ProblemIEN);
+            ExpectEvent(Event_PCC_Problem, Operation.Edit, comment.ProblemIEN);
         }
         public static void CancelDeleting(CommentRecord comment)
         {
-            CancelEvent(Event_PCC_Problem, Operation.Add, comment.ProblemIEN);
+            CancelEvent(Event_PCC_Problem, Operation.Edit, comment.ProblemIEN);
         }
 
         /// <summary>
