@@ -33,6 +33,14 @@ namespace NORVOTRO.Util
                     textBox.KeyUp += TextBoxKeyUp;
                 }
             }
+            else
+            {
+                var textBox = d as TextBox;
+                if (textBox != null)
+                {
+                    textBox.KeyUp -= TextBoxKeyUp;
+                }
+            }
         }
 
         private static void TextBoxKeyUp(object sender, KeyEventArgs e)
