@@ -18,6 +18,7 @@ namespace NORVOTRO.Util
     {
         public void Start(TimeSpan interval, Action action)
         {
+            if (_timerSub != null) _timerSub.Dispose();
             _isEnabled = true;
             _action = action;
             var observable = Observable.Timer(interval).ObserveOnDispatcher();
