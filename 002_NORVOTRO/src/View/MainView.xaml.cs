@@ -176,6 +176,11 @@ namespace NORVOTRO.View
                     // click always sorts ascending.
                     var direction = (column.SortDirection ?? ListSortDirection.Descending) == ListSortDirection.Descending
                         ? ListSortDirection.Ascending : ListSortDirection.Descending;
+                    foreach (DataGridColumn c in datagrid.Columns)
+                    {
+                        if (c != column)
+                            c.SortDirection = null;
+                    }
                     column.SortDirection = direction;
                     // Deferring the refresh makes the clear and the comparer change cause a single
                     // re-sort when the block is disposed, not one per change.
@@ -472,7 +477,7 @@ namespace NORVOTRO.View
                     {
                         string sX = pvmX.Problem.Status.Name;
                         string sY = pvmY.Problem.Status.Name;
-                        rtn = StringCompare(sY, sX);
+                        rtn = StringCompare(sX, sY);
                     }
 
                     if (rtn == 0) //tertiary sort ProviderNarrative
