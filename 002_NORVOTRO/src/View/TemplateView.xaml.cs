@@ -262,11 +262,11 @@ namespace NORVOTRO.View
 				// pass records "0~4~p" and IDx becomes 14; the second finds no "^@=" and records
 				// "14~4~" with an empty property string.
 				iPos = tStr.IndexOf("^@@^", StringComparison.OrdinalIgnoreCase);
-				if (iPos > 0)
+				if (iPos >= 0)
 				{
 					int xPos = tStr.IndexOf("^@=", StringComparison.OrdinalIgnoreCase);
 					string dlgID;
-					if (xPos > 0)
+					if ((xPos > 0) && (xPos < iPos))
 					{
 						dlgID = tStr.Substring(xPos + 3, iPos - xPos - 3);
 						CountDlgProps(ref dlgID, ref dlgIDCounts);
@@ -287,7 +287,7 @@ namespace NORVOTRO.View
 					if (FFirstIndent > dlgIndent)
 						FFirstIndent = dlgIndent;
 				}
-				if (iPos > 0)
+				if (iPos >= 0)
 					tStr = tStr.Remove(0, iPos + 4);  // "^@@^".Length
 			} while (!(iPos < 0));
 			if (FCount > 0)
@@ -365,6 +365,7 @@ namespace NORVOTRO.View
 				catch (Exception ex)
 				{
 					MessageBox.Show("Template Error: " + ex.Message + "\r\n\r\nStack Trace\r\n" + ex.StackTrace, "ExpandTemplate()", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					return;
 				}
 			}
 			template.FExpanded = true;
@@ -523,6 +524,7 @@ namespace NORVOTRO.View
 				}
 				// The setter expects positive offsets while the getter reports negative ones,
 				// hence Math.Abs.
+				_fPosition.X = Math.Abs(_fPosition.X);
 				_fPosition.Y = Math.Abs(_fPosition.Y);
 				MainPanel.AutoScrollPosition = _fPosition;
 				MainPanel.ResumeLayout(false);
@@ -574,7 +576,7 @@ namespace NORVOTRO.View
 						tStr1 = FIndex.Piece("^", (int)ControlItem.Control.Tag);
 						int ipos = tStr1.Piece("~", 1).ToIntDef(0);
 						int ilen = tStr1.Piece("~", 2).ToIntDef(0);
-						bool sigStyle = tStr1.Piece("~", 3).Substring(1, 1) == "1";
+						bool sigStyle = tStr1.Piece("~", 3).StartsWith("1", StringComparison.Ordinal);
 						// The item's raw text is cut from the joined template using the start and
 						// length recorded in FIndex.
 						var spl = tStr.Substring(ipos, ilen);
@@ -612,9 +614,9 @@ namespace NORVOTRO.View
 			// item as a bare panel one level further in, 1 shortens multi-line text, 2 keeps the
 			// item visible whatever its parent's check state, and 4 counts leading line breaks to
 			// drop.
-			bool sigStyle = tStr.Substring(0, 1) == "1";
-			bool dlgHide = tStr.Substring(1, 1) == "1";
-			bool reverseHide = tStr.Substring(2, 1) == "1";
+			bool sigStyle = tStr.Length > 0 && tStr[0] == '1';
+			bool dlgHide = tStr.Length > 1 && tStr[1] == '1';
+			bool reverseHide = tStr.Length > 2 && tStr[2] == '1';
 			int trim = 0;
 			if (tStr.Length >= 5)
 				trim = tStr.Substring(4, 1).ToIntDef(0);
@@ -680,6 +682,11 @@ namespace NORVOTRO.View
 				if (fItem == null) 
 					return;
 				MainPanel.Controls.Remove(cb);
+				if (cb is TvcCheckBox removedCb)
+				{
+					removedCb.Click -= ItemChecked;
+					removedCb.Dispose();
+				}
 				FBuildIdx.Remove(fItem);
 			}
 			else
@@ -728,7 +735,6 @@ namespace NORVOTRO.View
 									int icrlf = tText.IndexOf("\r\n", StringComparison.OrdinalIgnoreCase); // CRLF
 									if (icrlf > 0)
 									{
-										icrlf = icrlf - 1;
 										if (icrlf > 70)          // changed for Horizontal Scroll
 										{
 											icrlf = 71;             // changed for Horizontal Scroll
