@@ -1780,6 +1780,8 @@ namespace NORVOTRO.ViewModel
         public ICommand UpdatePOVsCommand => GetCommand("UpdatePOVsCommand", prmeter =>
         {
             var encounterEstablished = EstablishVisit();
+            if (!encounterEstablished)
+                return;
             var povs = new List<ProblemViewModel>();
             try
             {
@@ -1799,7 +1801,8 @@ namespace NORVOTRO.ViewModel
                         // alternate problem is chosen.
                         if (problem == null) return;
                         var altConProv = _allProblems.FirstOrDefault(p => p.Problem.IEN == problem.IEN);
-                        povs.Add(altConProv);
+                        if (altConProv != null)
+                            povs.Add(altConProv);
                     }
                     else
                          povs.Add(pvm);
