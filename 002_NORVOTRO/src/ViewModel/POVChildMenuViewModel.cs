@@ -138,8 +138,9 @@ namespace NORVOTRO.ViewModel
 
         /// <summary>
         /// Inactivation is offered only for entries that are already signed. Visit and OB note read
-        /// the live selection directly, while Goal and CarePlan go through the cached TargetPI. For
-        /// example, a signed goal note gives true, and an unsigned one or no selection gives false.
+        /// the live selection directly, while Goal and CarePlan go through the cached TargetPI. As
+        /// the inactivation works on TargetPI, Visit and OB note also need it set. For example, a
+        /// signed goal note gives true, and an unsigned one or no selection gives false.
         /// </summary>
         private bool CanInactivate
         {
@@ -149,10 +150,10 @@ namespace NORVOTRO.ViewModel
                 {
                     case "Visit":
                         if (POVVM.SelectedProblemViewModel.SelectedVisitInstruction == null) return false;
-                        return POVVM.SelectedProblemViewModel.SelectedVisitInstruction.IsSigned;
+                        return POVVM.SelectedProblemViewModel.SelectedVisitInstruction.IsSigned && TargetPI != null;
                     case "OBNote":
                         if (POVVM.SelectedProblemViewModel.SelectedOBNote == null) return false;
-                        return POVVM.SelectedProblemViewModel.SelectedOBNote.IsSigned;
+                        return POVVM.SelectedProblemViewModel.SelectedOBNote.IsSigned && TargetPI != null;
                     case "CarePlan":
                     case "Goal":
                         if (TargetPI == null) return false;
@@ -1052,7 +1053,8 @@ namespace NORVOTRO.ViewModel
             oldVi = TargetProblemViewModel.ProviderInfo.InUnitVisitInstructions.FirstOrDefault(g => g.IEN == oldPI.IEN);
             if (oldVi != null)
                 TargetProblemViewModel.ProviderInfo.InUnitVisitInstructions.Remove(oldVi);
-            if (TargetProblemViewModel.ProviderInfo.InUnitVisitInstructions.Count == 0)
+            if (TargetProblemViewModel.ProviderInfo.InUnitVisitInstructions.Count == 0 &&
+                TargetProblemViewModel.LoginProviderLatestInfo.InUnitVisitInstructions.Count != 0)
                 TargetProblemViewModel.ProviderInfo.InUnitVisitInstructions.Insert(0,
                     TargetProblemViewModel.LoginProviderLatestInfo.InUnitVisitInstructions[0]);
 
@@ -1106,7 +1108,8 @@ namespace NORVOTRO.ViewModel
                 TargetProblemViewModel.ProviderInfo.InUnitOBNotes.Remove(oldVi);
             // As with visit instructions, this fallback runs before the new OB note is inserted at
             // the head of the login list.
-            if (TargetProblemViewModel.ProviderInfo.InUnitOBNotes.Count == 0)
+            if (TargetProblemViewModel.ProviderInfo.InUnitOBNotes.Count == 0 &&
+                TargetProblemViewModel.LoginProviderLatestInfo.InUnitOBNotes.Count != 0)
                 TargetProblemViewModel.ProviderInfo.InUnitOBNotes.Insert(0,
                     TargetProblemViewModel.LoginProviderLatestInfo.InUnitOBNotes[0]);
 
