@@ -64,6 +64,7 @@ namespace NORVOTRO.ViewModel
         private EMPatientType _selectedPatientType;
         private ProblemViewModel _selectedProblemViewModel;
         private bool _hasAnyEducation;
+        private bool _saveCancelled;
 
         
         // Public Properties
@@ -93,9 +94,12 @@ namespace NORVOTRO.ViewModel
             EMSecurityKeys = Model.Repository.ProblemRepos.CheckSecurity
             ("BGO DISABLE E&M EDITING", "BGOZ VCPT EDIT");
             
-            // Runs last; it sets SelectedPatientType, and that setter is what fills
-            // EMLevelOfServiceListFiltered.
+            // Runs before the CPT lookup below; it sets SelectedPatientType, and that setter is
+            // what fills EMLevelOfServiceListFiltered.
             _fillEandM();
+            // The VisitContext setter ran before the level list was filled, so the saved code is
+            // matched again here.
+            EMGetCPTCode();
         }
 
         public ICommand AddTreatmentCommand
@@ -142,7 +146,7 @@ namespace NORVOTRO.ViewModel
                                 cr.EnteredDate = Context.Session.HostDateTime;    
                                 // Checked records are kept for saving; ProcessTreatments later
                                 // adds those with IEN 0 and leaves already saved ones alone.
-                                if (cr.IsSelected)
+                                if (cr.IsSelected && !cr.Delete)
                                 {
                                     crs2.Add(cr);
                                 }
@@ -339,11 +343,11 @@ namespace NORVOTRO.ViewModel
                     return _existingPOVs;
                 }
 
-                // With no visit on the context the method returns null without caching, so a later
-                // read retries.
+                // With no visit on the context the method returns an empty list without caching, so
+                // a later read retries.
                 if (_visitContext.Visit == null)
                 {
-                    return _existingPOVs;
+                    return new List<POVRecord>();
                 }
 
                 // The list comes from MVM, and the loop below copies each record's saved choices
@@ -654,6 +658,7 @@ namespace NORVOTRO.ViewModel
                     {
                         try
                         {
+                            List<bool> previousIsPOV = ProblemViewModels.Select(x => x.IsPOV).ToList();
                             // The education copying and the LocalIsPOV commit below happen only
                             // when a problem is selected.
                             if (SelectedProblemViewModel != null)
@@ -679,8 +684,14 @@ namespace NORVOTRO.ViewModel
                             
                             // Save shows and handles its own errors; the catch here covers the
                             // copying above and the close callback.
+                            _saveCancelled = false;
                             Save();
-                            if (CloseCallback != null)
+                            if (_saveCancelled)
+                            {
+                                for (int i = 0; i < previousIsPOV.Count && i < ProblemViewModels.Count; i++)
+                                    ProblemViewModels[i].Problem.IsPOV = previousIsPOV[i];
+                            }
+                            else if (CloseCallback != null)
                             {
                                 CloseCallback(true);
                             }
@@ -1146,6 +1157,8 @@ namespace NORVOTRO.ViewModel
                             // Signing review runs only on this path, after POVs have been deleted.
                             NORVOTRO.Util.Signing.Review();
                         }
+                        else
+                            _saveCancelled = true;
                     };
 
                     dlg.ShowDialog();
@@ -1294,7 +1307,10 @@ namespace NORVOTRO.ViewModel
             // Runs before any POV write, so a Cancel leaves POVs and educations untouched; Save
             // has already written the E&M code by this point.
             if (!_proceedAfterEducationWarning())
+            {
+                _saveCancelled = true;
                 return; //Does not close and do not deselect POV checkboxes.  User may OK
+            }
             // Educations are written after the POVs in both cases.
             if (IsOutpatient)
                 _saveOutpatientPOVs();
