@@ -123,7 +123,8 @@ namespace NORVOTRO.ViewModel.PickList
             int ErrorCounter = 0;
             double counter = 0;
             ObservableCollection<ItemRecord> sourcePickListItems = PickListRepos.LoadPickListItems(PickList.Record.SIEN);
-            foreach (ItemRecord item in PickListItems)
+            var selectedItems = PickListItems.Where(i => i.IsSelected).ToList();
+            foreach (ItemRecord item in selectedItems)
             {
                 SelectedPickListItem = item;
                 bool exist = sourcePickListItems.Any(i => i.SNOMEDConceptID == item.SNOMEDConceptID && i.SNOMEDDescID == item.SNOMEDDescID);
@@ -146,9 +147,9 @@ namespace NORVOTRO.ViewModel.PickList
                     item.Error = "Duplicate entry";
                 }
                 counter++;
-                _worker.ReportProgress((int)((counter / PickListItems.Count) * 100));
+                _worker.ReportProgress((int)((counter / selectedItems.Count) * 100));
             }
-            ImportText = "Import operation competed.  Imported " + (PickListItems.Count - ErrorCounter).ToString() + " items." + (ErrorCounter > 0 ? "  Errors: " + ErrorCounter.ToString() : "");
+            ImportText = "Import operation competed.  Imported " + (selectedItems.Count - ErrorCounter).ToString() + " items." + (ErrorCounter > 0 ? "  Errors: " + ErrorCounter.ToString() : "");
             ImportDone = true;
 
             if(PickListItems.Count > 0) //Prevents null ref if now items
@@ -159,6 +160,8 @@ namespace NORVOTRO.ViewModel.PickList
         void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             this.InProgress = false;
+            if (e.Error != null)
+                CDACommon.Service.Message.MessageService.ErrorMessage(e.Error, "Import PickList Items Error");
         }
 
         void _worker_ReportProgress(object sender, ProgressChangedEventArgs e)
