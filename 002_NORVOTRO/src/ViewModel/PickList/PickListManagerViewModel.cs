@@ -69,10 +69,10 @@ namespace NORVOTRO.ViewModel.PickList
         public ICommand AddCommand => GetCommand("AddCommand", new Action<object>(param =>
         {
             //Default record with owner being the current user
-            SelectedPickList = new PickListRecord();
+            var blankRecord = new PickListRecord();
             StringId user = new StringId(User.Name, (long)User.Handle);
-            SelectedPickList.Owner = user;            
-            var viewModel = new PickListEditViewModel(SelectedPickList)
+            blankRecord.Owner = user;            
+            var viewModel = new PickListEditViewModel(blankRecord)
             {
                 Title = "Add PickList"
             };
@@ -106,8 +106,7 @@ namespace NORVOTRO.ViewModel.PickList
                         PickListRecord newRecord = null;
                         if (PickLists != null)
                             newRecord = PickLists.FirstOrDefault(pl => pl.Record.SIEN == newpicklist.Record.SIEN);
-                        if (newRecord != null)
-                            SelectedPickList = newRecord;
+                        SelectedPickList = newRecord ?? newpicklist;
                         success = true;
                     }
                 }
@@ -140,7 +139,7 @@ namespace NORVOTRO.ViewModel.PickList
                         LoadAllPickLists();
                         
                         //Have to reselect the pickList because the updated record returned in the callback object is a deep copy, the object has changed.
-                        SelectedPickList = PickLists[pl.Index];
+                        SelectedPickList = PickLists?.FirstOrDefault(p => p.Record.SIEN == pl.Record.SIEN);
                     }
                     else
                         ShowMessage("EditCommand error: " + opResult.Message, "Save PickList error");
@@ -156,7 +155,7 @@ namespace NORVOTRO.ViewModel.PickList
         /// <returns></returns>
         private bool IsValidManager()
         {
-            return Managers.Any(m => m.SIEN == User.Handle.ToString());
+            return Managers != null && Managers.Any(m => m.SIEN == User.Handle.ToString());
         }
 
         public ICommand DeleteCommand => GetCommand("DeleteCommand", new Action<object>(param =>
@@ -167,8 +166,9 @@ namespace NORVOTRO.ViewModel.PickList
 	            if (res.StatusOk.HasValue && res.StatusOk.Value )
 	            {
 	                LoadAllPickLists();
-	                if (PickLists != null)
-	                    SelectedPickList = PickLists.FirstOrDefault();
+	                _selectedPickList = null;
+	                SelectedPickList = PickLists?.FirstOrDefault();
+	                NotifyPropertyChanged("SelectedPickList");
 	            }
 	            else
 	                ShowMessage("DeleteCommand error: " + res.Message, "Delete PickList error");
@@ -194,12 +194,19 @@ namespace NORVOTRO.ViewModel.PickList
                 if (newName != null && selectedSubset != null)
                 {
                     var res = PickListRepos.SubsetImport(selectedSubset, newName);
+                    if (res.StatusOk.HasValue && !res.StatusOk.Value)
+                    {
+                        ShowMessage("SubsetImportCommand error: " + res.Message, "Subset Import error");
+                        return;
+                    }
                     //Reload so new pickList shows up
                     LoadAllPickLists();
-                    if (PickLists != null)
-                        SelectedPickList = PickLists.FirstOrDefault(pl => pl.Record.Str == newName);
-                    if (SelectedPickList != null)
+                    PickListRecord imported = PickLists?.FirstOrDefault(pl => pl.Record.Str == newName);
+                    if (imported != null)
+                    {
+                        SelectedPickList = imported;
                         SaveCommand.Execute(null); //Close the manager dialog box
+                    }
                 }                
             });
             dlg.ShowDialog();
