@@ -104,6 +104,14 @@ namespace NORVOTRO.ViewModel.PickList
             {
                 _queryRecord = value;
                 NotifyPropertyChanged("QueryRecord");
+                NotifyPropertyChanged("SelectedPickList");
+                NotifyPropertyChanged("HospitalLocation");
+                NotifyPropertyChanged("ClinicStop");
+                NotifyPropertyChanged("Provider");
+                NotifyPropertyChanged("ProviderClass");
+                NotifyPropertyChanged("StartDate");
+                NotifyPropertyChanged("EndDate");
+                NotifyPropertyChanged("MaxHits");
             }
         }
 
