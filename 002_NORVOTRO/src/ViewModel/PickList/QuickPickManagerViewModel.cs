@@ -331,7 +331,7 @@ namespace NORVOTRO.ViewModel.PickList
                                 // failure, LoadAllPickLists reloads every list and first selects
                                 // the first one.
                                 OperationResult opResult = PickListRepos.MergePickLists(fromPickList, toPickList);
-                                if (opResult.StatusOk.HasValue && !opResult.StatusOk.Value) ShowMessage(opResult.Message, "MergePickLists error");
+                                if (opResult.StatusOk.HasValue && !opResult.StatusOk.Value) { ShowMessage(opResult.Message, "MergePickLists error"); return; }
                                 else LoadAllPickLists();
                             }
                             // Index is the target's position within PickLists, so this selects
@@ -787,16 +787,18 @@ namespace NORVOTRO.ViewModel.PickList
             {
                 try
                 {
-                    StreamWriter sw = new StreamWriter(sFile);
-                    // Writes a header row, then one row per item in the same five-column order:
-                    // Group, SNOMED Desc, Status, SNOMED Concept ID, SNOMED Desc ID.
-                    string line = HeaderGroup + TAB + HeaderSNOMEDDesc + TAB + HeaderStatus + TAB + HeaderSNOMEDConceptID + TAB + HeaderSNOMEDDescID;
-                    sw.WriteLine(line);
-                    foreach (ItemRecord i in Items)
+                    using (StreamWriter sw = new StreamWriter(sFile))
                     {
-                        sw.WriteLine(i.Group + TAB + i.SNOMEDDesc + TAB + i.Status + TAB + i.SNOMEDConceptID + TAB + i.SNOMEDDescID);
+                        // Writes a header row, then one row per item in the same five-column order:
+                        // Group, SNOMED Desc, Status, SNOMED Concept ID, SNOMED Desc ID.
+                        string line = HeaderGroup + TAB + HeaderSNOMEDDesc + TAB + HeaderStatus + TAB + HeaderSNOMEDConceptID + TAB + HeaderSNOMEDDescID;
+                        sw.WriteLine(line);
+                        foreach (ItemRecord i in Items)
+                        {
+                            sw.WriteLine(i.Group + TAB + i.SNOMEDDesc + TAB + i.Status + TAB + i.SNOMEDConceptID + TAB + i.SNOMEDDescID);
+                        }
+                        sw.Close();
                     }
-                    sw.Close();
                 }
                 catch (Exception err)
                 {
@@ -814,26 +816,32 @@ namespace NORVOTRO.ViewModel.PickList
             {
                 try
                 {
-                    StreamReader sr = new StreamReader(sFile);
-                    // Peek returns -1 at the end of the stream, so every line, including the last,
-                    // is read.
-                    while (sr.Peek() >= 0)
+                    using (StreamReader sr = new StreamReader(sFile))
                     {
-                        // Each non-empty line becomes one item, with fields taken in the order
-                        // ExportToTabbedFile writes them.
-                        string line = sr.ReadLine() ?? "";
-                        if (!line.IsEmpty())
+                        string header = HeaderGroup + TAB + HeaderSNOMEDDesc + TAB + HeaderStatus + TAB + HeaderSNOMEDConceptID + TAB + HeaderSNOMEDDescID;
+                        bool firstLine = true;
+                        // Peek returns -1 at the end of the stream, so every line, including the last,
+                        // is read.
+                        while (sr.Peek() >= 0)
                         {
-                            // IsSelected starts true so every row is preselected in the import
-                            // dialog; IEN is left at its default.
-                            ItemRecord pickListItem = new ItemRecord()
+                            // Each non-empty line other than a leading header row becomes one item,
+                            // with fields taken in the order ExportToTabbedFile writes them.
+                            string line = sr.ReadLine() ?? "";
+                            bool isHeader = firstLine && line == header;
+                            firstLine = false;
+                            if (!line.IsEmpty() && !isHeader)
                             {
-                                Group = line.Piece("\t", 1), SNOMEDDesc = line.Piece("\t", 2), Status = line.Piece("\t", 3), SNOMEDConceptID = line.Piece("\t", 4), SNOMEDDescID = line.Piece("\t", 5), IsSelected = true
-                            };
-                            result.Add(pickListItem);
+                                // IsSelected starts true so every row is preselected in the import
+                                // dialog; IEN is left at its default.
+                                ItemRecord pickListItem = new ItemRecord()
+                                {
+                                    Group = line.Piece("\t", 1), SNOMEDDesc = line.Piece("\t", 2), Status = line.Piece("\t", 3), SNOMEDConceptID = line.Piece("\t", 4), SNOMEDDescID = line.Piece("\t", 5), IsSelected = true
+                                };
+                                result.Add(pickListItem);
+                            }
                         }
+                        sr.Close();
                     }
-                    sr.Close();
                 }
                 catch (Exception err)
                 {
