@@ -54,10 +54,10 @@ namespace NORVOTRO.ViewModel.PickList
             {
                 _selectedSubset = value;
                 // Proposes a name with the first five characters dropped when the name starts with
-                // PICK in any case, e.g. "Pick Cardiology" gives "Cardiology", while "Cardiology"
-                // is kept whole. Assigning NewName here also runs its duplicate check before
-                // SelectedSubset is announced.
-                NewName = _selectedSubset.ToUpper().StartsWith("PICK") ? _selectedSubset.Substring(5) : _selectedSubset;
+                // PICK in any case followed by a separator, e.g. "Pick Cardiology" gives "Cardiology",
+                // while "Cardiology" is kept whole. Assigning NewName here also runs its duplicate
+                // check before SelectedSubset is announced.
+                NewName = _selectedSubset != null && _selectedSubset.Length > 4 && _selectedSubset.ToUpper().StartsWith("PICK") && !char.IsLetterOrDigit(_selectedSubset[4]) ? _selectedSubset.Substring(5) : _selectedSubset;
                 NotifyPropertyChanged("SelectedSubset");
             }
         }
