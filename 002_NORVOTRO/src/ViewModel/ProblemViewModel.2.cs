@@ -60,14 +60,14 @@ namespace NORVOTRO.ViewModel
                 // Finds the fracture-healing option whose HMIEN equals the record's
                 // FractureHealingIEN; with no match the selection becomes null.
                 _selectedFractureHealing = FractureHealings.FirstOrDefault(pf => pf.HMIEN == _activePOV.FractureHealingIEN);
-                POVProviderText = value.POVProviderText;
+                POVProviderText = _activePOV.POVProviderText;
 
                 // Normal and abnormal are decided by comparing piece 1 of the ';'-separated
                 // FindingFlag with each header's SIEN. Because each setter writes
                 // Problem.FindingSNOMEDConceptID when set true, loading a POV also restores the
                 // problem's finding concept.
-                this.FindingNormal = value.FindingFlag.Piece(";", 1) == FindingNormalHeader.SIEN;
-                this.FindingAbnormal = value.FindingFlag.Piece(";", 1) == FindingAbnormalHeader.SIEN;
+                this.FindingNormal = _activePOV.FindingFlag.Piece(";", 1) == FindingNormalHeader.SIEN;
+                this.FindingAbnormal = _activePOV.FindingFlag.Piece(";", 1) == FindingAbnormalHeader.SIEN;
                 // Unspecified is cleared without writing its marker, because its setter writes the
                 // concept ID only when set true.
                 this.FindingUnspecified = false;
@@ -75,8 +75,8 @@ namespace NORVOTRO.ViewModel
                 // Only a stored POV (nonzero POVIEN) turns IsPOV on, and the chained assignment
                 // also sets Problem.IsDBPOV. This runs the whole IsPOV setter, including injury
                 // sync. A zero IEN leaves IsPOV as it was rather than clearing it.
-                if (value.POVIEN != 0) this.IsPOV = Problem.IsDBPOV = true;
-                this.IsPrimaryPOV = value.IsPrimaryPOV;
+                if (_activePOV.POVIEN != 0) this.IsPOV = Problem.IsDBPOV = true;
+                this.IsPrimaryPOV = _activePOV.IsPrimaryPOV;
                 this.NotifyPropertyChanged("ActivePOV");
             }
         }
