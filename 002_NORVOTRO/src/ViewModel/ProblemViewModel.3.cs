@@ -373,11 +373,11 @@ namespace NORVOTRO.ViewModel
             else if (problem.LateralityUnspecified)
             {
                 // For Unspecified, a narrative carrying a ", Left", ", Right" or ", Bilateral"
-                // suffix is cut at the comma with Piece. A narrative without one is left as is.
+                // suffix is cut at the comma of that suffix. A narrative without one is left as is.
                 var result = providerNarrative.ToUpper();
                 if (result.Contains(", LEFT") || result.Contains(", RIGHT") || result.Contains(", BILATERAL"))
                 {
-                    providerNarrative = providerNarrative.Piece(",", 1);
+                    providerNarrative = providerNarrative.Substring(0, Math.Max(result.LastIndexOf(", LEFT"), Math.Max(result.LastIndexOf(", RIGHT"), result.LastIndexOf(", BILATERAL"))));
                 }
             }
         }
