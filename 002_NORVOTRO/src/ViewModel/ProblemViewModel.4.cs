@@ -178,7 +178,7 @@ namespace NORVOTRO.ViewModel
         /// </summary>
         public DateTime ResolvedInjuryDateTime
         {
-            get => this.ResolvedInjuryOnset.DateTime;
+            get => this.ResolvedInjuryOnset?.DateTime ?? DateTime.MinValue;
             set
             {
                 this.ResolvedInjuryOnset = IPDate.ToIPDate(value.ToShortDateString());
@@ -631,7 +631,7 @@ namespace NORVOTRO.ViewModel
         }
 
         /// <summary>
-        /// The dialog is given the `FindingSites` list itself, with existing qualifiers
+        /// The dialog is given deep copies of the `FindingSites` list, with existing qualifiers
         /// pre-checked. On accept, the returned list is processed, replaces `FindingSites` and
         /// refreshes the summary text. A null result changes nothing further.
         /// </summary>
@@ -645,10 +645,10 @@ namespace NORVOTRO.ViewModel
                     {
                         List<QualifierRecord> list = new List<QualifierRecord>(this.FindingSites.Count);
                         this.FindingSites.ForEach(item => list.Add(item.DeepCopy()));
-                        this.CheckTheBoxOnExistingQualifiers(this.FindingSites);
+                        this.CheckTheBoxOnExistingQualifiers(list);
                         var qualifierViewModel = new QualifiersSelectionViewModel()
                         {
-                            QualifierRecords = this.FindingSites,
+                            QualifierRecords = list,
                             Title = "Select Finding Sites"
                         };
                         var dlg = new QualifiersSelectionView { Context = qualifierViewModel };
