@@ -120,11 +120,11 @@ namespace NORVOTRO.ViewModel
 
         private List<Service> LatestServices()
         {
-            // Groups by service date and flattens the groups newest date first, so every service
-            // is returned, ordered by date descending.
+            // Groups by service date and keeps only the group with the newest date, so all
+            // services from that one date are returned.
             IEnumerable<Service> serviceGroup =
                     Problem.Services.GroupBy(s => s.DateOfService).
-                        OrderByDescending(t => t.Key).
+                        OrderByDescending(t => t.Key).Take(1).
                         SelectMany(g => g);
             List<Service> plans = new List<Service>();
             plans.AddRange(serviceGroup);
@@ -227,8 +227,8 @@ namespace NORVOTRO.ViewModel
         public int CompareTo(ProblemViewModel that)
         {
             // Higher Priority sorts first: Priority 3 against 1 returns -1, placing 3 ahead; equal
-            // priorities return 0.
-            if (Priority > that.Priority)
+            // priorities return 0. A null priority sorts after any set priority.
+            if (Priority != null && (that.Priority == null || Priority > that.Priority))
                 return -1;
             if (Priority == that.Priority)
                 return 0;
