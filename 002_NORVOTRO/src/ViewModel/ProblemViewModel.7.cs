@@ -280,11 +280,10 @@ namespace NORVOTRO.ViewModel
                 {
                     cmtV.DialogResult = true;
                     // A dialog entry counts as new when its CommentIEN matches no saved nonzero
-                    // CommentIEN and its Narrative differs from at least one existing record.
+                    // CommentIEN and its Narrative matches no existing record.
                     // Example: saved [IEN 4 "a"] and dialog [IEN 4 "a", IEN 0 "b"] give [IEN 0
-                    // "b"]. With no existing comments the second Any is false, so nothing is
-                    // taken.
-                    currentComms = vmc.CommentList.Where(p => !CommentRecords.Any(m => m.CommentIEN !=0 && m.CommentIEN == p.CommentIEN)).Where(p => CommentRecords.Any(m => m.Narrative != p.Narrative)).ToList();
+                    // "b"]. With no existing comments every dialog entry is taken.
+                    currentComms = vmc.CommentList.Where(p => !CommentRecords.Any(m => m.CommentIEN !=0 && m.CommentIEN == p.CommentIEN)).Where(p => !CommentRecords.Any(m => m.Narrative == p.Narrative)).ToList();
                     List<CommentRecord> cl = new List<CommentRecord>();
                     // cl holds the existing comments that do not match any new one by both
                     // narrative and IEN.
@@ -301,7 +300,7 @@ namespace NORVOTRO.ViewModel
                     // CommentRecords. Each such entry is set to Noaction, and so is the stored
                     // record it corresponds to.
                     cm = cl.Where(p => !CommentRecords.Any(m => m.Narrative == p.Narrative && m.CommentIEN == p.CommentIEN)).ToList();
-                    CommentRecords.AddRange(currentComms);
+                    Constants.Instance.LoginProviderLatestInfo.ProblemCommentRecords.AddRange(currentComms);
                     foreach (var c in cm)
                     {
                         c.DBFlag = RPCPrepareAction.Noaction;
@@ -436,7 +435,7 @@ namespace NORVOTRO.ViewModel
                     // Splitting on CRLF, CR or LF and rejoining with CRLF gives one line-break
                     // form for the text box: a, b and c separated by LF and CR come back separated
                     // by CRLF.
-                    string[] texts = pivm.PlanningInstruction.Texts.Value.Split(
+                    string[] texts = pivm.PlanningInstruction.Texts.Value?.Split(
                         new[] { "\r\n", "\r", "\n" },
                         StringSplitOptions.None);
                     if (view.txtEditable != null)
@@ -587,7 +586,7 @@ namespace NORVOTRO.ViewModel
                             pivm.PlanningInstruction.IEN <= 0 ? (bool?)false : null);
 
                     pivm.Terminate();
-                    string[] texts = pivm.PlanningInstruction.Texts.Value.Split(
+                    string[] texts = pivm.PlanningInstruction.Texts.Value?.Split(
                         new[] { "\r\n", "\r", "\n" },
                         StringSplitOptions.None);
                     if (view.txtEditable != null)
@@ -707,7 +706,7 @@ namespace NORVOTRO.ViewModel
                             vivm.VisitInstruction.IEN <= 0 ? (bool?)false : null);
 
                     vivm.Terminate();
-                    string[] texts = vivm.VisitInstruction.Texts.Value.Split(
+                    string[] texts = vivm.VisitInstruction.Texts.Value?.Split(
                        new[] { "\r\n", "\r", "\n" },
                        StringSplitOptions.None);
 
@@ -857,7 +856,7 @@ namespace NORVOTRO.ViewModel
                             pivm.PlanningInstruction.IEN <= 0 ? (bool?)false : null);
 
                     pivm.Terminate();
-                    string[] texts = pivm.PlanningInstruction.Texts.Value.Split(
+                    string[] texts = pivm.PlanningInstruction.Texts.Value?.Split(
                         new[] { "\r\n", "\r", "\n" },
                         StringSplitOptions.None);
                     if (view.txtEditable != null)
@@ -1306,7 +1305,7 @@ namespace NORVOTRO.ViewModel
             }
             // Loads the signed-in provider's instructions into this view model, filtered by the
             // selected group.
-            MVM.LoadProviderInstructions(this, Constants.Instance.LoginProvider.Name, name, type, name, true);
+            MVM.LoadProviderInstructions(this, Constants.Instance.LoginProvider.Name, name, type, code, true);
 
             IEnumerable<object> groupedData = null;
 
@@ -1316,7 +1315,7 @@ namespace NORVOTRO.ViewModel
                 v.VisitDateD = v.VisitDate.Date;
                 // The problem code goes to both the item and its active value. The description is
                 // copied only when problem, description and code are all present.
-                v.ProblemCode = v.ActiveProblemCode = v.Problem.Code;
+                v.ProblemCode = v.ActiveProblemCode = v.Problem?.Code;
                 if (v.Problem != null && v.Problem.Description != null &&
                     v.Problem.Code != null)
                 {
@@ -1403,7 +1402,7 @@ namespace NORVOTRO.ViewModel
             {
                 v.ActivePlanningInstructionId = v.IEN;
                 v.ActivePlanningInstructionDateD = v.EnteredDate.Date;
-                v.ProblemCode = v.ActiveProblemCode = v.Problem.Code;
+                v.ProblemCode = v.ActiveProblemCode = v.Problem?.Code;
                 if (v.Problem != null && v.Problem.Description != null && v.Problem.Code != null)
                 {
                     v.ProblemDescription = v.ActiveProblemDescription = v.Problem.Description;
@@ -1422,7 +1421,7 @@ namespace NORVOTRO.ViewModel
             {
                 v.ActivePlanningInstructionId = v.IEN;
                 v.ActivePlanningInstructionDateD = v.EnteredDate.Date;
-                v.ProblemCode = v.ActiveProblemCode = v.Problem.Code;
+                v.ProblemCode = v.ActiveProblemCode = v.Problem?.Code;
                 if (v.Problem != null && v.Problem.Description != null && v.Problem.Code != null)
                 {
                     v.ProblemDescription = v.ActiveProblemDescription = v.Problem.Description;
@@ -1441,7 +1440,7 @@ namespace NORVOTRO.ViewModel
             {
                 v.ActivePlanningInstructionId = v.IEN;
                 v.ActivePlanningInstructionDateD = v.EnteredDate.Date;
-                v.ProblemCode = v.ActiveProblemCode = v.Problem.Code;
+                v.ProblemCode = v.ActiveProblemCode = v.Problem?.Code;
                 if (v.Problem != null && v.Problem.Description != null && v.Problem.Code != null)
                 {
                     v.ProblemDescription = v.ActiveProblemDescription = v.Problem.Description;
@@ -1532,7 +1531,7 @@ namespace NORVOTRO.ViewModel
             {
                 v.ActiveServiceId = v.ReferenceNumber;
                 v.ActiveServiceDateD = v.ConsultDate.Date;
-                v.ProblemCode = v.ActiveProblemCode = v.Problem.Code;
+                v.ProblemCode = v.ActiveProblemCode = v.Problem?.Code;
                 if (v.Problem != null && v.Problem.Description != null && v.Problem.Code != null)
                 {
                     v.ProblemDescription = v.ActiveProblemDescription = v.Problem.Description;
