@@ -164,12 +164,14 @@ namespace NORVOTRO.ViewModel
 
                 InEditMode = false;
 
-                // Dictionary.Add throws on a duplicate term, so a repeated term ends construction
-                // here and goes to the catch below.
+                // A repeated term keeps its first IEN.
                 foreach (ReadinessRecord rr in ProblemRepos.ReadinessRecords)
-                    _readinessDic.Add(rr.Term, rr.IEN);
-                // Extra entry for the empty term, so a blank readiness value resolves to IEN 0.
-                _readinessDic.Add("", 0);
+                    if (!_readinessDic.ContainsKey(rr.Term))
+                        _readinessDic.Add(rr.Term, rr.IEN);
+                // Extra entry for the empty term, so a blank readiness value resolves to IEN 0,
+                // unless a repository entry already has the empty term.
+                if (!_readinessDic.ContainsKey(""))
+                    _readinessDic.Add("", 0);
             }
             catch (Exception ex)
             {
@@ -375,8 +377,7 @@ namespace NORVOTRO.ViewModel
                             var origEducationList = Problem.Educations.ToList();
 
                             // An IEN of 0 means the problem is not yet in the database. If
-                            // AddProblem fails, the dialog still opens with IEN 0 and isNewProblem
-                            // stays false, so a cancel will not try to delete it.
+                            // AddProblem fails, the dialog is not opened for the unsaved problem.
                             if (Problem.IEN == 0) // problem hasn't been saved to the database yet
                             {
                                 var opResult = ProblemRepos.AddProblem(Problem);
@@ -400,6 +401,11 @@ namespace NORVOTRO.ViewModel
                                         var firstCommentResult = ProblemRepos.AddCommentRecord(firstComment);
                                         Problem.Comments.Add(firstCommentResult);
                                     }
+                                }
+                                if (Problem.IEN == 0)
+                                {
+                                    MessageService.ErrorMessage("The problem could not be saved, so items cannot be added to it.", "Add CVG Error");
+                                    return;
                                 }
                             }
 
@@ -1006,8 +1012,8 @@ namespace NORVOTRO.ViewModel
             }
             set
             {
-                _selectedEpisodicity = Episodicities.FirstOrDefault(e => e.IEN == value.IEN);
-                if (!string.IsNullOrEmpty(_selectedEpisodicity.Term)) AddQualifier(value);
+                _selectedEpisodicity = value == null ? null : Episodicities.FirstOrDefault(e => e.IEN == value.IEN);
+                if (!string.IsNullOrEmpty(_selectedEpisodicity?.Term)) AddQualifier(value);
                 NotifyPropertyChanged("SelectedEpisodicity");
             }
         }
@@ -1038,7 +1044,7 @@ namespace NORVOTRO.ViewModel
             set
             {
                 _episodicitySaved = value;
-                if (!string.IsNullOrEmpty(value.Term)) AddQualifier(value);
+                if (!string.IsNullOrEmpty(value?.Term)) AddQualifier(value);
                 NotifyPropertyChanged("EpisodicitySaved");
             }
         }
