@@ -2,7 +2,7 @@
  * Turns a session's RPC reply events into an IAsyncResult whose Data holds the converted reply.
  * The constructor stores the caller's callback, state and a converter from the raw reply string to
  * TResult. RPCCallback converts the reply, marks the result complete, signals the wait handle and
- * then invokes the callback. RPCCallbackError only stores the error code and text.
+ * then invokes the callback. RPCCallbackError stores the error code and text, then completes the same way.
  */
 using System;
 using System.Threading;
@@ -28,7 +28,7 @@ namespace NORVOTRO.VueCentric.Rpc
     {
       AsyncState = asyncState;
       // The event starts unsignaled, so anyone waiting on AsyncWaitHandle (the same object) blocks
-      // until RPCCallback sets it.
+      // until RPCCallback or RPCCallbackError sets it.
       _manualReset = new ManualResetEvent(false);
       AsyncWaitHandle = _manualReset;
       CompletedSynchronously = false;
@@ -99,10 +99,16 @@ namespace NORVOTRO.VueCentric.Rpc
     /// <param name="errorText"></param>
     public void RPCCallbackError(int handle, int errorCode, string errorText)
     {
-      // Only the error fields change here; Data, IsCompleted and the wait handle are left as they
-      // were.
+      // The error fields are stored and Data is left as it was; completion is then marked, the
+      // wait handle set and the callback invoked.
       ErrorCode = errorCode;
       ErrorText = errorText;
+      IsCompleted = true;
+
+      _manualReset.Set();
+
+      if (Callback != null)
+        Callback(this);
     }
 
     /// <summary>
