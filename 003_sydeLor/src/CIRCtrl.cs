@@ -48,7 +48,11 @@ namespace sydeLor
         {
             var strm = SydelorAssembly.GetManifestResourceStream(logo);
             // A missing resource leaves the current image unchanged.
-            if (strm != null) btnCIR.Image = Image.FromStream(strm);
+            if (strm == null) return;
+            var old = btnCIR.Image;
+            using (strm)
+            using (var img = Image.FromStream(strm)) btnCIR.Image = new Bitmap(img);
+            if (old != null) old.Dispose();
         }
 
         private void btnCIR_Click(object sender, EventArgs e)
