@@ -7,7 +7,7 @@ namespace sydeLor
 		public static class CcdaTemplates
 		{
 			public static string AllergyTemplateId = "2.16.840.1.113883.10.20.22.2.6.1";
-			public static string ObservationTemplateId = "2.16.840.1.113883.10.20.22.4.9";
+			public static string ObservationTemplateId = "2.16.840.1.113883.10.20.22.4.7";
 			public static string ActTemplateId = "2.16.840.1.113883.10.20.22.4.30";
 			public static string ReactionObservationTemplateId = "2.16.840.1.113883.10.20.22.4.9";
 		}
