@@ -56,9 +56,9 @@ namespace sydeLor.Model.Allergies
                         if (DateEntered.Value.TimeOfDay.TotalMinutes > 0)
                         {
                             if (DateEntered.Value.TimeOfDay.Seconds > 0)
-                                sFormat += "@hh:mm:ss";
+                                sFormat += "@HH:mm:ss";
                             else
-                                sFormat += "@hh:mm";
+                                sFormat += "@HH:mm";
                         }
                     }
 
