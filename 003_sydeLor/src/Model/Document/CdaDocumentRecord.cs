@@ -283,11 +283,9 @@ namespace sydeLor.Model.Document
 
         /// <summary>
         /// Builds a short summary from whichever dates are set, each as a current-culture short
-        /// date. The first test of result always sees an empty string, so the problem part never
-        /// gets a separator, the allergy part always gets one leading space, and the medication
-        /// part gets " ; " when anything comes before it. With all three set the text is "P(d1)
-        /// A(d2) ; M(d3)"; with only problem and medication it is "P(d1) ; M(d3)"; with only an
-        /// allergy date it is " A(d2)", leading space included.
+        /// date. Each part gets " ; " when anything comes before it. With all three set the text
+        /// is "P(d1) ; A(d2) ; M(d3)"; with only problem and medication it is "P(d1) ; M(d3)";
+        /// with only an allergy date it is "A(d2)".
         /// </summary>
         public string Reconciled
         {
@@ -295,7 +293,7 @@ namespace sydeLor.Model.Document
             {
                 string result = "";
                 result += ProblemDateTime.HasValue ? (String.IsNullOrEmpty(result) ? "" : " ; ") + "P(" + ProblemDateTime.Value.ToShortDateString() + ")" : "";
-                result += AllergyDateTime.HasValue ? " A(" + AllergyDateTime.Value.ToShortDateString() + ")" : "";
+                result += AllergyDateTime.HasValue ? (String.IsNullOrEmpty(result) ? "" : " ; ") + "A(" + AllergyDateTime.Value.ToShortDateString() + ")" : "";
                 result += MedicationDateTime.HasValue ? (String.IsNullOrEmpty(result) ? "" : " ; ") + "M(" + MedicationDateTime.Value.ToShortDateString() + ")" : "";
                 return result;
             }
