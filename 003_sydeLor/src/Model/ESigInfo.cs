@@ -100,8 +100,8 @@ namespace sydeLor.Model
         }
 
         /// <summary>
-        /// Builds a caret-delimited record containing a {0} placeholder, then String.Format puts
-        /// the sub-action there. A problem comes out as
+        /// Builds a caret-delimited record containing a {0} placeholder, then the sub-action is
+        /// put in place of that placeholder. A problem comes out as
         /// IEN^PROBLEM^REVIEWED^visit^user^text^concept id. The result is empty when no item is
         /// wrapped.
         /// </summary>
@@ -174,7 +174,10 @@ namespace sydeLor.Model
                 }
 
                 if (!String.IsNullOrEmpty(str))
-                    result = String.Format(str, subAction);
+                {
+                    var index = str.IndexOf("{0}", StringComparison.Ordinal);
+                    result = str.Substring(0, index) + subAction + str.Substring(index + 3);
+                }
 
                 return result;
             }
