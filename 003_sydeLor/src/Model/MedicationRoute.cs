@@ -76,6 +76,7 @@ namespace sydeLor.Model
                                                 ? parts[3]
                                                 : null
                             };
+                _cache[ien] = route;
             }
 
             return route;
