@@ -167,7 +167,7 @@ namespace sydeLor.Model.Medications
 
         public string DEA { get; set; }
 
-        public string DialogDefinition { get; private set; }
+        public string DialogDefinition { get { return _dialogDefinition; } private set { _dialogDefinition = value; } }
 
         public bool DispenseAsWritten
         {
@@ -329,7 +329,7 @@ namespace sydeLor.Model.Medications
             {
                 _orderType = value;
                 // DialogDefinition is set only here, so it always matches the current OrderType.
-                // Its backing field is not the value this property returns.
+                // Its backing field starts with the dialog for the default NonVA order type.
                 DialogDefinition = MedsOrderValidation.DialogIDFromOrderType(_orderType);
                 NotifyPropertyChanged("OrderType");
                 NotifyPropertyChanged("DialogDefinition");
@@ -707,7 +707,7 @@ namespace sydeLor.Model.Medications
             var ret = new RPMSMedViewModel
             {
                 Medication = this,
-                MedicationName = Name.ToUpper(),
+                MedicationName = Name?.ToUpper(),
                 Status = Status,
                 RxNormCode = RxNorm,
                 Route = Route
@@ -774,8 +774,8 @@ namespace sydeLor.Model.Medications
             MedicationRoute route;
             var ien = parts[0];
 
-            // This returns a route already in the cache for the same ien. A new route is never
-            // added to the cache here.
+            // This returns a route already in the cache for the same ien; a new route is added to
+            // the cache.
             if (Cache.ContainsKey(ien))
             {
                 route = Cache[ien];
@@ -789,6 +789,7 @@ namespace sydeLor.Model.Medications
                     Abbreviation = parts.Length > 2 ? parts[2] : null,
                     Expansion = parts.Length > 3 ? parts[3] : null,
                 };
+                Cache[ien] = route;
             }
 
             return route;
