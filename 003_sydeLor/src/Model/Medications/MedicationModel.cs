@@ -139,10 +139,10 @@ namespace sydeLor.Model.Medications
         public NullSafeLookup DetailsLookup { get; set; }
 
         /// <summary>
-        /// Only the OrderType setter assigns this. The field initializer of _orderType bypasses
-        /// that setter, so DialogDefinition stays null until OrderType is assigned.
+        /// The OrderType setter assigns this; it starts with the dialog of the default NonVA
+        /// order type, as _orderType does.
         /// </summary>
-        public string DialogDefinition { get; private set; }
+        public string DialogDefinition { get; private set; } = MedsOrderValidation.DialogIDFromOrderType(OrderType.NonVA);
 
         public bool DispenseAsWritten
         {
@@ -848,7 +848,7 @@ namespace sydeLor.Model.Medications
             var vm = new RPMSMedViewModel
                      {
                          Medication = this,
-                         MedicationName = this.Name.ToUpper(),
+                         MedicationName = this.Name?.ToUpper(),
                          Status = this.Status,
                          Code = this.RxNorm,
                          Route = this.Route
