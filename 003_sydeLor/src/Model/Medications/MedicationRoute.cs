@@ -44,6 +44,7 @@ namespace sydeLor.Model.Medications
                             Abbreviation = parts.Length > 2 ? parts[2] : null,
                             Expansion = parts.Length > 3 ? parts[3] : null
                         };
+                Cache[ien] = route;
             }
 
             return route;
