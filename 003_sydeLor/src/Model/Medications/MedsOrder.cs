@@ -188,6 +188,8 @@ namespace sydeLor.Model.Medications
             Retrieved = false;
             EditOf = "";
             ActionOn = "";
+            EventPtr = "";
+            EventName = "";
             Location = "";
             EnteredInError = 0;
             // Unlike the other flags, this one is reset to true.
