@@ -34,9 +34,9 @@ namespace sydeLor.Model
                         appendText = "MMM d, yyyy";
                         if (DateEntered.Value.TimeOfDay.TotalMinutes > 0)
                             if (DateEntered.Value.TimeOfDay.Seconds > 0)
-                                appendText += "@hh:mm:ss";
+                                appendText += "@HH:mm:ss";
                             else
-                                appendText += "@hh:mm";
+                                appendText += "@HH:mm";
                     }
                     enteredDateText = DateEntered.Value.ToString(appendText);
                 }
