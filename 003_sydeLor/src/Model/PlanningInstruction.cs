@@ -16,8 +16,7 @@ namespace sydeLor.Model
     {
       // The constructor runs first and sets EnteredDate from the host, then the initializer
       // overwrites it; StatusName is copied after Status, replacing the name the Status setter
-      // derived. SignedDate, RowNumber, Type, IsSelected and IsSaved are not copied, so a clone of
-      // a signed instruction reads as unsigned.
+      // derived. RowNumber, Type, IsSelected and IsSaved are not copied.
       PlanningInstruction newPI = new PlanningInstruction()
       {
         EnteredDate = this.EnteredDate,
@@ -34,7 +33,8 @@ namespace sydeLor.Model
         StatusIEN = this.StatusIEN,
         ReasonEnteredInError = this.ReasonEnteredInError,
         OtherReason = this.OtherReason,
-        Event = this.Event
+        Event = this.Event,
+        SignedDate = this.SignedDate
       };
 
       return newPI;
