@@ -67,7 +67,7 @@ namespace NORVOTRO.Model
         public static ProblemStatus FromCode(string code)
         {
             ProblemStatus result = ProblemStatus.Episodic; // default
-            if (code != null && code.Contains("PERSONAL"))
+            if (code != null && (code.Contains("PERSONAL") || code == PersonalHx.Code))
                 code = "PERSONALHX";
             // This check runs after the PERSONAL check, so a code containing both words ends up as
             // SOCIAL.
