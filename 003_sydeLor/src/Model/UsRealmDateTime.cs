@@ -29,10 +29,10 @@ namespace sydeLor.Model
         private const string FormatDateTimeMid = "MMM dd, yyyy HH:mm:ss";
         private const string FormatDateLong = "MMMM dd, yyyy";
         /// <summary>
-        /// Not anchored, so IsMatch accepts any string containing 8 to 14 consecutive digits, with
-        /// or without surrounding text.
+        /// Anchored at the start only, so IsMatch accepts any string beginning with 8 to 14
+        /// consecutive digits, with or without trailing text.
         /// </summary>
-        private static readonly Regex IsValidCheck = new Regex(@"([0-9]{8,14})([+-][0-9]{4})?", RegexOptions.Compiled);
+        private static readonly Regex IsValidCheck = new Regex(@"^([0-9]{8,14})([+-][0-9]{4})?", RegexOptions.Compiled);
         /// <summary>
         /// TryParse takes the first '-' or '+' as the start of the offset, which fixes how many
         /// leading digits are date and time.
