@@ -261,6 +261,7 @@ namespace sydeLor.Service.Allergies
                 var rows = AllergyRpcCalls.GetAllergyDetailRows(item.IEN);
                 ApplyDetailsRows(item, rows);
                 LoadSignsSymptoms(item, detailsMode);
+                finished?.Invoke();
             }
         }
 
