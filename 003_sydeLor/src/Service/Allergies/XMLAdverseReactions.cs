@@ -179,9 +179,9 @@ namespace sydeLor.Service.Allergies
                         if (!string.IsNullOrEmpty(data.Severity))
                         {
                             Severity = data.Severity;
-                            SeverityCode = data.Code;
-                            SeverityCodeSystem = data.CodeSystem;
-                            SeverityCodeSystemName = data.CodeSystemName;
+                            SeverityCode = data.SeverityCode;
+                            SeverityCodeSystem = data.SeverityCodeSystem;
+                            SeverityCodeSystemName = data.SeverityCodeSystemName;
                         }
 
                         if (!string.IsNullOrEmpty(data.Reaction))
