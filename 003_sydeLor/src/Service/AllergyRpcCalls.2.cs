@@ -101,8 +101,8 @@ namespace sydeLor.Service
         /// </summary>
         public static bool CausativesMatch(string c1, string c2)
         {
-            string[] c1Split = c1.Split(new[] { ' ' });
-            string[] c2Split = c2.Split(new[] { ' ' });
+            string[] c1Split = c1.Trim().Split(new[] { ' ' });
+            string[] c2Split = c2.Trim().Split(new[] { ' ' });
 
             return (c1Split[0].ToUpper() == c2Split[0].ToUpper());
         }
@@ -141,7 +141,7 @@ namespace sydeLor.Service
                     var line = manual.ToString();
                     var parts = line.Split('^');
 
-                    if (parts.Length > 2)
+                    if (parts.Length > 3)
                     {
                         // Id comes from field 1 and Description from field 3 of each '^' row.
                         allergyCheckViewModels.Add(new AllergyCheckViewModel() { Id = parts[1], Description = parts[3] });
@@ -776,7 +776,7 @@ namespace sydeLor.Service
             var start = selectedItem.IndexOf('<');
             var end = selectedItem.IndexOf('>');
 
-            while ((start != -1 || end != -1) && end > start)
+            while (start != -1 && end > start)
             {
                 var str = selectedItem.Substring(start, (end - (start - 1)));
                 selectedItem = selectedItem.Replace(str, "").Trim();
