@@ -193,9 +193,9 @@ namespace sydeLor.Service
                     foreach (string issue in drugsAndFoods)
                     {
                         // Issue rows are caret-delimited: field 1 becomes the Id and field 3 the
-                        // Description. Rows with two or fewer fields are skipped.
+                        // Description. Rows with three or fewer fields are skipped.
                         string[] record = issue.Split('^');
-                        if (record.Length > 2)
+                        if (record.Length > 3)
                         {
                             allergyCheckViewModels.Add(new AllergyCheckViewModel
                             {
@@ -981,7 +981,7 @@ namespace sydeLor.Service
             // bracketed synonyms are all removed.
             int startIdx = selectedItem.IndexOf('<');
             int endIdx = selectedItem.IndexOf('>');
-            while ((endIdx != -1 || startIdx != -1) && endIdx > startIdx)
+            while (startIdx != -1 && endIdx > startIdx)
             {
                 string synonymn = selectedItem.Substring(startIdx, endIdx - (startIdx - 1));
                 selectedItem = selectedItem.Replace(synonymn, "").Trim();
@@ -1015,8 +1015,8 @@ namespace sydeLor.Service
             // Compares only the text before the first space, ignoring case. "PENICILLIN G" and
             // "penicillin V" match, while "AMOXICILLIN" and "AMOXICILLIN/CLAVULANATE" do not,
             // because the second has no space to split on.
-            string[] splC1 = c1.Split(' ');
-            string[] splC2 = c2.Split(' ');
+            string[] splC1 = c1.Trim().Split(' ');
+            string[] splC2 = c2.Trim().Split(' ');
             return (splC1[0].ToUpper() == splC2[0].ToUpper());
         }
 
@@ -1053,9 +1053,17 @@ namespace sydeLor.Service
                 // The information-source and event-type loaders report before returning. The
                 // allergy-definition loader reports only after its background symptom paging
                 // reaches the end, so Init can return before IsInitialized turns true.
-                LoadInformationSources(() => onComplete(0));
-                LoadAllergyEventTypes(() => onComplete(1));
-                LoadAllergyData(() => onComplete(2));
+                try
+                {
+                    LoadInformationSources(() => onComplete(0));
+                    LoadAllergyEventTypes(() => onComplete(1));
+                    LoadAllergyData(() => onComplete(2));
+                }
+                catch
+                {
+                    IsInitializing = false;
+                    throw;
+                }
             }
         }
         #endregion
