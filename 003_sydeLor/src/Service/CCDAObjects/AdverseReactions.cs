@@ -46,7 +46,7 @@ namespace sydeLor.Service.CCDAObjects
 				// Both brackets are searched from the symptom position, so a ']' with no '[' after
 				// it makes startBracket -1 and fails the check.
 				var lastbracket = nodeText.IndexOf(']', symptomKeyIndex);
-				if (lastbracket > startBracket)
+				if (startBracket >= 0 && lastbracket > startBracket)
 				{
 					var ien = nodeText.Substring(startBracket + 1, lastbracket - (startBracket + 1));
 					return ien;
@@ -58,6 +58,7 @@ namespace sydeLor.Service.CCDAObjects
 
 		public void GetAdverseReactionsInfo(string xmlContent)
 		{
+			_statuses.Clear();
 			int statusIndex = 0;
 			var reqDoc = new XmlDocument();
 			// Runs before the try, so malformed XML throws to the caller instead of showing a
@@ -201,7 +202,7 @@ namespace sydeLor.Service.CCDAObjects
 				{
 					if (string.IsNullOrEmpty(observation.CausativeAgent))
 					{
-						if (observation.DrugReferenceCode.Length > 0)
+						if (!string.IsNullOrEmpty(observation.DrugReferenceCode))
 						{
 							foreach (var dic in _narrativeContent)
 							{
