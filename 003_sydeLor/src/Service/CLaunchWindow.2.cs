@@ -47,9 +47,8 @@ namespace sydeLor.Service
             }
             catch (Exception ex)
             {
-                // Shows only the inner exception, so the text after the prefix is empty when there
-                // is none.
-                MessageBox.Show("Unable to Load Control: " + ex.InnerException);
+                // Shows the inner exception, or the exception itself when there is none.
+                MessageBox.Show("Unable to Load Control: " + (ex.InnerException ?? ex));
             }
         }
         #endregion Methods
