@@ -18,9 +18,13 @@ namespace sydeLor.Model
 
 		public static CausativeAgent Get(string ien)
 		{
-			if (Cache.ContainsKey(ien))
-				return Cache[ien];
-			return null;
+			lock (LockObj)
+			{
+				CausativeAgent found;
+				if (Cache.TryGetValue(ien, out found))
+					return found;
+				return null;
+			}
 		}
 
 		public static CausativeAgent Get(string ien, string text, string targetGlobal, string vaClassID)
@@ -32,7 +36,7 @@ namespace sydeLor.Model
 				lock (LockObj)
 				{
 					// Rechecked under the lock because another thread may have added this
-					// identifier since the unlocked lookup. The first stored agent wins, and later
+					// identifier since the earlier lookup. The first stored agent wins, and later
 					// argument values are ignored.
 					if (!Cache.ContainsKey(ien))
 					{
