@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace sydeLor.Service
 {
@@ -27,9 +28,10 @@ namespace sydeLor.Service
                 string month = dateTimeString.Substring(4, 2);
                 string day = dateTimeString.Substring(6, 2);
 
-                // Convert.ToDateTime parses with the current culture, so this month-first string
-                // reads as intended only under a culture that puts the month before the day.
+                // This month-first string is parsed with the invariant culture, so it reads the
+                // same under every current culture.
                 validDateTime = month + "/" + day + "/" + year;
+                return Convert.ToDateTime(validDateTime, CultureInfo.InvariantCulture);
             }
 
             // Because the time part of a 19-character value is not kept, its result is always
