@@ -294,7 +294,8 @@ namespace sydeLor.Service {
                     // unregistered event leaves an entry behind.
                     var pend = ForType(msg);
                     // The signed flag sits in a different piece depending on the stub layout. A
-                    // nine-piece stub reads piece 8 and a seven-piece stub reads piece 6. Any
+                    // ten-piece stub reads piece 9, a nine-piece stub reads piece 8, a seven-piece
+                    // stub reads piece 6 and a four-piece stub reads piece 3. Any
                     // other length, such as the three-piece stub in the summary above, leaves
                     // isSigned false.
                     var pieces = EventStub.Split('^');
@@ -304,8 +305,12 @@ namespace sydeLor.Service {
                     //584^4;2647;2,15;77;1^CPRS SIGNATURE EXPIRED AT TIME OF ORDER PLACEMENT: 617722;GMRA^2647^1^3200925.115637^^4^^1 (Allergy)
                     //125^4;;9;40;1^4;;2647;2008005.NNN1.1^1 (TIU)             
                     //648;4882876,21;132;1^4;;2647;4.2^1^NSAIDS; ASA; IBUPROFEN; NAPROXEN; SULINDAC^3200916.125211^3.4.3^8^9^1 (Prosthetics)
-                    if (pieces.Length == 9) {
+                    if (pieces.Length == 10) {
+                        isSigned = (pieces[9] == "1");
+                    } else if (pieces.Length == 9) {
                         isSigned = (pieces[8] == "1");
+                    } else if (pieces.Length == 4) {
+                        isSigned = (pieces[3] == "1");
                     } else if (pieces.Length == 7) {
                         
                         isSigned = (pieces[6] == "1");
