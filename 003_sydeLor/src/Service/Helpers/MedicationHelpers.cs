@@ -190,8 +190,8 @@ namespace sydeLor.Service.Helpers
         /// </summary>
         private static bool CompareReconciledMedToSourceMedByNamesFirstPart(ReconciledMedicationsViewModel recMed, SourceMedicationViewModel srcMed)
         {
-            string recMedFirstPart = recMed.Medication.Name.Split(' ')[0];
-            string srcMedFirstPart = srcMed.Medication.Split(' ')[0];
+            string recMedFirstPart = recMed.Medication.Name.Trim().Split(' ')[0];
+            string srcMedFirstPart = srcMed.Medication.Trim().Split(' ')[0];
             bool result = srcMedFirstPart.Trim().EqualsI(recMedFirstPart.Trim());
             return result;
         }
@@ -215,8 +215,8 @@ namespace sydeLor.Service.Helpers
         /// </summary>
         private static bool CompareRpmsMedToSourceMedByNamesFirstPart(RPMSMedViewModel rpmsMed, SourceMedicationViewModel srcMed)
         {
-            string rpmsMedFirstPart = rpmsMed.MedicationName.Split(' ')[0];
-            string srcMedFirstPart = srcMed.Medication.Split(' ')[0];
+            string rpmsMedFirstPart = rpmsMed.MedicationName.Trim().Split(' ')[0];
+            string srcMedFirstPart = srcMed.Medication.Trim().Split(' ')[0];
             bool result = srcMedFirstPart.Trim().EqualsI(rpmsMedFirstPart.Trim());
             return result;
         }
