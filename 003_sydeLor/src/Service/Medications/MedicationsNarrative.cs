@@ -224,7 +224,7 @@ namespace sydeLor.Service.Medications
             // none of the three branches and also stays active.
             if (dispenseEvent == null && statusObs == null && string.IsNullOrEmpty(narrative.Status) && !statusValue.In("Active", "Inactive", "Pending"))
             {
-                LogService.Debug($"Medication entry has no status observation node, dispense event, or active/inactive status code. The real status of the medication cannot be determined:\n{entry}");
+                LogService.Debug($"Medication entry has no status observation node, dispense event, or active/inactive status code. The real status of the medication cannot be determined:\n{entry.OuterXml}");
                 statusValue = "Refer to Source Document";
             }
             // If entry is a completed prescription, gray it out.
@@ -357,7 +357,7 @@ namespace sydeLor.Service.Medications
                         XmlNode mn = null;
                         // Falls back to the first cell when no medication column was identified.
                         if (medicationCol != -1)
-                            mn = tds[medicationCol];
+                            mn = medicationCol < tds.Count ? tds[medicationCol] : null;
                         else if (tds.Count > 0)
                             mn = tds[0];
                         // prefer the content element, fall back to the cell text
@@ -378,7 +378,7 @@ namespace sydeLor.Service.Medications
                             XmlNode sn = null;
                             // sig always second column
                             if (sigCol != -1)
-                                sn = tds[sigCol];
+                                sn = sigCol < tds.Count ? tds[sigCol] : null;
                             else if (tds.Count > 1)
                                 sn = tds[1];
                             // prefer the content element, fall back to the cell text
