@@ -143,7 +143,7 @@ namespace sydeLor.Service.ProblemSupport
             //which is most likely an indication that one vendor's codes were written into another vendor's out-of-the-box
             //phony code system, and the individual vendors are trying to cross-interpret one another's data.
             //Take the first (preferred) and ideally last.
-            if (problemText.Contains('|'))
+            if (!string.IsNullOrEmpty(problemText) && problemText.Contains('|'))
             {
                 // Examples: "Diabetes | diabetes" gives two equal parts, so the result is
                 // "Diabetes". "Asthma |" leaves one part, "Asthma". "A | B" has two different
@@ -154,7 +154,7 @@ namespace sydeLor.Service.ProblemSupport
                     .ToArray();
                 if (parts.Length == 1)
                     problemText = parts[0];
-                else if (parts[0].EqualsI(parts[1]))
+                else if (parts.Length > 1 && parts[0].EqualsI(parts[1]))
                     problemText = parts[0];
             }
             
