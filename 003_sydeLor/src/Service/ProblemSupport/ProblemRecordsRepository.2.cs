@@ -486,7 +486,8 @@ namespace sydeLor.Service.ProblemSupport
                 num += 1;
                 AddRecRow(recRows, "Q", episodicity.Type, episodicity.Term, episodicity.SNOMEDConceptID, episodicity.EnteredBy, episodicity.EnteredDate, episodicity.Delete);
             }
-            bool isInjury = Convert.ToDouble(problem.ICD) > 799.4 && Convert.ToDouble(problem.ICD) < 1000 ? true : false;
+            double icdValue;
+            bool isInjury = double.TryParse(problem.ICD, out icdValue) && icdValue > 799.4 && icdValue < 1000 ? true : false;
             // The array size is one POV row, plus the qualifier rows (zero or one, since only the
             // first "E" qualifier is taken), plus one injury row if needed. This size must match
             // the writes below, or an index goes out of range.
@@ -507,7 +508,7 @@ namespace sydeLor.Service.ProblemSupport
                 data[++num - 1] = x;       //First index after VCPOV Values is num = 1
 
             if (isInjury)
-                data[num] = problem.Injury.Cause + "^"
+                data[data.Length - 1] = problem.Injury.Cause + "^"
                             + problem.Injury.Code + '^'
                             + problem.Injury.Place + '^'
                             + problem.Injury.Episodicity + '^'
@@ -967,10 +968,9 @@ namespace sydeLor.Service.ProblemSupport
             if (result.StatusOk == true)
             {
                 ProblemRecord record2;
-                // The record's IEN takes the whole raw reply, while the lookup below uses
-                // result.Code, which is only the part before the first caret. When the reply has
-                // more than one piece, the two differ.
-                record.IEN = rpcResponse;
+                // The record's IEN takes result.Code, which is only the part before the first
+                // caret, the same value the lookup below uses.
+                record.IEN = result.Code;
                 if (string.IsNullOrEmpty(record.ICD))
                 {
                     // When the problem was saved without an ICD, the stored record is read back so
