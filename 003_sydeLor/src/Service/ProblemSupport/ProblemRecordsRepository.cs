@@ -195,13 +195,13 @@ namespace sydeLor.Service.ProblemSupport
                     result = new OperationResult("", e.Message, false);
                 }
 
-                // StatusOk is nullable, and only an explicit true counts as success. The raw
-                // response, not the parsed Code, is stored as the IEN; for example, a reply of
-                // '812' sets IEN to '812'. SaveProbReconciledData relies on this IEN being set
-                // before it attaches comments.
+                // StatusOk is nullable, and only an explicit true counts as success. The reply's
+                // first caret piece is stored as the IEN; for example, a reply of '812' or
+                // '812^Saved' sets IEN to '812'. SaveProbReconciledData relies on this IEN being
+                // set before it attaches comments.
                 if (result.StatusOk.HasValue && result.StatusOk.Value)
                 {
-                    record.IEN = response;
+                    record.IEN = response?.Split('^')[0];
                     // When no ICD was supplied, the saved problem is fetched synchronously by its
                     // new IEN and its ICD is copied back. A null result leaves ICD empty.
                     if (string.IsNullOrEmpty(record.ICD))
@@ -1248,7 +1248,7 @@ namespace sydeLor.Service.ProblemSupport
                     // The injury row is cause^code^place^episodicity^date^onset. A null Onset
                     // gives an empty last field, because string concatenation treats null as
                     // empty.
-                    recs[i] = problem.Injury.Cause + "^" + problem.Injury.Code + "^" + problem.Injury.Place + "^" +
+                    recs[recs.Length - 1] = problem.Injury.Cause + "^" + problem.Injury.Code + "^" + problem.Injury.Place + "^" +
                               problem.Injury.Episodicity + "^" + problem.Injury.Date.ToString() + "^" +
                               problem.Injury.Onset?.ToString();
                 }
