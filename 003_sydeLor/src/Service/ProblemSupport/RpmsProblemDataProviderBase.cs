@@ -53,9 +53,10 @@ namespace sydeLor.Service.ProblemSupport
 		{
 			var carePlanData = ProblemRecordsRepository.GetCarePlanData(problem.IEN, 999); //<---- this returns many records, need to separate them both for plan instructions and careplans
 
-			// Clearing first makes a repeat call replace goal notes, care plans and visit
+			// Clearing first makes a repeat call replace goal notes, care plans, services and visit
 			// instructions rather than duplicate them.
 			problem.GoalNotes.Clear();
+			problem.Services.Clear();
 			problem.CarePlans.Clear();
 			problem.VisitInstructions.Clear();
 
@@ -626,7 +627,7 @@ namespace sydeLor.Service.ProblemSupport
 
 		/// <summary>
 		/// Normalises a date, a time or both to "M/D/YYYY H:MM" before Convert.ToDateTime. When the
-		/// trimmed text splits into zero pieces on spaces, it is read as a date if it contains "/"
+		/// trimmed text splits into at most one piece on spaces, it is read as a date if it contains "/"
 		/// and otherwise as a time; else piece 1 is the date and piece 2 the time.
 		/// </summary>
 		protected static DateTime MsParseExact(string dateString)
@@ -636,7 +637,7 @@ namespace sydeLor.Service.ProblemSupport
 			string datePart;
 			string timePart;
 
-			if (tmpMsTime.PieceCount(" ") == 0)
+			if (tmpMsTime.PieceCount(" ") <= 1)
 			{
 				if (tmpMsTime.Piece(" ", 1).Contains("/"))
 				{
