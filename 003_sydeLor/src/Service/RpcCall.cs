@@ -77,7 +77,7 @@ namespace sydeLor.Service
 
                         var fullEntry = nextAdverseData[i];
                         var box = fullEntry.Split('^');
-                        if (box.Length > 2)
+                        if (box.Length > 3)
                         {
                             var sloggies = box[3].Split(';');  //so here is the sympomatoligy index....
                             // Symptoms separated by ';' in the list row are trimmed and joined
@@ -88,7 +88,7 @@ namespace sydeLor.Service
                             signsSymptoms = signsSymptoms.Substring(0, signsSymptoms.Length - 2);
                             // An empty sixth-index field marks the record as active. Any value
                             // there marks it inactive.
-                            status = string.IsNullOrEmpty(box[6]) ? Keys.RecordStatus.Active : Keys.RecordStatus.Inactive;
+                            status = box.Length <= 6 || string.IsNullOrEmpty(box[6]) ? Keys.RecordStatus.Active : Keys.RecordStatus.Inactive;
 
                         }
 
@@ -367,8 +367,8 @@ namespace sydeLor.Service
                                                     // newline and indent, and joins the last list
                                                     // element with '^'. For example, "Mild" followed by
                                                     // "Resolved" gives "Mild^Resolved" in the list.
-                                                    comments += string.IsNullOrEmpty(comments)?"":"\n  " + extraComment;
-                                                    commentsList[commentsList.Count - 1] += string.IsNullOrEmpty(commentsList[commentsList.Count -1])?"":"^" + extraComment;
+                                                    comments += (string.IsNullOrEmpty(comments)?"":"\n  ") + extraComment;
+                                                    commentsList[commentsList.Count - 1] += (string.IsNullOrEmpty(commentsList[commentsList.Count -1])?"":"^") + extraComment;
                                                 }
                                                 break;
                                             default:
@@ -451,7 +451,7 @@ namespace sydeLor.Service
                         var box2 = entry.Split('^');
                         var allergyId = box2[0];
                         var allergyInactivationTimeStamp = "";
-                        if (box2.Length > 5)
+                        if (box2.Length > 6)
                             allergyInactivationTimeStamp = box2[6];
 
                         // Rows whose details give no causative agent are left out of the result.
