@@ -170,7 +170,7 @@ namespace sydeLor.Service
                     var res = RpcClient.CallList("BGOSNLK GETSUB", new object[] { prefix });
 
                     // Holds the first reply line so that the error message below can show it.
-                    result = "[" + res[0] + "]";
+                    result = "[" + res.FirstOrDefault() + "]";
                     foreach (var str in res)
                     {
                         sets.Add(str);
