@@ -24,20 +24,20 @@ namespace sydeLor.Service.Sanity.Allergy
             // refuted in the source document and do not represent *actual* 'no par'
             public const string ActiveEntry = "act/entryRelationship/observation[not(@negationInd='true')]";
             /// <summary>
-            /// The leading // makes XPath search all descendants of the document root, so these
-            /// observations may sit at any depth.
+            /// The leading .// makes XPath search all descendants of the entry, so these
+            /// observations may sit at any depth within it.
             /// </summary>
-            public const string Reaction1 = "//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.9']/value/@displayName";
-            public const string Reaction2 = "//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.9']/text/reference/@value";
-            public const string Reaction3 = "//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.9']/value/originalText/reference/@value";
-            public const string Severity1 = "//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.8']/value/@displayName";
-            public const string Severity2 = "//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.8']/text/reference/@value";
-            public const string Severity3 = "//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.8']/value/originalText/reference/@value";
+            public const string Reaction1 = ".//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.9']/value/@displayName";
+            public const string Reaction2 = ".//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.9']/text/reference/@value";
+            public const string Reaction3 = ".//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.9']/value/originalText/reference/@value";
+            public const string Severity1 = ".//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.8']/value/@displayName";
+            public const string Severity2 = ".//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.8']/text/reference/@value";
+            public const string Severity3 = ".//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.8']/value/originalText/reference/@value";
             /// <summary>
             /// Status is satisfied either by this observation's displayName or by the act's own
             /// statusCode, the two paths given to the Status rule.
             /// </summary>
-            public const string ObsStatus = "//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.28']/value/@displayName";
+            public const string ObsStatus = ".//observation[templateId/@root='2.16.840.1.113883.10.20.22.4.28']/value/@displayName";
             public const string EntryStatus = "act/statusCode/@code";
         }
         protected override string SectionName => "Allergies";
