@@ -82,12 +82,13 @@ namespace sydeLor.Service
             }
             object xmlReturnInfo = null;
             object fetchResult = fetchService.GetImageStream(Patient.Handle.ToString(), imageIen, Keys.FetchService.Xml, ref xmlReturnInfo); 
-            // The return info starts with "0" on failure. Even then the error is shown and the
-            // code goes on to decode fetchResult.
+            // The return info starts with "0" on failure. Then the error is shown and an empty
+            // string is returned.
             if (xmlReturnInfo.ToString().Substring(0, 1) == "0")
             {
                 string errorMsg = "Error retrieving CCDA image (" + VCInit.VCSession().HostDateTime + ") for Patient (" + Patient.Name + ").  Please contact your administrator.";
                 Utility.ShowError(errorMsg, "CIR Error Messages");
+                return "";
             }
             // The stream arrives as a byte array and is read as UTF-8. Trim strips surrounding
             // whitespace so later Contains checks and XML loading see the document start.
@@ -257,7 +258,7 @@ namespace sydeLor.Service
                         responsibleParty = Keys.FetchService.PDFSource;
                     }
                     // IEN is the image IEN with "N" in front. Created is parsed from the list's
-                    // date field using the current culture, and a bad date throws out of the whole
+                    // date field using the invariant culture, and a bad date throws out of the whole
                     // method.
                     _cdaDocumentRecord = new CdaDocumentRecord
                                              {
@@ -267,7 +268,7 @@ namespace sydeLor.Service
                                                  EncounterDate = encounterDate,
                                                  ResponsibleParty = responsibleParty,
                                                  ProviderType = providerType,
-                                                 Created = Convert.ToDateTime(imagedt[1]),
+                                                 Created = Convert.ToDateTime(imagedt[1], CultureInfo.InvariantCulture),
                                                  Source = source,
                                                  Select = false,
                                              };
@@ -523,11 +524,10 @@ namespace sydeLor.Service
                 {
                     if (effectiveTimeNode.Attributes != null)
                         date = effectiveTimeNode.Attributes["value"].Value;
-                    // The date is reformatted as "MM/DD/YYYY" before the length is checked again.
-                    // From 20200102 the 8-digit date gives "01/02/2020", which is 10 characters,
-                    // so the time branch below only runs when the rewritten string is longer than
-                    // 13. In that case the hour and minutes are taken from positions in the
-                    // rewritten text, not from the original digits.
+                    // The date is reformatted as "MM/DD/YYYY". From 20200102 the 8-digit date
+                    // gives "01/02/2020". The time branch below checks the original value, and
+                    // the hour, minutes and seconds are taken from the original digits.
+                    string rawDate = date;
                     if (date.Length > 7)
                     {
                         string Y = date.Substring(0, 4);
@@ -535,11 +535,11 @@ namespace sydeLor.Service
                         string D = date.Substring(6, 2);
                         date = M + "/" + D + "/" + Y;
                     }
-                    if (date.Length > 13)
+                    if (rawDate.Length > 13)
                     {
-                        string H = date.Substring(8, 2);
-                        string N = date.Substring(10, 2);
-                        string S = date.Substring(12, 2);
+                        string H = rawDate.Substring(8, 2);
+                        string N = rawDate.Substring(10, 2);
+                        string S = rawDate.Substring(12, 2);
                         date = date + " " + H + ":" + N + ":" + S;
                     }
                     return XmlSvc.FormatEffectiveTime(date);
