@@ -104,7 +104,7 @@ namespace sydeLor.Service
         /// <summary>
         /// Fetches one image of the current patient by its IEN as XML, then returns its bytes
         /// decoded as UTF-8 and trimmed. Returns "" when the fetch service cannot be found in the
-        /// session.
+        /// session or the fetch fails.
         /// </summary>
         public string GetCdaDocument(string imageIen)
         {
@@ -134,6 +134,7 @@ namespace sydeLor.Service
                     // the fetch failed. The user is told, with the host time and the patient name.
                     string msgError = "Error retrieving CCDA image (" + Context.Session.HostDateTime.ToString() + ") for Patient (" + Context.Patient.Name + ").  Please contact your administrator.";
                     MessageService.ErrorMessage(msgError, "CIR Error Messages");
+                    return "";
                 }
             
                 // First convert the bytes to a String
@@ -177,7 +178,7 @@ namespace sydeLor.Service
             List<XmlNode> xmlTemplateIds = ((XmlNode)xDoc).SelectNodes("/ClinicalDocument/templateId").Cast<XmlNode>().ToList();
             // A templateId with this root gives "1.0" and outranks every other templateId in the
             // document.
-            if (xmlTemplateIds.Any(x => x.Attributes["root"].Value == "2.16.840.1.113883.10.20.1"))
+            if (xmlTemplateIds.Any(x => x.Attributes["root"]?.Value == "2.16.840.1.113883.10.20.1"))
                 version = "1.0";
             else
             {
