@@ -60,6 +60,16 @@ namespace sydeLor.Util
         {
             MessageService.ErrorMessage(
                 $"Error retrieving async RPC ({handle}) for CIR object of type '{typeof(T).FullName}':\n\n({errorCode}) {errorMessage}");
+
+            bool allDone;
+            lock (_requestLookup)
+                allDone = _requestLookup.Remove(handle) && _requestLookup.Count == 0;
+
+            if (allDone)
+            {
+                _onAllCompleted?.Invoke();
+                Dispose();
+            }
         }
 
         private void _handleListAsyncResult(int handle, IList<string> results)
