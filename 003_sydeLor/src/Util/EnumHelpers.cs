@@ -17,11 +17,18 @@ namespace sydeLor.Util
 
             Type enumType = typeof(T);
 
-            if (_lists.ContainsKey(enumType))
+            object cached;
+            bool found;
+            lock (_lists)
+            {
+                found = _lists.TryGetValue(enumType, out cached);
+            }
+
+            if (found)
             {
                 // Later callers share this same list instance, so changing it changes every later
                 // result.
-                result = (IList<T>)_lists[enumType];
+                result = (IList<T>)cached;
             }
             else
             {
