@@ -43,7 +43,7 @@ namespace sydeLor.Util
             foreach (var originalLine in me)
             {
                 var line = originalLine.Trim();
-                if (string.IsNullOrEmpty(originalLine)) continue;
+                if (string.IsNullOrEmpty(line)) continue;
 
                 for (var i = 0; i < keyWithSeparators.Length; i++)
                 {
