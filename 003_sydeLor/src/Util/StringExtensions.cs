@@ -277,8 +277,8 @@ namespace sydeLor.Util
             string result = String.Empty;
             if (string.IsNullOrEmpty(stop)) return result;
             var pos = s.IndexOf(stop, StringComparison.Ordinal);
-            // A match at position 0 is treated as not found, so the whole string is returned.
-            result = (pos > 0) ? s.Substring(0, pos) : s;
+            // When stop is absent, the whole string is returned.
+            result = (pos >= 0) ? s.Substring(0, pos) : s;
             return result;
         }
 
@@ -293,8 +293,8 @@ namespace sydeLor.Util
             string result = String.Empty;
             if (string.IsNullOrEmpty(stop)) return result;
             var pos = s.IndexOf(stop, StringComparison.Ordinal);
-            // When stop is absent, or appears only at position 0, the result is empty.
-            if (pos > 0) result = s.Substring(pos + stop.Length);
+            // When stop is absent, the result is empty.
+            if (pos >= 0) result = s.Substring(pos + stop.Length);
             return result;
         }
     }
