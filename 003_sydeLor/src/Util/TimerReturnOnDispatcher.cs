@@ -20,8 +20,9 @@ namespace sydeLor.Util
             // Start must be called on a thread that has a dispatcher, or the action has nowhere to
             // be marshalled to.
             var timerOnDis = timer.ObserveOnDispatcher();
-            // Calling Start again replaces the previous subscription without disposing it, so the
-            // earlier timer can still fire.
+            // Calling Start again disposes the previous subscription before replacing it.
+            if (_timerSub != null)
+                _timerSub.Dispose();
             _timerSub = timerOnDis.Subscribe(TimerCallback);
         }
 
