@@ -382,7 +382,8 @@ namespace sydeLor.ViewModel {
         /// <summary>
         /// The getter returns the MonthList entry whose Id equals the date's month; a date in March
         /// gives the entry with Id 3. The setter changes only the month and keeps year, day and
-        /// time. If the symptom has no date yet, it first gets the host's current time.
+        /// time; a day past the new month's end becomes its last day. If the symptom has no date
+        /// yet, it first gets the host's current time.
         /// </summary>
         public StringId SelectedPatientSignSymptomDateEnteredMonth {
             get {
@@ -399,7 +400,7 @@ namespace sydeLor.ViewModel {
 
                 SelectedPatientSignSymptomDateEntered = new DateTime(SelectedPatientSignSymptomDateEntered.Value.Year,
                                                                         (int) value.Id,
-                                                                        SelectedPatientSignSymptomDateEntered.Value.Day,
+                                                                        Math.Min(SelectedPatientSignSymptomDateEntered.Value.Day, DateTime.DaysInMonth(SelectedPatientSignSymptomDateEntered.Value.Year, (int) value.Id)),
                                                                         SelectedPatientSignSymptomDateEntered.Value.Hour,
                                                                         SelectedPatientSignSymptomDateEntered.Value.Minute, 
                                                                         SelectedPatientSignSymptomDateEntered.Value.Second,
@@ -409,7 +410,8 @@ namespace sydeLor.ViewModel {
 
         /// <summary>
         /// Works like the month property: the getter falls back to the host's year, and the setter
-        /// replaces only the year while keeping month, day and time.
+        /// replaces only the year while keeping month, day and time (29 February becomes the
+        /// 28th in a year without it).
         /// </summary>
         public int SelectedPatientSignSymptomDateEnteredYear {
             get {
@@ -428,7 +430,7 @@ namespace sydeLor.ViewModel {
 
                 SelectedPatientSignSymptomDateEntered = new DateTime(value,
                                                                         SelectedPatientSignSymptomDateEntered.Value.Month,
-                                                                        SelectedPatientSignSymptomDateEntered.Value.Day,
+                                                                        Math.Min(SelectedPatientSignSymptomDateEntered.Value.Day, DateTime.DaysInMonth(value, SelectedPatientSignSymptomDateEntered.Value.Month)),
                                                                         SelectedPatientSignSymptomDateEntered.Value.Hour,
                                                                         SelectedPatientSignSymptomDateEntered.Value.Minute,
                                                                         SelectedPatientSignSymptomDateEntered.Value.Second,
@@ -577,7 +579,7 @@ namespace sydeLor.ViewModel {
             RPMSAdverseViewModel rpmsAdverseViewModel = null,
             SourceAdverseReactionViewModel sourceAdverseReactionViewModel = null) {
 
-            rpcClient = new RpcClient(_session);
+            rpcClient = new RpcClient(session);
             _session = session;
             _patient = patient;
             _signSearchDelayTimer = new TimerReturnOnDispatcher();
