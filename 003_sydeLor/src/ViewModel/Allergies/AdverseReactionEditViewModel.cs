@@ -541,7 +541,8 @@ namespace sydeLor.ViewModel.Allergies
 
         /// <summary>
         /// The setter rebuilds the date with only the month replaced; for example, day 15 of month
-        /// 3 with month Id 7 becomes day 15 of month 7, same year and time.
+        /// 3 with month Id 7 becomes day 15 of month 7, same year and time; a day past the new
+        /// month's end becomes its last day (31 January with month Id 2 gives 28 or 29 February).
         /// </summary>
         public StringId SelectedPatientSignSymptomDateEnteredMonth
         {
@@ -565,7 +566,8 @@ namespace sydeLor.ViewModel.Allergies
                     SelectedPatientSignSymptomDateEntered = Session.HostDateTime;
 
                 SelectedPatientSignSymptomDateEntered = new DateTime(SelectedPatientSignSymptomDateEntered.Value.Year,
-                    (int) value.Id, SelectedPatientSignSymptomDateEntered.Value.Day,
+                    (int) value.Id, Math.Min(SelectedPatientSignSymptomDateEntered.Value.Day,
+                        DateTime.DaysInMonth(SelectedPatientSignSymptomDateEntered.Value.Year, (int) value.Id)),
                     SelectedPatientSignSymptomDateEntered.Value.Hour, SelectedPatientSignSymptomDateEntered.Value.Minute,
                     SelectedPatientSignSymptomDateEntered.Value.Second,
                     SelectedPatientSignSymptomDateEntered.Value.Millisecond);
@@ -574,7 +576,7 @@ namespace sydeLor.ViewModel.Allergies
 
         /// <summary>
         /// Like the month property, the setter keeps every other part of the date and replaces only
-        /// the year.
+        /// the year (29 February becomes the 28th in a year without it).
         /// </summary>
         public int SelectedPatientSignSymptomDateEnteredYear
         {
@@ -592,7 +594,8 @@ namespace sydeLor.ViewModel.Allergies
                     SelectedPatientSignSymptomDateEntered = Session.HostDateTime;
 
                 SelectedPatientSignSymptomDateEntered = new DateTime(value,
-                    SelectedPatientSignSymptomDateEntered.Value.Month, SelectedPatientSignSymptomDateEntered.Value.Day,
+                    SelectedPatientSignSymptomDateEntered.Value.Month, Math.Min(SelectedPatientSignSymptomDateEntered.Value.Day,
+                        DateTime.DaysInMonth(value, SelectedPatientSignSymptomDateEntered.Value.Month)),
                     SelectedPatientSignSymptomDateEntered.Value.Hour, SelectedPatientSignSymptomDateEntered.Value.Minute,
                     SelectedPatientSignSymptomDateEntered.Value.Second,
                     SelectedPatientSignSymptomDateEntered.Value.Millisecond);
