@@ -48,10 +48,12 @@ namespace sydeLor.ViewModel.Allergies
         {
             if (string.IsNullOrEmpty(CausativeAgent) || string.IsNullOrEmpty(otherCausative))
                 return false;
-            // Splitting on single spaces means a leading space gives an empty first token;
+            // Splitting on spaces skips empty tokens, so leading spaces are ignored;
             // "Penicillin G" and "penicillin V" both reduce to "PENICILLIN" and match.
-            string[] splitCausativeDescription = CausativeAgent.Split(new char[] { ' ' });
-            string[] splitOtherCausative = otherCausative.Split(new char[] { ' ' });
+            string[] splitCausativeDescription = CausativeAgent.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] splitOtherCausative = otherCausative.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (splitCausativeDescription.Length == 0 || splitOtherCausative.Length == 0)
+                return false;
             return splitCausativeDescription[0].ToUpper() == splitOtherCausative[0].ToUpper();
         }
 
