@@ -316,6 +316,7 @@ namespace sydeLor.ViewModel.Allergies
             {
                 _lastModified = value;
                 NotifyPropertyChanged(nameof(LastModified));
+                NotifyPropertyChanged(nameof(LastDate));
             }
         }
 
