@@ -166,7 +166,7 @@ namespace sydeLor.ViewModel.Allergies
         }
 
         /// <summary>
-        /// Adds to mine each trimmed item of other that ContainsI does not find in mine, joined by
+        /// Adds to mine each trimmed item of other that EqualsI matches to no item of mine, joined by
         /// ", " whatever splitOn is. With mine "Rash" and other "Rash, Hives", if "Rash" is found
         /// it is dropped, giving "Rash, Hives". When either side is blank, the other is returned,
         /// with null turned into an empty string.
@@ -178,7 +178,7 @@ namespace sydeLor.ViewModel.Allergies
 
             var otherItems = new List<string>();
             foreach (var x in other.Split(new[] {splitOn}).Select(x => x.Trim()))
-                if (!mine.ContainsI(x))
+                if (!mine.Split(new[] {splitOn}).Any(m => m.Trim().EqualsI(x)))
                     otherItems.Add(x);
 
             return otherItems.Count == 0 ? mine : mine + ", " + string.Join(", ", otherItems);
