@@ -133,7 +133,7 @@ namespace sydeLor.ViewModel.Medications
             {
                 Title = "Order Checking - Source: Veterans Health Administration";
 
-                var dict = new Dictionary<string, int>();
+                var dict = new List<KeyValuePair<string, int>>();
                 var idSet = new HashSet<string>();
                 foreach (var oc in ocList)
                 {
@@ -143,9 +143,9 @@ namespace sydeLor.ViewModel.Medications
                     var checkString = MFunctions.Piece(oc, MFunctions.U, 4);
 
                     // An entry is dropped only when both its priority and its text match an
-                    // earlier one; the text alone keys the sort dictionary.
+                    // earlier one.
                     if (idSet.Add($"{priority}{MFunctions.U}{checkString}"))
-                        dict.Add(checkString, priority);
+                        dict.Add(new KeyValuePair<string, int>(checkString, priority));
                 }
 
                 // OrderBy is stable, so equal priorities keep their input order. For priorities 2,
