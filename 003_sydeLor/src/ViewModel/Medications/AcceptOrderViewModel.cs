@@ -184,7 +184,7 @@ namespace sydeLor.ViewModel.Medications
 			{
 				Title = "Order Checking - Source: Veterans Health Administration";
 				
-				var sortDict = new Dictionary<string, int>();
+				var sortDict = new List<KeyValuePair<string, int>>();
 				var addedItems = new HashSet<string>();
 
 				foreach (var item in ocList)
@@ -196,7 +196,7 @@ namespace sydeLor.ViewModel.Medications
 					// The HashSet key joins ien and name, so the same name under two iens is two
 					// distinct keys.
 					if (addedItems.Add(ien + MFunctions.U + name))
-						sortDict.Add(name, ien);
+						sortDict.Add(new KeyValuePair<string, int>(name, ien));
 				}
 
 				IOrderedEnumerable<KeyValuePair<string, int>> sortedPairs;
