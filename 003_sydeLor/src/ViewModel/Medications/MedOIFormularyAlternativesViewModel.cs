@@ -206,7 +206,7 @@ namespace sydeLor.ViewModel.Medications
 			else
 			{
 				//add sorted list to dictionary
-				var sortDict = new Dictionary<string, int>();
+				var sortDict = new List<KeyValuePair<string, int>>();
 				var addedItems = new HashSet<string>();
 				foreach (var item in list)
 				{
@@ -218,7 +218,7 @@ namespace sydeLor.ViewModel.Medications
 					// entries (30, B), (10, A) and (30, B) give A then B, or B then A when
 					// invertSort is set.
 					if (addedItems.Add(ien + MFunctions.U + name))
-						sortDict.Add(name, ien);
+						sortDict.Add(new KeyValuePair<string, int>(name, ien));
 				}
 
 				IOrderedEnumerable<KeyValuePair<string, int>> sortedPairs;
