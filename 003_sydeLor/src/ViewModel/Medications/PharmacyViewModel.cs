@@ -43,6 +43,7 @@ namespace sydeLor.ViewModel.Medications
             set
             {
                 _pharmacy = value;
+                _serviceLevels = null;
                 NotifyPropertyChanged("Pharmacy");
             }
         }
@@ -57,7 +58,8 @@ namespace sydeLor.ViewModel.Medications
         {
             get
             {
-                // Built on first read and cached in _serviceLevels for later reads.
+                // Built on first read and cached in _serviceLevels for later reads, until the
+                // model is replaced or cloned.
                 if (_serviceLevels == null && Pharmacy != null)
                 {
                     var strings = AllServiceLevels
@@ -212,6 +214,7 @@ namespace sydeLor.ViewModel.Medications
                 if (Pharmacy == null)
                     Pharmacy = new PharmacyModel();
                 Pharmacy.Clone(source.Pharmacy);
+                _serviceLevels = null;
             }
         }
     }
