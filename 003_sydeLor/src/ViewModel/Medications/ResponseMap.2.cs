@@ -365,17 +365,13 @@ namespace sydeLor.ViewModel.Medications
                 }
                 else
                 {
-                    // This branch runs only when str has no space, so it can never equal " PRN". A
-                    // schedule of just "PRN" therefore goes through Schedule.Get as the schedule
-                    // name.
-                    if (str == " PRN")
+                    // This branch runs only when str has no space. A schedule of just "PRN" sets
+                    // the PRN flag and keeps "PRN" as the schedule name, which saves back as "PRN".
+                    if (str == "PRN")
                     {
                         prnInd = "PRN";
                     }
-                    else
-                    {
-                        strVal = str;
-                    }
+                    strVal = str;
                 }
                 var schedule = Schedule.Get(strVal);
                 step.Schedule = schedule;
@@ -472,9 +468,8 @@ namespace sydeLor.ViewModel.Medications
             {
                 var daid = MFunctions.Piece(check, MFunctions.U, 1);
                 var type = MFunctions.Piece(check, MFunctions.U, 2);
-                // Removes every "daid^" occurrence, not only the first. The remaining text still
-                // starts with the type piece.
-                var text = check.Replace(daid + MFunctions.U, "");
+                // Removes only the leading "daid^". The remaining text starts with the type piece.
+                var text = check.StartsWith(daid + MFunctions.U, StringComparison.Ordinal) ? check.Substring((daid + MFunctions.U).Length) : check;
                 multis.Add(string.Format(NVP_FSTR, MFunctions.BuildSubscript(new object[] {"ORCHECK", daid, type, i}), text));
                 i++;
             }
