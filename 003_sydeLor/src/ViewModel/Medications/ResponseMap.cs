@@ -600,7 +600,7 @@ namespace sydeLor.ViewModel.Medications
                 // A value with a space is split into a name and a PRN token: "Q6H PRN" gives name
                 // "Q6H" and IsPRN true, and " PRN" gives an empty name with IsPRN true. Tokens
                 // after the second are dropped. A value with no space, such as "BID", is taken
-                // whole as the name.
+                // whole as the name; "PRN" alone also sets IsPRN.
                 if (scheValue.Contains(' '))
                 {
                     string[] sp = scheValue.Split(new char[] { ' ' });
@@ -609,10 +609,9 @@ namespace sydeLor.ViewModel.Medications
                 }
                 else
                 {
-                    if (scheValue == " PRN")
+                    if (scheValue == "PRN")
                         prn = "PRN";
-                    else
-                        scheName = scheValue;
+                    scheName = scheValue;
                 }
 
                 // The expansion falls back to the raw display value when Schedule.Get returns a
@@ -719,7 +718,7 @@ namespace sydeLor.ViewModel.Medications
                 // 1). CheckIndex numbers the checks 1, 2, 3 across the whole list, not per key.
                 string checkKey = MFunctions.Piece(s, MFunctions.U, 1);
                 string checkValue2 = MFunctions.Piece(s, MFunctions.U, 2);
-                string checkData = s.Replace(checkKey + MFunctions.U, "");
+                string checkData = s.StartsWith(checkKey + MFunctions.U, StringComparison.Ordinal) ? s.Substring((checkKey + MFunctions.U).Length) : s;
                 multis.Add(string.Format(NVP_FSTR, MFunctions.BuildSubscript("ORCHECK", checkKey, checkValue2, checkIndex), checkData));
                 checkIndex++;
             }
