@@ -61,9 +61,9 @@ namespace sydeLor.ViewModel.PickList
         public bool IsClosing { get; private set; }
         public ICommand CloseCommand => GetCommand("CloseCommand", _ => CloseCallback(null));
         /// <summary>
-        /// The Save check reads Problem.SNOMEDConceptID, so Problem must be set before the command
-        /// is queried. A null or empty concept ID disables Save.
+        /// The Save check reads Problem.SNOMEDConceptID. A null Problem or a null or empty
+        /// concept ID disables Save.
         /// </summary>
-        public ICommand SaveCommand => GetCommand("SaveCommand", _ => CloseCallback(Problem), _ => !string.IsNullOrEmpty(Problem.SNOMEDConceptID));
+        public ICommand SaveCommand => GetCommand("SaveCommand", _ => CloseCallback(Problem), _ => !string.IsNullOrEmpty(Problem?.SNOMEDConceptID));
     }
 }
