@@ -44,7 +44,7 @@ namespace sydeLor.ViewModel.PickList
                             dlg.Context = context;
                             // Assigned before ShowDialog because ShowDialog blocks until the
                             // window closes.
-                            context.CloseCallback = delegate(ProblemRecord pr)
+                            context.CloseCallback = pr =>
                                                         {
                                                             dlg.Close();
                                                             if (pr != null)
@@ -424,13 +424,16 @@ namespace sydeLor.ViewModel.PickList
             string res = svc.ExecuteSubList(sql, "");
             string[] _res = res.Split('^');
             // Fields are copied only when both ids are present. A reply with fewer than four parts
-            // throws IndexOutOfRangeException, which the add command catches and reports.
+            // throws IndexOutOfRangeException before any field is copied, which the add command
+            // catches and reports.
             if (_res[0] != "" && _res[1] != "")
             {
+                var desc = _res[2];
+                var icd = _res[3];
                 SNOMEDDescID = _res[0];
                 SNOMEDConceptID = _res[1];
-                SNOMEDCTDesc = _res[2];
-                ICD = _res[3];
+                SNOMEDCTDesc = desc;
+                ICD = icd;
                 NotifyPropertyChanged("AsthmaClassifications");
             }
             // Raised even when nothing was copied, so views bound to Problem always re-read it.
