@@ -125,8 +125,8 @@ namespace sydeLor.ViewModel.PickList
         /// Splits the service result on '^' into description ID, concept ID, description and ICD.
         /// For example, "D1^C1^Term^X1" sets the four properties in that order. Nothing is written
         /// when either of the first two fields is empty. A result without a caret throws at
-        /// inputline[1]. With two or three fields, the first assignments stay in place when the
-        /// index error reaches the caller.
+        /// inputline[1]. With two or three fields, the index error reaches the caller before
+        /// any property is written.
         /// </summary>
         private void GetSNOMEDCT()
         {
@@ -135,10 +135,12 @@ namespace sydeLor.ViewModel.PickList
             string[] inputline = result.Split('^');
             if (inputline[0] != "" && inputline[1] != "")
             {
+                string description = inputline[2];
+                string icd = inputline[3];
                 SNOMEDDescID = inputline[0];
                 SNOMEDConceptID = inputline[1];
-                SNOMEDCTDesc = inputline[2];
-                ICD = inputline[3];
+                SNOMEDCTDesc = description;
+                ICD = icd;
             }
             // Raised after every lookup, even when nothing was written, so bindings on Problem
             // refresh.
