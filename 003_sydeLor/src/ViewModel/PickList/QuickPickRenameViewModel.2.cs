@@ -60,7 +60,7 @@ namespace sydeLor.ViewModel.PickList
                             CloseCallback(Problem);
                         }
                     },
-                        _ => !string.IsNullOrEmpty(Problem.SNOMEDConceptID));
+                        _ => Problem != null && !string.IsNullOrEmpty(Problem.SNOMEDConceptID));
             }
         }
 
