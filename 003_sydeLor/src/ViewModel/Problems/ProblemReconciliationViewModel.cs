@@ -524,7 +524,7 @@ namespace sydeLor.ViewModel.Problems
                             // A captured record with concept "X" marked Changed, meeting a fresh
                             // entry with concept "X", passes only its action codes to that entry;
                             // its edited field values are not copied.
-                            ReconciledProblemRecord cRec = ReconciledItems.FirstOrDefault(p => p.RPMSRecord != null && p.RPMSRecord.SNOMEDConceptID == rec.Problem.SNOMEDConceptID);
+                            ReconciledProblemRecord cRec = ReconciledItems.FirstOrDefault(p => p.RPMSRecord != null && (!string.IsNullOrEmpty(rec.Problem.SNOMEDConceptID) ? p.RPMSRecord.SNOMEDConceptID == rec.Problem.SNOMEDConceptID : !string.IsNullOrEmpty(rec.Problem.IEN) && p.RPMSRecord.IEN == rec.Problem.IEN));
                             if (cRec == null)
                             {
                                 // A captured record without a fresh match is re-added detached,
@@ -673,7 +673,7 @@ namespace sydeLor.ViewModel.Problems
         /// </summary>
         private bool IsSNOMEDConceptIDDuplicate(string newConceptID, string problemIEN)
         {
-            if (newConceptID == "" || !(this.RpmsItems.Where(p => p.IEN != problemIEN).Any(p => p.SNOMEDConceptID == newConceptID)))
+            if (string.IsNullOrEmpty(newConceptID) || !(this.RpmsItems.Where(p => p.IEN != problemIEN).Any(p => p.SNOMEDConceptID == newConceptID)))
                 return false;
 
             // The record named in the message is the first in RpmsItems with that concept.
