@@ -20,9 +20,9 @@ namespace sydeLor.ViewModel.Problems
         public string Term
         {
             get { return QualRecord.Term; }
-            // Setting Term raises a change notice for IsSelected, not for Term, so a view bound to
-            // Term is not told of the new value.
-            set { QualRecord.Term = value; NotifyPropertyChanged("IsSelected"); }
+            // Setting Term raises a change notice for Term, so a view bound to
+            // Term is told of the new value.
+            set { QualRecord.Term = value; NotifyPropertyChanged("Term"); }
         }
 
         public string Type
