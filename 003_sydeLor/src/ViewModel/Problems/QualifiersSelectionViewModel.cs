@@ -117,7 +117,7 @@ namespace sydeLor.ViewModel.Problems {
             var qualifierRecord = e.Item as QualifierRecord;
             if (qualifierRecord == null)
                 e.Accepted = false;
-            else if (qualifierRecord.Term != null && !qualifierRecord.Term.Contains(this.SearchFilter))
+            else if (qualifierRecord.Term != null && !qualifierRecord.Term.Contains(this.SearchFilter ?? string.Empty))
                 e.Accepted = false;
         }
     }
