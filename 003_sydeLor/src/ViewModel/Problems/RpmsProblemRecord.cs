@@ -918,9 +918,9 @@ namespace sydeLor.ViewModel.Problems
  record.IsInpatientDx ? "1" : "0",
  record.Laterality?.Contains("261665006") == false ? record.Laterality : "");
             // The A row is written only when an asthma classification object exists and either its
-            // Classification is non-empty or AsthmaControl is not the empty string. Its fields are
+            // Classification is non-empty or AsthmaControl is non-empty. Its fields are
             // classification, control and VAsthmaIEN, in that order.
-            if (record.AsthmaClassification != null && (!string.IsNullOrEmpty(record.AsthmaClassification.Classification) || record.AsthmaControl != ""))
+            if (record.AsthmaClassification != null && (!string.IsNullOrEmpty(record.AsthmaClassification.Classification) || !string.IsNullOrEmpty(record.AsthmaControl)))
             {
                 AddRecRow(returnList,
                     "A",
@@ -991,7 +991,7 @@ namespace sydeLor.ViewModel.Problems
         /// <summary>
         /// Maps display labels to current values, in insertion order. Every value except Last Edit
         /// comes from a property whose setter, or for ProblemText whose inputs' setters, call
-        /// _raiseDetailTextChanged; Last Edit is formatted here directly from LastEdit.
+        /// _raiseDetailTextChanged; Last Edit comes from LastDateText, which reads LastEdit.
         /// </summary>
         protected override Dictionary<string, string> GetRowDetailMap()
         {
@@ -1004,7 +1004,7 @@ namespace sydeLor.ViewModel.Problems
                 ["Status:"] = StatusText,
                 ["Description:"] = SNOMEDDesc,
                 ["Onset:"] = OnsetText,
-                ["Last Edit:"] = LastEdit.ToShortDateString(),
+                ["Last Edit:"] = LastDateText,
                 ["Recorded By:"] = EnteredBy,
                 ["Concept Code:"] = SNOMEDConceptID,
                 ["Desc Code:"] = SNOMEDDescID,
