@@ -200,8 +200,8 @@ namespace sydeLor.ViewModel.Problems {
         }
         /// <summary>
         /// Each key is a display label and each value is read from the current properties, so
-        /// values can be null. ProblemText and SNOMEDConceptID come from ProblemBase, and both the
-        /// onset and active-period labels draw on OnsetText.
+        /// values can be null. ProblemText and SNOMEDConceptID come from ProblemBase, the onset
+        /// label draws on OnsetText and the active-period label draws on LastDateText.
         /// </summary>
         protected override Dictionary<string, string> GetRowDetailMap() {
             return new Dictionary<string, string>
@@ -211,7 +211,7 @@ namespace sydeLor.ViewModel.Problems {
                 {"Status:",         StatusText},
                 {"Symptom:",        Symptom},
                 {"Onset:",          OnsetText},
-                {"Active Period:",  OnsetText},
+                {"Active Period:",  LastDateText},
                 {"Concept Code:",   SNOMEDConceptID},
                 {"Code System:",    CodeSystemName},
                 {"Source:",         Source},
