@@ -31,9 +31,10 @@ namespace sydeLor.ViewModel
         public String Term
         {
             get { return QualRecord.Term; }
-            // Raises the IsSelected notification, so bindings on IsSelected re-read after a term
-            // edit.
+            // Raises the Term and IsSelected notifications, so bindings on either re-read after a
+            // term edit.
             set { QualRecord.Term = value;
+            NotifyPropertyChanged("Term");
             NotifyPropertyChanged("IsSelected");
             }
         }
