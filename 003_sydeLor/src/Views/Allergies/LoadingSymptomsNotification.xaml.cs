@@ -19,6 +19,7 @@ namespace sydeLor.Views.Allergies
             this.Loaded += LoadingSymptomsNotification_Loaded;
 
             AllergyRpcCalls.OnSignsAndSymptomsUpdated += AllergyRpcCalls_OnSignsAndSymptomsUpdated;
+            this.Closed += (s, args) => AllergyRpcCalls.OnSignsAndSymptomsUpdated -= AllergyRpcCalls_OnSignsAndSymptomsUpdated;
         }
 
         private void AllergyRpcCalls_OnSignsAndSymptomsUpdated(object sender, SignsSymptomsUpdatedEventArgs e)
