@@ -242,6 +242,7 @@ namespace sydeLor.Views.Controls
             this._pauseResizeHandling = true;
 
             _recalculateText();
+            txtDetails.Text = _buildRowDetails(_vm.RowDetailMap, this._lastCharsBeforeWrap);
 
             this._pauseResizeHandling = false;
         }
