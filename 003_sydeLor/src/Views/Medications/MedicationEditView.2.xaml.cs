@@ -27,7 +27,9 @@ namespace sydeLor.Views.Medications
         /// </summary>
         private void SIGViewer_Scroll(object sender, ScrollEventArgs e)
         {
-            _viewModel.HasSeenItAll = e.ScrollEventType == ScrollEventType.Last;
+            var scrollBar = e.OriginalSource as ScrollBar;
+            _viewModel.HasSeenItAll = e.ScrollEventType == ScrollEventType.Last
+                || (scrollBar != null && e.NewValue >= scrollBar.Maximum);
         }
     }
 }
