@@ -82,7 +82,7 @@ namespace sydeLor.Views.Medications
             {
                 // On deletion the text is not extended, because that would put back the characters
                 // just removed; only an exact match is shown and scrolled to.
-                var exactCaseInsensitiveMatch = getVmItems().FirstOrDefault(x => getItemName(x).EqualsI(tb.Text));
+                var exactCaseInsensitiveMatch = (getVmItems() ?? Enumerable.Empty<T>()).FirstOrDefault(x => getItemName(x).EqualsI(tb.Text));
                 if (exactCaseInsensitiveMatch != null)
                 {
                     // The match is the same length as the typed text, so this only swaps in the
@@ -222,9 +222,11 @@ namespace sydeLor.Views.Medications
 
         private void SIGViewer_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs e)
         {
-            // True only for a scroll event of type Last; any other scroll event resets it to
-            // false.
-            _viewModel.HasSeenItAll = e.ScrollEventType == System.Windows.Controls.Primitives.ScrollEventType.Last;
+            // True for a scroll event of type Last or one that reaches the bar's maximum; any other
+            // scroll event resets it to false.
+            var scrollBar = e.OriginalSource as System.Windows.Controls.Primitives.ScrollBar;
+            _viewModel.HasSeenItAll = e.ScrollEventType == System.Windows.Controls.Primitives.ScrollEventType.Last
+                || (scrollBar != null && e.NewValue >= scrollBar.Maximum);
         }
 
         private void txtDosageOP_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -241,7 +243,7 @@ namespace sydeLor.Views.Medications
         {
             var tb = (TextBox) sender;
             // Whatever FindOrAddDoseByName returns for the typed text becomes the dose.
-            _viewModel.Medication.Dosage = _viewModel.FindOrAddDoseByName(tb.Text);
+            if (_viewModel?.Medication != null) _viewModel.Medication.Dosage = _viewModel.FindOrAddDoseByName(tb.Text);
         }
 
         private void txtMedDosageOP_OnPaste(object sender, DataObjectPastingEventArgs e)
@@ -262,7 +264,7 @@ namespace sydeLor.Views.Medications
         private void txtMedDosageOU_LostFocus(object sender, RoutedEventArgs e)
         {
             var tb = (TextBox) sender;
-            _viewModel.Medication.Dosage = _viewModel.FindOrAddDoseByName(tb.Text);
+            if (_viewModel?.Medication != null) _viewModel.Medication.Dosage = _viewModel.FindOrAddDoseByName(tb.Text);
         }
 
         private void txtMedDosageOU_TextChanged(object sender, TextChangedEventArgs e)
