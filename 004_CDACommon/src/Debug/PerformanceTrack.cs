@@ -109,6 +109,8 @@ namespace CDACommon.Debug
         private static TrackingToken Track(string location, string trackId)
         {
             PerformanceTrack track = null;
+            lock (Tracks)
+            {
             if(!Tracks.TryGetValue(trackId, out track)) {
                 track = new PerformanceTrack(trackId);
                 Tracks.Add(trackId, track);
@@ -133,6 +135,7 @@ namespace CDACommon.Debug
                     track = new PerformanceTrack(trackId);
                     Tracks.Add(trackId, track);
                 }
+            }
             }
             var result = track.OpenToken(location);
 
@@ -275,10 +278,13 @@ namespace CDACommon.Debug
 			{
 				foreach (var tracks in AllThreadTracks)
 				{
-					foreach (var track in tracks.Values.Where(x => x.IsClosed))
-						result.Add(track);
-					if (clearCompleted) 
-						ClearCompleted(tracks);
+					lock (tracks)
+					{
+						foreach (var track in tracks.Values.Where(x => x.IsClosed))
+							result.Add(track);
+						if (clearCompleted) 
+							ClearCompleted(tracks);
+					}
 				}
 			}
 			return result;
