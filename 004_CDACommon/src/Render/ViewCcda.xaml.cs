@@ -7,6 +7,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -86,7 +87,15 @@ namespace CDACommon.Render
 			(
 				() =>
 				{
-					var rendered = Renderer.Render(XmlContents, Sections);
+					string rendered;
+					try
+					{
+						rendered = Renderer.Render(XmlContents, Sections);
+					}
+					catch (Exception ex)
+					{
+						rendered = "<!DOCTYPE html><html><body><p>" + WebUtility.HtmlEncode(ex.Message) + "</p></body></html>";
+					}
 					rendered = rendered.Replace("�", "&nbsp;");
 					// The WebBrowser and status bar belong to the UI thread, so both are updated
 					// inside Dispatcher.Invoke.
