@@ -131,33 +131,40 @@ namespace CDACommon.Service.Message
 
         private void IoThread_Loop()
         {
-            EnsureLogDir();
-
-            var logLoc = LogLocation;
-
-            // FileShare.Read lets other programs read the log while this thread writes to it.
-            // Because the file name is unique, OpenOrCreate normally starts a new file.
-            using (var fs = File.Open(logLoc, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+            try
             {
-                while (!Closing)
+                EnsureLogDir();
+
+                var logLoc = LogLocation;
+
+                // FileShare.Read lets other programs read the log while this thread writes to it.
+                // Because the file name is unique, OpenOrCreate normally starts a new file.
+                using (var fs = File.Open(logLoc, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
                 {
-                    Thread.Sleep(IO_LOOP_DELAY);
-                    if (MessageQueue.IsEmpty)
-                        continue;
-
-                    // All queued entries are written in one pass, with a single flush afterwards.
-                    while (!MessageQueue.IsEmpty)
+                    while (!Closing || !MessageQueue.IsEmpty)
                     {
-                        string text;
-                        // Only this thread dequeues, so TryDequeue normally succeeds after the
-                        // IsEmpty check.
-                        if (!MessageQueue.TryDequeue(out text)) continue;
-                        var encoded = System.Text.Encoding.UTF8.GetBytes(text);
-                        fs.Write(encoded, 0, encoded.Length);
-                    }
+                        Thread.Sleep(IO_LOOP_DELAY);
+                        if (MessageQueue.IsEmpty)
+                            continue;
 
-                    fs.Flush();
+                        // All queued entries are written in one pass, with a single flush afterwards.
+                        while (!MessageQueue.IsEmpty)
+                        {
+                            string text;
+                            // Only this thread dequeues, so TryDequeue normally succeeds after the
+                            // IsEmpty check.
+                            if (!MessageQueue.TryDequeue(out text)) continue;
+                            var encoded = System.Text.Encoding.UTF8.GetBytes(text);
+                            fs.Write(encoded, 0, encoded.Length);
+                        }
+
+                        fs.Flush();
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                // The log cannot be written; the writer stops without taking the application down.
             }
         }
 
@@ -216,8 +223,8 @@ namespace CDACommon.Service.Message
         ~DebugLogService() { Dispose(); }
         public void Dispose()
         {
-            // The writer leaves its loop at the next check of this flag, after any pass in
-            // progress finishes, and then closes the file. Join blocks until that happens.
+            // The writer leaves its loop once this flag is set and the queue is empty, writing
+            // what is still queued, and then closes the file. Join blocks until that happens.
             Closing = true;
             if (IoThread != null && IoThread.IsAlive)
             {
