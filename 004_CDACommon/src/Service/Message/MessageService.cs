@@ -134,7 +134,7 @@ namespace CDACommon.Service.Message
 			if (ctor == null) throw new ArgumentException("The IMessageService type specified (" + type.Name + ") does not have a parameterless constructor");
 
 			// Even though we already made sure we receive (T) as type param, static analysis can't verify
-			var service = (T) ctor.Invoke(null);
+			var service = (T) ctor.Invoke(ctor.GetParameters().Select(p => Type.Missing).ToArray());
 			return service;
 		}
 
