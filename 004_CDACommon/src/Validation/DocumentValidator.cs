@@ -28,6 +28,8 @@ namespace CDACommon.Validation
         /// </summary>
         private static Thread _validationThread;
 
+        private static readonly object _threadLock = new object();
+
         private const Int32 loopSleepInterval = 100; // 100 ms
 
         private class QueueItem
@@ -50,8 +52,6 @@ namespace CDACommon.Validation
         /// rejected.
         /// </summary>
         public static void QueueValidation(ICdaDocument doc, SynchronizationContext context, System.Action<ValidationReport> validated) {
-            EnsureSetup();
-
             string version = doc.DocumentVersion;
             // Example: Class "CCDA" with version "2.1" or "1.1" is queued. Version "2.0", or any
             // other class, is rejected. Both comparisons are exact and case-sensitive.
@@ -67,6 +67,7 @@ namespace CDACommon.Validation
             }
 
             _queue.Enqueue(new QueueItem(doc, context, validated));
+            EnsureSetup();
         }
 
         /// <summary>
@@ -78,12 +79,14 @@ namespace CDACommon.Validation
         }
 
         private static void EnsureSetup() {
+            lock (_threadLock) {
             if (_validationThread == null || !_validationThread.IsAlive) {
                 _validationThread = new Thread(ValidationLoop);
                 _validationThread.Name = "C-CDA Document Validation Thread";
                 // Marked as a background thread so it does not keep the process alive at exit.
                 _validationThread.IsBackground = true;
                 _validationThread.Start();
+            }
             }
         }
 
@@ -93,11 +96,18 @@ namespace CDACommon.Validation
                 // before its first look at the queue, and each item waits at least that long.
                 Thread.Sleep(loopSleepInterval);
 
-                // An empty queue ends the loop and the thread. EnsureSetup sees the dead thread
+                // An empty queue ends the loop and the thread. EnsureSetup sees no thread
                 // and starts another on the next queued document.
-                if (!_queue.TryDequeue(out QueueItem item))
-                    return;
+                QueueItem item;
+                lock (_threadLock) {
+                    if (!_queue.TryDequeue(out item)) {
+                        _validationThread = null;
+                        return;
+                    }
+                }
 
+                ValidationReport validationReport = null;
+                try {
                 var validator = new SchematronValidator();
 
                 // The XML string is encoded as UTF-8 bytes and wrapped in a stream for the
@@ -107,7 +117,11 @@ namespace CDACommon.Validation
 
                 string report = validator.Validate(ms, item.Doc.DocumentVersion);
 
-                var validationReport = new ValidationReport(item.Doc, report);
+                validationReport = new ValidationReport(item.Doc, report);
+                } catch (Exception) {
+                    // The document could not be validated, so the callback receives a null ValidationReport.
+                    validationReport = null;
+                }
 
                 // Send blocks this thread until the callback finishes on the caller's context, so
                 // items are reported one at a time in queue order.
