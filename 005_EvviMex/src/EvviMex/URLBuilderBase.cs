@@ -144,7 +144,7 @@ namespace EvviMex
             string retval = "";
             if (!string.IsNullOrEmpty(m_sCode))
             {
-                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.12&mainSearchCriteria.v.c=" + m_sCode + "&";
+                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.12&mainSearchCriteria.v.c=" + HttpUtility.UrlEncode(m_sCode) + "&";
             }
             else
             {
@@ -163,7 +163,7 @@ namespace EvviMex
             }
             else if (!string.IsNullOrEmpty(m_sCode))
             {
-                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.103&mainSearchCriteria.v.c=" + m_sCode + "&";
+                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.103&mainSearchCriteria.v.c=" + HttpUtility.UrlEncode(m_sCode) + "&";
             }
             else
             {
@@ -182,7 +182,7 @@ namespace EvviMex
             }
             else if (!string.IsNullOrEmpty(m_sCode))
             {
-                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.3&mainSearchCriteria.v.c=" + m_sCode + "&";
+                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.3&mainSearchCriteria.v.c=" + HttpUtility.UrlEncode(m_sCode) + "&";
             }
             else
             {
@@ -234,7 +234,7 @@ namespace EvviMex
             }
             else if (!string.IsNullOrEmpty(m_sCode))
             {
-                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.69&mainSearchCriteria.v.c=" + m_sCode + "&";
+                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.69&mainSearchCriteria.v.c=" + HttpUtility.UrlEncode(m_sCode) + "&";
             }
             
             return retval;
@@ -264,10 +264,12 @@ namespace EvviMex
 
             string retval = "";
             char[] delimiters = new char[] { ' ', ',', '.', ';', '[', ']', '(', ')' };
-            string[] arr_words = data.Split(delimiters);
+            string[] arr_words = data.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
             List<matchRecType> matches;
             var service = new DBManagerService();
 
+            try
+            {
             if (arr_words.Length > 0)
             {
                 matches = new List<matchRecType>();
@@ -279,7 +281,7 @@ namespace EvviMex
                     foreach (RxConcept rxRec in rxGrp.rxConcept)
                     {
                         matchRecType testRec = new matchRecType(grpCount, cncpCount);
-                        string[] rec_words = rxRec.STR.Split(delimiters);
+                        string[] rec_words = rxRec.STR.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
                         if (rec_words.Length > 0)
                         {
                             foreach (string inWord in arr_words)
@@ -322,6 +324,11 @@ namespace EvviMex
                 service.close();
                 service = null; 
             }
+            }
+            finally
+            {
+                if (service != null) service.close();
+            }
 
             return retval;
         }
@@ -331,7 +338,7 @@ namespace EvviMex
             string retval = "";
             if (!string.IsNullOrEmpty(m_sCode))
             {
-                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.96&mainSearchCriteria.v.c=" + m_sCode + "&";
+                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.6.96&mainSearchCriteria.v.c=" + HttpUtility.UrlEncode(m_sCode) + "&";
             }
             else
             {
@@ -346,7 +353,7 @@ namespace EvviMex
             string retval = "";
             if (!string.IsNullOrEmpty(m_sText))
             {
-                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.11.76&mainSearchCriteria.v.dn=" + m_sText + "&";
+                retval = "mainSearchCriteria.v.cs=2.16.840.1.113883.11.76&mainSearchCriteria.v.dn=" + HttpUtility.UrlEncode(m_sText) + "&";
             }
 
             return retval;
@@ -418,7 +425,7 @@ namespace EvviMex
                             }
                             m_sName = m_sName.TrimStart(star);
                             m_sName = m_sName.TrimEnd(skips);
-                            m_sName = m_sName.Replace(" ", "+");
+                            m_sName = HttpUtility.UrlEncode(m_sName);
                             break;
                         case "TEXT":
                             m_sText = tagVal.Trim();
