@@ -63,7 +63,7 @@ namespace EvviMex
                 return;
             }
 
-            System.Diagnostics.Process.Start(this.Sites[cboSite.SelectedIndex].URL + this.txtSearch.Text);
+            System.Diagnostics.Process.Start(this.Sites[cboSite.SelectedIndex].URL + Uri.EscapeDataString(this.txtSearch.Text));
         }
     }
 }
