@@ -374,7 +374,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 						sCode = sValue;
 						// The act codes ASH and CSH are never offered in the self-destructive act
 						// list.
-						if ((sCode != "ASH") && (sCode != "CSH"))
+						if ((sCode != Utility.GetCodeValue(this.SuiLib.SuicideCodeSets.ActCodes, "ASH")) && (sCode != Utility.GetCodeValue(this.SuiLib.SuicideCodeSets.ActCodes, "CSH")))
 						{
 							this.cboSelfDestructiveAct.Items.Add(sValue);
 						}
