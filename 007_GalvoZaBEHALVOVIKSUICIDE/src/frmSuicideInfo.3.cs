@@ -15,6 +15,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 		private bool ValidData()
 		{
 			String strErrorTitle = "Validation Error";
+			int intGrade;
 			try
 			{
                 if (cdsProvider.Text.Trim() == "")
@@ -39,7 +40,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 						txtEduOther.Focus();
 						return false;
 					}
-					else if ((! MSC.VC.Common.Utility.IsNumeric(txtEduOther.Text)) || Convert.ToInt32(txtEduOther.Text) < 1 || Convert.ToInt32(txtEduOther.Text) > 11)
+					else if ((! MSC.VC.Common.Utility.IsNumeric(txtEduOther.Text)) || !int.TryParse(txtEduOther.Text, out intGrade) || intGrade < 1 || intGrade > 11)
 					{
 						System.Windows.Forms.MessageBox.Show("Highest grade completed must be a numeric value between 1 and 11", strErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 						txtEduOther.Focus();
@@ -434,14 +435,15 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 
                     strIEN = objFile.get_IENS("MethodOverdosed");
                     // When the value count is positive but no IENs are returned, both overdose
-                    // arrays stay allocated with every element null, and the method returns true
-                    // at once.
+                    // arrays stay allocated with every element null.
                     if (strIEN == null || strIEN.Trim() == "")
                     {
-                        return true;
+                        strContribFact = new StringCollection();
                     }
-
-                    strContribFact = MSC.VC.Common.Utility.ParseData(strIEN, "^", CRLF, false);
+                    else
+                    {
+                        strContribFact = MSC.VC.Common.Utility.ParseData(strIEN, "^", CRLF, false);
+                    }
 
                     for (i = 0; i <= (strContribFact.Count - 1); i++)
                     {
