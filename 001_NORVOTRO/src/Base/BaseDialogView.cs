@@ -91,7 +91,7 @@ namespace NORVOTRO.Base
 
         void CloseCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Close();
+            base.Close();
         }
 
         bool DialogCanClose()
