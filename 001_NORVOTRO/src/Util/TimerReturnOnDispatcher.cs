@@ -13,6 +13,7 @@ namespace NORVOTRO.Util {
         /// One-shot timer: it fires once after interval, on the calling thread's dispatcher.
         /// </summary>
         public void Start (TimeSpan interval, Action action) {
+            if (_timerSub != null) _timerSub.Dispose ();
             _isEnabled = true;
             _action = action;
             var observable = Observable.Timer (interval).ObserveOnDispatcher ();
