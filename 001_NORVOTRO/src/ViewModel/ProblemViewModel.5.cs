@@ -70,18 +70,17 @@ namespace NORVOTRO.ViewModel
                 {
                     try
                     {
-                        // The copies built here are never passed on; the check-marks and the
-                        // dialog both work on FindingSites itself, so a cancelled dialog can still
-                        // leave edits to those records behind.
+                        // The check-marks and the dialog work on copies of FindingSites, so a
+                        // cancelled dialog leaves those records as they were.
                         var qualifierRecords = new List<QualifierRecord>(FindingSites.Count);
                         FindingSites.ForEach(delegate(QualifierRecord item)
                         {
                             qualifierRecords.Add(item.DeepCopy());
                         });
-                        CheckTheBoxOnExistingQualifiers(FindingSites);
+                        CheckTheBoxOnExistingQualifiers(qualifierRecords);
                         var vm = new QualifiersSelectionViewModel
                             {
-                                QualifierRecords = FindingSites,
+                                QualifierRecords = qualifierRecords,
                                 Title = "Select Finding Sites"
                             };
                         var dlg = new QualifiersSelectionView {Context = vm};
