@@ -770,10 +770,10 @@ namespace NORVOTRO.ViewModel
             #endregion
             else if (dupProblem.IEN != problem.IEN)
             {
-                // Only problems already loaded in MVM are searched; this branch does not fall back
-                // to the repository.
+                // Problems already loaded in MVM are searched first; one not loaded is read from
+                // the repository.
                 ProblemViewModel pvm = MVM.GetProblemFirstOrDefault(t => t.Problem.IEN == dupProblem.IEN);
-                problem = pvm.Problem;
+                problem = (pvm != null) ? pvm.Problem : ProblemRepos.GetProblemRecord(dupProblem.IEN, false);
             }
 
             return problem;
