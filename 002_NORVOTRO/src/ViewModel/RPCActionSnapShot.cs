@@ -282,14 +282,14 @@ namespace NORVOTRO.ViewModel
                     switch (InstructionType)
                     {
                         case InstructionType.GoalNote:
-                            // Only the first ProviderInfo entry is compared and replaced. The
-                            // goal-note list here, or the care-plan list below, must hold at least
-                            // one entry, or the index throws.
-                            if (PVM.ProviderInfo.InUnitGoalNotes[0].IEN == param.TargetPI.IEN)
+                            // Only the first ProviderInfo entry is compared and replaced, and
+                            // only when the goal-note list here, or the care-plan list below,
+                            // holds at least one entry.
+                            if (PVM.ProviderInfo.InUnitGoalNotes.Count > 0 && PVM.ProviderInfo.InUnitGoalNotes[0].IEN == param.TargetPI.IEN)
                                 PVM.ProviderInfo.InUnitGoalNotes[0] = param.TargetPI;
                             break;
                         case InstructionType.CarePlan:
-                            if (PVM.ProviderInfo.InUnitCarePlans[0].IEN == param.TargetPI.IEN)
+                            if (PVM.ProviderInfo.InUnitCarePlans.Count > 0 && PVM.ProviderInfo.InUnitCarePlans[0].IEN == param.TargetPI.IEN)
                                 PVM.ProviderInfo.InUnitCarePlans[0] = param.TargetPI;
                             break;
                     }
@@ -741,11 +741,13 @@ namespace NORVOTRO.ViewModel
                 if (param == null)
                     return;
                 var vin = param.TargetVI;
-                // The IEN is set to 0 before AddVisitInstruction and then replaced by the returned
-                // Code. The same variable is then inserted at index 0 of all three lists, so the
-                // restored instruction appears first everywhere.
+                // The IEN is set to 0 before AddVisitInstruction and, when the add succeeded,
+                // replaced by the returned Code. The same variable is then inserted at index 0 of
+                // all three lists, so the restored instruction appears first everywhere.
                 vin.IEN = 0;
                 var viRes = NORVOTRO.Model.Repository.ProblemRepos.AddVisitInstruction(vin);
+                if (viRes.StatusOk != true)
+                    return;
                 vin.IEN = viRes.Code;
                 PVM.LoginProviderLatestInfo.InUnitVisitInstructions.Insert(0, vin);
                 PVM.ProviderInfo.InUnitVisitInstructions.Insert(0, vin);
