@@ -182,5 +182,14 @@ namespace Tests.NORVOTRO
             Assert.Equal("Name,Strategy,Started,DataPointCount,Average,Median,Total,42,43", profile.GetCsvHeader());
             Assert.StartsWith("Test1,Get problem stubs,,4,", profile.GetCsvRowText());
         }
+
+        [Fact]
+        public void ProfilingTakesThePatientsThereAreWhenFewerThanAsked()
+        {
+            Server.Context();
+            Server.Replies("== BEHOPTPL LISTALL ?? ROE\n44^POE\n== BEHOPTPL LISTALL ?? POE\n== BEHOPTPL LISTALL\n42^DOE\n43^ROE\n");
+
+            Assert.Equal(new[] { 42, 43, 44 }, PatientIterator.GetIDs(5));
+        }
     }
 }
