@@ -240,7 +240,7 @@ namespace sydeLor.Service.ProblemSupport
             // In this branch a slash decides whether the single part is a date or a time. The
             // other helper is called with an empty string and so keeps its DateTime.MinValue
             // defaults.
-            if (pc == 0)
+            if (pc <= 1)
             {
                 //If only date or only time.
                 if (s.Piece(" ", 1).Contains("/"))
@@ -474,9 +474,10 @@ namespace sydeLor.Service.ProblemSupport
             // with 999 passed through as given.
             IList<string> carePlanRpcData = ProblemRecordsRepository.GetCarePlanData(problem.IEN, 999);
 
-            // These three collections are cleared first, so the reload replaces their contents
+            // These four collections are cleared first, so the reload replaces their contents
             // instead of appending to them.
             problem.GoalNotes.Clear();
+            problem.Services.Clear();
             problem.CarePlans.Clear();
             problem.VisitInstructions.Clear();
             // whichCollection remembers the collection the last header row went into, and
