@@ -199,10 +199,9 @@ namespace NORVOTRO.Util
             var ret = string.Empty;
             if (string.IsNullOrEmpty(stop)) return ret;
             int iStop = s.IndexOf(stop, StringComparison.Ordinal);
-            // Only a stop found after position 0 splits the string. "x=1" before "=" gives "x",
-            // while a stop at the start or absent returns the whole input, and an empty stop
-            // returns "".
-            ret = iStop > 0 ? s.Substring(0, iStop) : s;
+            // A stop found anywhere splits the string. "x=1" before "=" gives "x", while an
+            // absent stop returns the whole input, and an empty stop returns "".
+            ret = iStop >= 0 ? s.Substring(0, iStop) : s;
             return ret;
         }
 
@@ -211,9 +210,9 @@ namespace NORVOTRO.Util
             var ret = string.Empty;
             if (string.IsNullOrEmpty(stop)) return ret;
             int iStop = s.IndexOf(stop, StringComparison.Ordinal);
-            // Mirror of TextBefore, but an absent stop or one at position 0 returns "", e.g. "x=1"
-            // after "=" gives "1".
-            if (iStop > 0) ret = s.Substring(iStop + stop.Length);
+            // Mirror of TextBefore, but an absent stop returns "", e.g. "x=1" after "=" gives
+            // "1".
+            if (iStop >= 0) ret = s.Substring(iStop + stop.Length);
             return ret;
         }
 
