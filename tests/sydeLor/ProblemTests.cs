@@ -72,9 +72,9 @@ namespace Tests.sydeLor
 
             Assert.Equal("102", added.Problem.IEN);
             Assert.Equal("J45.909", added.Problem.ICD); // read back from the server after adding
-            Assert.Equal(new[] { "42 |  |  | [P^195967001^^^^1^3190415^Chronic^^^^0^ ; A^^^]" }, Server.Calls("BGOPROB SET"));
+            Assert.Equal(new[] { "42 |  |  | [P^195967001^^^^1^3190415^Chronic^^^^0^]" }, Server.Calls("BGOPROB SET"));
             Assert.Equal(new[] { "102^0^1^^This problem was reconciled from CCDA 01/06/2024 submitted by Dr. Paul Smith.^" }, Server.Calls("BGOPRBN SET"));
-            Assert.Equal(new[] { "42 | 101 |  | [P^233678006^^^^1^^Episodic^^101^^0^ ; A^^^]" }, Server.Calls("BGOPROB1 EDIT"));
+            Assert.Equal(new[] { "42 | 101 |  | [P^233678006^^^^1^^Episodic^^101^^0^]" }, Server.Calls("BGOPROB1 EDIT"));
             Assert.Equal(new[] { "103^^E^^42-103" }, Server.Calls("BGOPROB DEL"));
             Assert.Empty(ESig.SigningTracker.AcceptErrors);
         }
