@@ -91,5 +91,19 @@ namespace Tests.sydeLor
 
             Assert.Equal(new[] { "105^0^1^^Seen at the clinic^" }, Server.Calls("BGOPRBN SET"));
         }
+
+        [Fact]
+        public void AProblemAddedWithAReplyOfSeveralPiecesTakesTheFirstAsItsIEN()
+        {
+            Server.Context();
+            Server.Replies("== BGOPROB SET\n105^Saved\n== BGOPRBN SET\n105^9^1^1^Seen at the clinic^A^01/06/2024^USER,DEMO^9\n");
+            var added = new ReconciledProblemRecord(new RpmsProblemRecord { SNOMEDConceptID = "195967001", ICD = "J45.909", Status = global::NORVOTRO.Model.ProblemStatus.Chronic, Visit = new global::NORVOTRO.Model.Visit() })
+                { RpmsActionCode = RpmsActions.Added, FirstComment = "Seen at the clinic", IsSigned = true };
+
+            ProblemRecordsRepository.SaveProbReconciledData(new[] { added });
+
+            Assert.Equal("105", added.Problem.IEN);
+            Assert.Equal(new[] { "105^0^1^^Seen at the clinic^" }, Server.Calls("BGOPRBN SET"));
+        }
     }
 }
