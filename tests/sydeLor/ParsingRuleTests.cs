@@ -71,6 +71,17 @@ namespace Tests.sydeLor
         }
 
         [Fact]
+        public void AProblemWhoseTextIsALoneSeparatorIsReadInactiveAndTheProblemsAfterItAreStillRead()
+        {
+            var entry = Ccda.Document.Substring(Ccda.Document.IndexOf("<entry><act><templateId root=\"2.16.840.1.113883.10.20.22.4.3\"/>"));
+            entry = entry.Substring(0, entry.IndexOf("</entry>") + "</entry>".Length);
+            var problems = CdaProblemFactory.BuildAll(Read(Ccda.Document.Replace(entry, entry.Replace("displayName=\"Asthma\"", "displayName=\"|\"") + entry)));
+            Assert.Equal(2, problems.Count);
+            Assert.False(problems[0].IsActive);
+            Assert.Equal("Asthma", problems[1].ProblemText);
+        }
+
+        [Fact]
         public void EntriesThatStandForNothingAreReadInactiveAndRepeatedAllergiesMerged()
         {
             var noProblems = CdaProblemFactory.BuildAll(Read(Ccda.Document.Replace("code=\"195967001\"", "code=\"55607006\""))).Single();
