@@ -333,8 +333,8 @@ namespace sydeLor.Views.Allergies
             foreach (ReconciledAdverseViewModel item in _reconciledDataGrid.Items)
             {
                 var is_used = false;
-                var tmp1 = item.CausativeAgent.Split(' ');
-                var tmp2 = sar.CausativeAgent.Split(' ');
+                var tmp1 = item.CausativeAgent.Trim().Split(' ');
+                var tmp2 = sar.CausativeAgent.Trim().Split(' ');
 
                 // The "/Don't Add" suffixes are removed from each row checked up to and including
                 // the match. Rows after the match keep theirs.
