@@ -87,5 +87,23 @@ namespace Tests.sydeLor
             Assert.Empty(ESig.SigningTracker.AcceptErrors);
             Assert.Equal(new[] { "42 | PENICILLIN" }, Server.Calls("BEHOART DUPCHK"));
         }
+
+        [Fact]
+        public void CombiningADocumentsEntriesKeepsAReactionThatIsOnlyPartOfAnotherOnesText()
+        {
+            var mine = new SourceAdverseReactionViewModel { Code = "7980", CausativeAgent = "Penicillin G", DrugCode = "7980", Reaction = "Skin rash" };
+            mine.CombineRelated(new SourceAdverseReactionViewModel { Code = "7980", CausativeAgent = "Penicillin G", DrugCode = "7980", Reaction = "Rash" });
+
+            Assert.Equal(new[] { "Skin rash, Rash", "7980" }, new[] { mine.Reaction, mine.DrugCode });
+        }
+
+        [Fact]
+        public void AgentsWithALeadingSpaceMatchOnlyByTheirFirstWord()
+        {
+            var mine = new SourceAdverseReactionViewModel { CausativeAgent = " Penicillin G" };
+
+            Assert.False(mine.MatchesCausative(" Aspirin"));
+            Assert.True(mine.MatchesCausative("penicillin V"));
+        }
     }
 }

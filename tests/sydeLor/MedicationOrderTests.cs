@@ -121,6 +121,31 @@ namespace Tests.sydeLor
         }
 
         [Fact]
+        public void AnOrderAsNeededAloneKeepsItsFlagAndAnOrderCheckKeepsTheTextAfterItsKey()
+        {
+            Context();
+            Server.Replies(OutpatientDialog + Amlodipine +
+                "== BEHORXFN LOADRSP\n~4^1^ORDERABLE\ni35\neAMLODIPINE 5MG TAB\n~5^1^INSTR\ne1 TABLET\n~6^1^DOSE\ni5&MG&1&TABLET&1 TABLET&301&5&MG\n" +
+                "~7^1^ROUTE\ni1\neORAL\n~8^1^SCHEDULE\nePRN\n~9^1^QTY\ne30\n~10^1^SUPPLY\ne30\n~11^1^REFILLS\ne2\n~12^1^PICKUP\niM\neMail\n" +
+                "~13^1^CLININD\neHypertension\n~14^1^SNMDCNPTID\ne59621000\n~15^1^DRUG\ni301\neAMLODIPINE 5MG TAB\n");
+            MedsRpcCalls.LoadDialogDefinitions(OrderType.Outpatient);
+            var vm = new MedicationViewModel(null, MedicationViewModel.Mode.Edit)
+            {
+                Medication = new MedicationModel { OrderType = OrderType.Outpatient, OrderId = "800;1", Name = "AMLODIPINE 5MG TAB" }
+            };
+
+            var medication = vm.Medication;
+            Assert.Equal("PRN", medication.Schedule.Name);
+            Assert.True(medication.IsPRN);
+
+            Assert.True(vm.Validate());
+            Assert.True(vm.Complete(new List<string> { "35^PSO^35^Same drug ordered twice" }));
+            var save = Server.Calls("BEHORXFN SAVE").Single();
+            Assert.Contains("8,1\u0001PRN ; ", save);
+            Assert.Contains("\"ORCHECK\",35,\"PSO\",1\u0001PSO^35^Same drug ordered twice ; ", save);
+        }
+
+        [Fact]
         public void AnOutsideMedicationIsSavedWithItsStatementsSourceAndLocation()
         {
             Context();

@@ -119,6 +119,23 @@ namespace Tests.sydeLor
         }
 
         [Fact]
+        public void ChangingTheSymptomDatesMonthOrYearKeepsTheDayWithinTheNewMonth()
+        {
+            OpenVisit();
+            Server.Replies(AllergyTests.Definitions + AgentSearch);
+            var section = AllergySection();
+            var incoming = CdaAllergyFactory.BuildAll(DocumentTests.ListDocuments(("summary.xml", Ccda.Document)).Single()).Single();
+            var dialog = new AdverseReactionEditViewModel(section.ReconciledItems, null, incoming, null) { CcdaActionCode = CcdaActions.Added };
+            dialog.SelectedPatientSignSymptom = dialog.SignsSymptoms.Single();
+
+            dialog.SelectedPatientSignSymptomDateEntered = new System.DateTime(2024, 1, 31, 10, 15, 0);
+            dialog.SelectedPatientSignSymptomDateEnteredMonth = dialog.MonthList.Single(m => m.Id == 2);
+            Assert.Equal(new System.DateTime(2024, 2, 29, 10, 15, 0), dialog.SelectedPatientSignSymptomDateEntered);
+            dialog.SelectedPatientSignSymptomDateEnteredYear = 2023;
+            Assert.Equal(new System.DateTime(2023, 2, 28, 10, 15, 0), dialog.SelectedPatientSignSymptomDateEntered);
+        }
+
+        [Fact]
         public void TheDocumentsAllergyFirstNotAddedCanBeAdded()
         {
             OpenVisit();
