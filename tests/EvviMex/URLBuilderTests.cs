@@ -65,6 +65,13 @@ namespace Tests.EvviMex
         }
 
         [Fact]
+        public void SearchTextAndNameAreEncodedInTheQuery()
+        {
+            Assert.Equal("http://apps.nlm.nih.gov/medlineplus/services/mpconnect.cfm?mainSearchCriteria.v.dn=Salt+%26+water&mainSearchCriteria.v.cs=2.16.840.1.113883.11.76&mainSearchCriteria.v.dn=sodium+%26+potassium&"
+                + "age.v.u=a&age.v.v=45&patientPerson.administrativeGenderCode.c=F", Build("SYSTEM=MEDLINEPLUS^TYPE=LAB^NAME=Salt & water^TEXT=sodium & potassium"));
+        }
+
+        [Fact]
         public void NothingToSearchForGivesNoUrl()
         {
             Assert.Equal("", Build("SYSTEM=MEDLINEPLUS^TYPE=LAB^TEXT="));
