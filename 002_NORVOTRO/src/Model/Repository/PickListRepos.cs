@@ -319,7 +319,7 @@ namespace NORVOTRO.Model.Repository
         {
             // Detects the " *" marker that LoadPickLists adds to the default list's name. The call
             // below then drops the last two characters, so "Renal *" is sent as "Renal".
-            var restoreDefault = plr.Record.Str.EndsWith(" *");
+            var restoreDefault = plr.Record.Str != null && plr.Record.Str.EndsWith(" *");
             try
             {
                 // An empty name means the field was cleared, so its id is forced to "0" instead of
