@@ -65,5 +65,11 @@ namespace Tests.NORVOTRO
             // asthma row when a control is set; a qualifier without a term as deleted.
             Assert.Equal(new[] { "42 | 12 | 7 | [P^^^knee pain^^1^^Inactive^P^12^^0^^0 ; A^^WELL CONTROLLED^0 ; Q^C^4^255604002^0^^1]" }, Server.Calls("BGOPROB1 EDIT"));
         }
+
+        [Fact]
+        public void TheStatusCodeOfPersonalHistoryReadsBackAsPersonalHistory()
+        {
+            Assert.Same(ProblemStatus.PersonalHx, ProblemStatus.FromCode(ProblemStatus.PersonalHx.Code));
+        }
     }
 }

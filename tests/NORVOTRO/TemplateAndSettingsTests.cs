@@ -55,5 +55,16 @@ namespace Tests.NORVOTRO
             Assert.Equal(new[] { "BGO IPL EYE DX | ALL", "BGO IPL CORE TABS | ALL", "BEH PARAMETER | IPL | COLUMNS" }, Server.Calls("CIAVMRPC GETPAR"));
             Assert.Equal(new[] { "BGO IPL EYE DX | 0 | USR", "BGO IPL CORE TABS | Chronic,1;Subacute,1; | USR", "BEH PARAMETER | OnsetDate,1; | IPL | COLUMNS" }, Server.Calls("CIAVMRPC SETPAR"));
         }
+
+        [Fact]
+        public void ATemplateIdFindsOnlyItsOwnRecordNotOneItPrefixes()
+        {
+            Server.Context();
+            Server.Replies(
+                "== TIU TEMPLATE GETROOTS\n1^R^A^SHARED TEMPLATES\n" +
+                "== TIU TEMPLATE GETITEMS\n22^T^A^INHALER USE\n2^T^A^PEAK FLOW\n");
+
+            Assert.Equal("2^T^A^PEAK FLOW", TemplateRepo.TemplateIDInfo("2"));
+        }
     }
 }
