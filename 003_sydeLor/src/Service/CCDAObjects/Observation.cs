@@ -182,9 +182,9 @@ namespace sydeLor.Service.CCDAObjects
 								if (!string.IsNullOrEmpty(__observation.Severity))
 								{
 									Severity = __observation.Severity;
-									SeverityCode = __observation.Code;
-									SeverityCodeSystem = __observation.CodeSystem;
-									SeverityCodeSystemName = __observation.CodeSystemName;
+									SeverityCode = __observation.SeverityCode;
+									SeverityCodeSystem = __observation.SeverityCodeSystem;
+									SeverityCodeSystemName = __observation.SeverityCodeSystemName;
 								}
 
 								if (!string.IsNullOrEmpty(__observation.Reaction))
