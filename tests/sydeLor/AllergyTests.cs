@@ -53,6 +53,24 @@ namespace Tests.sydeLor
         }
 
         [Fact]
+        public void ReadingThePatientsAllergiesSynchronouslyReportsItsEnd()
+        {
+            Server.Context();
+            Server.Replies(Definitions +
+                "== BEHOARCV LIST\n5^PENICILLIN^^HIVES;^^^\n" +
+                "== BEHOARCV DETAIL\nCausative agent: PENICILLIN\nSigns/symptoms: HIVES\n");
+            AllergyRpcCalls.Init();
+            Until(() => AllergyRpcCalls.IsInitialized);
+
+            IList<RPMSAdverseViewModel> allergies = null;
+            var completed = false;
+            new RpmsAllergyDataProvider { RpcMode = RpcStrategy.Synchronous }.RetrieveAllAsync(new SynchronizationContext(), a => allergies = a, () => completed = true);
+
+            Assert.True(completed);
+            Assert.False(allergies.Single().IsRecordStub);
+        }
+
+        [Fact]
         public void SignedReconciledAllergiesAreSavedByTheirActions()
         {
             Server.Context();
