@@ -271,8 +271,8 @@ namespace NORVOTRO.ViewModel.PickList
             var bProvider = bKeys.Piece("|", 1) == "1";
             PickListRepos.HasCACKey = (bKeys.Piece("|", 2) == "1");
             var bViewOnly = bKeys.Piece("|", 3) == "1";
-            // An empty function key counts as held.
-            var bLock = (bKeys.Piece("|", 4) == "1") | (sFunctionKey == "");
+            // An empty function key counts as not held, so the PROVIDER key alone decides.
+            var bLock = (bKeys.Piece("|", 4) == "1") & (sFunctionKey != "");
             var bDisabled = bDisable.Piece("~", 1) == "1"; var sClass = bDisable.Piece("~", 2);
             const string sSuffix = ", thus you cannot make modifications.";
             if (bViewOnly) return "You have the 'BGOZ VIEW ONLY' security key" + sSuffix;
@@ -286,18 +286,19 @@ namespace NORVOTRO.ViewModel.PickList
         {
             get { return GetCommand("ManageQuickPickCommand", _ =>
             {
-                // With the CAC flag, all pick lists are loaded; otherwise only the user's. The
-                // backing field is set directly, so no change notice is raised.
-                _pickLists = PickListRepos.HasCACKey ? PickListRepos.LoadPickLists(0, 0, 0, PickListRepos.HasCACKey, 0) : PickListRepos.LoadPickLists(Context.User.Handle);
+                // With the CAC flag, all pick lists are loaded; otherwise only the user's. They go
+                // to the manager only; this screen's lists and selection stay as they are.
+                var pickLists = PickListRepos.HasCACKey ? PickListRepos.LoadPickLists(0, 0, 0, PickListRepos.HasCACKey, 0) : PickListRepos.LoadPickLists(Context.User.Handle);
+                var selectedPickList = _selectedPickList;
                 bool bFound = false;
-                if (_pickLists != null)
+                if (pickLists != null)
                 {
                     // Keeps the current list if the new set has one with the same Str, else takes
-                    // the first. Setting the field directly skips the item reload.
-                    bFound = _pickLists.Any(pl => pl.Record.Str == _selectedPickList.Record.Str);
-                    if (!bFound) _selectedPickList = _pickLists[0];
+                    // the first.
+                    bFound = selectedPickList != null && pickLists.Any(pl => pl.Record.Str == selectedPickList.Record.Str);
+                    if (!bFound && pickLists.Count > 0) selectedPickList = pickLists[0];
                 }
-                var context = new QuickPickManagerViewModel { PickLists = _pickLists, SelectedPickList = _selectedPickList };
+                var context = new QuickPickManagerViewModel { PickLists = pickLists, SelectedPickList = selectedPickList };
                 var dlg = new QuickPickManagerView { Context = context };
                 // After the manager returns a list, the lists are reloaded and that list is
                 // reselected by SIEN, or the first list if it is gone. Setting SelectedPickList
