@@ -2,8 +2,8 @@
  * Looks up injury causes for a hint through ProblemRepos and lists them for the user to pick from.
  * The lookup passes the patient's sex taken from the ProblemViewModel and the encounter date from
  * Context. Picking a non-null item copies its MappedICD and SNOMEDDesc into the ProblemViewModel
- * at once, before any save. Close sends null through InjuryCauseDialogCallback, and Save sends the
- * current selection.
+ * at once, before any save. Close restores the values the problem held when the dialog was created
+ * and sends null through InjuryCauseDialogCallback, and Save sends the current selection.
  */
 using NORVOTRO.Base;
 using NORVOTRO.Interface.ViewModel;
@@ -30,9 +30,14 @@ namespace NORVOTRO.ViewModel
        private bool _isICD = true;
        
 
+        private readonly string _originalInjuryID;
+        private readonly string _originalInjuryDescription;
+
         public InjuryCauseDialogViewModel(ProblemViewModel pvm, string injuryCauseHint)
         {
             _pvm = pvm;
+            _originalInjuryID = pvm.ResolvedInjuryID;
+            _originalInjuryDescription = pvm.ResolvedInjuryDescription;
             DialogInjuryHint = injuryCauseHint;
         }
 
@@ -69,8 +74,8 @@ namespace NORVOTRO.ViewModel
                 if (value != null)
                 {
                     _selectedIDAndDescription = value;
-                    // These writes happen on selection itself, so they stay in place even if the
-                    // dialog is later closed with null.
+                    // These writes happen on selection itself; closing the dialog with null puts
+                    // the earlier values back.
                     _pvm.ResolvedInjuryID = value.MappedICD;
                     _pvm.ResolvedInjuryDescription = value.SNOMEDDesc;
                     NotifyPropertyChanged("SelectedIDAndDescription");
@@ -131,7 +136,8 @@ namespace NORVOTRO.ViewModel
            _ =>
            {
                IsClosing = true;
-               
+               _pvm.ResolvedInjuryID = _originalInjuryID;
+               _pvm.ResolvedInjuryDescription = _originalInjuryDescription;
                 InjuryCauseDialogCallback?.Invoke(null);
            },
            _ => true);
