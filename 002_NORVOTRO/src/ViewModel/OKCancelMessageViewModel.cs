@@ -23,8 +23,8 @@ namespace NORVOTRO.ViewModel
             {
                 return GetCommand("CloseCommand", param =>
                 {
-                    IsClosing = false;
-                    // Cancel path: reports false and leaves IsClosing false.
+                    IsClosing = true;
+                    // Cancel path: reports false and sets IsClosing.
                     CloseCallback?.Invoke(false);
                 }, param => true);
             }
