@@ -116,6 +116,21 @@ namespace Tests.NORVOTRO
         }
 
         [Fact]
+        public void ASubsetNameLosesOnlyAPickPrefixAndItsSeparator()
+        {
+            Server.Context();
+            Server.Replies("== BGOSNLK GETSUB\nPICK ASTHMA\n");
+            var vm = new SubsetImportViewModel(new ObservableCollection<PickListRecord>());
+
+            vm.SelectedSubset = "PICK ASTHMA";
+            Assert.Equal("ASTHMA", vm.NewName);
+            vm.SelectedSubset = "PICKUP LIST";
+            Assert.Equal("PICKUP LIST", vm.NewName);
+            vm.SelectedSubset = "PICK";
+            Assert.Equal("PICK", vm.NewName);
+        }
+
+        [Fact]
         public void PickListItemsAreChosenByTheRulesOfTheList()
         {
             Server.Context();
