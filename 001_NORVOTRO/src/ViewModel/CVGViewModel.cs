@@ -61,7 +61,7 @@ namespace NORVOTRO.ViewModel
 
         public long OldIEN { get; set; }
         public long NewIEN { get; set; }
-        public PlanninInstructionDTO ReplacingPlanningInstruction { get; set; }
+        public PlanningInstructionDTO ReplacingPlanningInstruction { get; set; }
         public PlanningInstruction NewPlanningInstruction { get; set; }
         public PlanningInstruction OldPlanningInstruction { get; set; }
         public VisitInstructionDTO ReplacingVisitInstruction { get; set; }

@@ -971,7 +971,7 @@ namespace NORVOTRO.ViewModel
                 default: // "Goal" or "Care Plan
                 {
 
-                    var vm = new PlanninInstructionDTO
+                    var vm = new PlanningInstructionDTO
                         {
                             PlanningInstruction = CellName == "Goal" ? POVVM.SelectedProblemViewModel.SelectedGoalNote : POVVM.SelectedProblemViewModel.SelectedCarePlan
                         };

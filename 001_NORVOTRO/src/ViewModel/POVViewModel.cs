@@ -1222,7 +1222,7 @@ namespace NORVOTRO.ViewModel {
             _existingPOVs = null; //to force reloading when the time comes 
         }
 
-        private void UpdateCarePlanInstruction (PlanninInstructionDTO plD, Action callback) {
+        private void UpdateCarePlanInstruction (PlanningInstructionDTO plD, Action callback) {
             if (plD.PlanningInstruction.Texts.Value.Length == 0) {
                 return;
             }
@@ -1302,7 +1302,7 @@ namespace NORVOTRO.ViewModel {
             callback.Invoke(); //refresh Education Summaries
         }
 
-        private void UpdateGoalNote (PlanninInstructionDTO glD, Action callback) {
+        private void UpdateGoalNote (PlanningInstructionDTO glD, Action callback) {
             
             if (glD.PlanningInstruction.Texts.Value.Length == 0) {
                 return;

@@ -344,7 +344,7 @@ namespace NORVOTRO.ViewModel
                                                   // create a new PlanningInstruction to pass to the cvg dialog for
                                                   // a new goal note
                                                   // can not modify and just create new rec until saved
-                                                  vm.ReplacingPlanningInstruction = new PlanninInstructionDTO { PlanningInstruction = SelectedGoalNote };
+                                                  vm.ReplacingPlanningInstruction = new PlanningInstructionDTO { PlanningInstruction = SelectedGoalNote };
                                                   pi.IType = InstructionType.GoalNote;
                                                   break;
 
@@ -355,7 +355,7 @@ namespace NORVOTRO.ViewModel
                                                                                             .Trim();
                                                   // create a new PlanningInstruction to pass to the cvg dialog for
                                                   // a new care plan
-                                                  vm.ReplacingPlanningInstruction = new PlanninInstructionDTO { PlanningInstruction = SelectedCarePlan };
+                                                  vm.ReplacingPlanningInstruction = new PlanningInstructionDTO { PlanningInstruction = SelectedCarePlan };
                                                   pi.IType = InstructionType.CarePlan;
                                                   break;
 

@@ -227,9 +227,9 @@ namespace NORVOTRO.ViewModel
             }
         }
 
-        public IEnumerable<PlanninInstructionDTO> GetChangedGoalInstructions(List<ProblemViewModel> pvms)
+        public IEnumerable<PlanningInstructionDTO> GetChangedGoalInstructions(List<ProblemViewModel> pvms)
         {
-            var changedGNList = new List<PlanninInstructionDTO>();
+            var changedGNList = new List<PlanningInstructionDTO>();
             foreach (var goalList in ActvGNDic)
             {
                 foreach (var problem in pvms)
@@ -261,7 +261,7 @@ namespace NORVOTRO.ViewModel
                                     {
                                         inxGN.ProviderIEN = Encounter.ProviderIEN;
                                         inxGN.Author = Encounter.ProviderName;
-                                        var objInx = new PlanninInstructionDTO { PlanningInstruction = inxGN };
+                                        var objInx = new PlanningInstructionDTO { PlanningInstruction = inxGN };
                                         changedGNList.Add(objInx);
                                     }
                                     else
@@ -269,7 +269,7 @@ namespace NORVOTRO.ViewModel
                                         // The previous text sent is the recorded value with its
                                         // spaces and line breaks removed, not the text exactly as
                                         // it was first stored.
-                                        var objInx = new PlanninInstructionDTO { PlanningInstruction = inxGN, PreviousText = modified };
+                                        var objInx = new PlanningInstructionDTO { PlanningInstruction = inxGN, PreviousText = modified };
                                         changedGNList.Add(objInx);
                                     }
                                 }
@@ -281,9 +281,9 @@ namespace NORVOTRO.ViewModel
             return changedGNList;
         }
 
-        public IEnumerable<PlanninInstructionDTO> GetChangedCarePlanInstructions(List<ProblemViewModel> pvms)
+        public IEnumerable<PlanningInstructionDTO> GetChangedCarePlanInstructions(List<ProblemViewModel> pvms)
         {
-            var changedCPList = new List<PlanninInstructionDTO>();
+            var changedCPList = new List<PlanningInstructionDTO>();
             foreach (var CPList in ActvCPDic)
             {
                 foreach (var problem in pvms)
@@ -306,12 +306,12 @@ namespace NORVOTRO.ViewModel
                                     {
                                         inxCP.ProviderIEN = Encounter.ProviderIEN;
                                         inxCP.Author = Encounter.ProviderName;
-                                        var objInx = new PlanninInstructionDTO { PlanningInstruction = inxCP };
+                                        var objInx = new PlanningInstructionDTO { PlanningInstruction = inxCP };
                                         changedCPList.Add(objInx);
                                     }
                                     else
                                     {
-                                        var objInx = new PlanninInstructionDTO { PlanningInstruction = inxCP, PreviousText = modified };
+                                        var objInx = new PlanningInstructionDTO { PlanningInstruction = inxCP, PreviousText = modified };
                                         changedCPList.Add(objInx);
                                     }
                                 }

@@ -869,7 +869,7 @@ namespace NORVOTRO.ViewModel
                 // anything else takes the selected care plan.
                 default:
                 {
-                    var pi = new PlanninInstructionDTO
+                    var pi = new PlanningInstructionDTO
                         {
                             PlanningInstruction = CellName == "Goal" ? POVVM.SelectedProblemViewModel.SelectedGoalNote : POVVM.SelectedProblemViewModel.SelectedCarePlan
                         }

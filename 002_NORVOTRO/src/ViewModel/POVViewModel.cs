@@ -1438,7 +1438,7 @@ namespace NORVOTRO.ViewModel
             _existingPOVs = null;
         }
 
-        private void UpdateCarePlanInstruction(PlanninInstructionDTO plD, Action callback)
+        private void UpdateCarePlanInstruction(PlanningInstructionDTO plD, Action callback)
         {
             // Empty text is neither sent nor registered for rollback.
             if (plD.PlanningInstruction.Texts.Value.Length == 0)
@@ -1493,7 +1493,7 @@ namespace NORVOTRO.ViewModel
             }
         }
 
-        private void UpdateGoalNote(PlanninInstructionDTO glD, Action callback)
+        private void UpdateGoalNote(PlanningInstructionDTO glD, Action callback)
         {
             if (glD.PlanningInstruction.Texts.Value.Length == 0)
                 return;
@@ -1544,16 +1544,16 @@ namespace NORVOTRO.ViewModel
         {
             // Goal notes are written first, then care plans, then one visit instruction and one OB
             // note.
-            IEnumerable<PlanninInstructionDTO> pldms = ChangeManager.GetChangedGoalInstructions(ProblemViewModels.ToList());
-            foreach (PlanninInstructionDTO pld in pldms)
+            IEnumerable<PlanningInstructionDTO> pldms = ChangeManager.GetChangedGoalInstructions(ProblemViewModels.ToList());
+            foreach (PlanningInstructionDTO pld in pldms)
             {
                 // The problem is marked as updated before the write, so it stays marked even when
                 // the text is empty or the write fails.
                 MainViewModel.AppendToUpdateDictionary(pld.PlanningInstruction.ProblemIEN);
                 UpdateGoalNote(pld, callback);
             }
-            IEnumerable<PlanninInstructionDTO> pCPIs = ChangeManager.GetChangedCarePlanInstructions(ProblemViewModels.ToList());
-            foreach (PlanninInstructionDTO cpI in pCPIs)
+            IEnumerable<PlanningInstructionDTO> pCPIs = ChangeManager.GetChangedCarePlanInstructions(ProblemViewModels.ToList());
+            foreach (PlanningInstructionDTO cpI in pCPIs)
             {
                 MainViewModel.AppendToUpdateDictionary(cpI.PlanningInstruction.ProblemIEN);
                 UpdateCarePlanInstruction(cpI, callback);

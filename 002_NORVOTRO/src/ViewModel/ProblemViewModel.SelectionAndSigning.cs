@@ -90,7 +90,7 @@ namespace NORVOTRO.ViewModel
                         {
                             cmm.GN = this.SelectedGoalNote;
                             cmm.OriginalGoalNoteText = this.SelectedGoalNote.Texts.Value.Replace("\r\n", " ").Trim();
-                            cmm.ReplacingPlanningInstruction = new PlanninInstructionDTO() { PlanningInstruction = this.SelectedGoalNote };
+                            cmm.ReplacingPlanningInstruction = new PlanningInstructionDTO() { PlanningInstruction = this.SelectedGoalNote };
                             newPI.IType = InstructionType.GoalNote;
                         }
 
@@ -98,7 +98,7 @@ namespace NORVOTRO.ViewModel
                         {
                             cmm.CP = this.SelectedCarePlan;
                             cmm.OriginalCarePlanText = this.SelectedCarePlan.Texts.Value.Replace("\r\n", " ").Trim();
-                            cmm.ReplacingPlanningInstruction = new PlanninInstructionDTO() { PlanningInstruction = this.SelectedCarePlan };
+                            cmm.ReplacingPlanningInstruction = new PlanningInstructionDTO() { PlanningInstruction = this.SelectedCarePlan };
                             newPI.IType = InstructionType.CarePlan;
                         }
 

@@ -6,7 +6,7 @@ namespace NORVOTRO.Model
     /// Pairs an instruction with its previous and replacing text.
     /// </summary>
     [ComVisible(false)]
-    public class PlanninInstructionDTO
+    public class PlanningInstructionDTO
     {
         public PlanningInstruction PlanningInstruction { get; set; }
         public string ReplacingText { get; set; }
