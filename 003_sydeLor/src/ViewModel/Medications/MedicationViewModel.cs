@@ -332,7 +332,7 @@ namespace sydeLor.ViewModel.Medications
 
         private void SelectPharmacy()
         {
-            var search = new PharmacySearchVieweModel { Pharmacy = Medication.Pharmacy };
+            var search = new PharmacySearchViewModel { Pharmacy = Medication.Pharmacy };
             if (search.Execute(_view as Window, out var pharmacy))
                 Medication.Pharmacy = pharmacy;
         }

@@ -9,16 +9,16 @@ namespace sydeLor.Views.Medications
     public partial class PharmacySearchView
     {
 
-        private PharmacySearchVieweModel _viewModel;
+        private PharmacySearchViewModel _viewModel;
         
         public PharmacySearchView()
         {
             InitializeComponent();
             // The "as" cast sets _viewModel to null whenever the new DataContext is not a
-            // PharmacySearchVieweModel.
+            // PharmacySearchViewModel.
             DataContextChanged += (o, e) =>
                 {
-                    _viewModel = e.NewValue as PharmacySearchVieweModel;
+                    _viewModel = e.NewValue as PharmacySearchViewModel;
                 };
         }
     }

@@ -10,17 +10,17 @@ namespace sydeLor.Views.Medications
 {
     public partial class PharmacySearchView : BaseDialogView
     {
-        private PharmacySearchVieweModel _viewModel;
+        private PharmacySearchViewModel _viewModel;
 
         public PharmacySearchView()
         {
             InitializeComponent();
 
             // Runs on every DataContext change; the field becomes null whenever the new context is
-            // not a PharmacySearchVieweModel.
+            // not a PharmacySearchViewModel.
             DataContextChanged += (o, e) =>
             {
-                _viewModel = e.NewValue as PharmacySearchVieweModel;
+                _viewModel = e.NewValue as PharmacySearchViewModel;
             };
         }
     }

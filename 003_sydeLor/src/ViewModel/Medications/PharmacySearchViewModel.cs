@@ -27,7 +27,7 @@ namespace sydeLor.ViewModel.Medications
 {
     using VueCentric = CDACommon.VueCentric;
 
-    public class PharmacySearchVieweModel : CDACommon.ViewModel.BaseViewModel
+    public class PharmacySearchViewModel : CDACommon.ViewModel.BaseViewModel
     {
         /// <summary>
         /// Starts true, so the first search ignores pharmacy type.

@@ -19,7 +19,7 @@ namespace sydeLor.ViewModel.Medications
     /// by postal code, shows the view and hands back the selected Pharmacy only when the dialog is
     /// closed through SaveCommand.
     /// </summary>
-    public class PharmacySearchVieweModel : BaseViewModel
+    public class PharmacySearchViewModel : BaseViewModel
     {
         #region Fields
         private ICSS_Encounter _encounter;
@@ -383,7 +383,7 @@ namespace sydeLor.ViewModel.Medications
         }
         #endregion
 
-        static PharmacySearchVieweModel()
+        static PharmacySearchViewModel()
         {
             MedsRpcCalls = MedsRpcCalls.Get();
         }
