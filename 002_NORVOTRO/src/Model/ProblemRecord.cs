@@ -1004,27 +1004,27 @@ namespace NORVOTRO.Model
         /// Builds lightweight records from short rows. Using the sample row shown, the result gets
         /// IEN 12, the narrative as ProviderText, the concept ID, ICD "786.00", a status from
         /// "REVISIT" and IsEyeRelated true. Each item needs at least four pieces, or indexing
-        /// piders[3] throws.
+        /// pieces[3] throws.
         /// </summary>
         public static List<ProblemRecord> FromStubData(IEnumerable<string> data)
         {
             var records = new List<ProblemRecord>();
             foreach (var item in data)
             {
-                var piders = item.Split('^');
+                var pieces = item.Split('^');
                 // 12^SHORTNESS OF BREATH (FINDING)^267036007^786.00^REVISIT^1
                 var problem = new ProblemRecord();
-                problem.IEN = piders[0].ToIntDef(0);
-                problem.ProviderText = piders[1];
-                problem.SNOMEDConceptID = piders[2];
-                problem.ICD = piders[3];
+                problem.IEN = pieces[0].ToIntDef(0);
+                problem.ProviderText = pieces[1];
+                problem.SNOMEDConceptID = pieces[2];
+                problem.ICD = pieces[3];
                 // Status and the eye flag are read only when a fifth piece exists. Otherwise
                 // Status stays Episodic from the constructor. The eye flag also needs a sixth
                 // piece equal to "1".
-                if (piders.Length >= 5)
+                if (pieces.Length >= 5)
                 {
-                    problem.Status = ProblemStatus.FromCode(piders[4]);
-                    problem.IsEyeRelated = piders.Length > 5 && piders[5] == "1";
+                    problem.Status = ProblemStatus.FromCode(pieces[4]);
+                    problem.IsEyeRelated = pieces.Length > 5 && pieces[5] == "1";
                 }
                 problem.IsStub = true;
                 records.Add(problem);
@@ -1301,7 +1301,7 @@ namespace NORVOTRO.Model
                     // through MsParseExact, which fills in missing date or time parts before
                     // converting.
                     case "I":
-                        var viZsit = new VisitInstruction (InstructionType.VisitIns)
+                        var visitInstruction = new VisitInstruction (InstructionType.VisitIns)
                         {
                             IEN = row.Piece("^", I_INSTR_IEN).ToIntDef(0),
                             ProblemIEN = row.Piece("^", I_PROB_IEN).ToIntDef(0),
@@ -1316,18 +1316,18 @@ namespace NORVOTRO.Model
                             ProviderName = row.Piece("^", I_PROV_NAME)
                         };
                         if (!string.IsNullOrEmpty(row.Piece("^", I_SIGNED)))
-                            viZsit.SignedDate = Convert.ToDateTime(row.Piece("^", I_SIGNED));
+                            visitInstruction.SignedDate = Convert.ToDateTime(row.Piece("^", I_SIGNED));
 
                         // Instructions whose Status reads I, REPLACED or R are not added, and
                         // their following text is dropped.
-                        if (viZsit.Status == "I" || viZsit.Status == "REPLACED" || viZsit.Status == "R")
+                        if (visitInstruction.Status == "I" || visitInstruction.Status == "REPLACED" || visitInstruction.Status == "R")
                         {
                             procCategory = null;
                             break;
                         }
                         else
                         {
-                            problem.VisitInstructions.Add(viZsit);
+                            problem.VisitInstructions.Add(visitInstruction);
                             procCategory = "VisitInstructions";
                         }
                         break;
@@ -1335,7 +1335,7 @@ namespace NORVOTRO.Model
                     // goes to OBNotes.
                     case "O":
                         {
-                            var viZsit1 = new VisitInstruction (InstructionType.OBNote)
+                            var obNote = new VisitInstruction (InstructionType.OBNote)
                             {
                                 IEN = row.Piece("^", I_INSTR_IEN).ToIntDef(0),
                                 ProblemIEN = row.Piece("^", I_PROB_IEN).ToIntDef(0),
@@ -1350,16 +1350,16 @@ namespace NORVOTRO.Model
                                 ProviderName = row.Piece("^", I_PROV_NAME)
                             };
                             if (!string.IsNullOrEmpty(row.Piece("^", I_SIGNED)))
-                                viZsit1.SignedDate = Convert.ToDateTime(row.Piece("^", I_SIGNED));
+                                obNote.SignedDate = Convert.ToDateTime(row.Piece("^", I_SIGNED));
 
-                            if (viZsit1.Status == "I" || viZsit1.Status == "REPLACED" || viZsit1.Status == "R")
+                            if (obNote.Status == "I" || obNote.Status == "REPLACED" || obNote.Status == "R")
                             {
                                 procCategory = null;
                                 break;
                             }
                             else
                             {
-                                problem.OBNotes.Add(viZsit1);
+                                problem.OBNotes.Add(obNote);
                                 procCategory = "OBNotes";
                             }
                         }
@@ -1367,7 +1367,7 @@ namespace NORVOTRO.Model
                     // PatientIEN comes from the current Patient.Handle, not from the row. Loaded
                     // treatments start selected.
                     case "T":
-                        var tro = new TreatmentRecord
+                        var treatment = new TreatmentRecord
                         {
                             IEN = row.Piece("^", T_TRIEN).ToIntDef(0),
                             SNOMEDConceptID = row.Piece("^", T_SNOMED_CONCEPT_ID),
@@ -1385,7 +1385,7 @@ namespace NORVOTRO.Model
                             PatientIEN = Patient.Handle,
                             IsSelected=true
                         };
-                        problem.Treatments.Add(tro);
+                        problem.Treatments.Add(treatment);
                         break;
                     // Service rows become Service items. A date that does not parse throws, and
                     // nothing in this case catches it.
@@ -1733,7 +1733,7 @@ namespace NORVOTRO.Model
         /// </summary>
         VisitInstruction LoadVisitInstructionRecord(string recData)
         {
-            var viZsit = new VisitInstruction(InstructionType.VisitIns)
+            var visitInstruction = new VisitInstruction(InstructionType.VisitIns)
             {
                 IEN = recData.Piece("^", I_INSTR_IEN).ToIntDef(0),
                 ProblemIEN = recData.Piece("^", I_PROB_IEN).ToIntDef(0),
@@ -1748,17 +1748,17 @@ namespace NORVOTRO.Model
                 ProviderName = recData.Piece("^", I_PROV_NAME),
                 SignedDate = DateTime.MinValue
             };
-            viZsit.IsCurrentVisit = viZsit.VisitIEN == Encounter.Handle;
+            visitInstruction.IsCurrentVisit = visitInstruction.VisitIEN == Encounter.Handle;
             var pieces = recData.PieceCount("^");
             if (pieces == 13 && !recData.Piece("^", 13).IsEmpty())
             {
                 var dt = Convert.ToDateTime(recData.Piece("^", 13));
                 var isGreater = (dt > Convert.ToDateTime("1/1/1920"));
                 if (isGreater)
-                    viZsit.SignedDate = dt;
+                    visitInstruction.SignedDate = dt;
             }
 
-            return viZsit;
+            return visitInstruction;
         }
 
         /// <summary>
@@ -1766,7 +1766,7 @@ namespace NORVOTRO.Model
         /// </summary>
         VisitInstruction LoadOBNoteRecord(string recData)
         {
-            var viZsit = new VisitInstruction(InstructionType.OBNote)
+            var obNote = new VisitInstruction(InstructionType.OBNote)
             {
                 IEN = recData.Piece("^", I_INSTR_IEN).ToIntDef(0),
                 ProblemIEN = recData.Piece("^", I_PROB_IEN).ToIntDef(0),
@@ -1781,17 +1781,17 @@ namespace NORVOTRO.Model
                 ProviderName = recData.Piece("^", I_PROV_NAME),
                 SignedDate = DateTime.MinValue
             };
-            viZsit.IsCurrentVisit = viZsit.VisitIEN == Encounter.Handle;
+            obNote.IsCurrentVisit = obNote.VisitIEN == Encounter.Handle;
             var pieces = recData.PieceCount("^");
             if (pieces == 13 && !recData.Piece("^", 13).IsEmpty())
             {
                 var dt = Convert.ToDateTime(recData.Piece("^", 13));
                 var isGreater = (dt > Convert.ToDateTime("1/1/1920"));
                 if (isGreater)
-                    viZsit.SignedDate = dt;
+                    obNote.SignedDate = dt;
             }
 
-            return viZsit;
+            return obNote;
         }
 
         /// <summary>

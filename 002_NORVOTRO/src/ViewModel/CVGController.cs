@@ -228,11 +228,11 @@ namespace NORVOTRO.ViewModel {
                     }
                     break;
                 case "GN":
-                    var vin = mainVm.SelectedProblemViewModel.Problem.GoalNotes.FirstOrDefault(c => c.IEN == cvgIEN);
-                    exists = (vin != null);
+                    var goalNote = mainVm.SelectedProblemViewModel.Problem.GoalNotes.FirstOrDefault(c => c.IEN == cvgIEN);
+                    exists = (goalNote != null);
                     if (exists) {
-                        storedText = vin.Texts.Value.Replace("\r\n", "");
-                        storedSigned = vin.SignedDate;
+                        storedText = goalNote.Texts.Value.Replace("\r\n", "");
+                        storedSigned = goalNote.SignedDate;
                     }
                     break;
             }

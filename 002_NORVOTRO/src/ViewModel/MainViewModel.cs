@@ -1583,10 +1583,10 @@ namespace NORVOTRO.ViewModel
                         }
                         else
                         {
-                            var eips = ExistingPOVs.Where(pov => pov.ProblemIEN == problem.IEN);
-                            foreach (var eip in eips)
+                            var existingPovs = ExistingPOVs.Where(pov => pov.ProblemIEN == problem.IEN);
+                            foreach (var existingPov in existingPovs)
                             {
-                                var delResult = ProblemRepos.DeletePOV(eip);
+                                var delResult = ProblemRepos.DeletePOV(existingPov);
                                 if (delResult.StatusOk.HasValue && !delResult.StatusOk.Value)
                                     ShowMessage(delResult.Message, "NORVOTRO Error deleting POV");
                             }
@@ -1777,7 +1777,7 @@ namespace NORVOTRO.ViewModel
         /// laterality is required but missing), fills their stubs and opens the POV dialog. A
         /// cancel rebuilds educations and resets each listed problem's active POV.
         /// </summary>
-        public ICommand UpdatePOVsCommand => GetCommand("UpdatePOVsCommand", prmeter =>
+        public ICommand UpdatePOVsCommand => GetCommand("UpdatePOVsCommand", parameter =>
         {
             var encounterEstablished = EstablishVisit();
             if (!encounterEstablished)
@@ -1854,7 +1854,7 @@ namespace NORVOTRO.ViewModel
                 foreach (var pvm in povsb)
                     pvm.ResetActivePOV();
             }
-        }, prmeter => _allProblems.Any(x => x.IsPOV));
+        }, parameter => _allProblems.Any(x => x.IsPOV));
 
         /// <summary>
         /// Opens the pick-list dialog with the current records; chosen items are processed only

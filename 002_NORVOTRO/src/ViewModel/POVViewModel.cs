@@ -1134,7 +1134,7 @@ namespace NORVOTRO.ViewModel
                         sb.Append(pvm.SNOMEDDesc);
                         sb.Append("\r\n");
                     }
-                    OKCancelMessageViewModel okcMVM = new OKCancelMessageViewModel
+                    OKCancelMessageViewModel confirmViewModel = new OKCancelMessageViewModel
                     {
                         Title = "Warning!",
                         Message = sb.ToString()
@@ -1142,11 +1142,11 @@ namespace NORVOTRO.ViewModel
 
                     OKCancelMessageView dlg = new OKCancelMessageView
                     {
-                        DataContext = okcMVM
+                        DataContext = confirmViewModel
                     };
                     // Cancel writes nothing, not even the E&M code; OK runs the same saves as the
                     // plain path plus deletion of the unchecked problems' POVs.
-                    okcMVM.CloseCallback = (ok) =>
+                    confirmViewModel.CloseCallback = (ok) =>
                     {
                         dlg.Close();
                         if (ok)
@@ -1184,10 +1184,10 @@ namespace NORVOTRO.ViewModel
             // A single education needs no warning since nothing is shared or split.
             if (ApplyToAllEducations && eduCount > 1)
             {
-                DialogResult dlgr = MessageBox.Show("The Comprehension and Readiness will be applied to all " +
+                DialogResult answer = MessageBox.Show("The Comprehension and Readiness will be applied to all " +
                     eduCount.ToString() + " checked educations.  The length will be divided evenly among all " +
                     eduCount.ToString() + " checked educations.", "", MessageBoxButtons.OKCancel);
-                if (dlgr == DialogResult.Cancel)
+                if (answer == DialogResult.Cancel)
                     return false;
             }
             return true;
@@ -1544,13 +1544,13 @@ namespace NORVOTRO.ViewModel
         {
             // Goal notes are written first, then care plans, then one visit instruction and one OB
             // note.
-            IEnumerable<PlanningInstructionDTO> pldms = ChangeManager.GetChangedGoalInstructions(ProblemViewModels.ToList());
-            foreach (PlanningInstructionDTO pld in pldms)
+            IEnumerable<PlanningInstructionDTO> changedGoals = ChangeManager.GetChangedGoalInstructions(ProblemViewModels.ToList());
+            foreach (PlanningInstructionDTO goal in changedGoals)
             {
                 // The problem is marked as updated before the write, so it stays marked even when
                 // the text is empty or the write fails.
-                MainViewModel.AppendToUpdateDictionary(pld.PlanningInstruction.ProblemIEN);
-                UpdateGoalNote(pld, callback);
+                MainViewModel.AppendToUpdateDictionary(goal.PlanningInstruction.ProblemIEN);
+                UpdateGoalNote(goal, callback);
             }
             IEnumerable<PlanningInstructionDTO> pCPIs = ChangeManager.GetChangedCarePlanInstructions(ProblemViewModels.ToList());
             foreach (PlanningInstructionDTO cpI in pCPIs)

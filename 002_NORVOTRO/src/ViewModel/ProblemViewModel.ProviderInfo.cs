@@ -214,9 +214,9 @@ namespace NORVOTRO.ViewModel
                     goalsInfo.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
                     item.InUnitGoalNotes = new ObservableCollection<PlanningInstruction>(goalsInfo);
 
-                    var carePalns = CarePlans.Where(c => c.Provider == provider).ToList();
-                    carePalns.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
-                    item.InUnitCarePlans = new ObservableCollection<PlanningInstruction>(carePalns);
+                    var providerCarePlans = CarePlans.Where(c => c.Provider == provider).ToList();
+                    providerCarePlans.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
+                    item.InUnitCarePlans = new ObservableCollection<PlanningInstruction>(providerCarePlans);
 
                     var services = Services.Where(s => s.Provider == provider).ToList();
                     services.Sort((p, p1) => p.ServiceWhen.CompareTo(p1.ServiceWhen));
@@ -244,25 +244,25 @@ namespace NORVOTRO.ViewModel
                 // The login provider's goal notes are copied and sorted oldest first. Only the
                 // first one whose ItemDate equals the frozen FileMan "now" string is kept, so at
                 // most one note of today's date appears.
-                var goalNotesSelve = new List<PlanningInstruction>(LoginProviderInfo.InUnitGoalNotes);
-                goalNotesSelve.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
-                var goalNotesFirst = goalNotesSelve.FirstOrDefault(u => u.ItemDate == FMDateTime.Freeze.FMNow.ToString());
+                var sortedGoalNotes = new List<PlanningInstruction>(LoginProviderInfo.InUnitGoalNotes);
+                sortedGoalNotes.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
+                var goalNotesFirst = sortedGoalNotes.FirstOrDefault(u => u.ItemDate == FMDateTime.Freeze.FMNow.ToString());
                 if (goalNotesFirst != null) providerCareInstructions.Add(goalNotesFirst);
 
                 _providerInfo.InUnitCarePlans.Clear();
                 // Care plans follow the same rule as goal notes: at most one entry, and only one
                 // dated to the frozen "now".
-                var carePalnsSelve = new List<PlanningInstruction>(LoginProviderInfo.InUnitCarePlans);
-                carePalnsSelve.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
-                var carePalnsFirst = carePalnsSelve.FirstOrDefault(u => u.ItemDate == FMDateTime.Freeze.FMNow.ToString());
-                if (carePalnsFirst != null) _providerInfo.InUnitCarePlans.Add(carePalnsFirst);
+                var sortedCarePlans = new List<PlanningInstruction>(LoginProviderInfo.InUnitCarePlans);
+                sortedCarePlans.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
+                var firstCarePlan = sortedCarePlans.FirstOrDefault(u => u.ItemDate == FMDateTime.Freeze.FMNow.ToString());
+                if (firstCarePlan != null) _providerInfo.InUnitCarePlans.Add(firstCarePlan);
 
                 _providerInfo.InUnitVisitInstructions.Clear();
                 // Visit instructions have no date filter; the oldest entry by DateLocalize is
                 // taken whatever its date.
-                var visitInstructionsSelves = new List<VisitInstruction>(LoginProviderInfo.InUnitVisitInstructions);
-                visitInstructionsSelves.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
-                var visitInstructionsFirst = visitInstructionsSelves.FirstOrDefault();
+                var sortedVisitInstructions = new List<VisitInstruction>(LoginProviderInfo.InUnitVisitInstructions);
+                sortedVisitInstructions.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
+                var visitInstructionsFirst = sortedVisitInstructions.FirstOrDefault();
                 if (visitInstructionsFirst != null) _providerInfo.InUnitVisitInstructions.Insert(0, visitInstructionsFirst);
 
                 return _providerInfo;
@@ -291,35 +291,35 @@ namespace NORVOTRO.ViewModel
                 foreach (var provider in providerList)
                 {
                     var item = new ProviderUnitInfo { InfoID = provider.SIEN, Owner = provider.Str };
-                    var visitSelve = VisitInstructions.Where(v => v.Provider == provider).ToList();
+                    var sortedVisitInstructions = VisitInstructions.Where(v => v.Provider == provider).ToList();
                     // After the ascending sort, FirstOrDefault picks the oldest visit instruction,
                     // or none if this provider has none. Goals, care plans and services below
                     // follow the same pattern, with services ordered by ServiceWhen.
-                    visitSelve.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
+                    sortedVisitInstructions.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
                     List<VisitInstruction> visitInfo = new List<VisitInstruction>();
-                    var visitSelvesFirst = visitSelve.FirstOrDefault();
-                    if (visitSelvesFirst != null) visitInfo.Add(visitSelvesFirst);
+                    var firstVisitInstruction = sortedVisitInstructions.FirstOrDefault();
+                    if (firstVisitInstruction != null) visitInfo.Add(firstVisitInstruction);
                     item.InUnitVisitInstructions = new ObservableCollection<VisitInstruction>(visitInfo);
 
-                    var goalsSelve = GoalNotes.Where(g => g.Provider == provider).ToList();
-                    goalsSelve.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
+                    var sortedGoalNotes = GoalNotes.Where(g => g.Provider == provider).ToList();
+                    sortedGoalNotes.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
                     List<PlanningInstruction> goalsInfo = new List<PlanningInstruction>();
-                    var goalsSelvesFirst = goalsSelve.FirstOrDefault();
-                    if (goalsSelvesFirst != null) goalsInfo.Add(goalsSelvesFirst);
+                    var firstGoalNote = sortedGoalNotes.FirstOrDefault();
+                    if (firstGoalNote != null) goalsInfo.Add(firstGoalNote);
                     item.InUnitGoalNotes = new ObservableCollection<PlanningInstruction>(goalsInfo);
 
-                    var carePalnsSelve = CarePlans.Where(c => c.Provider == provider).ToList();
-                    carePalnsSelve.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
-                    List<PlanningInstruction> carePalns = new List<PlanningInstruction>();
-                    var carePalnsFirst = carePalnsSelve.FirstOrDefault();
-                    if (carePalnsFirst != null) carePalns.Add(carePalnsFirst);
-                    item.InUnitCarePlans = new ObservableCollection<PlanningInstruction>(carePalns);
+                    var sortedCarePlans = CarePlans.Where(c => c.Provider == provider).ToList();
+                    sortedCarePlans.Sort((p, p1) => p.DateLocalize.CompareTo(p1.DateLocalize));
+                    List<PlanningInstruction> providerCarePlans = new List<PlanningInstruction>();
+                    var firstCarePlan = sortedCarePlans.FirstOrDefault();
+                    if (firstCarePlan != null) providerCarePlans.Add(firstCarePlan);
+                    item.InUnitCarePlans = new ObservableCollection<PlanningInstruction>(providerCarePlans);
 
-                    var servicesSelve = Services.Where(s => s.Provider == provider).ToList();
-                    servicesSelve.Sort((p, p1) => p.ServiceWhen.CompareTo(p1.ServiceWhen));
+                    var sortedServices = Services.Where(s => s.Provider == provider).ToList();
+                    sortedServices.Sort((p, p1) => p.ServiceWhen.CompareTo(p1.ServiceWhen));
                     List<Service> services = new List<Service>();
-                    var servicesSelvesFirst = servicesSelve.FirstOrDefault();
-                    if (servicesSelvesFirst != null) services.Add(servicesSelvesFirst);
+                    var firstService = sortedServices.FirstOrDefault();
+                    if (firstService != null) services.Add(firstService);
                     item.InUnitServices = new ObservableCollection<Service>(services);
 
                     // Every provider entry gets the same SummaryAll reference rather than its own

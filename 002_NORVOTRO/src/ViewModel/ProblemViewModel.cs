@@ -239,13 +239,13 @@ namespace NORVOTRO.ViewModel
                     return _episodicities;
                 }
 
-                var stqrs = new ObservableCollection<QualifierRecord>();
-                stqrs.Add(new QualifierRecord("First episode", epiModifierGroup));
-                stqrs.Add(new QualifierRecord("New episode", epiModifierGroup));
-                stqrs.Add(new QualifierRecord("Old episode", epiModifierGroup));
-                stqrs.Add(new QualifierRecord("Ongoing episode", epiModifierGroup));
-                stqrs.Add(new QualifierRecord("Undefined episodicity", epiModifierGroup));
-                _episodicities = stqrs;
+                var defaultEpisodicities = new ObservableCollection<QualifierRecord>();
+                defaultEpisodicities.Add(new QualifierRecord("First episode", epiModifierGroup));
+                defaultEpisodicities.Add(new QualifierRecord("New episode", epiModifierGroup));
+                defaultEpisodicities.Add(new QualifierRecord("Old episode", epiModifierGroup));
+                defaultEpisodicities.Add(new QualifierRecord("Ongoing episode", epiModifierGroup));
+                defaultEpisodicities.Add(new QualifierRecord("Undefined episodicity", epiModifierGroup));
+                _episodicities = defaultEpisodicities;
                 return _episodicities;
             }
             set { _episodicities = value; }

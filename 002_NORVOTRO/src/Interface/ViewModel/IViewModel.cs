@@ -16,7 +16,7 @@ namespace NORVOTRO.Interface.ViewModel {
         bool IsBusy { get; set; }
     }
 
-    #region Neue Pattern: Baby-Darling! (5/30/2019 1:28:18 PM (Thursday))
+    #region Base view model interfaces
 
     /// <summary>
     /// Base Interface for IBaseModel and SubModels, can be used as typeparam restriction in generic: <TModel>

@@ -1006,7 +1006,7 @@ namespace NORVOTRO.Model.Repository
 
                 // "XXX" marks that no concept row has been seen yet, so codes are only stored once
                 // a real concept ID is current.
-                string currentConpectId = "XXX";
+                string currentConceptId = "XXX";
                 List<string> icdCodes = null;
                 for (int i = 0, loopTo = resultList.Count; i < loopTo; i++)
                 {
@@ -1015,21 +1015,21 @@ namespace NORVOTRO.Model.Repository
                         string nextConceptId = resultList[i].Piece("^", 2);
                         // When a new concept starts, the previous concept's codes are stored; a
                         // concept with no "~t" rows gets no entry at all.
-                        if (currentConpectId != "XXX")
+                        if (currentConceptId != "XXX")
                         {
                             if (icdCodes != null)
                             {
-                                if (!dic.Keys.Contains(currentConpectId))
+                                if (!dic.Keys.Contains(currentConceptId))
                                 {
-                                    dic.Add(currentConpectId, icdCodes.ToArray());
-                                    _icdSemanticsCache.Add(currentConpectId, icdCodes.ToArray());
+                                    dic.Add(currentConceptId, icdCodes.ToArray());
+                                    _icdSemanticsCache.Add(currentConceptId, icdCodes.ToArray());
                                 }
 
                                 icdCodes = null;
                             }
                         }
 
-                        currentConpectId = nextConceptId;
+                        currentConceptId = nextConceptId;
                     }
                     else if (resultList[i].StartsWith("~t"))
                     {
@@ -1047,10 +1047,10 @@ namespace NORVOTRO.Model.Repository
                     // to store it; a concept that repeats keeps its first codes, as above.
                     if (i == resultList.Count - 1)
                     {
-                        if (icdCodes != null && !dic.Keys.Contains(currentConpectId))
+                        if (icdCodes != null && !dic.Keys.Contains(currentConceptId))
                         {
-                            dic.Add(currentConpectId, icdCodes.ToArray());
-                            _icdSemanticsCache.Add(currentConpectId, icdCodes.ToArray());
+                            dic.Add(currentConceptId, icdCodes.ToArray());
+                            _icdSemanticsCache.Add(currentConceptId, icdCodes.ToArray());
                         }
                     }
                 }
@@ -1291,9 +1291,9 @@ namespace NORVOTRO.Model.Repository
                 "",
                 ""),
                 record.Texts.GetRows());
-            var rtr = GetOperationResult(response);
+            var result = GetOperationResult(response);
 
-            return rtr;
+            return result;
         }
 
         /// <summary>
@@ -1309,9 +1309,9 @@ namespace NORVOTRO.Model.Repository
                 "",
                 ""),
                 record.Texts.GetRows());
-            var rtr = GetOperationResult(response);
+            var result = GetOperationResult(response);
 
-            return rtr;
+            return result;
         }
 
         /// <summary>
@@ -1328,8 +1328,8 @@ namespace NORVOTRO.Model.Repository
                 Params("", "A", Context.User.Handle.ToString(), record.Event.DateToFMDateStr()),
                 record.Texts.GetRows());
 
-            var rtr = GetOperationResult(response);
-            return rtr;
+            var result = GetOperationResult(response);
+            return result;
         }
 
         /// <summary>
@@ -1344,9 +1344,9 @@ namespace NORVOTRO.Model.Repository
                 Params("", "A", Context.User.Handle.ToString(), record.Event.DateToFMDateStr()),
                 record.Texts.GetRows());
 
-            var rtr = GetOperationResult(response);
+            var result = GetOperationResult(response);
 
-            return rtr;
+            return result;
         }
 
         /// <summary>
@@ -1361,9 +1361,9 @@ namespace NORVOTRO.Model.Repository
             Params("", "A", Context.User.Handle.ToString(), record.Event.DateToFMDateStr()),
             record.Texts.GetRows());
 
-            var rtr = GetOperationResult(response);
+            var result = GetOperationResult(response);
 
-            return rtr;
+            return result;
         }
 
         /// <summary>
@@ -1383,9 +1383,9 @@ namespace NORVOTRO.Model.Repository
                 "",
                 ""),
                 record.Texts.GetRows());
-            var rtr = GetOperationResult(response);
+            var result = GetOperationResult(response);
 
-            return rtr;
+            return result;
         }
 
         /// <summary>
@@ -1404,9 +1404,9 @@ namespace NORVOTRO.Model.Repository
                 "",
                 ""),
                 record.Texts.GetRows());
-            var rtr = GetOperationResult(response);
+            var result = GetOperationResult(response);
 
-            return rtr;
+            return result;
         }
 
         /// <summary>
@@ -1424,9 +1424,9 @@ namespace NORVOTRO.Model.Repository
                 Params("", "A", Context.User.Handle.ToString(), record.Event.DateToFMDateStr(), oldIEN.ToString()),
                 record.Texts.GetRows());
 
-            var rtr = GetOperationResult(response);
+            var result = GetOperationResult(response);
 
-            return rtr;
+            return result;
         }
 
         /// <summary>
