@@ -79,11 +79,11 @@ namespace sydeLor.Service
                         var box = fullEntry.Split('^');
                         if (box.Length > 3)
                         {
-                            var sloggies = box[3].Split(';');  //so here is the sympomatoligy index....
+                            var symptoms = box[3].Split(';');  //so here is the sympomatoligy index....
                             // Symptoms separated by ';' in the list row are trimmed and joined
                             // with ", ". The two trailing characters are then removed, so "Rash;
                             // Hives" becomes "Rash, Hives".
-                            signsSymptoms = sloggies.Aggregate("", (current, symp) => current + (symp.Trim() + ", "));
+                            signsSymptoms = symptoms.Aggregate("", (current, symptom) => current + (symptom.Trim() + ", "));
 
                             signsSymptoms = signsSymptoms.Substring(0, signsSymptoms.Length - 2);
                             // An empty sixth-index field marks the record as active. Any value
