@@ -70,19 +70,19 @@ namespace NORVOTRO.ViewModel
                         methodName = "Goal Dictionary";
                         var instrGNDic = new Dictionary<long, string>();
                         var instrGNOrig = new Dictionary<long, string>();
-                        foreach (var inxPGN in pvm.LoginProviderLatestInfo.InUnitGoalNotes)
+                        foreach (var instruction in pvm.LoginProviderLatestInfo.InUnitGoalNotes)
                         {
                             // Line breaks become spaces and the result is trimmed. Entries that
                             // end up empty are not tracked, and when an IEN appears more than once
                             // only its first entry is kept.
-                            string text = inxPGN.Texts.Value.Replace("\r\n", " ").Trim();
-                            if (text.Length > 0 && !instrGNDic.ContainsKey(inxPGN.IEN))
+                            string text = instruction.Texts.Value.Replace("\r\n", " ").Trim();
+                            if (text.Length > 0 && !instrGNDic.ContainsKey(instruction.IEN))
                             {
                                 // The active and original dictionaries start with the same content
                                 // but are separate instances. Later syncing changes only the
                                 // active one, so the original stays as a fixed snapshot.
-                                instrGNDic.Add(inxPGN.IEN, text);//check by ien. No ien means it was deleted.
-                                instrGNOrig.Add(inxPGN.IEN, text);//check by ien. No ien means it was deleted.
+                                instrGNDic.Add(instruction.IEN, text);//check by ien. No ien means it was deleted.
+                                instrGNOrig.Add(instruction.IEN, text);//check by ien. No ien means it was deleted.
                             }
                         }
                         // If a problem appears more than once in the input, only its first
@@ -96,13 +96,13 @@ namespace NORVOTRO.ViewModel
                         methodName = "Care Plan Dictionary";
                         var instrCPDic = new Dictionary<long, string>();
                         var instrCPOrig = new Dictionary<long, string>();
-                        foreach (var inxPGN in pvm.LoginProviderLatestInfo.InUnitCarePlans)
+                        foreach (var instruction in pvm.LoginProviderLatestInfo.InUnitCarePlans)
                         {
-                            string text = inxPGN.Texts.Value.Replace("\r\n", " ").Trim();
-                            if (text.Length > 0 && !instrCPDic.ContainsKey(inxPGN.IEN))
+                            string text = instruction.Texts.Value.Replace("\r\n", " ").Trim();
+                            if (text.Length > 0 && !instrCPDic.ContainsKey(instruction.IEN))
                             {
-                                instrCPDic.Add(inxPGN.IEN, text);//check by ien. No ien means it was deleted.
-                                instrCPOrig.Add(inxPGN.IEN, text);//check by ien. No ien means it was deleted.
+                                instrCPDic.Add(instruction.IEN, text);//check by ien. No ien means it was deleted.
+                                instrCPOrig.Add(instruction.IEN, text);//check by ien. No ien means it was deleted.
                             }
                         }
                         if (!ActvCPDic.ContainsKey(pvm.Problem.IEN))
@@ -114,13 +114,13 @@ namespace NORVOTRO.ViewModel
                         methodName = "Visit Dictionary";
                         var instrVIDic = new Dictionary<long, string>();
                         var instrVIOrig = new Dictionary<long, string>();
-                        foreach (var inxPGN in pvm.ProviderInfo.InUnitVisitInstructions)
+                        foreach (var instruction in pvm.ProviderInfo.InUnitVisitInstructions)
                         {
-                            string text = inxPGN.Texts.Value.Replace("\r\n", " ").Trim();
-                            if (text.Length > 0 && !instrVIDic.ContainsKey(inxPGN.IEN))
+                            string text = instruction.Texts.Value.Replace("\r\n", " ").Trim();
+                            if (text.Length > 0 && !instrVIDic.ContainsKey(instruction.IEN))
                             {
-                                instrVIDic.Add(inxPGN.IEN, text);//check by ien. No ien means it was deleted.
-                                instrVIOrig.Add(inxPGN.IEN, text);//check by ien. No ien means it was deleted.
+                                instrVIDic.Add(instruction.IEN, text);//check by ien. No ien means it was deleted.
+                                instrVIOrig.Add(instruction.IEN, text);//check by ien. No ien means it was deleted.
                             }
                         }
                         if (!ActvVIDic.ContainsKey(pvm.Problem.IEN))
@@ -132,13 +132,13 @@ namespace NORVOTRO.ViewModel
                         methodName = "OB Note";
                         var instrOBDic = new Dictionary<long, string>();
                         var instrOBOrig = new Dictionary<long, string>();
-                        foreach (var inxPGN in pvm.ProviderInfo.InUnitOBNotes)
+                        foreach (var instruction in pvm.ProviderInfo.InUnitOBNotes)
                         {
-                            string text = inxPGN.Texts.Value.Replace("\r\n", " ").Trim();
-                            if (text.Length > 0 && !instrOBDic.ContainsKey(inxPGN.IEN))
+                            string text = instruction.Texts.Value.Replace("\r\n", " ").Trim();
+                            if (text.Length > 0 && !instrOBDic.ContainsKey(instruction.IEN))
                             {
-                                instrOBDic.Add(inxPGN.IEN, text);//check by ien. No ien means it was deleted.
-                                instrOBOrig.Add(inxPGN.IEN, text);//check by ien. No ien means it was deleted.
+                                instrOBDic.Add(instruction.IEN, text);//check by ien. No ien means it was deleted.
+                                instrOBOrig.Add(instruction.IEN, text);//check by ien. No ien means it was deleted.
                             }
                         }
                         if (!ActvOBDic.ContainsKey(pvm.Problem.IEN))
@@ -575,7 +575,7 @@ namespace NORVOTRO.ViewModel
         /// </summary>
         private void SyncInstruction(RPCActionSnapShot rpcAction)
         {
-            var achived = new Dictionary<long, Dictionary<long, string>>();
+            var activeTexts = new Dictionary<long, Dictionary<long, string>>();
             long problemIEN = 0;
             long instrIEN = 0;
             var actionPerformed = rpcAction.ActionPerformed;
@@ -589,7 +589,7 @@ namespace NORVOTRO.ViewModel
                     instrIEN = ((PlanningInstruction)rpcAction.ClonedTarget).IEN;
                     var previousTextGN = ((PlanningInstruction)rpcAction.ClonedTarget).Texts.Value;
                     previous = previousTextGN.Replace("\r\n", "");
-                    achived = ActvGNDic;
+                    activeTexts = ActvGNDic;
                     break;
                 case InstructionType.CarePlan:
                     debugValue = "CarePlan";
@@ -597,7 +597,7 @@ namespace NORVOTRO.ViewModel
                     instrIEN = ((PlanningInstruction)rpcAction.ClonedTarget).IEN;
                     var previousTextCP = ((PlanningInstruction)rpcAction.ClonedTarget).Texts.Value;
                     previous = previousTextCP.Replace("\r\n", "");
-                    achived = ActvCPDic;
+                    activeTexts = ActvCPDic;
                     break;
                 case InstructionType.VisitIns:
                     debugValue = "VisitIns";
@@ -605,7 +605,7 @@ namespace NORVOTRO.ViewModel
                     instrIEN = ((VisitInstruction)rpcAction.ClonedTarget).IEN;
                     var previousTextVI = ((VisitInstruction)rpcAction.ClonedTarget).Texts.Value;
                     previous = previousTextVI.Replace("\r\n", "");
-                    achived = ActvVIDic;
+                    activeTexts = ActvVIDic;
                     break;
                 case InstructionType.Education:
                     debugValue = "Education";
@@ -613,7 +613,7 @@ namespace NORVOTRO.ViewModel
                     instrIEN = ((EducationRecord)rpcAction.ClonedTarget).IEN;
                     var previousTextED = ((EducationRecord)rpcAction.ClonedTarget).EdMneumonic;
                     previous = previousTextED.Replace("\r\n", "");
-                    achived = ActvEDDic;
+                    activeTexts = ActvEDDic;
                     break;
                 case InstructionType.OBNote:
                     debugValue = "OBNote";
@@ -621,7 +621,7 @@ namespace NORVOTRO.ViewModel
                     instrIEN = ((VisitInstruction)rpcAction.ClonedTarget).IEN;
                     var previousTextOB = ((VisitInstruction)rpcAction.ClonedTarget).Texts.Value;
                     previous = previousTextOB.Replace("\r\n", "");
-                    achived = ActvOBDic;
+                    activeTexts = ActvOBDic;
                     break;
                 // Provider text is not tracked, so nothing is synced for it.
                 case InstructionType.ProviderText:
@@ -641,30 +641,30 @@ namespace NORVOTRO.ViewModel
                     case RPCAction.Delete:
                     case RPCAction.Inactivate:
                     case RPCAction.LogicalDelete:
-                        if (achived.ContainsKey(problemIEN) && achived[problemIEN].ContainsKey(rpcAction.OldIEN))
+                        if (activeTexts.ContainsKey(problemIEN) && activeTexts[problemIEN].ContainsKey(rpcAction.OldIEN))
                         {
-                            achived[problemIEN].Remove(rpcAction.OldIEN);
+                            activeTexts[problemIEN].Remove(rpcAction.OldIEN);
                         }
                         break;
                     case RPCAction.Add:
                     case RPCAction.Replace:
                         // Add and Replace record the text only when the IEN is not already
                         // present, so an entry that is already tracked keeps its earlier value.
-                        if (!achived.ContainsKey(problemIEN))
+                        if (!activeTexts.ContainsKey(problemIEN))
                         {
-                            achived.Add(problemIEN, new Dictionary<long, string>());
+                            activeTexts.Add(problemIEN, new Dictionary<long, string>());
                         }
-                        if (!achived[problemIEN].ContainsKey(instrIEN))
+                        if (!activeTexts[problemIEN].ContainsKey(instrIEN))
                         {
-                            achived[problemIEN].Add(instrIEN, previous);
+                            activeTexts[problemIEN].Add(instrIEN, previous);
                         }
                         break;
                     case RPCAction.Update:
                         // Update changes only entries that are already tracked. An unknown problem
                         // or instruction is silently ignored.
-                        if (achived.ContainsKey(problemIEN) && achived[problemIEN].ContainsKey(instrIEN))
+                        if (activeTexts.ContainsKey(problemIEN) && activeTexts[problemIEN].ContainsKey(instrIEN))
                         {
-                            achived[problemIEN][instrIEN] = previous;
+                            activeTexts[problemIEN][instrIEN] = previous;
                         }
                         break;
                 }
