@@ -129,17 +129,17 @@ namespace sydeLor.ViewModel.Allergies
             // section's rows are added.
             if (clearTracker) { tracker.Reset(); }
 
-            foreach (var ril in ReconciledItems)
+            foreach (var reconciled in ReconciledItems)
             {
                 Dictionary<string, ESigInfo> matches = tracker.ForType(ESigType.Allergy);
                 // The signature key combines the allergy id, the row's actions and the "A" type
                 // code, so one row with different actions yields different entries.
-                string actionText = ESigInfo.GetESIG_ID(ril.AllergyId, ril.Actions, "A");
+                string actionText = ESigInfo.GetESIG_ID(reconciled.AllergyId, reconciled.Actions, "A");
                 // Existing keys are skipped, so accepting twice does not duplicate pending
                 // signatures for unchanged rows.
                 if (!matches.Keys.Contains(actionText))
                 {
-                    ESigInfo info = new ESigInfo(actionText, ril, TxSignState.PendingSelection);
+                    ESigInfo info = new ESigInfo(actionText, reconciled, TxSignState.PendingSelection);
                     matches.Add(actionText, info);
                 }
             }
@@ -190,11 +190,11 @@ namespace sydeLor.ViewModel.Allergies
             bool doNotAddOverride = false;
 
             // Check if this CausativeAgent already exists in the ReconciledItems as a Redundant or Not Significant AdverseReaction
-            foreach (ReconciledAdverseViewModel ril in ReconciledItems)
+            foreach (ReconciledAdverseViewModel reconciled in ReconciledItems)
             {
-                if (ril.CausativeAgent.ToUpper() == item.CausativeAgent.ToUpper())
+                if (reconciled.CausativeAgent.ToUpper() == item.CausativeAgent.ToUpper())
                 {
-                    if (ril.CcdaActionCode == CcdaActions.NotSignificant || ril.CcdaActionCode == CcdaActions.Redundant)
+                    if (reconciled.CcdaActionCode == CcdaActions.NotSignificant || reconciled.CcdaActionCode == CcdaActions.Redundant)
                     {
                         doNotAddOverride = true;
                     }
@@ -384,21 +384,21 @@ namespace sydeLor.ViewModel.Allergies
         /// </summary>
         public void RpmsArEnteredInErrorActionHandler()
         {
-            RPMSAdverseViewModel sar = SelectedRpmsItem;
-            if (sar == null) return;
+            RPMSAdverseViewModel rpmsAllergy = SelectedRpmsItem;
+            if (rpmsAllergy == null) return;
             // InputBox returns an empty string on Cancel, which ends the action; the default text
             // is a single space, so OK without typing still proceeds.
-            string inputBoxDisplay = Interaction.InputBox("If " + sar.CausativeAgent + " was Entered in Error, please provide a comment", "Entered in Error", " ", -1, -1);
+            string inputBoxDisplay = Interaction.InputBox("If " + rpmsAllergy.CausativeAgent + " was Entered in Error, please provide a comment", "Entered in Error", " ", -1, -1);
             if (inputBoxDisplay.Length == 0) { return; }
 
-            foreach (ReconciledAdverseViewModel ril in ReconciledItems)
+            foreach (ReconciledAdverseViewModel reconciled in ReconciledItems)
             {
                 // Only the first reconciled row with the same agent (compared ignoring case) is
                 // updated, then the loop stops; with no match nothing changes.
-                if (ril.CausativeAgent.ToUpper() != sar.CausativeAgent.ToUpper()) { continue; }
+                if (reconciled.CausativeAgent.ToUpper() != rpmsAllergy.CausativeAgent.ToUpper()) { continue; }
 
-                ril.RpmsActionCode = RpmsActions.EnteredInError;
-                ril.EnteredInErrorComment = inputBoxDisplay;
+                reconciled.RpmsActionCode = RpmsActions.EnteredInError;
+                reconciled.EnteredInErrorComment = inputBoxDisplay;
                 break;
             }
         }
@@ -408,40 +408,40 @@ namespace sydeLor.ViewModel.Allergies
         /// </summary>
         public void RpmsArInactivateNoLongerAllergic()
         {
-            RPMSAdverseViewModel sar = SelectedRpmsItem;
-            if (sar == null) return;
+            RPMSAdverseViewModel rpmsAllergy = SelectedRpmsItem;
+            if (rpmsAllergy == null) return;
 
-            foreach (ReconciledAdverseViewModel ril in ReconciledItems)
+            foreach (ReconciledAdverseViewModel reconciled in ReconciledItems)
             {
-                if (ril.CausativeAgent.ToUpper() != sar.CausativeAgent.ToUpper()) { continue; }
+                if (reconciled.CausativeAgent.ToUpper() != rpmsAllergy.CausativeAgent.ToUpper()) { continue; }
 
-                ril.RpmsActionCode = RpmsActions.InactiveNoLongerAllergic;
+                reconciled.RpmsActionCode = RpmsActions.InactiveNoLongerAllergic;
                 break;
             }
         }
         public void RpmsArInactivateTolerable()
         {
-            RPMSAdverseViewModel sar = SelectedRpmsItem;
-            if (sar == null) return;
+            RPMSAdverseViewModel rpmsAllergy = SelectedRpmsItem;
+            if (rpmsAllergy == null) return;
 
-            foreach (ReconciledAdverseViewModel ril in ReconciledItems)
+            foreach (ReconciledAdverseViewModel reconciled in ReconciledItems)
             {
-                if (!ril.CausativeAgent.EqualsI(sar.CausativeAgent)) { continue; }
+                if (!reconciled.CausativeAgent.EqualsI(rpmsAllergy.CausativeAgent)) { continue; }
 
-                ril.RpmsActionCode = RpmsActions.InactiveTolerableReaction;
+                reconciled.RpmsActionCode = RpmsActions.InactiveTolerableReaction;
                 break;
             }
         }
         public void RpmsArReactivateHandler()
         {
-            RPMSAdverseViewModel sar = SelectedRpmsItem;
-            if (sar == null) return;
+            RPMSAdverseViewModel rpmsAllergy = SelectedRpmsItem;
+            if (rpmsAllergy == null) return;
 
-            foreach (ReconciledAdverseViewModel ril in ReconciledItems)
+            foreach (ReconciledAdverseViewModel reconciled in ReconciledItems)
             {
-                if (!ril.CausativeAgent.EqualsI(sar.CausativeAgent)) { continue; }
+                if (!reconciled.CausativeAgent.EqualsI(rpmsAllergy.CausativeAgent)) { continue; }
 
-                ril.RpmsActionCode = RpmsActions.Reactivate;
+                reconciled.RpmsActionCode = RpmsActions.Reactivate;
                 break;
             }
         }
@@ -478,12 +478,12 @@ namespace sydeLor.ViewModel.Allergies
             {
                 item.CcdaAction = newActionCode;
                 bool isMatch = false;
-                foreach (ReconciledAdverseViewModel ril in ReconciledItems)
+                foreach (ReconciledAdverseViewModel reconciled in ReconciledItems)
                 {
-                    if (ril.CausativeAgent.EqualsI(item.CausativeAgent))
+                    if (reconciled.CausativeAgent.EqualsI(item.CausativeAgent))
                     {
                         isMatch = true;
-                        ril.CcdaActionCode = newActionCode;
+                        reconciled.CcdaActionCode = newActionCode;
                     }
                 }
                 if (!isMatch)
@@ -513,13 +513,13 @@ namespace sydeLor.ViewModel.Allergies
         /// </summary>
         protected override void MarkSelectedRpmsReviewedNoAction()
         {
-            foreach (RPMSAdverseViewModel sar in SelectedRpmsItems)
+            foreach (RPMSAdverseViewModel rpmsAllergy in SelectedRpmsItems)
             {
-                foreach (ReconciledAdverseViewModel ril in ReconciledItems)
+                foreach (ReconciledAdverseViewModel reconciled in ReconciledItems)
                 {
-                    if (!ril.CausativeAgent.EqualsI(sar.CausativeAgent)) { continue; }
+                    if (!reconciled.CausativeAgent.EqualsI(rpmsAllergy.CausativeAgent)) { continue; }
 
-                    ril.RpmsActionCode = RpmsActions.ReviewedNoAction;
+                    reconciled.RpmsActionCode = RpmsActions.ReviewedNoAction;
                     break;
                 }
             }

@@ -57,7 +57,7 @@ namespace sydeLor.ViewModel.Allergies
         /// <summary>
         /// Starts empty rather than null, so SignsSymptoms can join it before any names are set.
         /// </summary>
-        private List<string> _signsandSympomNames = new List<string>();
+        private List<string> _signsAndSymptomNames = new List<string>();
 
         private IList<string> _signsSymptomsList;
 
@@ -313,11 +313,11 @@ namespace sydeLor.ViewModel.Allergies
         /// </summary>
         public List<string> SignsSymptomNames
         {
-            get => _signsandSympomNames;
+            get => _signsAndSymptomNames;
 
             set
             {
-                _signsandSympomNames = value;
+                _signsAndSymptomNames = value;
                 NotifyPropertyChanged(nameof(SignsSymptomNames));
                 NotifyPropertyChanged(nameof(SignsSymptoms));
                 _raiseDetailTextChanged();

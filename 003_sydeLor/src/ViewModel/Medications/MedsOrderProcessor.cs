@@ -594,11 +594,11 @@ namespace sydeLor.ViewModel.Medications
             // of stages, and each stage runs only if valid is still true after the one before it.
             foreach (var selectedRpmsMed in rpmsMedsViewModels.Where(rm => rm.IsSelected))
             {
-                // funcknown names the stage and errlocation the step within it, for the error
+                // failedStage names the stage and failedStep the step within it, for the error
                 // message in the outer catch. For example, an exception inside the renewal dialog
                 // is reported as "the Renewal Dialog Box(1)".
-                var funcknown = "";
-                var errlocation = "";
+                var failedStage = "";
+                var failedStep = "";
                 var reconItem = MedicationHelpers.RPMSGetReconcileMed(selectedRpmsMed, reconciledMedicationsViewModels);
 
                 // Dialog definitions are loaded per item because each item's order type can
@@ -622,14 +622,14 @@ namespace sydeLor.ViewModel.Medications
                         string message;
                         try
                         {
-                            errlocation = "1";
+                            failedStep = "1";
                             // "RN" is the renew action code for server validation.
                             valid = ValidateOrderAction(medOrder.ID, "RN", out message);
 
                         }
                         catch (Exception)
                         {
-                            funcknown = "Can Renew Validation";
+                            failedStage = "Can Renew Validation";
                             throw;
                         }
 
@@ -645,7 +645,7 @@ namespace sydeLor.ViewModel.Medications
                             try
                             {
                                 
-                                errlocation = "1";
+                                failedStep = "1";
                                 // Fills Package, CIIOrdering and ValidationResultDEA, which the
                                 // exclusive CII, DEA and IMO chain below reads, in the same way as
                                 // editing.
@@ -654,7 +654,7 @@ namespace sydeLor.ViewModel.Medications
                                 if (medOrder.Package.StartsWith("PS") && (medOrder.CIIOrdering == false))
                                 {
                                     //show that CII ordering is disabled
-                                    errlocation = "2";
+                                    failedStep = "2";
                                     MessageService.ErrorMessage("This facility has disabled the ordering of CII medications.\r\n" + medOrder.Text, "CII ordering disabled");
                                     valid = false;
                                 }
@@ -668,7 +668,7 @@ namespace sydeLor.ViewModel.Medications
                                 }
                                 else if (!IMOActionValidation("RENEW^", medOrder, ref message, 'C'))
                                 {
-                                    errlocation = "4";
+                                    failedStep = "4";
                                     MessageService.ErrorMessage(message, "Inpatient medication order on outpatient authorization required");
                                     valid = false;
                                 }
@@ -676,7 +676,7 @@ namespace sydeLor.ViewModel.Medications
                             }
                             catch (Exception)
                             {
-                                funcknown = "Order Package & IMO";
+                                failedStage = "Order Package & IMO";
                                 throw;
                             }
                         }
@@ -685,17 +685,17 @@ namespace sydeLor.ViewModel.Medications
                         {
                             try
                             {
-                                errlocation = "1";
+                                failedStep = "1";
                                 // CreateRenewFields runs the server's renew order checks and
                                 // parses the order's current renewal values. OrderChecks then
                                 // presents the checks and can stop the renewal.
                                 renewFields = CreateRenewFields(medOrder);
-                                errlocation = "2";
+                                failedStep = "2";
                                 valid = MedsOrderValidation.OrderChecks(owner, renewFields.OrderChecks);
                             }
                             catch (Exception)
                             {
-                                funcknown = "Order Checks";
+                                failedStage = "Order Checks";
                                 throw;
                             }
                         }
@@ -704,15 +704,15 @@ namespace sydeLor.ViewModel.Medications
                         {
                             try
                             {
-                                errlocation = "1";
+                                failedStep = "1";
                                 // Only orders in a package starting with "PSO" need a SNOMED
                                 // concept, and only when the order has none yet.
                                 if (medOrder.Package.StartsWith("PSO") && !MedsRpcCalls.DoesOrderHaveSNOMEDConceptID(medOrder.ID))
                                 {
-                                    errlocation = "2";
+                                    failedStep = "2";
                                     var snmdLookupForm = new SNMDLookupViewModel(owner);
-                                    errlocation = "3";
-                                    errlocation = "4";
+                                    failedStep = "3";
+                                    failedStep = "4";
                                     string sctid;
 
                                     // When the lookup returns true, an empty concept blocks the
@@ -721,19 +721,19 @@ namespace sydeLor.ViewModel.Medications
                                     // as it was.
                                     if (snmdLookupForm.Execute(Context.Patient.Handle.ToString(), Context.Encounter.Handle.ToString(), medOrder.ID,medOrder.Text,out sctid))
                                     {
-                                        errlocation = "5";
+                                        failedStep = "5";
                                         if (string.IsNullOrEmpty(sctid))
                                             valid = false;
                                         else
                                             valid = MedsRpcCalls.SnoMedPutConceptID(medOrder.ID, sctid);
                                     }
 
-                                    errlocation = "6";
+                                    failedStep = "6";
                                 }
                             }
                             catch (Exception)
                             {
-                                funcknown = "SNOMED Validation";
+                                failedStage = "SNOMED Validation";
                                 throw;
                             }
 
@@ -743,24 +743,24 @@ namespace sydeLor.ViewModel.Medications
                         {
                             try
                             {
-                                errlocation = "1";
+                                failedStep = "1";
                                 // An IMO order is treated as IMO when the encounter is at a valid
                                 // IMO location and dated after today. Otherwise the patient's
                                 // inpatient status decides.
                                 if (MedsRpcCalls.IsIMOOrder(medOrder.ID))
                                 {
-                                    errlocation = "2";
+                                    failedStep = "2";
                                     var fmToday = DateFunctions.FMDateToDate(Context.FMToday);
-                                    errlocation = "3";
+                                    failedStep = "3";
                                     medOrder.TreatAsIMOOrder = (MedsRpcCalls.IsValidIMOLoc(Context.Encounter.Location, Context.Patient.Handle.ToString()))
                                         && Context.Encounter.DateTime > fmToday;
 
-                                    errlocation = "4";
+                                    failedStep = "4";
                                     if (!medOrder.TreatAsIMOOrder)
                                     {
-                                        errlocation = "5";
+                                        failedStep = "5";
                                         medOrder.TreatAsIMOOrder = Context.Patient.IsInpatient;
-                                        errlocation = "6";
+                                        failedStep = "6";
                                     }
                                 }
                                 // The complex flag is set for every order, IMO or not; RenewOrder
@@ -769,7 +769,7 @@ namespace sydeLor.ViewModel.Medications
                             }
                             catch (Exception)
                             {
-                                funcknown = "Complex Order Validation";
+                                failedStage = "Complex Order Validation";
                                 throw;
                             }
                         }
@@ -779,16 +779,16 @@ namespace sydeLor.ViewModel.Medications
                         {
                             try
                             {
-                                errlocation = "1";
+                                failedStep = "1";
                                 // The renewal dialog gets reconItem.Medication itself, not a
                                 // clone. The result only tells whether it closed with a
                                 // medication.
                                 valid = ShowRenew(reconItem.Medication, owner);
-                                errlocation = "2";
+                                failedStep = "2";
                             }
                             catch (Exception)
                             {
-                                funcknown = "the Renewal Dialog Box";
+                                failedStage = "the Renewal Dialog Box";
                                 throw;
                             }
                         }
@@ -797,25 +797,25 @@ namespace sydeLor.ViewModel.Medications
                         {
                             try
                             {
-                                errlocation = "1";
+                                failedStep = "1";
                                 // Through ref, RenewOrder may replace medOrder for non-complex
                                 // orders, so the reconciled item receives the order it returns.
                                 RenewOrder(ref medOrder, renewFields);
-                                errlocation = "2";
+                                failedStep = "2";
 
                                 reconItem.RenewFields = renewFields;
-                                errlocation = "3";
+                                failedStep = "3";
 
                                 reconItem.MedsOrder = medOrder;
-                                errlocation = "4";
+                                failedStep = "4";
 
                                 reconItem.RpmsActionCode = RpmsActions.Renew;
-                                errlocation = "5";
+                                failedStep = "5";
 
                             }
                             catch (Exception)
                             {
-                                funcknown = "Order Renewal";
+                                failedStage = "Order Renewal";
                                 throw;
                             }
                         }
@@ -834,7 +834,7 @@ namespace sydeLor.ViewModel.Medications
                         // not saved.
                         reconItem.RenewFields = null;
                         MedsRpcCalls.UnlockOrder(medOrder);
-                        var errMsg = "Error processing " + funcknown + "(" + errlocation + ")\nThe Renewal Order was not saved." +
+                        var errMsg = "Error processing " + failedStage + "(" + failedStep + ")\nThe Renewal Order was not saved." +
                             "\n  Patient: " + Context.Patient.Name + "\n  Medication: " + medOrder.Medication.Name;
                         MessageService.ErrorMessage(errMsg, exc, "Renewal Error");
                     }
