@@ -31,7 +31,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 
         private void btnODUsingDelete_Click(object sender, EventArgs e)
         {
-            string sndx;
+            string drugText;
 
             try
             {
@@ -51,15 +51,15 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
                 if (lvODUsing.SelectedItems[0].SubItems[2].Text.Length >= 5 &&
                     lvODUsing.SelectedItems[0].SubItems[2].Text.Trim().ToUpper().Substring(0, 5) == "OTHER")
                 {
-                    sndx = lvODUsing.SelectedItems[0].SubItems[2].Text.Trim() + ": " +
+                    drugText = lvODUsing.SelectedItems[0].SubItems[2].Text.Trim() + ": " +
                                   lvODUsing.SelectedItems[0].SubItems[5].Text.Trim();
                 }
                 else
                 {
-                    sndx = lvODUsing.SelectedItems[0].SubItems[2].Text.Trim();
+                    drugText = lvODUsing.SelectedItems[0].SubItems[2].Text.Trim();
                 }
 
-                if (MessageBox.Show("Really delete overdose drug '" + sndx + "' ?",
+                if (MessageBox.Show("Really delete overdose drug '" + drugText + "' ?",
                                     "Confirm Delete",
                                     MessageBoxButtons.YesNo,
                                     MessageBoxIcon.Question) == DialogResult.No)
@@ -129,7 +129,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 
         private void btnSADelete_Click(object sender, EventArgs e)
         {
-            string sndx;
+            string substanceText;
 
             try
             {
@@ -148,15 +148,15 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
                 if (lvSASubstances.SelectedItems[0].SubItems[2].Text.Length >= 5 &&
                     lvSASubstances.SelectedItems[0].SubItems[2].Text.Trim().ToUpper().Substring(0, 5) == "OTHER")
                 {
-                    sndx = lvSASubstances.SelectedItems[0].SubItems[2].Text.Trim() + ": " +
+                    substanceText = lvSASubstances.SelectedItems[0].SubItems[2].Text.Trim() + ": " +
                                   lvSASubstances.SelectedItems[0].SubItems[5].Text.Trim();
                 }
                 else
                 {
-                    sndx = lvSASubstances.SelectedItems[0].SubItems[2].Text.Trim();
+                    substanceText = lvSASubstances.SelectedItems[0].SubItems[2].Text.Trim();
                 }
 
-                if (MessageBox.Show("Really delete substance '" + sndx + "' ?",
+                if (MessageBox.Show("Really delete substance '" + substanceText + "' ?",
                                     "Confirm Delete",
                                     MessageBoxButtons.YesNo,
                                     MessageBoxIcon.Question) == DialogResult.No)
