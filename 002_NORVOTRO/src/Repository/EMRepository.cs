@@ -65,8 +65,7 @@ namespace NORVOTRO.Repository
         /// <returns></returns>
         static IList<string> _getEMServiceLevels()
         {
-            var result = RpcClient.CallList("BGOVEM GETSL", 0);
-            return result;
+            return RpcClient.CallList("BGOVEM GETSL", 0);
         }
         /// <summary>
         /// Gets the lines of the result of "BGOVEM GETDATA", used to see options for an EM service level
@@ -76,8 +75,7 @@ namespace NORVOTRO.Repository
         /// <returns></returns>
         static IList<string> _getEMDefinitions(string serviceTypeIen, string serviceLevelIen)
         {
-            var result = RpcClient.CallList("BGOVEM GETDATA", serviceTypeIen + ";" + serviceLevelIen);
-            return result;
+            return RpcClient.CallList("BGOVEM GETDATA", serviceTypeIen + ";" + serviceLevelIen);
         }
     }
 }

@@ -524,8 +524,7 @@ namespace NORVOTRO.ViewModel
 
         private WordProcessingField GetEducationDetail()
         {
-            WordProcessingField educationDetail = new WordProcessingField();
-            return educationDetail;
+            return new WordProcessingField();
         }
 
         /// <summary>

@@ -120,8 +120,7 @@ namespace NORVOTRO.Model.Repository
         public static List<QualifierRecord> GetStaticEpisodicities()
         {
             LoadEpisodicities();
-            var list = _episodicityRecords.Values.ToList();
-            return list;
+            return _episodicityRecords.Values.ToList();
         }
         /// <summary>
         /// Each reply row is Term^DescID^ConceptID; the records are tagged Type "E" and Delete "0"
@@ -904,8 +903,7 @@ namespace NORVOTRO.Model.Repository
                 problemIENs == null ? null : problemIENs.ToArray())
                 .Where(s => !string.IsNullOrEmpty(s.Trim()));
 
-            var returnList = ProblemRecord.FromRecords(tempList.ToList());
-            return returnList;
+            return ProblemRecord.FromRecords(tempList.ToList());
         }
 
         /// <summary>
@@ -970,8 +968,7 @@ namespace NORVOTRO.Model.Repository
         public static List<ProblemRecord> GetPersonalHistory()
         {
             var tempList = RpcClient.CallList("BGOPROB GET", Context.Patient.Handle, "P", "A", 999, 2);
-            var returnList = ProblemRecord.FromRecords(tempList);
-            return returnList;
+            return ProblemRecord.FromRecords(tempList);
         }
 
         /// <summary>
@@ -984,8 +981,7 @@ namespace NORVOTRO.Model.Repository
                 .Where(s => !string.IsNullOrEmpty(s.Trim()))
                 .ToList();
 
-            var returnList = ProblemRecord.FromRecords(tempList);
-            return returnList;
+            return ProblemRecord.FromRecords(tempList);
         }
 
         /// <summary>
@@ -1328,8 +1324,7 @@ namespace NORVOTRO.Model.Repository
                 Params("", "A", Context.User.Handle.ToString(), record.Event.DateToFMDateStr()),
                 record.Texts.GetRows());
 
-            var result = GetOperationResult(response);
-            return result;
+            return GetOperationResult(response);
         }
 
         /// <summary>
@@ -1465,8 +1460,7 @@ namespace NORVOTRO.Model.Repository
             string response;
             string resType = type == InstructionType.VisitIns ? "BGOVVI" : "BGOCPLAN";
             response = RpcClient.CallString(resType + " DEL", instrIEN);
-            var result = GetOperationResult(response);
-            return result;
+            return GetOperationResult(response);
         }
 
         public static OperationResult DeleteOBNote(VisitInstruction obNote)
