@@ -753,10 +753,9 @@ namespace sydeLor.Service
                             Reaction = item.Reaction
                         };
 
-                        // The cast to object makes this a reference null test that ignores any ==
-                        // overload on the Source type. A missing source defaults to "PATIENT",
-                        // which is also written back to the row.
-                        if ((object)item.Source == null)
+                        // A missing source defaults to "PATIENT", which is also written back to
+                        // the row.
+                        if (item.Source == null)
                             item.Source = "PATIENT";
                         allergy.SourceOfInfomation = item.Source;
                         //Inactivated
@@ -1110,8 +1109,7 @@ namespace sydeLor.Service
         {
             // Returns the detail rows for one allergy of the current patient exactly as the server
             // sends them, with no parsing or error handling.
-            var retVal = RpcClient.CallList("BEHOARCV DETAIL", Context.Patient.Handle, allergyIen);
-            return retVal;
+            return RpcClient.CallList("BEHOARCV DETAIL", Context.Patient.Handle, allergyIen);
         }
 
         /// <summary>

@@ -120,8 +120,7 @@ namespace sydeLor.Service
         public static IList<string> GetParamList(string paramName)
         {
             // Never cached, so every call is a round trip.
-            var result = RpcClient.CallList("CIAVMRPC GETPARLI", new object[] { paramName });
-            return result;
+            return RpcClient.CallList("CIAVMRPC GETPARLI", new object[] { paramName });
         }
 
         public static List<ReconciliationEvent> GetReconciledRecords(int patientHandle)

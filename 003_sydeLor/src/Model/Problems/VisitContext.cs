@@ -52,8 +52,7 @@ namespace sydeLor.Model.Problems
             // Without an encounter there can be no visit, so this answers false without asking
             // Context.HaveVisit.
             if (Context.Encounter == null) return false;
-            bool b = Context.HaveVisit();
-            return b;
+            return Context.HaveVisit();
         }
 
         #region ** ICSS_EncounterEvents **

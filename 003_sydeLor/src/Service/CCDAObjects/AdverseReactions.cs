@@ -48,8 +48,7 @@ namespace sydeLor.Service.CCDAObjects
 				var lastbracket = nodeText.IndexOf(']', symptomKeyIndex);
 				if (startBracket >= 0 && lastbracket > startBracket)
 				{
-					var ien = nodeText.Substring(startBracket + 1, lastbracket - (startBracket + 1));
-					return ien;
+					return nodeText.Substring(startBracket + 1, lastbracket - (startBracket + 1));
 				}
 			}
 

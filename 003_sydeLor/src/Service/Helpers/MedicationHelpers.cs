@@ -24,10 +24,9 @@ namespace sydeLor.Service.Helpers
         /// </summary>
         public static bool CompareReconciledMedToSourceMed(ReconciledMedicationsViewModel recMed, SourceMedicationViewModel srcMed)
         {
-            bool result = CompareReconciledMedToSourceMedByCodes(recMed, srcMed)
+            return CompareReconciledMedToSourceMedByCodes(recMed, srcMed)
                 || CompareReconciledMedToSourceMedByNames(recMed, srcMed)
                 || CompareReconciledMedToSourceMedByNamesFirstPart(recMed, srcMed);
-            return result;
         }
 
         /// <summary>
@@ -36,10 +35,9 @@ namespace sydeLor.Service.Helpers
         /// </summary>
         public static bool CompareRpmsMedToSourceMed(RPMSMedViewModel rpmsMed, SourceMedicationViewModel srcMed)
         {
-            bool result = CompareRpmsMedToSourceMedByCodes(rpmsMed, srcMed)
+            return CompareRpmsMedToSourceMedByCodes(rpmsMed, srcMed)
                 || CompareRpmsMedToSourceMedByNames(rpmsMed, srcMed)
                 || CompareRpmsMedToSourceMedByNamesFirstPart(rpmsMed, srcMed);
-            return result;
         }
 
 
@@ -108,8 +106,7 @@ namespace sydeLor.Service.Helpers
         /// </summary>
         public static bool SourceMedAlreadyAddedToReconcilePane(SourceMedicationViewModel srcMed, IEnumerable<ReconciledMedicationsViewModel> reconciledMedications)
         {
-            bool result = reconciledMedications.Any(r => r.Medication.SourceViewModel == srcMed && r.CcdaActionCode != CcdaActions.Redundant);
-            return result;
+            return reconciledMedications.Any(r => r.Medication.SourceViewModel == srcMed && r.CcdaActionCode != CcdaActions.Redundant);
         }
 
         /// <summary>
@@ -180,8 +177,7 @@ namespace sydeLor.Service.Helpers
 
         private static bool CompareReconciledMedToSourceMedByNames(ReconciledMedicationsViewModel recMed, SourceMedicationViewModel srcMed)
         {
-            bool result = srcMed.MedicationName.EqualsI(recMed.Medication.Name);
-            return result;
+            return srcMed.MedicationName.EqualsI(recMed.Medication.Name);
         }
 
         /// <summary>
@@ -192,8 +188,7 @@ namespace sydeLor.Service.Helpers
         {
             string recMedFirstPart = recMed.Medication.Name.Trim().Split(' ')[0];
             string srcMedFirstPart = srcMed.Medication.Trim().Split(' ')[0];
-            bool result = srcMedFirstPart.Trim().EqualsI(recMedFirstPart.Trim());
-            return result;
+            return srcMedFirstPart.Trim().EqualsI(recMedFirstPart.Trim());
         }
 
         private static bool CompareRpmsMedToSourceMedByCodes(RPMSMedViewModel rpmsMed, SourceMedicationViewModel srcMed)
@@ -206,8 +201,7 @@ namespace sydeLor.Service.Helpers
 
         private static bool CompareRpmsMedToSourceMedByNames(RPMSMedViewModel rpmsMed, SourceMedicationViewModel srcMed)
         {
-            bool result = srcMed.MedicationName.EqualsI(rpmsMed.MedicationName);
-            return result;
+            return srcMed.MedicationName.EqualsI(rpmsMed.MedicationName);
         }
 
         /// <summary>
@@ -217,8 +211,7 @@ namespace sydeLor.Service.Helpers
         {
             string rpmsMedFirstPart = rpmsMed.MedicationName.Trim().Split(' ')[0];
             string srcMedFirstPart = srcMed.Medication.Trim().Split(' ')[0];
-            bool result = srcMedFirstPart.Trim().EqualsI(rpmsMedFirstPart.Trim());
-            return result;
+            return srcMedFirstPart.Trim().EqualsI(rpmsMedFirstPart.Trim());
         }
     }
 }

@@ -453,8 +453,7 @@ namespace sydeLor.Service.ProblemSupport
             // Calls the server again on every use and replaces the cache read by
             // GetAsthmaClassification. It then returns a new list built from the cached values.
             LoadAsthmaClassifications(iCdCode, sNomedDescId);
-            var result = _classifications.Values.ToList();
-            return result;
+            return _classifications.Values.ToList();
         }
 
         /// <summary>
@@ -487,8 +486,7 @@ namespace sydeLor.Service.ProblemSupport
             {
                 // Returns the rows of BGOVVI PROBDATA as they arrive, with the problem IEN and
                 // maxNum passed through to the server.
-                var result = RpcClient.CallList("BGOVVI PROBDATA", problemIen, maxNum);
-                return result;
+                return RpcClient.CallList("BGOVVI PROBDATA", problemIen, maxNum);
             }
         }
 
@@ -501,8 +499,7 @@ namespace sydeLor.Service.ProblemSupport
             // Loads the cache on the first call only. Each call returns a new list of the cached
             // values, so callers can change it without touching the cache.
             LoadClinicalCourses();
-            var result = _clinicalCourseRecords.Values.ToList();
-            return result;
+            return _clinicalCourseRecords.Values.ToList();
         }
 
         /// <summary>
@@ -605,8 +602,7 @@ namespace sydeLor.Service.ProblemSupport
         {
             // Loads the episodicity cache once and returns a new list of its values.
             LoadEpisodicities();
-            var result = _episodicityRecords.Values.ToList();
-            return result;
+            return _episodicityRecords.Values.ToList();
         }
 
         /// <summary>
@@ -633,8 +629,7 @@ namespace sydeLor.Service.ProblemSupport
         {
             // Loads the finding site cache once and returns a new list of its values.
             LoadFindingSites();
-            var result = _findingSiteRecords.Values.ToList();
-            return result;
+            return _findingSiteRecords.Values.ToList();
         }
 
         /// <summary>
@@ -759,8 +754,7 @@ namespace sydeLor.Service.ProblemSupport
             {
                 // Sends the problem IEN and the patient's IEN. ToList gives the caller a new list.
                 var details = RpcClient.CallList("BGOPRDD DETAIL", problemIen, patient.IEN);
-                var result = details.ToList();
-                return result;
+                return details.ToList();
             }
         }
 
@@ -784,8 +778,7 @@ namespace sydeLor.Service.ProblemSupport
         {
             // Loads the readiness cache once and returns a new list of its values.
             LoadReadinessRecords();
-            var result = _readinessRecords.Values.ToList();
-            return result;
+            return _readinessRecords.Values.ToList();
         }
 
         /// <summary>
@@ -796,8 +789,7 @@ namespace sydeLor.Service.ProblemSupport
         {
             // Loads the severity cache once and returns a new list of its values.
             LoadSeverities();
-            var result = _severityRecords.Values.ToList();
-            return result;
+            return _severityRecords.Values.ToList();
         }
 
         /// <summary>
@@ -825,8 +817,7 @@ namespace sydeLor.Service.ProblemSupport
             // Reads the same episodicity cache as GetEpisodicities and returns a new list of its
             // values.
             LoadEpisodicities();
-            var result = _episodicityRecords.Values.ToList();
-            return result;
+            return _episodicityRecords.Values.ToList();
         }
 
         /// <summary>
@@ -838,8 +829,7 @@ namespace sydeLor.Service.ProblemSupport
             // Loads the treatment cache once and returns a new list of its values. The records in
             // it are shared, so an IsSelected change on one of them is seen by later callers.
             LoadTreatments();
-            var result = _treatmentRecords.Values.ToList();
-            return result;
+            return _treatmentRecords.Values.ToList();
         }
 
         /// <summary>
@@ -856,8 +846,7 @@ namespace sydeLor.Service.ProblemSupport
                 // only when the result is enumerated, which is after the tracking scope has ended.
                 // A row with fewer than 24 fields throws at that point.
                 var povs = RpcClient.CallList("BGOVPOV GET", visitIEN);
-                var result = povs.Select(i => GetNthCaretValue(i, 24));
-                return result;
+                return povs.Select(i => GetNthCaretValue(i, 24));
             }
         }
 

@@ -270,8 +270,7 @@ namespace sydeLor.ViewModel.Allergies
         }
         public override DetailsViewModel GetDetailsVm()
         {
-            ReactionDetailsViewModel result = new ReactionDetailsViewModel(this, SelectedRpmsItems, SelectedSourceItems);
-            return result;
+            return new ReactionDetailsViewModel(this, SelectedRpmsItems, SelectedSourceItems);
         }
         /// <summary>
         /// Persists the reconciled rows once signing has completed.

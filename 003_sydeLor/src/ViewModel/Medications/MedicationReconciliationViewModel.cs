@@ -319,8 +319,7 @@ namespace sydeLor.ViewModel.Medications
 
 		public override DetailsViewModel GetDetailsVm()
 		{
-			MedDetailsViewModel medsDetails = new MedDetailsViewModel(this, SelectedRpmsItems, SelectedSourceItems, ReconciledItems);
-			return medsDetails;
+			return new MedDetailsViewModel(this, SelectedRpmsItems, SelectedSourceItems, ReconciledItems);
 		}
 
 		public void MedsAddNVActionHandler()

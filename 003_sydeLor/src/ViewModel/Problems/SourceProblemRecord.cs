@@ -195,8 +195,7 @@ namespace sydeLor.ViewModel.Problems {
             // The conversion goes through an RpmsProblemRecord built from this record, and the
             // ReconciledProblemRecord then wraps that intermediate record.
             var rec0 = RpmsProblemRecord.FromSourceRecord(this);
-            var rec = new ReconciledProblemRecord(rec0);
-                return rec;
+            return new ReconciledProblemRecord(rec0);
         }
         /// <summary>
         /// Each key is a display label and each value is read from the current properties, so

@@ -66,8 +66,7 @@ namespace sydeLor.Service.Sanity.Problem
         protected override XmlNode GetSection(CdaDocumentRecord cda)
         {
             // get the section based on document code (agnostic of OID)
-            var entry = XmlSvc.GetSectionByCode(cda.xDoc, "11450-4");
-            return entry;
+            return XmlSvc.GetSectionByCode(cda.xDoc, "11450-4");
         }
 
         /// <summary>
@@ -84,8 +83,7 @@ namespace sydeLor.Service.Sanity.Problem
             // Entries are returned only when their act/entryRelationship/observation carries this
             // template id; entries of other shapes in the section are left out.
             var problemNodes = section.SelectNodes("entry[act/entryRelationship/observation/templateId/@root='2.16.840.1.113883.10.20.22.4.4']");
-            var problemList = problemNodes.Cast<XmlNode>().ToList();
-            return problemList;
+            return problemNodes.Cast<XmlNode>().ToList();
         }
 
         /// <summary>
