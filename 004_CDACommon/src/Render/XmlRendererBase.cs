@@ -260,8 +260,7 @@ namespace CDACommon.Render
 
 		protected string GetTempXmlFilePath()
 		{
-			var path = Path.Combine(GetTempDir(), GetTempXmlFileName());
-			return path;
+			return Path.Combine(GetTempDir(), GetTempXmlFileName());
 		}
 
 		/// <summary>
@@ -329,8 +328,7 @@ namespace CDACommon.Render
 			startidx += hrefConst.Length;
 			var endIdx = contents.IndexOf('"', startidx) - startidx;
 
-			var result = contents.Substring(startidx, endIdx);
-			return result;
+			return contents.Substring(startidx, endIdx);
 		}
 
 		#endregion

@@ -52,8 +52,7 @@ namespace CDACommon.Validation.Validators
                 var expandedOutput = XSLTransform.Transform(schSt, expandSt, baseUri);
                 var results = XSLTransform.Transform(expandedOutput, svrlSt, baseUri);
                 var resultDoc = XSLTransform.Transform(cdaDocument, results, baseUri);
-                var returnVal = new StreamReader(resultDoc).ReadToEnd();
-                return returnVal;
+                return new StreamReader(resultDoc).ReadToEnd();
             }
         }
 
