@@ -244,7 +244,7 @@ namespace NORVOTRO.Templates
                         // Word-processing width: 0 means 80 columns, and any value from 1 to 4 is
                         // raised to 5; the line count FTextLen is at least 2.
                         if (FMaxLen == 0)
-                            FMaxLen = 80;
+                            FMaxLen = TConst.MAX_ENTRY_WIDTH;
                         else if (FMaxLen < 5)
                             FMaxLen = 5;
                         if (FTextLen < 2)
@@ -359,7 +359,7 @@ namespace NORVOTRO.Templates
         /// </summary>
         private static string WordWrapText(string txt)
         {
-            if (txt.Length <= 80)
+            if (txt.Length <= TConst.MAX_ENTRY_WIDTH)
                 return txt;
             List<string> sl = txt.ToList();
             txt = "";
@@ -442,7 +442,7 @@ namespace NORVOTRO.Templates
         /// characters at word boundaries, ending every piece with CRLF. A 100-character line with
         /// no spaces becomes 80 characters, CRLF, 20 characters, CRLF.
         /// </summary>
-        private static string WrapText(string line, int maxColumnSize = 80)
+        private static string WrapText(string line, int maxColumnSize = TConst.MAX_ENTRY_WIDTH)
         {
             int pos, nextPos;
             StringBuilder newLines = new StringBuilder();
