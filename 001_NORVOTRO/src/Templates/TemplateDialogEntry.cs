@@ -400,8 +400,7 @@ namespace NORVOTRO.Templates
                                 // Look for shortened text
                                 do
                                 {
-                                    // ASSUMES len is zero based not real number of chars 
-                                    if (txt[len + 1] == ' ')
+                                    if (txt[len] == ' ')
                                     {                       // Can we break on space - if yes do it
                                         DoLabel(txt.Substring(0, len));
                                         NextLine();
@@ -479,8 +478,10 @@ namespace NORVOTRO.Templates
 
         private static int NumCharsFitInWidth(Font font, string txt, int width)
         {
-            var siz = new Size(width, font.Height);
-            return TextRenderer.MeasureText(txt, font, siz).Width;
+            int n = 0;
+            while (n < txt.Length && TextRenderer.MeasureText(txt.Substring(0, n + 1), font).Width <= width)
+                n++;
+            return n;
         }
 
         // -------------------------------------------------------------------------
