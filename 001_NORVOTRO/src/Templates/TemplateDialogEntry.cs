@@ -413,9 +413,10 @@ namespace NORVOTRO.Templates
                                 {                           // last char
                                     if (_x == 0)            // chars exceed control length but word wrapped
                                     {
-                                        DoLabel(txt.Substring(0, maxLen));
+                                        len = NumCharsFitInWidth(FFont, txt, maxLen);
+                                        DoLabel(txt.Substring(0, len));
                                         NextLine();
-                                        txt = txt.Substring(maxLen + 1);
+                                        txt = txt.Substring(len);
                                     }
                                     else
                                         NextLine();
