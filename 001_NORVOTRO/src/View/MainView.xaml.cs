@@ -294,7 +294,7 @@ namespace NORVOTRO.View
 
         private void FreqVisible_Click(object sender, RoutedEventArgs e)
         {
-            _mvm.IsCommentsVisible = !_mvm.IsCommentsVisible;
+            _mvm.IsFreqVisible = !_mvm.IsFreqVisible;
         }
 
         private void PHxVisible_Click(object sender, RoutedEventArgs e)
