@@ -135,8 +135,8 @@ namespace NORVOTRO.View
         do
         {
           j = s.IndexOf("^@@^", StringComparison.Ordinal);
-          // A delimiter at position 0 is treated like no delimiter and ends the loop.
-          if (j > 0)
+          // A delimiter at position 0 is an empty item, recorded like any other.
+          if (j >= 0)
           {
             // This searches the whole remaining string, so a "^@=" that lies past the current
             // delimiter would give a negative length in Substring.
@@ -170,7 +170,7 @@ namespace NORVOTRO.View
               FFirstIndent = indx;
           }
 
-          if (j > 0)
+          if (j >= 0)
             s = s.Remove(0, j + "^@@^".Length);
         } while (j >= 0);
 
