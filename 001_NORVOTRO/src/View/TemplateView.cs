@@ -500,7 +500,7 @@ namespace NORVOTRO.View
             var j = str.Piece("~", 2).ToIntDef(0);
             // Reads the second flag character, while BuildCB reads the multi-line flag from the
             // first.
-            Boolean multiLn = str.Piece("~", 3).Substring(1, 1) == "1";
+            Boolean multiLn = str.Piece("~", 3).PadRight(2).Substring(1, 1) == "1";
             String s2 = TemplateField.ResolveTemplateFields(s.Substring(i, j), false, multiLn, includeEmbeddedFields);
             dest.Add(s2);
           }
@@ -531,9 +531,9 @@ namespace NORVOTRO.View
       Int32 i = indexPiece.Piece("~", 1).ToIntDef(0);
       Int32 j = indexPiece.Piece("~", 2).ToIntDef(0);
       String str = indexPiece.Piece("~", 3);
-      Boolean multiLn = str.Substring(0, 1) == "1";
-      Boolean allwMT = str.Substring(1, 1) == "1";
-      Boolean disableCB = str.Substring(2, 1) == "1";
+      Boolean multiLn = str.Length > 0 && str[0] == '1';
+      Boolean allwMT = str.Length > 1 && str[1] == '1';
+      Boolean disableCB = str.Length > 2 && str[2] == '1';
       // Load the annotation (comment) line first as it will alter the offset
       Int32 dlgProps;
       if (str.Length >= 5)
