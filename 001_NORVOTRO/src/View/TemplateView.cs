@@ -138,11 +138,11 @@ namespace NORVOTRO.View
           // A delimiter at position 0 is an empty item, recorded like any other.
           if (j >= 0)
           {
-            // This searches the whole remaining string, so a "^@=" that lies past the current
-            // delimiter would give a negative length in Substring.
+            // This searches the whole remaining string; a "^@=" that lies past the current
+            // delimiter belongs to a later item.
             Int32 dlgPropsStart = s.IndexOf("^@=", StringComparison.Ordinal);
             String dlgPropsPiece;
-            if (dlgPropsStart > 0)
+            if (dlgPropsStart > 0 && dlgPropsStart < j)
             {
               // Directive found in this item - remove
               dlgPropsPiece = s.Substring(dlgPropsStart + "^@=".Length, j - dlgPropsStart - "^@=".Length);
