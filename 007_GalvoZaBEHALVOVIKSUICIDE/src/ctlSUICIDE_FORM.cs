@@ -905,8 +905,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 			try
 			{
 				// RowSwitching stops grdSuicide_CurrentCellChanged from reacting to the
-				// CurrentCell change made here. If the method returns early or throws, the flag
-				// stays true.
+				// CurrentCell change made here.
 				RowSwitching = true;
 				DeselectAllGridRows();
 				if (_dvGridData == null || _dvGridData.Count < 1) return;
@@ -914,11 +913,14 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
 				grdSuicide.CurrentCell = new DataGridCell(intRow, 0);
 				SetEditButton();
 				grdSuicide.Refresh();
-				RowSwitching = false;
 			}
 			catch(Exception x)
 			{
 				Utility.ShowError(x.Message, ModuleName);
+			}
+			finally
+			{
+				RowSwitching = false;
 			}
 		}
 

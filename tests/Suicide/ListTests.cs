@@ -60,6 +60,21 @@ namespace Tests.Suicide
         }
 
         [Fact]
+        public void RowsAreStillSelectedAfterTheGridChangedCellWhileEmpty()
+        {
+            var control = January();
+            Part.Field<System.Windows.Forms.DateTimePicker>(control, "dtpStartDate").Value = new DateTime(2024, 1, 1);
+            Part.Field<System.Windows.Forms.DateTimePicker>(control, "dtpEndDate").Value = new DateTime(2024, 1, 31);
+            Part.Click(control, "btnDisplay_Click");
+            Part.Click(control, "grdSuicide_CurrentCellChanged");
+            Part.Field<System.Windows.Forms.DateTimePicker>(control, "dtpEndDate").Value = new DateTime(2025, 1, 31);
+            Part.Click(control, "btnDisplay_Click");
+            var grid = Part.Field<System.Windows.Forms.DataGrid>(control, "grdSuicide");
+            grid.CurrentCell = new System.Windows.Forms.DataGridCell(1, 2);
+            Assert.True(grid.IsSelected(1));
+        }
+
+        [Fact]
         public void WithoutAPatientNothingIsListedOrAdded()
         {
             Server.Replies("");
