@@ -95,13 +95,12 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
                 }
 
                 // loop through and delete the factors
-                mFile.Edit();
-
                 // Each entry in mCollection is the subentry identifier parsed from the
-                // "^"-delimited IENS string, so the loop runs once per contributing factor. Edit
-                // is called once before the loop, while Update is called after every DeleteNode.
+                // "^"-delimited IENS string, so the loop runs once per contributing factor. Each
+                // delete gets its own Edit/Update pair.
                 for (index = 0; index <= (mCollection.Count - 1); index++)
                 {
+                    mFile.Edit();
                     mFile.DeleteNode("ContributingFactors", mCollection[index]);
                     mFile.Update();
                 }
@@ -208,7 +207,7 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
                 // loop through and delete the substances
                 for (index = 0; index <= (mCollection.Count - 1); index++)
                 {
-                    // Unlike DeleteFactors, each delete here gets its own Edit/Update pair. The
+                    // As in DeleteFactors, each delete here gets its own Edit/Update pair. The
                     // pair is run twice per subentry, once for the code field and once for the
                     // matching text field.
                     mFile.Edit();

@@ -903,11 +903,10 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
                     throw new DataException("File object's node (METHOD) count and the node collection count do not match");
                 }
 
-                miFile.Edit();
-
                 for (int i = 0; i <= (slNodeIENs.Count - 1); i++)
                 {
-                    // Each deletion is committed right away, one node per Update.
+                    // Each deletion is committed right away, one node per Edit/Update pair.
+                    miFile.Edit();
                     miFile.DeleteNode("Method", slNodeIENs[i]);
                     miFile.Update();
                 }
