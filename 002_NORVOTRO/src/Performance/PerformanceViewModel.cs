@@ -276,10 +276,14 @@ namespace NORVOTRO.Performance
         {
             // Get test IEN(s)
             int[] ienIterator; // Patient IENs to iterate through
-            // Manual entry is split on commas. int.Parse accepts surrounding spaces but throws
-            // FormatException on an empty entry such as "1,,2".
+            // Manual entry is split on commas. int.Parse accepts surrounding spaces; an empty box,
+            // an empty entry such as "1,,2" or a non-number is reported in the status, nothing run.
             if (IteratePatientIENs) ienIterator = PatientIterator.GetIDs(PatientIterationCount).ToArray();
-            else ienIterator = PatientIENs.Split(',').Select(x => int.Parse(x)).ToArray();
+            else
+            {
+                try { ienIterator = (PatientIENs ?? "").Split(',').Select(x => int.Parse(x)).ToArray(); }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException) { StatusText = ex.Message; return; }
+            }
 
             // Backup eye related value
             var eyeRelated = Model.Repository.ProblemRepos.GetIncludeEyeRelated();
