@@ -136,6 +136,7 @@ namespace Tests.NORVOTRO
             Server.Context();
             Server.Replies("== BGOUTL CHKSEC\n0|1|0|0^0~\n");
             var vm = new PickListViewModel { Problems = new ObservableCollection<ProblemRecord>(), SinglePLItem = true };
+            PickListViewModel.CanManagePickList = true; // saving allowed, as Init leaves it when the check passes
 
             Assert.Equal("You do not have either the 'PROVIDER' or the 'BGOZ VPOV EDIT' security keys, thus you cannot make modifications.",
                 vm.InitSecurity("BGO DISABLE POV EDITING", "BGOZ VPOV EDIT"));
@@ -153,6 +154,21 @@ namespace Tests.NORVOTRO
             vm.CloseCallback = items => answer = items;
             vm.SaveAsPOVCommand.Execute(null);
             Assert.True(answer.Single().SetToPOV);
+        }
+
+        [Fact]
+        public void APickListUserWithoutTheRightsCanNeitherSaveNorManage()
+        {
+            var vm = new PickListViewModel();
+            vm.PickListItems = new ObservableCollection<ItemRecord> { new ItemRecord { SNOMEDConceptID = "56018004", IsSelected = true } };
+
+            // As Init leaves the flag when the security check denies (Init itself needs WPF).
+            PickListViewModel.CanManagePickList = false;
+            Assert.False(vm.SaveCommand.CanExecute(null));
+            Assert.False(vm.ManageQuickPickCommand.CanExecute(null));
+            PickListViewModel.CanManagePickList = true;
+            Assert.True(vm.SaveCommand.CanExecute(null));
+            Assert.True(vm.ManageQuickPickCommand.CanExecute(null));
         }
 
         [Fact]

@@ -53,9 +53,9 @@ namespace NORVOTRO.ViewModel.PickList
         public void Init(string title, bool singlePLItem, ObservableCollection<ProblemRecord> listproblems)
         {
             string msg;
-            // A non-empty message from the security check is only shown to the user. Init still
-            // goes on and loads the pick lists. InitSecurity also sets PickListRepos.HasCACKey,
-            // which ManageQuickPickCommand reads later.
+            // A non-empty message from the security check is shown to the user. Init still goes
+            // on and loads the pick lists, but managing and saving stay off. InitSecurity also sets
+            // PickListRepos.HasCACKey, which ManageQuickPickCommand reads later.
             msg = InitSecurity("BGO DISABLE POV EDITING", "BGOZ VPOV EDIT");
             if (msg != "")
                 ShowMessage(msg, "Security Check");
@@ -84,7 +84,7 @@ namespace NORVOTRO.ViewModel.PickList
                 System.Windows.Forms.MessageBox.Show(ex.Message);
             }
 
-            CanManagePickList = true;
+            CanManagePickList = msg == "";
         }
 
         public bool SinglePLItem { get; set; }
@@ -391,7 +391,7 @@ namespace NORVOTRO.ViewModel.PickList
 
                         dlg.ShowDialog();
                     },
-                    (_) => true
+                    (_) => CanManagePickList
                 );
             }
         }
@@ -455,8 +455,8 @@ namespace NORVOTRO.ViewModel.PickList
         {
             get
             {
-                // An empty selection disables saving.
-                if (PickListItems == null)
+                // An empty selection, or a user without the rights, disables saving.
+                if (PickListItems == null || !CanManagePickList)
                 {
                     return false;
                 }

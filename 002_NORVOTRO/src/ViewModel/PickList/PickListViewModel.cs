@@ -99,7 +99,7 @@ namespace NORVOTRO.ViewModel.PickList
         public void Init(string title, bool singlePLItem, ObservableCollection<ProblemRecord> listproblems)
         {
             // Also sets PickListRepos.HasCACKey, which ManageQuickPickCommand reads. A non-empty
-            // message is only shown; the screen still opens.
+            // message is shown and the screen still opens, but without managing or saving.
             string sMsg = InitSecurity("BGO DISABLE POV EDITING", "BGOZ VPOV EDIT");
             if (sMsg != "") ShowMessage(sMsg, "Security Check"); 
             Warning = "";
@@ -125,7 +125,7 @@ namespace NORVOTRO.ViewModel.PickList
             {
                 System.Windows.Forms.MessageBox.Show(e.Message);
             }
-            CanManagePickList = true;
+            CanManagePickList = sMsg == "";
         }
 
         public ObservableCollection<ItemRecord> PickListItems
@@ -325,7 +325,7 @@ namespace NORVOTRO.ViewModel.PickList
                     } 
                 };
                 dlg.ShowDialog();
-            }, __ => true); }
+            }, __ => CanManagePickList); }
         }
 
         private string _warning;
@@ -392,15 +392,16 @@ namespace NORVOTRO.ViewModel.PickList
         }
 
         /// <summary>
-        /// True when at least one item is ticked and every ticked item either needs no laterality
-        /// or has a laterality concept ID. For example, ticking an item that requires laterality
-        /// keeps save disabled until its LateralityInfo has a concept ID.
+        /// True when Init's security check passed, at least one item is ticked and every ticked
+        /// item either needs no laterality or has a laterality concept ID. For example, ticking an
+        /// item that requires laterality keeps save disabled until its LateralityInfo has a
+        /// concept ID.
         /// </summary>
         private bool CanEnableSave
         {
             get
             {
-                if (PickListItems == null)
+                if (PickListItems == null || !CanManagePickList)
                     return false;
                 var res = PickListItems.Where(pl => pl.IsSelected);
                 var itemRecords = res as ItemRecord[] ?? res.ToArray();
