@@ -172,6 +172,17 @@ namespace Tests.NORVOTRO
         }
 
         [Fact]
+        public void WithNoPickListSavingAsPOVIsOff()
+        {
+            PickListViewModel.CanManagePickList = true;
+            var vm = new PickListViewModel(); // as Init leaves it for a clinic with no pick lists
+            vm.PickListItems = new ObservableCollection<ItemRecord> { new ItemRecord { SNOMEDConceptID = "56018004", IsSelected = true } };
+
+            Assert.True(vm.SaveCommand.CanExecute(null));
+            Assert.False(vm.SaveAsPOVCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void PickListsAreEditedWithTheirManagersAndLookups()
         {
             Server.Context();

@@ -387,7 +387,7 @@ namespace NORVOTRO.ViewModel.PickList
                                 foreach (var rc in res) rc.SetToPOV = true;
                                 CloseCallback(res);
                             }
-                        }, param => SelectedPickList.CanUseAsPOV && CanEnableSave);
+                        }, param => SelectedPickList != null && SelectedPickList.CanUseAsPOV && CanEnableSave);
             }
         }
 
