@@ -29,6 +29,13 @@ namespace Tests.NORVOTRO
         }
 
         [Fact]
+        public void TwoStringIdsWithTheSameNameAndIdAreEqual()
+        {
+            Assert.True(StringId.Equals(new StringId("CLINIC A", 12), new StringId("clinic a", 12)));
+            Assert.False(StringId.Equals(new StringId("CLINIC A", 12), new StringId("CLINIC A", 13)));
+        }
+
+        [Fact]
         public void TextHelpersFollowTheirRules()
         {
             Assert.Equal("ab c", "ab\r\ncd".MaxStr(4));

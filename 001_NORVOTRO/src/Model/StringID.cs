@@ -171,9 +171,9 @@ namespace NORVOTRO.Model {
 
         public static bool Equals (object l, object r) {
             if (l.GetType () == typeof (StringId))
-                return l.Equals (r);
+                return r is StringId ? ((StringId) l).Equals ((StringId) r) : l.Equals (r);
             if (r.GetType () == typeof (StringId))
-                return r.Equals (l);
+                return l is StringId ? ((StringId) r).Equals ((StringId) l) : r.Equals (l);
             return object.Equals (l, r);
         }
 
