@@ -201,11 +201,11 @@ namespace NORVOTRO.ViewModel
                 }
                 else
                 {
-                    selectedFalseList.Add(actn);
+                    selectedFalseList.Insert(0, actn);
                 }
             }
-            // Unselected actions were collected newest first, so pushing them back in that order
-            // reverses their original stack order.
+            // Unselected actions are collected oldest first, so pushing them back in that order
+            // keeps their original stack order.
             foreach (var action in selectedFalseList)
             {
                 RescindableActions.Push(action);
