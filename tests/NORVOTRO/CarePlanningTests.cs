@@ -64,6 +64,14 @@ namespace Tests.NORVOTRO
         }
 
         [Fact]
+        public void ACloneOfALockedVisitInstructionStaysLocked()
+        {
+            var clone = new VisitInstruction { IEN = 14, IsLocked = true }.Clone();
+            Assert.Equal("L", clone.Status);
+            Assert.Equal("Locked", clone.StatusName);
+        }
+
+        [Fact]
         public void TheProblemDialogSignsItsCarePlansAndOBNotesUnderTheirOwnCodes()
         {
             Server.Context();

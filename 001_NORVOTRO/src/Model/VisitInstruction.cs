@@ -72,7 +72,8 @@ namespace NORVOTRO.Model {
 
         public VisitInstruction Clone () {
             // Texts is copied into a new field, so editing the clone leaves this one alone.
-            // ContextVisit is shared, not copied.
+            // ContextVisit is shared, not copied. Status and StatusName are copied after IsLocked
+            // and SignedDate, whose setters rewrite them, so a locked status is kept.
             var i = new VisitInstruction (InstructionType) {
                 ContextVisit = ContextVisit,
                 EnteredDate = EnteredDate,
@@ -86,6 +87,8 @@ namespace NORVOTRO.Model {
                 ProviderIEN = ProviderIEN,
                 ProviderName = ProviderName,
                 SignedDate = SignedDate,
+                Status = Status,
+                StatusName = StatusName,
                 VisitCategory = VisitCategory,
                 VisitDate = VisitDate,
                 VisitIEN = VisitIEN,
