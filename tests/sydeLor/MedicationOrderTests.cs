@@ -121,6 +121,21 @@ namespace Tests.sydeLor
         }
 
         [Fact]
+        public void EachStepOfAComplexOrderSaysHowLongItLasts()
+        {
+            Context();
+            Server.Replies("== BEHORXFN OTCSTMT\n");
+            var medication = new MedicationModel { Verb = "TAKE" };
+            medication.ComplexSteps.Add(new ComplexMedStep { Dose = new Dose { Name = "2 TABLETS" }, Schedule = new Schedule { Expansion = "DAILY" }, Conjunction = "THEN" });
+            medication.ComplexSteps.Add(new ComplexMedStep { Dose = new Dose { Name = "1 TABLET" }, Schedule = new Schedule { Expansion = "DAILY" } });
+            medication.ComplexSteps[0].Duration.Amount = 7;
+
+            medication.UpdateSIGs();
+
+            Assert.Equal("TAKE 2 TABLETS DAILY for 7 DAYS\nTHEN TAKE 1 TABLET DAILY for 1 DAYS", medication.SIGCalculated);
+        }
+
+        [Fact]
         public void AnOrderAsNeededAloneKeepsItsFlagAndAnOrderCheckKeepsTheTextAfterItsKey()
         {
             Context();

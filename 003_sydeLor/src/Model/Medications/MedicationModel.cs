@@ -1002,9 +1002,10 @@ namespace sydeLor.Model.Medications
 
         /// <summary>
         /// Writes one line per complex step: the previous step's conjunction, then Verb, the dose,
-        /// the route expansion and the schedule expansion. For example, Verb "TAKE" and a first
-        /// step with dose name "1 TABLET" (UnitsPerDose 0), route "BY MOUTH", schedule "DAILY" and
-        /// conjunction "THEN" give "TAKE 1 TABLET BY MOUTH DAILY", and the second step's line
+        /// the route expansion, the schedule expansion and, when there is more than one step, the
+        /// step's duration. For example, Verb "TAKE" and a first step with dose name "1 TABLET"
+        /// (UnitsPerDose 0), route "BY MOUTH", schedule "DAILY", duration 7 days and conjunction
+        /// "THEN" give "TAKE 1 TABLET BY MOUTH DAILY for 7 DAYS", and the second step's line
         /// starts with "THEN TAKE".
         /// </summary>
         private void UpdateSIGCalculated()
@@ -1032,8 +1033,8 @@ namespace sydeLor.Model.Medications
                 }
                 if (step.Route != null) route = " " + step.Route.Expansion;
                 if (step.Schedule != null) schedule = " " + step.Schedule.Expansion;
-                if (step.Duration != null) duration = $" for {step.Duration.Amount} {(string.IsNullOrEmpty(step.Duration.Units) ? "" : step.Duration.Units).ToUpper()} ";
-                result += (string.IsNullOrEmpty(result) ? "" : "\n") + (string.IsNullOrEmpty(prevConj) ? "" : prevConj + " ") + Verb + dose + route + schedule;
+                if (step.Duration != null && ComplexSteps.Count > 1) duration = $" for {step.Duration.Amount} {(string.IsNullOrEmpty(step.Duration.Units) ? "" : step.Duration.Units).ToUpper()}";
+                result += (string.IsNullOrEmpty(result) ? "" : "\n") + (string.IsNullOrEmpty(prevConj) ? "" : prevConj + " ") + Verb + dose + route + schedule + duration;
                 // The conjunction is carried forward to prefix the next step's line, so the last
                 // step's conjunction is never used.
                 prevConj = step.Conjunction;
