@@ -58,6 +58,7 @@ namespace Tests.sydeLor
             Assert.Equal("", XmlSvc.FormatEffectiveTime(null));
             Assert.Equal(new DateTime(2024, 1, 5, 10, 15, 0), USRealmDateTime.ToDateTime("202401051015-0500"));
             Assert.Null(USRealmDateTime.ToDateTime("Jan 5"));
+            Assert.Equal("03:15:09 PM", DateTimeConverter.FormatTime("20240105151509-0500")); // the time kept, its offset dropped
 
             Assert.True("3240105.1015".TryToDateTime(out var fileMan) && fileMan == new DateTime(2024, 1, 5, 10, 15, 0));
             Assert.True("20240105".TryToDateTime(out var realm) && realm == new DateTime(2024, 1, 5));

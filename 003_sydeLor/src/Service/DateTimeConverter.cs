@@ -18,10 +18,11 @@ namespace sydeLor.Service
 
             string validDateTime = dateTimeString;
 
-            // Only 8- and 19-character strings are read as starting with yyyyMMdd, and anything
-            // after the first 8 characters is dropped. For example, "20140315" becomes
-            // "03/15/2014". Any other length goes straight to Convert.ToDateTime, which throws
-            // FormatException if it cannot parse the string. A null string throws at Length.
+            // Only 8- and 19-character strings are read as starting with yyyyMMdd; a 19-character
+            // one (yyyyMMddHHmmss and a signed four-digit offset) keeps its time and drops the
+            // offset. For example, "20140315" becomes "03/15/2014". Any other length goes straight
+            // to Convert.ToDateTime, which throws FormatException if it cannot parse the string. A
+            // null string throws at Length.
             if (dateTimeString.Length == 8 || dateTimeString.Length == 19)
             {
                 string year = dateTimeString.Substring(0, 4);
@@ -31,11 +32,10 @@ namespace sydeLor.Service
                 // This month-first string is parsed with the invariant culture, so it reads the
                 // same under every current culture.
                 validDateTime = month + "/" + day + "/" + year;
+                if (dateTimeString.Length == 19) validDateTime += " " + dateTimeString.Substring(8, 2) + ":" + dateTimeString.Substring(10, 2) + ":" + dateTimeString.Substring(12, 2);
                 return Convert.ToDateTime(validDateTime, CultureInfo.InvariantCulture);
             }
 
-            // Because the time part of a 19-character value is not kept, its result is always
-            // midnight, and FormatTime shows 12:00:00 AM for it.
             return Convert.ToDateTime(validDateTime);
         }
 
