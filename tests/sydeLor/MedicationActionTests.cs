@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using sydeLor.Model;
 using sydeLor.Model.Medications;
 using sydeLor.Service.Medications;
@@ -129,6 +130,20 @@ namespace Tests.sydeLor
             Assert.Equal(new[] { "O" }, Server.Calls("BEHORXFN OILIST"));
             Assert.Equal(new[] { "12 | AMLO" }, Server.Calls("BEHORXFN OIINDEX"));
             Assert.Equal(new[] { "12 | 480 | 500" }, Server.Calls("BEHORXFN OISUBSET")); // the list ends before 30 more
+        }
+
+        [Fact]
+        public void ASecondSearchShowsOnlyItsOwnItems()
+        {
+            Server.Replies("== BEHORXFN OILIST\n12^500\n== BEHORXFN OIINDEX ?? 12 | AMLO\n480\n== BEHORXFN OIINDEX\n20\n" +
+                           "== BEHORXFN OISUBSET ?? 12 | 480 | 500\n35^AMLODIPINE 5MG TAB\n== BEHORXFN OISUBSET\n40^ASPIRIN 81MG TAB\n");
+            var vm = new MedSearchViewModel("AMLO", false);
+
+            // "ASP" typed, and searched as the delay's timer would (Mono's dispatcher cannot observe it)
+            typeof(MedSearchViewModel).GetField("_searchText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vm, "ASP");
+            typeof(MedSearchViewModel).GetMethod("DoSearch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, null);
+
+            Assert.Equal(new[] { "ASPIRIN 81MG TAB" }, vm.OrderableItems.Select(o => o.Str));
         }
 
         [Fact]

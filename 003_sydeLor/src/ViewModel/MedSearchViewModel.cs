@@ -119,6 +119,7 @@ namespace sydeLor.ViewModel
                 if (positionOfOrderable + 30 < eoi) eoi = positionOfOrderable + 30;
 
                 var tmpOrderableList = MedsRpcCalls.GetSubsetOfOrderable(_listInfo.ListIen, positionOfOrderable, eoi);
+                OrderableItems.Clear();
 
                 if (tmpOrderableList.Count > 0)
                 {
