@@ -608,10 +608,11 @@ namespace sydeLor.ViewModel.Medications
 
                 var valid = LockForOrdering();
 
-                // When no current order is found, the item is skipped without any message.
+                // When the patient is not locked (LockForOrdering has shown why) or no current order
+                // is found, the item is skipped without any further message.
                 MedsOrder medOrder = MedsRpcCalls.GetMedsOrderByMedicationModel(reconItem.Medication, true);
 
-                if (medOrder != null)
+                if (valid && medOrder != null)
                 {
                     // The inner catches only label the stage and rethrow, so every failure reaches
                     // the outer catch, which clears the renewal fields, unlocks the order and
