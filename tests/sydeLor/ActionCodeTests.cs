@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using BEHESigService;
 using sydeLor.Model;
 using sydeLor.ViewModel.Allergies;
@@ -51,6 +53,15 @@ namespace Tests.sydeLor
             addedSignature.IsSigned = true;
             Assert.True(added.IsSigned);
             Assert.Equal(ESigType.Allergy, addedSignature.ESIG_ID);
+        }
+
+        [Fact]
+        public void ANewSignatureIdentifierCarriesTheHostsDateAndTime()
+        {
+            var id = ESigInfo.GetESIG_ID("0", "", "P");
+
+            var stamp = DateTime.ParseExact(id.Substring(1, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+            Assert.InRange(stamp, DateTime.Now.AddMinutes(-1), DateTime.Now);
         }
     }
 }

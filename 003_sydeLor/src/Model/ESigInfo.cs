@@ -374,7 +374,7 @@ namespace sydeLor.Model
 
             // Type prefix, host timestamp and counter; the post-increment appends the current
             // counter value before advancing it, so the first call appends 0.
-            result = type + Context.Session.HostDateTime.ToString("yyyymmddhhmmssFFFFF") + _tempIen++;
+            result = type + Context.Session.HostDateTime.ToString("yyyyMMddHHmmssFFFFF") + _tempIen++;
 
             return result;
         }
