@@ -336,17 +336,16 @@ namespace sydeLor.Views.Allergies
                 var tmp1 = item.CausativeAgent.Trim().Split(' ');
                 var tmp2 = sar.CausativeAgent.Trim().Split(' ');
 
-                // The "/Don't Add" suffixes are removed from each row checked up to and including
-                // the match. Rows after the match keep theirs.
-                item.Action = item.Action.Replace("/" + Keys.MenuOptions.DontAddNotClinicallySignificant, "");
-                item.Action = item.Action.Replace("/" + Keys.MenuOptions.DontAddRedundant, "");
-
                 // The first words also count as a match. For example, "PENICILLIN G" matches
                 // "Penicillin V" on "PENICILLIN".
                 if (tmp1[0].ToUpper() == tmp2[0].ToUpper())
                     is_used = true;
                 if (item.CausativeAgent.ToUpper() == sar.CausativeAgent.ToUpper() || is_used)
                 {
+                    // The "/Don't Add" suffixes are removed from the matching row only.
+                    item.Action = item.Action.Replace("/" + Keys.MenuOptions.DontAddNotClinicallySignificant, "");
+                    item.Action = item.Action.Replace("/" + Keys.MenuOptions.DontAddRedundant, "");
+
                     // Because suffixes were just removed, this returns only when the message is
                     // present without a leading "/", as on a row created below. Returning skips
                     // the refresh.
