@@ -9,6 +9,7 @@ namespace CDACommon.Service.Message
         No,
         Ok,
         Cancel,
-        NoResponse
+        NoResponse,
+        Retry
     }
 }

@@ -186,8 +186,8 @@ namespace CDACommon.Service.Message
                 case System.Windows.Forms.DialogResult.Cancel: return InteractionResult.Cancel;
                 case System.Windows.Forms.DialogResult.Yes: return InteractionResult.Yes;
                 case System.Windows.Forms.DialogResult.No: return InteractionResult.No;
-                // Retry has no case here, so a Retry click in AskRetryCancel comes back as
-                // NoResponse, as does None.
+                case System.Windows.Forms.DialogResult.Retry: return InteractionResult.Retry;
+                // None and any other result come back as NoResponse.
                 default: return InteractionResult.NoResponse;
             }
         }
