@@ -821,10 +821,13 @@ namespace GalvoZa.BEH.ALVOVIK.SUICIDE
                 // All values and child nodes set above are committed together here.
                 miFile.Update();
 
-                // An error reported by Update is shown, but the method still returns true.
+                // An error reported by Update is shown, and the save counts as failed.
                 string strResult = miFile.LastError;
                 if (strResult != "")
+                {
                     MessageBox.Show(this, "Error adding the Substance Used nodes: " + strResult);
+                    return false;
+                }
 
                 return true;
             }

@@ -94,6 +94,16 @@ namespace Tests.Suicide
         }
 
         [Fact]
+        public void FormStaysOpenWhenTheServerRefusesAValue()
+        {
+            Server.Replies("");
+            Server.Context(patient: 42, user: 8, site: 1);
+            Part.Data();
+            var texts = Add(Complete, DialogResult.OK);
+            Assert.Equal(new[] { "Error adding the Substance Used nodes: The value '8' is not valid for field .03", "Are you sure you want to lose the data by closing the form?" }, texts);
+        }
+
+        [Fact]
         public void CodeSetsOfTheFormsFileAreTheChoices()
         {
             Server.Replies("");
