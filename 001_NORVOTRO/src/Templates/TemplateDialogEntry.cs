@@ -440,7 +440,7 @@ namespace NORVOTRO.Templates
                             {
                                 _x = maxLen;
                             }
-                            if (parent is TvcCheckBox && ((TvcCheckBox)parent).Checked)
+                            if (parent is TvcCheckBox && ((TvcCheckBox)parent).Checked && ce.Control is TvcCheckBox)
                                 ((TvcCheckBox)(ce.Control)).Checked = true;
                             // A control that would overrun maxLen, counting its indent, moves to
                             // the next row.
