@@ -526,7 +526,7 @@ namespace NORVOTRO.Templates
                 if (ind >= 0)
                 {
                     tempList.AddRange(tempField.Items);                 // leap of faith
-                    return tempList[ind];
+                    return tempList[tempField.Items.Count + ind];
                 }
             }
             catch (Exception e)
