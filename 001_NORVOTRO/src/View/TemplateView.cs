@@ -361,8 +361,8 @@ namespace NORVOTRO.View
 
     /// <summary>
     /// Rewrites the props so the required ID (piece 3) gets a unique suffix and the parent ID
-    /// (piece 4) points at the parent's latest suffix. The parent must already have been counted,
-    /// or the lookup returns null.
+    /// (piece 4) points at the parent's latest suffix. A parent not counted before keeps its ID
+    /// as it is.
     /// </summary>
     private static void CountDlgProps(ref String dlgID, ref List<IDCount> dlgIDCounts)
     {
@@ -373,7 +373,8 @@ namespace NORVOTRO.View
       {
         var pid1 = pid;
         ic = dlgIDCounts.Find(type => type.ID == pid1);
-        pid += "." + ic.Count;
+        if (ic != null)
+          pid += "." + ic.Count;
       }
 
       if (reqID != "")

@@ -436,9 +436,10 @@ namespace NORVOTRO.View
 			{
 				string pid1 = PID;
 				IDCount type = dlgIDCounts.Find(type => type.ID == pid1);
-				// The parent's counter is read from the list, so a parent ID is expected to have
-				// appeared earlier in the text.
-				PID += "." + type!.Count;
+				// The parent's counter is read from the list; a parent ID not counted earlier in
+				// the text keeps its ID as it is.
+				if (type != null)
+					PID += "." + type.Count;
 			}
 			if (ID != "")
 				IncDlgID(ref ID, ref dlgIDCounts);
