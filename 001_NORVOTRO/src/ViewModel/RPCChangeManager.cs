@@ -266,10 +266,9 @@ namespace NORVOTRO.ViewModel
                                     }
                                     else
                                     {
-                                        // The previous text sent is the recorded value with its
-                                        // spaces and line breaks removed, not the text exactly as
-                                        // it was first stored.
-                                        var objInx = new PlanningInstructionDTO { PlanningInstruction = inxGN, PreviousText = modified };
+                                        // The previous text sent is the recorded value, with its
+                                        // spaces kept.
+                                        var objInx = new PlanningInstructionDTO { PlanningInstruction = inxGN, PreviousText = goalItem.Value };
                                         changedGNList.Add(objInx);
                                     }
                                 }
@@ -311,7 +310,7 @@ namespace NORVOTRO.ViewModel
                                     }
                                     else
                                     {
-                                        var objInx = new PlanningInstructionDTO { PlanningInstruction = inxCP, PreviousText = modified };
+                                        var objInx = new PlanningInstructionDTO { PlanningInstruction = inxCP, PreviousText = cpItem.Value };
                                         changedCPList.Add(objInx);
                                     }
                                 }
@@ -351,7 +350,7 @@ namespace NORVOTRO.ViewModel
                                     }
                                     else
                                     {
-                                        visInxObj = new VisitInstructionDTO { VisitInstruction = inxVI, PreviousText = modified };
+                                        visInxObj = new VisitInstructionDTO { VisitInstruction = inxVI, PreviousText = viItem.Value };
                                     }
                                 }
                             }
@@ -390,7 +389,7 @@ namespace NORVOTRO.ViewModel
                                     }
                                     else
                                     {
-                                        visObjOB = new VisitInstructionDTO { VisitInstruction = inxOB, PreviousText = modified };
+                                        visObjOB = new VisitInstructionDTO { VisitInstruction = inxOB, PreviousText = obItem.Value };
                                     }
                                 }
                             }
