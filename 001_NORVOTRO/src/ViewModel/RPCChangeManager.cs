@@ -519,13 +519,18 @@ namespace NORVOTRO.ViewModel
             sortedC1_GN.Sort(c);
             var sortedC2_GN = c2.OrigGNDic[ien].ToList();
             sortedC2_GN.Sort(c);
+            for (int i = 0; i < sortedC1_GN.Count; i++)
+            {
+                if (sortedC1_GN[i].Value.Trim() != sortedC2_GN[i].Value.Trim())
+                {
+                    return true;
+                }
+            }
             int count = c1.OrigCPDic[ien].Count;
             var sortedC1_CP = c1.OrigCPDic[ien].ToList();
             sortedC1_CP.Sort(c);
             var sortedC2_CP = c2.OrigCPDic[ien].ToList();
             sortedC2_CP.Sort(c);
-            // Goal notes are compared by count only; their sorted lists are built but their texts
-            // are never compared here.
             for (int i = 0; i < count; i++)
             {
                 var item1 = sortedC1_CP[i];
