@@ -410,13 +410,13 @@ namespace NORVOTRO.ViewModel
                 {
                     if (edSavedList.Key == problem.Problem.IEN)
                     {
-                        // Education changes are found by comparing counts. A negative count means
-                        // entries were added, a positive one means entries were removed, and zero
-                        // reports nothing even when one entry was swapped for another.
-                        int addCount = edSavedList.Value.Count - problem.Problem.Educations.Count;
-                        if (addCount != 0)
+                        // Education changes are found by the entries, not by the counts, so one
+                        // entry swapped for another reports both the addition and the removal.
+                        bool added = problem.Problem.Educations.Any(e => e.IEN == 0);
+                        bool removed = edSavedList.Value.Any(s => problem.Problem.Educations.All(e => e.EdMneumonic != s.Value));
+                        if (added || removed)
                         {
-                            if (addCount < 0)
+                            if (added)
                             {
                                 foreach (var ed in problem.Problem.Educations)
                                 {
@@ -438,7 +438,7 @@ namespace NORVOTRO.ViewModel
                                     }
                                 }
                             }
-                            if (addCount > 0)
+                            if (removed)
                             {
 
                                 foreach (var edSaved in edSavedList.Value)
