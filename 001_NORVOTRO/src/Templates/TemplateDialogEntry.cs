@@ -41,6 +41,7 @@ namespace NORVOTRO.Templates
 
         private int _x, _y, _maxX, _yinc, _ybase;
         public readonly List<ControlsClass> FControls;
+        private readonly List<Label> _labels = new List<Label>();
 
         private bool FFirstBuild { get; set; }
         public Font FFont { get; set; }
@@ -343,6 +344,7 @@ namespace NORVOTRO.Templates
                             Left = (_x),
                             Top = _y
                         };
+            _labels.Add(lbl);
             _x += lbl.Width;                            // increment position
         }
 
@@ -356,6 +358,9 @@ namespace NORVOTRO.Templates
             {
                 if (FFirstBuild)
                     FFirstBuild = false;
+                foreach (var l in _labels)
+                    l.Dispose();
+                _labels.Clear();
                 _y = 0;
                 _x = 0;
                 // The base row height is the font height plus 5 pixels. A row grows beyond this
