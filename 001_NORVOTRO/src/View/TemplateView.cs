@@ -629,7 +629,6 @@ namespace NORVOTRO.View
               var l = s.IndexOf("\r\n", StringComparison.Ordinal);
               if (l > 0)
               {
-                l -= 1;
                 if (l > 70)
                 {
                   // Try to trim to whole word if too long
@@ -638,8 +637,6 @@ namespace NORVOTRO.View
                     l--;
                   if (l == 0)
                     l = 70;
-                  else
-                    l--;
                 }
                 s = s.Substring(0, l) + " ...";
               }

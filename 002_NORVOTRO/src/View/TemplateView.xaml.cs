@@ -743,8 +743,6 @@ namespace NORVOTRO.View
 												icrlf--;
 											if (icrlf == 0)
 												icrlf = 70;  // can't break on a space
-											else
-												icrlf--;
 
 										}
 										tText = tText.Substring(0, icrlf) + " ...";
