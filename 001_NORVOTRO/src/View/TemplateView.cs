@@ -290,8 +290,8 @@ namespace NORVOTRO.View
     }
 
     /// <summary>
-    /// Loads a template's children once. The template is marked expanded even if loading fails, so
-    /// a failed fetch is not retried.
+    /// Loads a template's children once. A failed fetch leaves the template unexpanded, so it is
+    /// tried again.
     /// </summary>
     public static void ExpandTemplate(Template template)
     {
@@ -309,6 +309,7 @@ namespace NORVOTRO.View
         catch (Exception ex)
         {
           MessageBox.Show("Template Error: " + ex.Message + "\r\n\r\nStack Trace\r\n" + ex.StackTrace, "ExpandTemplate()", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+          return;
         }
 
       template.FExpanded = true;
