@@ -136,6 +136,17 @@ namespace Tests.sydeLor
         }
 
         [Fact]
+        public void AComplexOrderMayLeaveItsLastRowBlankForAComment()
+        {
+            var medication = new MedicationModel { IsComplexMedication = true };
+            medication.ComplexSteps.Add(new ComplexMedStep { Dose = new Dose { Name = "2 TABLETS" }, Conjunction = "THEN" });
+            medication.ComplexSteps.Add(new ComplexMedStep { Dose = new Dose { Name = "1 TABLET" } });
+            medication.ComplexSteps.Add(new ComplexMedStep { Dose = new Dose() });
+
+            Assert.True(MedsOrderValidation.IsValidComplexMed(medication));
+        }
+
+        [Fact]
         public void AnOrderAsNeededAloneKeepsItsFlagAndAnOrderCheckKeepsTheTextAfterItsKey()
         {
             Context();

@@ -713,8 +713,9 @@ namespace sydeLor.Service.Medications
         /// <summary>
         /// Returns true for non-complex orders. For complex ones, once a row with a dose name has
         /// been seen, every later row must have a dose name and must follow a row with a
-        /// conjunction. The first failure shows a Sequence Error dialog and returns false. Rows
-        /// before the first dose name are passed over.
+        /// conjunction, except a last row without a dose name (kept for a comment). The first
+        /// failure shows a Sequence Error dialog and returns false. Rows before the first dose
+        /// name are passed over.
         /// </summary>
         public static bool IsValidComplexMed(MedicationModel medication)
         {
@@ -737,6 +738,7 @@ namespace sydeLor.Service.Medications
                         //We still intend to allow for a blank storage of the comment in the last line,
                         //so skip the validation check if the last one has no dosage.
                         var m1 = m.Dose != null && !string.IsNullOrEmpty(m.Dose.Name);
+                        if (!m1 && m == medication.ComplexSteps.Last()) break;
 
                         result = (!string.IsNullOrEmpty(dose) & m1 && !string.IsNullOrEmpty(conj));
                         if (!result)
