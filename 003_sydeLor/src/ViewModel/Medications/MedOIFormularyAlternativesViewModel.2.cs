@@ -90,7 +90,8 @@ namespace sydeLor.ViewModel.Medications
 			// 7, 3.
 			IOrderedEnumerable<KeyValuePair<string, int>> orderedByValues = invertSort ? dictionary.OrderByDescending(pair => pair.Value) : dictionary.OrderBy(pair => pair.Value);
 
-			foreach (var alt in orderedByValues) _displayList.Add(alt.Key);
+			// Offered by number and name (LstChecks), so the selection (SelectedItem) gives both.
+			foreach (var alt in orderedByValues) _lstChecks.Add(alt.Value, alt.Key);
 
 			Title = "Formulary Alternatives";
 			Header = "The selected drug is not in the formulary.  Alternatives are:";
@@ -177,6 +178,11 @@ namespace sydeLor.ViewModel.Medications
         }
 
         public Action<bool> CloseCallback { get; set; }
+
+        public Dictionary<int, string> LstChecks
+        {
+            get { return _lstChecks; }
+        }
 
         public IList<string> DisplayList
         {
