@@ -74,7 +74,7 @@ namespace sydeLor.ViewModel.Medications
                 return;
             }
 
-			var dictionary = new Dictionary<string, int>();
+			var dictionary = new List<KeyValuePair<string, int>>();
 			var seen = new HashSet<string>();
 
 			foreach (var item in list)
@@ -82,8 +82,8 @@ namespace sydeLor.ViewModel.Medications
 				// A first piece that is not a number becomes id 0.
 				var id = Utility.StrToIntDef(item.Piece(MFunctions.U), 0);
 				var display = item.Piece(MFunctions.U, 2);
-				// A repeated id and text pair is skipped; the dictionary is keyed by display text.
-				if (seen.Add(id + MFunctions.U + display)) dictionary.Add(display, id);
+				// A repeated id and text pair is skipped; one text may come with several ids.
+				if (seen.Add(id + MFunctions.U + display)) dictionary.Add(new KeyValuePair<string, int>(display, id));
 			}
 
 			// Ids ascend, or descend when invertSort is set; ids 12, 3, 7 list as 3, 7, 12, or 12,
