@@ -34,6 +34,12 @@ namespace Tests.sydeLor
             Assert.Equal(2, order.DCType);
             Assert.Equal(new[] { "901;1" }, Server.Calls("BEHORXFN UNLKORD"));
 
+            // an order added from a document medication (its action is the document's) is taken back too
+            Server.Replies("== BEHORXFN DCREASON\n7^Entered in error\n== BEHORXFN DCORD\n2^0\n");
+            MedsOrderProcessor.CancelReconciledAction(new ReconciledMedicationsViewModel
+                { Medication = new MedicationModel(), CcdaActionCode = CcdaActions.AddedOutpatientMed, MedsOrder = new MedsOrder { ID = "902;1", ActionOn = "" } });
+            Assert.Equal(new[] { "902;1 | 3 | 11 | 7 | 0" }, Server.Calls("BEHORXFN DCORD"));
+
             // a row with no order action places nothing to take back
             Server.Replies("== BEHORXFN DCREASON\n7^Entered in error\n");
             MedsOrderProcessor.CancelReconciledAction(new ReconciledMedicationsViewModel { Medication = new MedicationModel(), RpmsActionCode = RpmsActions.ReviewedNoAction });

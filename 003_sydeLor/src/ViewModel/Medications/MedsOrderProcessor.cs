@@ -178,9 +178,10 @@ namespace sydeLor.ViewModel.Medications
             // even when the item turns out to have no order action.
             string dcReason = MedsRpcCalls.GetDCReasonIEN("Entered in error");
 
-            // Items whose action code is not an order action are left alone. This method never
-            // changes RpmsActionCode; ReviewdNoActionSelectedMeds sets it afterwards.
-            if (reconItem.RpmsActionCode.IsOrderAction())
+            // Items with no order action in either code (a document medication's added order is
+            // in CcdaActionCode) are left alone. This method never changes RpmsActionCode;
+            // ReviewdNoActionSelectedMeds sets it afterwards.
+            if (reconItem.RpmsActionCode.IsOrderAction() || reconItem.CcdaActionCode.IsOrderAction())
             {
                 if (reconItem.RpmsActionCode == RpmsActions.Discontinued)
                 {
