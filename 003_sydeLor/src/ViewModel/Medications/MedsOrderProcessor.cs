@@ -858,9 +858,9 @@ namespace sydeLor.ViewModel.Medications
                     var question = "Remove the reconciled changes for " + selectedRpmsMed.MedicationName + " ?";
                     var title = "Remove Reconciliation Change";
 
-                    // Only an answer of No cancels the action and marks the item reviewed; Yes and
+                    // Only an answer of Yes cancels the action and marks the item reviewed; No and
                     // Cancel leave it as it was.
-                    if (MessageService.Ask(question, QuestionType.YesNoCancel, title, true) == InteractionResult.No)
+                    if (MessageService.Ask(question, QuestionType.YesNoCancel, title, true) == InteractionResult.Yes)
                     {
                         CancelReconciledAction(reconItem);
                         reconItem.RpmsActionCode = RpmsActions.ReviewedNoAction;
