@@ -109,10 +109,11 @@ namespace sydeLor.ViewModel.Medications
 				_return = save;
 			};
 
-			dlg.DataContext = this;
+			dlg.Context = this;
 			dlg.ShowDialog(Owner);
-			// Only a Yes answer replaces the orderable item's id and text.
-			if (_return)
+			// Only a Yes answer with a selection replaces the orderable item's id and text (closing
+			// the window answers No).
+			if (_return && SelectedItem.Value != null)
 			{
 				medication.OrderableItem.Id = SelectedItem.Key;
 				medication.OrderableItem.Str = SelectedItem.Value;

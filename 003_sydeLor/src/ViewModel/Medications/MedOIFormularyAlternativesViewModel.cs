@@ -241,10 +241,11 @@ namespace sydeLor.ViewModel.Medications
 					dlg.Close();
 					_return = save;
 				};
-				dlg.DataContext = this;
+				dlg.Context = this;
 				dlg.ShowDialog(Owner);
-				// _return starts as true and is only changed by CloseCallback.
-				if (_return)
+				// _return starts as true and is only changed by CloseCallback, which closing the
+				// window runs too; Yes without a selection takes nothing.
+				if (_return && SelectedItem.Value != null)
 				{
 					medication.OrderableItem.Id = SelectedItem.Key;
 					medication.OrderableItem.Str = SelectedItem.Value;
